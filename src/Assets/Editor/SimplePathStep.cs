@@ -1,0 +1,8 @@
+using UnityEngine;
+using GEvents;
+
+public class CSimplePathStep : MonoBehaviour
+{
+    public float OverrideMoveSpeed = -1.0f;
+    public float OverrideMoveTime = -1.0f;
+}

@@ -1,0 +1,42 @@
+using UnityEngine;
+
+[RequireComponent( typeof( AutoSubscriber ) )]
+public class HelpingHandInput : MonoBehaviour
+{
+	public bool IsEnabled = false;
+	
+	private bool m_canMove = false;
+	
+	[GEvents.EventHandler]
+	private void HandleTouchBegan( InputEvents.TouchBegan ev )
+	{
+		if( !HelpingHand.Is || !IsEnabled )
+			return;
+		
+		m_canMove = false;
+		HelpingHand.I.IsVisible = true;
+		HelpingHand.I.transform.position = new Vector3( ev.Position.x, ev.Position.y, 0 );
+		HelpingHand.I.ShowTouch( 1, () =>
+		{
+			m_canMove = true;
+		} );
+	}
+	
+	[GEvents.EventHandler]
+	private void HandleTouchUpdated( InputEvents.TouchUpdated ev )
+	{
+		if( !IsEnabled )
+			return;
+		
+		HelpingHand.I.ScreenPosition = new Vector3( ev.Position.x, ev.Position.y, 0 );
+	}
+	
+	[GEvents.EventHandler]
+	private void HandleTouchEnded( InputEvents.TouchEnded ev )
+	{
+		if( !IsEnabled )
+			return;
+		
+		HelpingHand.I.IsVisible = false;
+	}
+}

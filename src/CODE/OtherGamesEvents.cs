@@ -1,0 +1,36 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public static class OtherGamesEvents2
+{    
+    [GEvents.EventDescription(HandlerRequirement = GEvents.HandlerRequirementType.NotRequired)]
+    public class StartLoading : GEvents.ActionEvent<StartLoading>
+    {
+        
+    }
+
+    [GEvents.EventDescription(HandlerRequirement = GEvents.HandlerRequirementType.NotRequired)]
+    public class FinishLoading : GEvents.ActionEvent<FinishLoading>
+    {
+
+    }
+
+    [GEvents.EventDescription(HandlerRequirement = GEvents.HandlerRequirementType.NotRequired)]
+    public class GamesDataLoaded : GEvents.ActionEvent<GamesDataLoaded>
+    {        
+        public List<OtherGamesDataProvider2.GameEntry> GameEntries;
+    }    
+
+    [GEvents.EventDescription(HandlerRequirement = GEvents.HandlerRequirementType.NotRequired)]
+    public class GameIconLoaded : GEvents.ActionEvent<GameIconLoaded>
+    {
+        public string Uid;
+        public Texture2D TextureIcon;
+    }
+
+    [GEvents.EventDescription(HandlerRequirement = GEvents.HandlerRequirementType.NotRequired)]
+    public class FinishInitializeData : GEvents.ActionEvent<FinishInitializeData> 
+    {
+        public List<OtherGamesDataProvider2.GameEntry> GameEntries;
+    }    
+}

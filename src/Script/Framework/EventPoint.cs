@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class EventPointDesc
+{
+	public	string					Name = null;
+	
+	public	EventPoint				EventPoint = null;
+}

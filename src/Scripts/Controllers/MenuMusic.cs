@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class MenuMusic : MonoBehaviour 
+{
+    
+	void Start () 
+    {
+        DontDestroyOnLoad( gameObject );
+	}   
+}

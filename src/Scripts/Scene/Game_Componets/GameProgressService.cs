@@ -1,0 +1,20 @@
+using UnityEngine;
+using GEvents;
+
+[EventsService]
+public class GameProgressService
+{
+
+    [EventHandler]
+    public void HandleGameIdDone( Page.GameIsDone ev )
+    {
+        int loadedLevel = Application.loadedLevel;
+        int progressLevel = GameInfo.GetGameProgress();
+
+        if( loadedLevel == progressLevel 
+           && loadedLevel < GameInfo.PagesCount )
+        {
+            GameInfo.SetGameProgress( loadedLevel + 1 );
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using GEvents;
+using GEvents.Exceptions;
+
+[ComponentDescription(Name="Action Touch Button Action", WorkingScene="scene-08")]
+public class ActionTouchActionButton : ActionBase 
+{
+    public CActionButton.ActionTouch.ActionType Action; 
+    
+    protected override void DoActionImpl(GameObject sender)
+    {
+        ActionEvent<CActionButton.ActionTouch>.Call(new CActionButton.ActionTouch { TypeAction = Action, Sender = gameObject });
+    }
+}

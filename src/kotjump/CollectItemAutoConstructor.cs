@@ -1,0 +1,39 @@
+using Items;
+using UnityEngine;
+
+public class CollectItemAutoConstructor : MonoBehaviour {
+
+    public bool BadItems = false;
+    public string ItemUID = string.Empty;
+    public AudioClip ReturnClip = null;
+    public AudioClip TouchClip = null;
+
+    void Awake()
+    {
+        foreach(Transform childs in transform )
+        {
+            CCollectedItem ci = childs.gameObject.AddComponent<CCollectedItem>();
+            ci.AllowDrag = true;
+            ci.IsBadItem = BadItems;
+            ci.ReturnToStartPosition = true;
+            ci.PlaceNearCameraOnCollected = false;
+            ci.AllowUnCollect = false;
+            if( !BadItems )
+                ci.ItemUid = ItemsClass.GetItemUid( ItemUID );
+            
+            ActionPlaySound aps = childs.gameObject.AddComponent<ActionPlaySound>();
+            aps.Clip = ReturnClip;
+            aps.SoundChannel = "Default";
+            
+            ci.OnReturnStart.AttachedActions.Add(aps);
+            
+            CTouchable ct = childs.gameObject.AddComponent<CTouchable>();
+            
+            aps = childs.gameObject.AddComponent<ActionPlaySound>();
+            aps.Clip = TouchClip;
+            aps.SoundChannel = "Default";
+            
+            ct.OnTouch.AttachedActions.Add(aps);
+        }
+    }
+}
