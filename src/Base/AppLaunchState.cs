@@ -1,4 +1,4 @@
-using GEvents;
+using static GEvents;
 using UnityEngine;
 
 public class AppLaunchState : MonoBehaviour {

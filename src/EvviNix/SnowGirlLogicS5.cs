@@ -1,5 +1,5 @@
 using System;
-using GEvents;
+using static GEvents;
 using UnityEngine;
 
 [ComponentDescription(Name = "Snow Girl Logic", WorkingScene = "scene-05")]

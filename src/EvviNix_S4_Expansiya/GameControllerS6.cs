@@ -1,5 +1,5 @@
 using UnityEngine;
-using GEvents;
+using static GEvents;
 
 [ComponentDescription(Name="Game Controller", WorkingScene="scene-06")]
 public class GameControllerS6 : ComponentBase 

@@ -1,6 +1,5 @@
 using UnityEngine;
-using GEvents;
-using GEvents.Exceptions;
+using static GEvents;
 
 [ComponentDescription(Name="Action Touch Button Action", WorkingScene="scene-08")]
 public class ActionTouchActionButton : ActionBase 

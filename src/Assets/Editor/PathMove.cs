@@ -1,4 +1,4 @@
-using GEvents;
+using static GEvents;
 using UnityEngine;
 
 [ComponentDescription(Name = "Path Moved Logic Component")]

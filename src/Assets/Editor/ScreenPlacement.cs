@@ -1,5 +1,5 @@
 using UnityEngine;
-using GEvents;
+using static GEvents;
 
 [ComponentDescription(Name = "Screen In Out Component")]
 public class CScreenPosition : ComponentBase

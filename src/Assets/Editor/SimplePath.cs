@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GEvents;
+using static GEvents;
 using UnityEngine;
 
 [ComponentDescription(Name = "Simple Path")]

@@ -1,5 +1,5 @@
 using UnityEngine;
-using GEvents;
+using static GEvents;
 
 public class CSimplePathStep : MonoBehaviour
 {

@@ -48,7 +48,7 @@ public class CustomScreenPlacement : MonoBehaviour
 
     bool IsCurrentPlatform(SceneLoader.SimplePlatform platform)
     {
-        if (platform == SceneLoader.SimplePlatform.AnyPlatform)
+        if (platform == SceneLoader.SimplePlatform.Any)
             return true;
 
         bool result = false;
@@ -74,7 +74,7 @@ public class CustomScreenPlacement : MonoBehaviour
 
     void RelocateForCurrentState()
     {
-        PlacementEntry entry = Entries.Find(e => e.PlatformSpecific != SceneLoader.SimplePlatform.AnyPlatform && IsCurrentPlatform(e.PlatformSpecific));
+        PlacementEntry entry = Entries.Find(e => e.PlatformSpecific != SceneLoader.SimplePlatform.Any && IsCurrentPlatform(e.PlatformSpecific));
         if (entry != null)
         {
             PlacementEntry.Apply(transform, entry);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using GEvents;
+using static GEvents;
 using UnityEngine;
 
 [RequireComponent(typeof(AutoSubscriber))]

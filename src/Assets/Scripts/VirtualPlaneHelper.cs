@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Linq;
 using System.Collections.Generic;
-using GEvents;
+using static GEvents;
 
 [RequireComponent(typeof(AutoSubscriber))]
 public class VirtualPlaneHelper : MonoBehaviour

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using GEvents;
+using static GEvents;
 using UnityEngine;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-using GEvents;
+using static GEvents;
 
 internal class AdvertisementShowed : ActionEvent<AdvertisementShowed>
 {}

@@ -1,6 +1,6 @@
 using System;
 using ChartboostSDK;
-using GEvents;
+using static GEvents;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

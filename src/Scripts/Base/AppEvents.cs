@@ -1,4 +1,4 @@
-using GEvents;
+using static GEvents;
 
 public static class AppEvents
 {

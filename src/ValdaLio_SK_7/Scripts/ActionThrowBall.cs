@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
-using GEvents;
-using GEvents.Exceptions;
+using static GEvents;
 
 [ComponentDescription(Name="Action Throw Ball", WorkingScene="scene-07")]
 public class ActionThrowBall : ActionBase 

@@ -1,5 +1,5 @@
 using System;
-using GEvents;
+using static GEvents;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using System;
-using GEvents;
+using static GEvents;
 using UnityEngine;
 
 [ComponentDescription(Name="Kinder Logic", WorkingScene="scene-07")]

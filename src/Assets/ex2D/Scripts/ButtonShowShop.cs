@@ -6,7 +6,7 @@ using IEnumerator = System.Collections.IEnumerator;
 
 using UnityEngine;
 using Tornevio.Purchase;
-using GEvents;
+using static GEvents;
 
 [RequireComponent (typeof(AutoSubscriber))]
 public class ButtonShowShop : MonoBehaviour {

@@ -3,7 +3,7 @@ using System;
 using System.Linq;
 using System.Text;
 using Tornevio.Purchase;
-using GEvents;
+using static GEvents;
 using Tornevio;
 
 [PersistentSingleton, SingletonResourcePrefab("Sys/Game Info"), RequireComponent(typeof(AutoSubscriber))]

@@ -1,5 +1,5 @@
 using UnityEngine;
-using GEvents;
+using static GEvents;
 
 [EventsService]
 public class GameProgressService

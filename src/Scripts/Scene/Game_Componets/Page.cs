@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using GEvents;
+using static GEvents;
 
 [RequireComponent(typeof(AutoSubscriber))]
 public class Page : MonoBehaviour 
@@ -41,7 +41,7 @@ public class Page : MonoBehaviour
         public string Name;
     }
 
-    [AttributeUsage( AttributeTargets.Method )]
+    [AttributeUsage( AttributeTargets.Method | AttributeTargets.Class )]
     public class AcquireInputEventsAttribute : Attribute
     {}
 
