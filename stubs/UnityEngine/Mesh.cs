@@ -31,7 +31,8 @@ namespace UnityEngine
             }
         }
 
-        public int vertexCount { get { return m_vertices.Length; } }
+        // Unity 4's old name of the second UV set.
+        public Vector2[] uv1 { get { return uv2; } set { uv2 = value; } }
 
         public void Clear()
         {

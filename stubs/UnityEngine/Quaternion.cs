@@ -164,6 +164,11 @@ namespace UnityEngine
             return LookRotation(forward, Vector3.up);
         }
 
+        public void SetLookRotation(Vector3 view, Vector3 up)
+        {
+            this = LookRotation(view, up);
+        }
+
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {
             Vector3 a = fromDirection.normalized;

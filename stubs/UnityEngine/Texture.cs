@@ -56,6 +56,11 @@ namespace UnityEngine
         }
 
         public Texture2D(int width, int height, TextureFormat format, bool mipmap)
+            : this(width, height, format, mipmap, false)
+        {
+        }
+
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear)
         {
             m_width = width;
             m_height = height;
