@@ -65,9 +65,14 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (GameObject go in AllObjects.ToArray())
-                if (go.m_transform.m_parent == null) DestroyNow(go);
-            AllObjects.Clear();
+            for (int pass = 0; AllObjects.Count > 0; pass++)
+                foreach (GameObject go in AllObjects.ToArray())
+                {
+                    if (pass < 3 && go.m_transform.m_parent == null) DestroyNow(go);
+                    if (pass < 3) continue;
+                    go.destroyed = AllObjects.Remove(go);
+                    go.m_components.ForEach(c => c.destroyed = true);
+                }
             s_coroutines.Clear();
             s_destroyQueue.Clear();
             s_scenes.Clear();
@@ -130,7 +135,7 @@ namespace UnityEngine
         internal static void Call(Component c, string method)
         {
             MonoBehaviour m = c as MonoBehaviour;
-            if (m != null) Invoke(m, method, null);
+            if (m != null && Array.Exists(Methods(m.GetType(), method), x => x.GetParameters().Length == 0)) Invoke(m, method, null);
         }
 
         static MethodInfo[] Methods(Type type, string name)
@@ -298,8 +303,6 @@ namespace UnityEngine
                 Debug.LogError("Level '" + name + "' (" + index + ") couldn't be loaded because it has not been added to the build settings.");
             else s_pendingScene = index;
         }
-
-        internal static int SceneCount { get { return s_scenes.Count; } }
 
         static void LoadScene()
         {

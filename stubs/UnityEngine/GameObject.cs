@@ -30,6 +30,8 @@ namespace UnityEngine
 
         public Transform transform { get { return m_transform; } }
 
+        public GameObject gameObject { get { return this; } }
+
         public string tag { get; set; } = "Untagged";
 
         public int layer { get; set; }

@@ -103,6 +103,6 @@ namespace UnityEngine
     {
         None = 0,
         Escape = 27,
-        F = 102
+        F4 = 285
     }
 }

@@ -150,7 +150,7 @@ namespace UnityEngine
 
         static bool Serialized(FieldInfo f)
         {
-            if (f.IsInitOnly || f.IsNotSerialized) return false;
+            if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
             if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) return false;
             return SerializableType(f.FieldType);
         }
