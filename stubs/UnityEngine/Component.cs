@@ -41,6 +41,8 @@ namespace UnityEngine
 
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { m_go.BroadcastMessage(methodName, parameter, options); }
 
+        public void SendMessageUpwards(string methodName, SendMessageOptions options) { m_go.SendMessageUpwards(methodName, options); }
+
         internal virtual void EngineUpdate() { }
 
         internal void Activate()

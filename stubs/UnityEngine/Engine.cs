@@ -182,11 +182,12 @@ namespace UnityEngine
             return true;
         }
 
-        internal static void Send(GameObject go, string name, object value, SendMessageOptions options, bool broadcast)
+        internal static void Send(GameObject go, string name, object value, SendMessageOptions options, int mode)
         {
             var gos = new List<GameObject>();
-            go.Subtree(gos, false);
-            if (!broadcast && gos.Count > 0) gos.RemoveRange(1, gos.Count - 1);
+            if (mode == 1) go.Subtree(gos, false);
+            else if (go.activeInHierarchy)
+                for (Transform t = go.m_transform; t != null && (mode == 2 || t == go.m_transform); t = t.m_parent) gos.Add(t.m_go);
             bool received = false;
             foreach (GameObject g in gos)
                 foreach (Component c in g.m_components.ToArray())
@@ -314,7 +315,7 @@ namespace UnityEngine
             Application.loadedLevelName = s_scenes[index].Key;
             s_scenes[index].Value();
             foreach (GameObject go in AllObjects.ToArray())
-                if (!go.destroyed) Send(go, "OnLevelWasLoaded", index, SendMessageOptions.DontRequireReceiver, false);
+                if (!go.destroyed) Send(go, "OnLevelWasLoaded", index, SendMessageOptions.DontRequireReceiver, 0);
         }
     }
 }

@@ -127,21 +127,23 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public void SendMessage(string methodName) { Engine.Send(this, methodName, null, SendMessageOptions.RequireReceiver, false); }
+        public void SendMessage(string methodName) { Engine.Send(this, methodName, null, SendMessageOptions.RequireReceiver, 0); }
 
-        public void SendMessage(string methodName, object value) { Engine.Send(this, methodName, value, SendMessageOptions.RequireReceiver, false); }
+        public void SendMessage(string methodName, object value) { Engine.Send(this, methodName, value, SendMessageOptions.RequireReceiver, 0); }
 
-        public void SendMessage(string methodName, SendMessageOptions options) { Engine.Send(this, methodName, null, options, false); }
+        public void SendMessage(string methodName, SendMessageOptions options) { Engine.Send(this, methodName, null, options, 0); }
 
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { Engine.Send(this, methodName, value, options, false); }
+        public void SendMessage(string methodName, object value, SendMessageOptions options) { Engine.Send(this, methodName, value, options, 0); }
 
-        public void BroadcastMessage(string methodName) { Engine.Send(this, methodName, null, SendMessageOptions.RequireReceiver, true); }
+        public void BroadcastMessage(string methodName) { Engine.Send(this, methodName, null, SendMessageOptions.RequireReceiver, 1); }
 
-        public void BroadcastMessage(string methodName, object parameter) { Engine.Send(this, methodName, parameter, SendMessageOptions.RequireReceiver, true); }
+        public void BroadcastMessage(string methodName, object parameter) { Engine.Send(this, methodName, parameter, SendMessageOptions.RequireReceiver, 1); }
 
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { Engine.Send(this, methodName, null, options, true); }
+        public void BroadcastMessage(string methodName, SendMessageOptions options) { Engine.Send(this, methodName, null, options, 1); }
 
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { Engine.Send(this, methodName, parameter, options, true); }
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { Engine.Send(this, methodName, parameter, options, 1); }
+
+        public void SendMessageUpwards(string methodName, SendMessageOptions options) { Engine.Send(this, methodName, null, options, 2); }
 
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {

@@ -104,8 +104,7 @@ namespace UnityEngine
                     pairs.Add(go);
                     foreach (Component c in go.m_components)
                     {
-                        bool engine = c.GetType().Assembly == typeof(Object).Assembly;
-                        map[c] = engine ? s_clone.Invoke(c, null) : Activator.CreateInstance(c.GetType(), true);
+                        map[c] = Native(c.GetType()) ? s_clone.Invoke(c, null) : Activator.CreateInstance(c.GetType(), true);
                         pairs.Add(c);
                     }
                 }
@@ -139,13 +138,18 @@ namespace UnityEngine
         {
             for (Type t = src.GetType(); t != null && t != typeof(object); t = t.BaseType)
             {
-                bool engine = t.Assembly == typeof(Object).Assembly;
+                bool engine = Native(t);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (!engine && !Serialized(f)) continue;
                     f.SetValue(dst, CopyValue(f.GetValue(src), map, engine, 0));
                 }
             }
+        }
+
+        static bool Native(Type t)
+        {
+            return t.Assembly == typeof(Object).Assembly || t.Assembly.GetName().Name == "Plugins";
         }
 
         static bool Serialized(FieldInfo f)
@@ -191,7 +195,7 @@ namespace UnityEngine
                 foreach (DictionaryEntry e in (IDictionary)v) nd[CopyValue(e.Key, map, engine, depth + 1)] = CopyValue(e.Value, map, engine, depth + 1);
                 return nd;
             }
-            if (SerializableType(t) || (engine && t.Assembly == typeof(Object).Assembly))
+            if (SerializableType(t) || (engine && Native(t)))
             {
                 if (map.TryGetValue(v, out mapped)) return mapped;
                 object copy = s_clone.Invoke(v, null);
