@@ -60,7 +60,7 @@ namespace UnityEngine
         {
             Behaviour b = this as Behaviour;
             if (b != null && b.enabled && m_awoken) Engine.Call(this, "OnDisable");
-            Engine.StopCoroutines(this, null);
+            Engine.StopCoroutines(this);
         }
     }
 

@@ -249,10 +249,10 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopCoroutines(Component owner, Predicate<Coroutine> filter)
+        internal static void StopCoroutines(Component owner)
         {
             foreach (Coroutine c in s_coroutines)
-                if (c.m_owner == (object)owner && (filter == null || filter(c))) c.m_done = true;
+                if (c.m_owner == (object)owner) c.m_done = true;
         }
 
         internal static void QueueDestroy(Object obj, float t)

@@ -19,11 +19,7 @@ namespace UnityEngine
             return c;
         }
 
-        public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, c => c.m_routine == routine); }
-
-        public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, c => c == routine); }
-
-        public void StopAllCoroutines() { Engine.StopCoroutines(this, null); }
+        public void StopAllCoroutines() { Engine.StopCoroutines(this); }
     }
 
     public class YieldInstruction

@@ -26,7 +26,6 @@ namespace UnityEngine
                         if (p.Length != 3) continue;
                         string key = Uri.UnescapeDataString(p[1]), value = Uri.UnescapeDataString(p[2]);
                         if (p[0] == "i") s_values[key] = int.Parse(value, CultureInfo.InvariantCulture);
-                        else if (p[0] == "f") s_values[key] = float.Parse(value, CultureInfo.InvariantCulture);
                         else s_values[key] = value;
                     }
                 }
@@ -42,28 +41,18 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
 
-        public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
-
         public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
 
         public static void SetInt(string key, int value) { Values[key] = value; }
 
-        public static void SetFloat(string key, float value) { Values[key] = value; }
-
         public static void SetString(string key, string value) { Values[key] = value ?? ""; }
-
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-
-        public static void DeleteKey(string key) { Values.Remove(key); }
-
-        public static void DeleteAll() { Values.Clear(); }
 
         public static void Save()
         {
             var lines = new List<string>();
             foreach (var e in Values)
             {
-                string type = e.Value is int ? "i" : e.Value is float ? "f" : "s";
+                string type = e.Value is int ? "i" : "s";
                 string value = Convert.ToString(e.Value, CultureInfo.InvariantCulture);
                 lines.Add(type + " " + Uri.EscapeDataString(e.Key) + " " + Uri.EscapeDataString(value));
             }

@@ -9,8 +9,6 @@ namespace UnityEngine
 
         public static float fixedDeltaTime { get; set; } = 0.02f;
 
-        public static float timeScale { get; set; } = 1f;
-
         public static float realtimeSinceStartup { get; private set; }
 
         public static int frameCount { get; private set; }
@@ -19,7 +17,7 @@ namespace UnityEngine
         {
             frameCount++;
             realtimeSinceStartup += dt;
-            deltaTime = dt * timeScale;
+            deltaTime = dt;
             time += deltaTime;
         }
 
@@ -28,7 +26,6 @@ namespace UnityEngine
             time = deltaTime = realtimeSinceStartup = 0f;
             frameCount = 0;
             fixedDeltaTime = 0.02f;
-            timeScale = 1f;
         }
     }
 }

@@ -72,8 +72,6 @@ namespace UnityEngine
 
         public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
 
-        public void SetParent(Transform parent) { SetParent(parent, true); }
-
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             if (parent == m_parent) return;
