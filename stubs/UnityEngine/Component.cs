@@ -41,6 +41,8 @@ namespace UnityEngine
 
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { m_go.BroadcastMessage(methodName, parameter, options); }
 
+        public void SendMessageUpwards(string methodName, SendMessageOptions options) { m_go.SendMessageUpwards(methodName, options); }
+
         internal virtual void EngineUpdate() { }
 
         internal void Activate()
@@ -58,7 +60,7 @@ namespace UnityEngine
         {
             Behaviour b = this as Behaviour;
             if (b != null && b.enabled && m_awoken) Engine.Call(this, "OnDisable");
-            Engine.StopCoroutines(this, null);
+            Engine.StopCoroutines(this);
         }
     }
 

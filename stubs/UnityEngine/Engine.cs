@@ -65,9 +65,14 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (GameObject go in AllObjects.ToArray())
-                if (go.m_transform.m_parent == null) DestroyNow(go);
-            AllObjects.Clear();
+            for (int pass = 0; AllObjects.Count > 0; pass++)
+                foreach (GameObject go in AllObjects.ToArray())
+                {
+                    if (pass < 3 && go.m_transform.m_parent == null) DestroyNow(go);
+                    if (pass < 3) continue;
+                    go.destroyed = AllObjects.Remove(go);
+                    go.m_components.ForEach(c => c.destroyed = true);
+                }
             s_coroutines.Clear();
             s_destroyQueue.Clear();
             s_scenes.Clear();
@@ -130,7 +135,7 @@ namespace UnityEngine
         internal static void Call(Component c, string method)
         {
             MonoBehaviour m = c as MonoBehaviour;
-            if (m != null) Invoke(m, method, null);
+            if (m != null && Array.Exists(Methods(m.GetType(), method), x => x.GetParameters().Length == 0)) Invoke(m, method, null);
         }
 
         static MethodInfo[] Methods(Type type, string name)
@@ -177,11 +182,12 @@ namespace UnityEngine
             return true;
         }
 
-        internal static void Send(GameObject go, string name, object value, SendMessageOptions options, bool broadcast)
+        internal static void Send(GameObject go, string name, object value, SendMessageOptions options, int mode)
         {
             var gos = new List<GameObject>();
-            go.Subtree(gos, false);
-            if (!broadcast && gos.Count > 0) gos.RemoveRange(1, gos.Count - 1);
+            if (mode == 1) go.Subtree(gos, false);
+            else if (go.activeInHierarchy)
+                for (Transform t = go.m_transform; t != null && (mode == 2 || t == go.m_transform); t = t.m_parent) gos.Add(t.m_go);
             bool received = false;
             foreach (GameObject g in gos)
                 foreach (Component c in g.m_components.ToArray())
@@ -243,10 +249,10 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopCoroutines(Component owner, Predicate<Coroutine> filter)
+        internal static void StopCoroutines(Component owner)
         {
             foreach (Coroutine c in s_coroutines)
-                if (c.m_owner == (object)owner && (filter == null || filter(c))) c.m_done = true;
+                if (c.m_owner == (object)owner) c.m_done = true;
         }
 
         internal static void QueueDestroy(Object obj, float t)
@@ -299,8 +305,6 @@ namespace UnityEngine
             else s_pendingScene = index;
         }
 
-        internal static int SceneCount { get { return s_scenes.Count; } }
-
         static void LoadScene()
         {
             int index = s_pendingScene;
@@ -311,7 +315,7 @@ namespace UnityEngine
             Application.loadedLevelName = s_scenes[index].Key;
             s_scenes[index].Value();
             foreach (GameObject go in AllObjects.ToArray())
-                if (!go.destroyed) Send(go, "OnLevelWasLoaded", index, SendMessageOptions.DontRequireReceiver, false);
+                if (!go.destroyed) Send(go, "OnLevelWasLoaded", index, SendMessageOptions.DontRequireReceiver, 0);
         }
     }
 }
