@@ -104,7 +104,7 @@ public class TouchDeviceDebugDrawer : MonoBehaviour
         {
             m_multiTouchInput.Touches.ForEach( (t) => 
                 {
-                    if (t.Phase == TouchState.Began)
+                    if (t.Phase == MTInputState.TouchPhase.Began)
                     {
                         m_touchTime.Add(new TTEntry() { TouchId = t.Uid, Time = TouchVisTime } );
                     }

@@ -63,7 +63,7 @@ public static class MathUtils
 		return false;
 	}
 
-	public static Vector2 V2FromV3(Vector3 v) {
+	public static Vector2 V2FromV3(this Vector3 v) {
 		return new Vector2(v.x, v.y);
 	}
 

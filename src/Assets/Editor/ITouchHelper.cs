@@ -1,0 +1,6 @@
+public interface ITouchHelper
+{
+    void OnTouchBegan(InputEvents.TouchBegan ev);
+    void OnTouchUpdate(InputEvents.TouchUpdated ev);
+    void OnTouchEnd(InputEvents.TouchEnded ev);
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace InteractiveFramework
+{
+public interface ISpecialCloning
+{
+	object ClonePostprocess( object source, object destination, GameObject host );
+}
+}

@@ -1,0 +1,4 @@
+public interface IDiscreteSpaceProvider
+{
+    DiscreteSpace GetSpace();
+}

@@ -1,0 +1,5 @@
+public interface IScreenMouseInteraction
+{
+    void HandleMouseEnter();
+    void HandleMouseLeave();
+}

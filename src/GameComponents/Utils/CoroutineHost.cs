@@ -1,0 +1,5 @@
+// Runs the coroutines of objects that are no MonoBehaviour.
+[PersistentSingleton]
+public class CoroutineHost : Singleton<CoroutineHost>
+{
+}

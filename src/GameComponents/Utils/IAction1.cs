@@ -1,0 +1,4 @@
+public interface IAction1<T>
+{
+    void DoAction(T obj);
+}

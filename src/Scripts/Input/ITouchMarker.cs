@@ -1,0 +1,7 @@
+using System;
+
+public interface ITouchMarker
+{
+    void SetTouchUid(int uid);
+    void UpdateInput(Action<TouchData> callback);
+}

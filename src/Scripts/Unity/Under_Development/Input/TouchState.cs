@@ -1,0 +1,6 @@
+public enum TouchState
+{
+    Began,
+    Updated,
+    Ended
+}

@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public interface IKidnerController
+{
+    void SetYorKinder( List<GameObject> kinders );
+}
