@@ -268,7 +268,7 @@ namespace Tornevio.Purchase
 		private static bool CanProcess(IPurchaseHandler handler, string productCode)
 		{
 			bool result = false;
-			string[] handlerProcessedProducts = handler.GetProcessedProducts();
+			IEnumerable<string> handlerProcessedProducts = handler.GetProcessedProducts();
 			foreach (string handlerProcessedProd in handlerProcessedProducts)
 			{
 				if (result = (productCode == handlerProcessedProd))

@@ -1,0 +1,8 @@
+namespace Tornevio.Network
+{
+    public enum RequestParameterMethod
+    {
+        Get,
+        Post,
+    }
+}

@@ -1,0 +1,6 @@
+public interface IAdvertisement
+{
+    void Show();
+    void Prefetch();
+    bool IsVisible { get; }
+}

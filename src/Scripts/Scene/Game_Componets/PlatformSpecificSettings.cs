@@ -1,0 +1,7 @@
+public static class PlatformSpecificSettings
+{
+    public enum Platforms
+    {
+        Any, PC, iOS, Android
+    }
+}
