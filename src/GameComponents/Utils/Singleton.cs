@@ -60,6 +60,7 @@ public class Singleton<T> : MonoBehaviour where T : Singleton<T>
     {
         if (Find() != this)
         {
+            gameObject.SetActive(false);
             Destroy(gameObject);
             return;
         }
