@@ -1,0 +1,23 @@
+// Stand-in for the NGUI plugin: UIEventListener (hands the OnClick message on to its delegate).
+using UnityEngine;
+
+public class UIEventListener : MonoBehaviour
+{
+    public delegate void VoidDelegate(GameObject go);
+
+    public VoidDelegate onClick;
+
+    void OnClick()
+    {
+        if (onClick != null)
+        {
+            onClick(gameObject);
+        }
+    }
+
+    public static UIEventListener Get(GameObject go)
+    {
+        UIEventListener listener = go.GetComponent<UIEventListener>();
+        return listener != null ? listener : go.AddComponent<UIEventListener>();
+    }
+}

@@ -1,2 +1,0 @@
-// Stand-in placeholder for the Unity plugins; replaced by the plugin folders.
-namespace Plugins { }
