@@ -40,20 +40,11 @@ public static class Utils
         }
         BoxCollider box = go.AddComponent<BoxCollider>();
         MeshFilter filter = go.GetComponent<MeshFilter>();
-        Vector3[] vertices = (filter == null || filter.sharedMesh == null) ? null : filter.sharedMesh.vertices;
-        if (vertices == null || vertices.Length == 0)
+        if (filter != null && filter.sharedMesh != null && filter.sharedMesh.vertexCount > 0)
         {
-            return;
+            box.center = filter.sharedMesh.bounds.center;
+            box.size = filter.sharedMesh.bounds.size;
         }
-        Vector3 min = vertices[0];
-        Vector3 max = vertices[0];
-        foreach (Vector3 v in vertices)
-        {
-            min = Vector3.Min(min, v);
-            max = Vector3.Max(max, v);
-        }
-        box.center = (min + max) * 0.5f;
-        box.size = max - min;
     }
 
     public static Coroutine StartWrappedCoroutine(MonoBehaviour host, IEnumerator routine, out ICoroutineInfo info)
