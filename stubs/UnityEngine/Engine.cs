@@ -134,6 +134,7 @@ namespace UnityEngine
 
         internal static void Call(Component c, string method)
         {
+            if (method == "OnEnable" || method == "OnDisable") c.EngineEnable(method == "OnEnable");
             MonoBehaviour m = c as MonoBehaviour;
             if (m != null && Array.Exists(Methods(m.GetType(), method), x => x.GetParameters().Length == 0)) Invoke(m, method, null);
         }
