@@ -292,8 +292,7 @@ public class iTween : MonoBehaviour
                         Vector3 dir = Interp(path, Math.Clamp(Ease(Math.Min(1f, percentage + 0.05f)), 0f, 1f)) - v;
                         if (dir.magnitude > 1e-5f)
                         {
-                            Quaternion look = Quaternion.identity;
-                            look.SetLookRotation(dir, new Vector3(0f, 1f, 0f));
+                            Quaternion look = Quaternion.LookRotation(dir, Vector3.up);
                             if (isLocal)
                             {
                                 tr.localRotation = look;
@@ -332,25 +331,9 @@ public class iTween : MonoBehaviour
                 {
                     v = to * Punch(percentage);
                 }
-                Rotate(tr, v - last);
+                tr.localRotation = tr.localRotation * Quaternion.Euler(v - last);
                 last = v;
                 break;
-        }
-    }
-
-    static void Rotate(Transform tr, Vector3 euler)
-    {
-        if (euler.y != 0f)
-        {
-            tr.Rotate(new Vector3(0f, 1f, 0f), euler.y);
-        }
-        if (euler.x != 0f)
-        {
-            tr.Rotate(new Vector3(1f, 0f, 0f), euler.x);
-        }
-        if (euler.z != 0f)
-        {
-            tr.Rotate(Vector3.forward, euler.z);
         }
     }
 
