@@ -1,12 +1,14 @@
 // Stand-in for the NGUI plugin: UICamera (mouse input raycast to colliders, sent as OnPress/OnClick/OnDrag* messages).
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
+[RequireComponent(typeof(Camera))]
 public class UICamera : MonoBehaviour
 {
     static readonly List<UICamera> list = new List<UICamera>();
 
-    public int eventReceiverMask = -1;
+    public LayerMask eventReceiverMask = -1;
     public float mouseDragThreshold = 4f;
     public float mouseClickThreshold = 10f;
 
@@ -28,7 +30,7 @@ public class UICamera : MonoBehaviour
     {
         foreach (UICamera cam in list)
         {
-            if (cam != null && (cam.eventReceiverMask & (1 << layer)) != 0)
+            if ((cam.GetComponent<Camera>().cullingMask & (1 << layer)) != 0)
             {
                 return cam;
             }
@@ -38,17 +40,14 @@ public class UICamera : MonoBehaviour
 
     static GameObject Raycast(Vector3 pos)
     {
-        foreach (UICamera uiCam in list)
+        foreach (UICamera uiCam in list.OrderByDescending(c => c.GetComponent<Camera>().depth))
         {
             Camera cam = uiCam.GetComponent<Camera>();
             RaycastHit hit;
-            if (cam != null && cam.pixelRect.Contains(pos) && Physics.Raycast(cam.ScreenPointToRay(pos), out hit))
+            if (cam.enabled && cam.pixelRect.Contains(pos)
+                && Physics.Raycast(cam.ScreenPointToRay(pos), out hit, cam.farClipPlane - cam.nearClipPlane, cam.cullingMask & uiCam.eventReceiverMask))
             {
-                GameObject go = hit.collider.gameObject;
-                if ((uiCam.eventReceiverMask & (1 << go.layer)) != 0)
-                {
-                    return go;
-                }
+                return hit.collider.gameObject;
             }
         }
         return null;

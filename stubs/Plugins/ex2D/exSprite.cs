@@ -1,6 +1,7 @@
 // Stand-in for the ex2D plugin: exSprite and exSpriteFont as data.
 using UnityEngine;
 
+[RequireComponent(typeof(MeshRenderer), typeof(MeshFilter))]
 public class exSprite : MonoBehaviour
 {
     public Color color = Color.white;
@@ -18,6 +19,7 @@ public class exSprite : MonoBehaviour
     }
 }
 
+[RequireComponent(typeof(MeshRenderer), typeof(MeshFilter))]
 public class exSpriteFont : MonoBehaviour
 {
     public string text = "";

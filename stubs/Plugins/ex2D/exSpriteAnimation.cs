@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+[RequireComponent(typeof(exSprite))]
 public class exSpriteAnimation : MonoBehaviour
 {
     public List<exSpriteAnimClip> animations = new List<exSpriteAnimClip>();
