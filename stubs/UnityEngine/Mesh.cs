@@ -20,6 +20,8 @@ namespace UnityEngine
             name = "";
         }
 
+        public int vertexCount { get { return m_vertices.Length; } }
+
         // Setting the vertices recomputes the bounds, as in Unity.
         public Vector3[] vertices
         {
