@@ -1,4 +1,4 @@
-// Stand-in for the GameAnalytics plugin: GA.API.Business (records the business events).
+// Stand-in for the GameAnalytics plugin: GA.API.Business and GA.API.Design (records the events).
 using System.Collections.Generic;
 
 public static class GA
@@ -9,6 +9,7 @@ public static class GA
 public class GA_API
 {
     public readonly GA_Business Business = new GA_Business();
+    public readonly GA_Design Design = new GA_Design();
 }
 
 public class GA_Business
@@ -18,5 +19,15 @@ public class GA_Business
     public void NewEvent(string eventName, string currency, int amount)
     {
         Events.Add(eventName + " " + currency + " " + amount);
+    }
+}
+
+public class GA_Design
+{
+    public static readonly List<string> Events = new List<string>();
+
+    public void NewEvent(string eventName)
+    {
+        Events.Add(eventName);
     }
 }

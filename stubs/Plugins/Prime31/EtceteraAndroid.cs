@@ -9,4 +9,10 @@ public static class EtceteraAndroid
     {
         Calls.Add("openReviewPageInPlayStore(" + openInBrowser + ")");
     }
+
+    public static void showAlert(string title, string message, string button) { Calls.Add("showAlert(" + title + ", " + message + ")"); }
+
+    public static void showProgressDialog(string title, string message) { Calls.Add("showProgressDialog(" + message + ")"); }
+
+    public static void hideProgressDialog() { Calls.Add("hideProgressDialog()"); }
 }
