@@ -1,9 +1,10 @@
-// Stand-in for the GameAnalytics plugin: GA.API.Business and GA.API.Design (records the events).
+// Stand-in for the GameAnalytics plugin: GA.API.Business and GA.API.Design (record the events in GA.Events).
 using System.Collections.Generic;
 
 public static class GA
 {
     public static readonly GA_API API = new GA_API();
+    public static readonly List<string> Events = new List<string>();
 }
 
 public class GA_API
@@ -14,20 +15,16 @@ public class GA_API
 
 public class GA_Business
 {
-    public static readonly List<string> Events = new List<string>();
-
     public void NewEvent(string eventName, string currency, int amount)
     {
-        Events.Add(eventName + " " + currency + " " + amount);
+        GA.Events.Add("Business " + eventName + " " + currency + " " + amount);
     }
 }
 
 public class GA_Design
 {
-    public static readonly List<string> Events = new List<string>();
-
     public void NewEvent(string eventName)
     {
-        Events.Add(eventName);
+        GA.Events.Add("Design " + eventName);
     }
 }
