@@ -24,10 +24,4 @@ public static class EtceteraAndroid
     {
         Calls.Add("hideProgressDialog");
     }
-
-    public static void showAlert(string title, string message, string button) { Calls.Add("showAlert(" + title + ", " + message + ")"); }
-
-    public static void showProgressDialog(string title, string message) { Calls.Add("showProgressDialog(" + message + ")"); }
-
-    public static void hideProgressDialog() { Calls.Add("hideProgressDialog()"); }
 }
