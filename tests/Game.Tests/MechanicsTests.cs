@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+using static GEvents;
+
+// Page scenes built as the editor holds them: objects made inactive, fields set, then activated together.
+public abstract class PageTest : EngineTest
+{
+    protected readonly List<string> Events = new List<string>();
+    readonly GameObject m_recorder = new GameObject("recorder");
+
+    public class Rec : ActionBase
+    {
+        public List<string> Log;
+        public string Name;
+        protected override void DoActionImpl(GameObject target) { Log.Add(Name); }
+    }
+
+    protected static GameObject Go(string name, float x = 0, float y = 0, params Type[] types)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.position = new Vector3(x, y, 0);
+        foreach (Type t in types) go.AddComponent(t);
+        return go;
+    }
+
+    protected static T Box<T>(GameObject go, float size) where T : Component
+    {
+        go.AddComponent<BoxCollider>().size = new Vector3(size, size, 1);
+        return go.AddComponent<T>();
+    }
+
+    protected static void On(params GameObject[] gos) { foreach (GameObject go in gos) go.SetActive(true); }
+
+    // An Unity Message action on the page: the event point sends the method to the target.
+    protected static ActionUnityMessage Wire(EventPoint ep, GameObject target, string method)
+    {
+        var a = target.AddComponent<ActionUnityMessage>();
+        a.TargetObject = target;
+        a.MethodName = method;
+        ep.AttachedActions.Add(a);
+        return a;
+    }
+
+    protected void Log(EventPoint ep, string name)
+    {
+        var r = m_recorder.AddComponent<Rec>();
+        r.Log = Events;
+        r.Name = name;
+        ep.AttachedActions.Add(r);
+    }
+
+    // Main camera (1 unit = 1 pixel, screen centre at the origin), touch controller, page input and picking.
+    protected static Camera Rig()
+    {
+        var cam = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        cam.orthographic = true;
+        cam.orthographicSize = Screen.height / 2f;
+        cam.transform.position = new Vector3(0, 0, -10);
+        On(Go("input", 0, 0, typeof(TouchController), typeof(PageInput), typeof(PickingHelper)));
+        return cam;
+    }
+
+    protected static Vector3 ScreenAt(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
+
+    protected static void Press(Vector3 world, bool down)
+    {
+        Input.SetMousePosition(ScreenAt(world));
+        Input.SetMouseButton(0, down);
+        Engine.Step(1f / 60f);
+    }
+
+    protected static void Tap(Vector3 world) { Press(world, true); Press(world, false); }
+
+    protected static void TellerDone() { ActionEvent<Page.StartTellerIsDone>.Call(); }
+}
+
+public class MechanicsTests : PageTest
+{
+    GameObject Kid(string name, float x, GameObject ckc)
+    {
+        var kid = Go(name, x, 0);
+        var k = Box<KinderLogic>(kid, 100);
+        kid.AddComponent<CTouchable>();
+        k.CKC = ckc;
+        k.BallInitPosition = k.RootForBall = Go(name + " hands", x, 60).transform;
+        k.TrueTargetBallPoint = Go(name + " catch", x, 50).transform;
+        k.FalseTargetBallPoint = Go(name + " miss", x, -200).transform;
+        k.BallInitPosition.parent = kid.transform;
+        k.TrueTargetBallPoint.parent = kid.transform;
+        k.FalseTargetBallPoint.parent = kid.transform;
+        Log(k.OnReadyToCatch, name + " ready");
+        Log(k.OnIdle, name + " idle");
+        Log(k.OnCatch, name + " catch");
+        Log(k.OnFail, name + " fail");
+        return kid;
+    }
+
+    [Fact]
+    public void BallGameThrowsToTheReadyKidAndSwapsSidesMissesOnTheWrongOne()
+    {
+        Rig();
+        var ckcGo = Go("catchers", 0, 0, typeof(AutoSubscriber));
+        var tkcGo = Go("throwers", 0, 0, typeof(AutoSubscriber));
+        var changerGo = Go("changer");
+        var ckc = ckcGo.AddComponent<CatchKinderController>();
+        var tkc = tkcGo.AddComponent<ThrowingKinderController>();
+        var changer = changerGo.AddComponent<KinderChanger>();
+        ckc.CatchBallTime = 2f;
+        ckc.PauseBeforeNewCatch = 0.5f;
+        ckc.Hand = Go("hand");
+        tkc.Ball = Go("ball");
+        tkc.UpperPointBall = Go("upper", 0, 300).transform;
+        tkc.BallMoveSpeed = 1f;
+        tkc.RotationTime = 0.5f;
+        var kids = new List<GameObject> { Kid("L1", -400, ckcGo), Kid("L2", -250, ckcGo), Kid("R1", 250, ckcGo), Kid("R2", 400, ckcGo) };
+        changer.KinderLeft = kids.GetRange(0, 2);
+        changer.KinderRight = kids.GetRange(2, 2);
+        changer.TKC = tkc;
+        changer.CKC = ckc;
+        foreach (GameObject kid in kids)
+        {
+            var k = kid.GetComponent<KinderLogic>();
+            kid.AddComponent<ActionThrowBall>().ThrowResult = true;
+            k.OnPrepareToTargetThrow.AttachedActions.Add(kid.GetComponent<ActionThrowBall>());
+            var miss = kid.AddComponent<ActionThrowBall>();
+            k.OnPrepareToMissThrow.AttachedActions.Add(miss);
+            Wire(k.OnThrowBall, tkcGo, "DoMoveBall");
+        }
+        Wire(tkc.OnTargetBall, changerGo, "ExchangeKinder");
+        Wire(tkc.OnMissBall, tkcGo, "RepeatThrow");
+        Wire(tkc.OnMissBall, ckcGo, "NewCatch");
+        Wire(changer.OnExchangeKinder, ckcGo, "NewCatch");
+        Log(ckc.OnShowHelp, "help");
+        Log(tkc.OnBallFly, "fly");
+        On(ckcGo, tkcGo, changerGo, ckc.Hand, tkc.Ball, tkc.UpperPointBall.gameObject);
+        kids.ForEach(k => k.SetActive(true));
+        Engine.Step(0.02f);
+
+        GameObject thrower = tkc.Ball.transform.parent.parent.gameObject;
+        List<GameObject> catchers = changer.KinderLeft.Contains(thrower) ? changer.KinderRight : changer.KinderLeft;
+        Assert.False(thrower.collider.enabled);
+        Assert.True(catchers.TrueForAll(c => c.collider.enabled));
+
+        TellerDone();
+        GameObject ready = catchers.Find(c => Events.Contains(c.name + " ready"));
+        Assert.Contains("help", Events);
+        Engine.Run(2.1f);
+        Assert.Contains(ready.name + " idle", Events);
+        Events.Clear();
+        Engine.Run(0.6f);
+        ready = catchers.Find(c => Events.Contains(c.name + " ready"));
+        Assert.NotNull(ready);
+
+        Vector3 start = tkc.Ball.transform.position;
+        Tap(ready.transform.position);
+        float top = start.y;
+        for (int i = 0; i < 90; i++)
+        {
+            Engine.Step(1f / 60f);
+            top = Mathf.Max(top, tkc.Ball.transform.position.y);
+        }
+        Assert.Contains("fly", Events);
+        Assert.True(top > 150f);
+        Assert.Contains(ready.name + " catch", Events);
+        Assert.Equal(ready.transform, tkc.Ball.transform.parent.parent);
+        Assert.True(catchers.TrueForAll(c => !c.collider.enabled));
+        Assert.True(thrower.collider.enabled);
+
+        Engine.Run(0.6f);
+        List<GameObject> newCatchers = changer.KinderLeft.Contains(thrower) ? changer.KinderLeft : changer.KinderRight;
+        ready = newCatchers.Find(c => Events.Contains(c.name + " ready"));
+        GameObject wrong = newCatchers.Find(c => c != ready);
+        Tap(wrong.transform.position);
+        Engine.Run(1.5f);
+        Assert.Contains(wrong.name + " fail", Events);
+        Assert.DoesNotContain(wrong.name + " catch", Events);
+    }
+}
