@@ -178,4 +178,79 @@ public class MechanicsTests : PageTest
         Assert.Contains(wrong.name + " fail", Events);
         Assert.DoesNotContain(wrong.name + " catch", Events);
     }
+
+    [Fact]
+    public void OldMansSequenceAdvancesOnTheExpectedActionsAndResetsOnWrongOnes()
+    {
+        Rig();
+        var pageGo = Go("page");
+        var page = pageGo.AddComponent<Page>();
+        var connector = pageGo.AddComponent<CEventsConnector>();
+        var logicGo = Go("buttons");
+        var cab = logicGo.AddComponent<CActionButton>();
+        var manGo = Go("old mans");
+        var man = manGo.AddComponent<COldMansLogic>();
+        cab.OldMans = manGo;
+        cab.ActionButtons = new List<GameObject>();
+        var slots = new List<float>();
+        var types = (CActionButton.ActionTouch.ActionType[])Enum.GetValues(typeof(CActionButton.ActionTouch.ActionType));
+        for (int i = 0; i < 6; i++)
+        {
+            var b = Go(types[i].ToString(), -300 + 120 * i, -250);
+            Box<exSprite>(b, 100);
+            var act = b.AddComponent<ActionTouchActionButton>();
+            act.Action = types[i];
+            b.AddComponent<CTouchable>().OnTouch.AttachedActions.Add(act);
+            cab.ActionButtons.Add(b);
+            slots.Add(b.transform.position.x);
+            string hide = types[i] + "_HIDE";
+            page.Events.Add(new Page.PageEvent { Uid = "uid-" + hide, Name = hide });
+            var entry = new CEventsConnector.PageEventEntry { EventUid = "uid-" + hide };
+            Log(entry.OnPageEvent, hide);
+            var off = b.AddComponent<ActionChangeActive>();
+            off.Activate = false;
+            off.TargetObject = b;
+            entry.OnPageEvent.AttachedActions.Add(off);
+            connector.PageEvents.Add(entry);
+        }
+        Log(man.OnWriteState, "write");
+        Log(man.OnPutState, "put");
+        Log(man.OnMarkaState, "marka");
+        Log(man.OnLampaState, "lampa");
+        Log(cab.OnGoodAction, "good");
+        Log(cab.OnBadAction, "bad");
+        Log(cab.OnFinish, "finish");
+        On(pageGo, logicGo, manGo);
+        cab.ActionButtons.ForEach(b => b.SetActive(true));
+        Engine.Step(0.02f);
+        var shuffled = cab.ActionButtons.ConvertAll(b => b.transform.position.x);
+        shuffled.Sort();
+        Assert.Equal(slots, shuffled);
+
+        Func<string, GameObject> button = n => cab.ActionButtons.Find(b => b.name == n);
+        Action<string> play = n =>
+        {
+            Tap(button(n).transform.position);
+            Assert.False(button("WRITE").collider.enabled);
+            Assert.Equal(0.5f, button("PUT").GetComponent<exSprite>().color.a);
+            Engine.Run(1.1f);
+            cab.SendMessage("AnimationComplete");
+        };
+        Tap(button("WRITE").transform.position);
+        Assert.Empty(Events);
+        TellerDone();
+
+        play("LAMPA");
+        var rest = cab.ActionButtons.FindAll(b => b.name != "LAMPA").ConvertAll(b => b.transform.position.x);
+        rest.Sort();
+        Assert.Equal(slots.GetRange(1, 5), rest);
+        play("PUT");
+        Assert.True(button("WRITE").collider.enabled);
+        play("WRITE");
+        play("PUT");
+        play("MARKA");
+        Assert.Equal(new[] { "LAMPA_HIDE", "lampa", "bad", "put", "bad", "WRITE_HIDE", "write", "good", "PUT_HIDE", "put", "good",
+            "MARKA_HIDE", "marka", "finish", "good" }, Events);
+        Assert.True(cab.ActionButtons.TrueForAll(b => !b.activeSelf));
+    }
 }
