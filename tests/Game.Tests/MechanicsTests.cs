@@ -253,4 +253,76 @@ public class MechanicsTests : PageTest
             "MARKA_HIDE", "marka", "finish", "good" }, Events);
         Assert.True(cab.ActionButtons.TrueForAll(b => !b.activeSelf));
     }
+
+    [Fact]
+    public void RefereeGivesTurnsAndTheKidThrowsAlongTheAimedParabola()
+    {
+        Rig();
+        var judgeGo = Go("judge", 0, 0, typeof(AutoSubscriber));
+        var judge = judgeGo.AddComponent<JudgeKidLogic>();
+        judge.PauseBeforeNextFigure = 0.5f;
+        var left = Go("left kid", -300, -100, typeof(AutoSubscriber)).AddComponent<ThrowingKidLogic>();
+        var kidGo = Go("right kid", 300, -100, typeof(AutoSubscriber));
+        var kid = kidGo.AddComponent<ThrowingKidLogic>();
+        kid.ParabollaStartPoint = kidGo.transform;
+        kid.UpperBoard = Go("upper", 0, 300).transform;
+        kid.BottomBoard = Go("bottom", 0, 0).transform;
+        kid.FlySpeed = 100f;
+        kid.DotCount = 10;
+        kid.DotObj = new GameObject("dot", typeof(exSprite));
+        Engine.MakePrefab(kid.DotObj);
+        var ball = Go("snezhok");
+        ball.AddComponent<BoxCollider>().isTrigger = true;
+        var redirect = ball.AddComponent<RedirectOnTrigger>();
+        Wire(redirect.OnTarget, kidGo, "OnTargetHit");
+        Wire(redirect.OnCollision, kidGo, "OnCollision");
+        ball.SetActive(true);
+        kid.Snezhok = Engine.MakePrefab(ball);
+        var figure = Go("figure", -300, -100);
+        figure.tag = "Finish";
+        var figureLogic = Box<FigureLogic>(figure, 80);
+        for (int i = 0; i < 3; i++) Go("part", -300, -100 + 20 * i).transform.parent = figure.transform;
+        figureLogic.OnDestruct.AttachedActions.Add(figure.AddComponent<ActionFigureDestruction>());
+        var obstacle = Go("obstacle", -100, -100);
+        obstacle.AddComponent<BoxCollider>().size = new Vector3(40, 40, 1);
+        Wire(judge.OnLeftKidBuilding, left.gameObject, "BuildFigure");
+        Wire(left.OnBuildFigure, judgeGo, "BuildingComplete");
+        Wire(judge.OnRightKidShootMode, kidGo, "ShootMode");
+        Wire(kid.OnThrow, kidGo, "SnezhokThrow");
+        Wire(kid.OnTarget, judgeGo, "ShootComplete");
+        Wire(judge.OnProgress, judgeGo, "JumpComplete");
+        Log(kid.OnShowFlyPath, "aim");
+        Log(kid.OnFlySnow, "fly");
+        Log(judge.OnProgress, "progress");
+        Log(judge.OnRightKidBuilding, "right builds");
+        On(judgeGo, left.gameObject, kidGo, kid.UpperBoard.gameObject, kid.BottomBoard.gameObject, figure, obstacle);
+        Engine.Step(0.02f);
+        TellerDone();
+
+        Press(new Vector3(100, 150, 0), true);
+        Assert.Equal(new[] { "aim" }, Events);
+        var dots = Array.ConvertAll(UnityEngine.Object.FindObjectsOfType(typeof(exSprite)), d => ((exSprite)d).transform.position);
+        Assert.Equal(11, dots.Length);
+        Assert.Contains(dots, d => Vector3.Distance(d, new Vector3(100, 150, 0)) < 0.1f);
+        Assert.Contains(dots, d => Vector3.Distance(d, new Vector3(-100, -100, 0)) < 0.1f);
+        Press(new Vector3(100, 900, 0), true);
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType(typeof(exSprite)), d => Mathf.Abs(((exSprite)d).transform.position.y - 300) < 0.1f);
+        Press(new Vector3(100, 150, 0), true);
+        Press(new Vector3(100, 150, 0), false);
+        Engine.Run(1.2f);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType(typeof(exSprite)));
+        Assert.Equal(new[] { "aim", "fly" }, Events);
+        Assert.Equal(3, figure.transform.childCount);
+        var stopped = (RedirectOnTrigger)UnityEngine.Object.FindObjectOfType(typeof(RedirectOnTrigger));
+        Assert.InRange(stopped.transform.position.x, -130f, -60f);
+
+        Tap(new Vector3(0, 200, 0));
+        Engine.Run(1.2f);
+        Assert.Equal(new[] { "aim", "fly", "aim", "fly", "progress" }, Events);
+        Engine.Run(0.5f);
+        Assert.Equal(0, figure.transform.childCount);
+        Assert.Equal("right builds", Events[Events.Count - 1]);
+        Tap(new Vector3(0, 200, 0));
+        Assert.Equal(6, Events.Count);
+    }
 }
