@@ -325,4 +325,90 @@ public class MechanicsTests : PageTest
         Tap(new Vector3(0, 200, 0));
         Assert.Equal(6, Events.Count);
     }
+
+    [Fact]
+    public void SnowballGrowsShrinksInWaterIsCarriedByGrandpaAndStopsAtTheFence()
+    {
+        Rig();
+        int steps = 0;
+        var reset = GEvents.I.Subscribe<ProgressTextHelper.ProgressReset>(e => steps = e.Total);
+        var ballGo = Go("snowball", 0, 0, typeof(AutoSubscriber));
+        var ball = Box<SnowBallLogic>(ballGo, 100);
+        ballGo.collider.isTrigger = true;
+        ball.SnowBallChild = Go("snow");
+        ball.SnowBallChild.transform.parent = ballGo.transform;
+        ball.RotationTime = 1f;
+        ball.MinSize = 1f;
+        ball.MaxSize = 2f;
+        ball.ProgressStepTime = 0.5f;
+        ball.ProgressStepCount = 4;
+        ball.DecreaseProgressTime = 0.1f;
+        var dedGo = Go("ded", 0, 200, typeof(AutoSubscriber));
+        var ded = Box<DedLogicS3>(dedGo, 100);
+        Wire(dedGo.AddComponent<CTouchable>().OnTouch, dedGo, "Touch");
+        ded.SnowBallRoot = ballGo;
+        ded.RootForCarry = Go("hands", 0, 150).transform;
+        ded.RootForCarry.parent = dedGo.transform;
+        ded.TorsHelperAnim = dedGo.AddComponent<Animation>();
+        ded.MoveSnowBall = new AnimationClip { name = "move", length = 1f };
+        ded.TorsHelperAnim.AddClip(ded.MoveSnowBall, "move");
+        ded.UpDownTime = 0.25f;
+        ball.Ded = dedGo;
+        var obstaclesGo = Go("obstacles", 0, 0, typeof(AutoSubscriber));
+        var obstacles = obstaclesGo.AddComponent<CObstacleLogicS3>();
+        var water = Go("water", 0, 0);
+        water.tag = "Respawn";
+        water.AddComponent<BoxCollider>().size = new Vector3(100, 100, 1);
+        obstacles.Obstacles = new List<CObstacleLogicS3.ObstacleObjectData> { new CObstacleLogicS3.ObstacleObjectData
+            { Obj = Engine.MakePrefab(water), BirthPoint = Go("birth", 600).transform, EndPoint = Go("end", -600).transform } };
+        obstacles.MoveSpeed = 1f;
+        obstacles.ObstacleFreq = 1f;
+        Log(ball.OnProgress, "progress");
+        Log(ball.OnWaterIce, "water");
+        Log(ball.OnFence, "fence");
+        Log(ball.OnRestart, "restart");
+        Log(ded.OnCarryBall, "carry");
+        On(ballGo, dedGo, obstaclesGo);
+        Engine.Step(0.02f);
+        TellerDone();
+        Engine.Run(1.05f);
+        reset.Unsubscribe();
+        Assert.Equal(4, steps);
+        Assert.Equal(new[] { "progress", "progress" }, Events);
+        Assert.Equal(1.5f, ballGo.transform.localScale.x, 2);
+        Assert.Equal(0.35f, ded.TorsHelperAnim["move"].normalizedTime, 2);
+        Assert.InRange(GameObject.FindGameObjectsWithTag("Respawn")[0].transform.position.x, 540f, 600f);
+        Engine.Run(0.7f);
+        Assert.Equal(new[] { "progress", "progress", "water", "water" }, Events);
+        Assert.Equal(1.25f, ballGo.transform.localScale.x, 2);
+
+        Tap(dedGo.transform.position);
+        Engine.Run(0.95f);
+        Assert.Equal("carry", Events[4]);
+        Assert.Equal(ded.RootForCarry, ballGo.transform.parent);
+        Assert.Equal(1f, ded.TorsHelperAnim["move"].normalizedTime);
+        Assert.Equal(1.25f, ballGo.transform.localScale.x, 2);
+        dedGo.SendMessage("CarryElapsed");
+        Engine.Run(0.3f);
+        Assert.Null(ballGo.transform.parent);
+        Engine.Run(0.5f);
+        Assert.Equal("progress", Events[5]);
+
+        var fence = Go("fence", 0, 0);
+        fence.tag = "Finish";
+        fence.AddComponent<BoxCollider>();
+        Wire(ball.OnFence, obstaclesGo, "StopMoving");
+        On(fence);
+        Engine.Step(0.02f);
+        var stopped = GameObject.FindGameObjectsWithTag("Respawn")[0].transform.position;
+        Engine.Run(0.3f);
+        Assert.Equal(stopped, GameObject.FindGameObjectsWithTag("Respawn")[0].transform.position);
+        Assert.Equal("fence", Events[Events.Count - 1]);
+        Assert.Equal(0, iTween.Count(ballGo));
+        ballGo.AddComponent<ActionRestartGame>().DoAction(ballGo);
+        Assert.Equal(1f, ballGo.transform.localScale.x);
+        Engine.Step(0.02f);
+        Assert.Empty(GameObject.FindGameObjectsWithTag("Respawn"));
+        Assert.Equal("restart", Events[Events.Count - 1]);
+    }
 }
