@@ -411,4 +411,98 @@ public class MechanicsTests : PageTest
         Assert.Empty(GameObject.FindGameObjectsWithTag("Respawn"));
         Assert.Equal("restart", Events[Events.Count - 1]);
     }
+
+    GameObject Button(string name, float x, GameObject target, string method)
+    {
+        var b = Go(name, x, -300);
+        Wire(Box<CTouchable>(b, 80).OnTouch, target, method);
+        return b;
+    }
+
+    [Fact]
+    public void FacePickerCyclesElementsPerPartAndLocksWhenAllAreRight()
+    {
+        Rig();
+        var texts = new List<string>();
+        var sub = GEvents.I.Subscribe<ServiceText.SetTaskText>(e => texts.Add(e.Text));
+        var elementsGo = Go("elements");
+        var elements = elementsGo.AddComponent<ChangeElementController>();
+        var partsGo = Go("parts", 0, 0, typeof(AutoSubscriber));
+        var parts = partsGo.AddComponent<ChangePartController>();
+        parts.ElementController = elementsGo;
+        parts.HorizontalArrow = Go("arrow", 300, 200);
+        parts.TaskHeaders = new[] { "Hair", "Eye", "Nose", "Mouth", "Body" };
+        parts.PartPositions = new Transform[5];
+        var all = new List<ChangeElementController.BodyElementData>();
+        Func<string, List<ChangeElementController.BodyElementData>> part = n =>
+        {
+            var list = new List<ChangeElementController.BodyElementData>();
+            for (int i = 0; i < 2; i++)
+                list.Add(new ChangeElementController.BodyElementData { Element = Go(n + i), isTrue = i == 1, Contour = new GameObject(n + " contour") });
+            all.AddRange(list);
+            return list;
+        };
+        elements.Head = new ChangeElementController.BodyElementData { Element = Go("head"), Contour = new GameObject("head contour") };
+        elements.Hair = part("hair");
+        elements.Eye = part("eye");
+        elements.Nose = part("nose");
+        elements.Mouth = part("mouth");
+        elements.Body = part("body");
+        for (int i = 0; i < 5; i++) parts.PartPositions[i] = new GameObject("slot").transform;
+        for (int i = 0; i < 5; i++) parts.PartPositions[i].position = new Vector3(300, 200 - 100 * i, 0);
+        var show = elementsGo.AddComponent<ActionChangeActive>();
+        var hide = elementsGo.AddComponent<ActionChangeActive>();
+        hide.Activate = false;
+        elements.OnShowElement.AttachedActions.Add(show);
+        elements.OnHideElement.AttachedActions.Add(hide);
+        Wire(parts.OnCicleChange, partsGo, "SetCiclePos");
+        Wire(parts.OnCicleChange, partsGo, "OnMoveComplete");
+        Log(elements.OnTrueElement, "true");
+        Log(elements.OnFalseElement, "false");
+        Log(parts.OnChanged, "changed");
+        var right = Button("right", 200, elementsGo, "ElementRight");
+        var down = Button("down", -200, partsGo, "PartDown");
+        On(elementsGo, partsGo, parts.HorizontalArrow, right, down);
+        Engine.Step(0.02f);
+        TellerDone();
+
+        for (int p = 0; p < 5; p++)
+        {
+            var pair = all.GetRange(2 * p, 2);
+            Tap(right.transform.position);
+            if (!pair[1].Element.activeSelf)
+            {
+                Assert.True(pair[0].Element.activeSelf);
+                Tap(right.transform.position);
+                Assert.False(pair[0].Element.activeSelf);
+            }
+            Assert.True(pair[1].Element.activeSelf);
+            Assert.False(pair[1].Contour.activeSelf);
+            Assert.Equal("true", Events[Events.Count - 1]);
+            if (p == 0)
+            {
+                Tap(right.transform.position);
+                Assert.Equal("false", Events[Events.Count - 1]);
+                Tap(right.transform.position);
+                Assert.Equal("true", Events[Events.Count - 1]);
+            }
+            Assert.True(elements.Head.Element.activeSelf);
+            Assert.False(elements.Head.Contour.activeSelf);
+            if (p < 4)
+            {
+                Tap(down.transform.position);
+                Engine.Run(0.3f);
+                Assert.Equal(parts.PartPositions[p + 1].position, parts.HorizontalArrow.transform.position);
+            }
+        }
+        Tap(down.transform.position);
+        Assert.Equal(parts.PartPositions[0].position, parts.HorizontalArrow.transform.position);
+        int count = Events.Count;
+        Tap(right.transform.position);
+        sub.Unsubscribe();
+        Assert.Equal(count, Events.Count);
+        Assert.True(all.TrueForAll(e => e.Element.activeSelf == e.isTrue));
+        Assert.Equal(new[] { "HAIR", "EYE", "NOSE", "MOUTH", "BODY", "HAIR" }, texts);
+        Assert.Equal(5, Events.FindAll(e => e == "changed").Count);
+    }
 }
