@@ -505,4 +505,79 @@ public class MechanicsTests : PageTest
         Assert.Equal(new[] { "HAIR", "EYE", "NOSE", "MOUTH", "BODY", "HAIR" }, texts);
         Assert.Equal(5, Events.FindAll(e => e == "changed").Count);
     }
+
+    static GameObject Obstacle(string tag)
+    {
+        var o = new GameObject(tag);
+        o.tag = tag;
+        o.AddComponent<BoxCollider>().size = new Vector3(100, 100, 1);
+        return Engine.MakePrefab(o);
+    }
+
+    [Fact]
+    public void GirlJumpsOnTapSpinsWhenHitAndObstaclesComeWithProgress()
+    {
+        Rig();
+        int steps = 0;
+        var reset = GEvents.I.Subscribe<ProgressTextHelper.ProgressReset>(e => steps = e.Total);
+        var girlGo = Go("girl", 0, 0, typeof(AutoSubscriber));
+        var girl = Box<SnowGirlLogicS5>(girlGo, 100);
+        girlGo.collider.isTrigger = true;
+        girl.JumpTarget = Go("top", 0, 300).transform;
+        girl.JumpTime = 0.25f;
+        girl.CollisionTime = 0.5f;
+        var obstaclesGo = Go("obstacles", 0, 0, typeof(AutoSubscriber));
+        var obstacles = obstaclesGo.AddComponent<CObstacleLogicS5>();
+        obstacles.Obstacles = new List<CObstacleLogicS5.ObstacleObjectData> { new CObstacleLogicS5.ObstacleObjectData
+            { Obj = Obstacle("Respawn"), BirthPoint = Go("birth", 600).transform, EndPoint = Go("end", -600).transform } };
+        obstacles.GameTime = 3f;
+        obstacles.ProgressStepCount = 4;
+        obstacles.MoveSpeed = 1f;
+        obstacles.ObstacleFreq = 1f;
+        Log(girl.OnJump, "jump");
+        Log(girl.OnLanding, "landing");
+        Log(girl.OnCollision, "collision");
+        Log(obstacles.OnProgress, "progress");
+        Log(obstacles.OnRestart, "restart");
+        On(girlGo, obstaclesGo);
+        Engine.Step(0.02f);
+        Tap(Vector3.zero);
+        Assert.Empty(Events);
+        TellerDone();
+        reset.Unsubscribe();
+        Assert.Equal(4, steps);
+
+        Engine.Run(1.28f);
+        Assert.Equal(new[] { "progress" }, Events);
+        Assert.InRange(GameObject.FindGameObjectsWithTag("Respawn")[0].transform.position.x, 200f, 400f);
+        Tap(new Vector3(-300, 300, 0));
+        Engine.Run(0.25f);
+        Assert.Equal(300f, girlGo.transform.position.y, 0);
+        Engine.Run(0.3f);
+        Assert.Equal(new[] { "progress", "jump", "landing" }, Events);
+        Assert.Equal(Vector3.zero, girlGo.transform.position);
+
+        Engine.Run(0.75f);
+        Assert.Equal(new[] { "progress", "jump", "landing", "progress", "collision" }, Events);
+        Tap(Vector3.zero);
+        Assert.NotEqual(Quaternion.identity, girlGo.transform.rotation);
+        Assert.Equal(0f, girlGo.transform.position.y);
+        Engine.Run(0.5f);
+        Tap(Vector3.zero);
+        Assert.Equal("jump", Events[Events.Count - 1]);
+        Engine.Run(0.6f);
+        Events.Clear();
+
+        obstaclesGo.SendMessage("EndGame");
+        girlGo.SendMessage("EndGame");
+        Engine.Run(2f);
+        Assert.Equal(new[] { "jump", "landing" }, Events);
+        Assert.Empty(GameObject.FindGameObjectsWithTag("Respawn"));
+        girlGo.AddComponent<ActionRestartGame>().DoAction(girlGo);
+        Assert.Equal("restart", Events[Events.Count - 1]);
+        Assert.Equal(Quaternion.identity, girlGo.transform.rotation);
+        Engine.Run(1.1f);
+        Assert.Equal("progress", Events[Events.Count - 1]);
+        Assert.Single(GameObject.FindGameObjectsWithTag("Respawn"));
+    }
 }
