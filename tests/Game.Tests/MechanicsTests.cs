@@ -580,4 +580,57 @@ public class MechanicsTests : PageTest
         Assert.Equal("progress", Events[Events.Count - 1]);
         Assert.Single(GameObject.FindGameObjectsWithTag("Respawn"));
     }
+
+    [Fact]
+    public void CatJumpsObstaclesAcceleratesAndFailsOffScreenAndStepsAreCounted()
+    {
+        Rig();
+        var catGo = Go("cat", 0, 0, typeof(AutoSubscriber));
+        var cat = Box<KotLogic>(catGo, 100);
+        catGo.collider.isTrigger = true;
+        cat.JumpTarget = Go("top", 0, 300).transform;
+        cat.JumpTarget.parent = catGo.transform;
+        cat.JumpTime = 0.25f;
+        cat.AccelerationDistance = 300f;
+        cat.AccelerationSpeed = 0.5f;
+        var s6 = Go("controller").AddComponent<GameControllerS6>();
+        s6.SarafanSteps = 3;
+        Log(cat.OnJump, "jump");
+        Log(cat.OnLanding, "landing");
+        Log(cat.OnFailGame, "fail");
+        Log(cat.OnRestart, "restart");
+        Log(s6.OnShowClock, "clock");
+        Log(s6.OnHideSarafan, "sarafan");
+        On(catGo, s6.gameObject);
+        Engine.Step(0.02f);
+
+        var obstacle = (GameObject)UnityEngine.Object.Instantiate(Obstacle("Respawn"), Vector3.zero, Quaternion.identity);
+        Engine.Run(0.25f);
+        Assert.InRange(catGo.transform.position.y, 290f, 300f);
+        Engine.Run(0.3f);
+        Assert.Equal(new[] { "jump", "landing" }, Events);
+        UnityEngine.Object.Destroy(obstacle);
+        catGo.SendMessage("Acceleration");
+        Engine.Run(0.7f);
+        Assert.Equal(new Vector3(300, 0, 0), catGo.transform.position);
+        UnityEngine.Object.Instantiate(Obstacle("Respawn"), new Vector3(300, 0, 0), Quaternion.identity);
+        Engine.Run(0.1f);
+        catGo.SendMessage("Acceleration");
+        Assert.Equal(300f, catGo.transform.position.x);
+        Engine.Run(0.5f);
+        Assert.Equal(new[] { "jump", "landing", "jump", "landing" }, Events);
+        Engine.Run(0.7f);
+        Assert.Equal(600f, catGo.transform.position.x);
+        Assert.Equal("fail", Events[4]);
+        catGo.AddComponent<ActionRestartGame>().DoAction(catGo);
+        Assert.Equal(Vector3.zero, catGo.transform.position);
+        Assert.Equal("restart", Events[5]);
+
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.Equal(6, Events.Count);
+            s6.SendMessage("SarafanProgress");
+        }
+        Assert.Equal(new[] { "clock", "sarafan" }, Events.GetRange(6, 2));
+    }
 }
