@@ -633,4 +633,64 @@ public class MechanicsTests : PageTest
         }
         Assert.Equal(new[] { "clock", "sarafan" }, Events.GetRange(6, 2));
     }
+
+    [Fact]
+    public void ParkourKidAimsJumpsAlongThePathFailsOnFinishAndRestarts()
+    {
+        Rig();
+        var kidGo = Go("kid", -300, -100, typeof(AutoSubscriber));
+        var kid = Box<KidJumpingLogic>(kidGo, 50);
+        kidGo.collider.isTrigger = true;
+        kid.isFirst = true;
+        kid.isRight = false;
+        kid.ParabollaStartPoint = kidGo.transform;
+        kid.UpperBoard = Go("upper", 0, 300).transform;
+        kid.BottomBoard = Go("bottom", 0, -100).transform;
+        kid.LeftBoard = Go("left", -400).transform;
+        kid.RightBoard = Go("right", 400).transform;
+        kid.JumpTime = 0.5f;
+        kid.DotCount = 10;
+        kid.DotObj = new GameObject("dot", typeof(exSprite));
+        Engine.MakePrefab(kid.DotObj);
+        Wire(kid.OnMoveToStartPos, kidGo, "Activate");
+        Wire(kid.OnJump, kidGo, "Jump");
+        Log(kid.OnShowFlyPath, "aim");
+        Log(kid.OnJump, "jump");
+        Log(kid.OnLanding, "landing");
+        Log(kid.OnFail, "fail");
+        On(kidGo);
+        Engine.Step(0.02f);
+        Tap(Vector3.zero);
+        Assert.Empty(Events);
+        TellerDone();
+
+        Tap(new Vector3(0, 200, 0));
+        Assert.Equal(new[] { "aim" }, Events);
+        Engine.Step(0.02f);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType(typeof(exSprite)));
+        Press(new Vector3(0, 100, 0), true);
+        Press(new Vector3(600, 900, 0), true);
+        var dots = Array.ConvertAll(UnityEngine.Object.FindObjectsOfType(typeof(exSprite)), d => ((exSprite)d).transform.position);
+        Assert.Contains(dots, d => Vector3.Distance(d, new Vector3(400, 300, 0)) < 0.1f);
+        Press(new Vector3(0, 200, 0), true);
+        Press(new Vector3(0, 200, 0), false);
+        Engine.Run(0.25f);
+        Assert.InRange(kidGo.transform.position.y, 150f, 201f);
+        Engine.Run(0.3f);
+        Assert.Equal(new[] { "aim", "aim", "jump", "landing" }, Events);
+        Assert.True(Vector3.Distance(new Vector3(300, -100, 0), kidGo.transform.position) < 1f);
+        Tap(new Vector3(0, 200, 0));
+        Assert.Equal(4, Events.Count);
+
+        kidGo.AddComponent<ActionRestartGame>().DoAction(kidGo);
+        Assert.Equal(new Vector3(-300, -100, 0), kidGo.transform.position);
+        var wall = Go("wall", 0, 200);
+        wall.tag = "Finish";
+        wall.AddComponent<BoxCollider>().size = new Vector3(50, 50, 1);
+        On(wall);
+        Tap(new Vector3(0, 200, 0));
+        Engine.Run(0.6f);
+        Assert.Equal("fail", Events[Events.Count - 1]);
+        Assert.InRange(kidGo.transform.position.x, -100f, 0f);
+    }
 }
