@@ -693,4 +693,57 @@ public class MechanicsTests : PageTest
         Assert.Equal("fail", Events[Events.Count - 1]);
         Assert.InRange(kidGo.transform.position.x, -100f, 0f);
     }
+
+    [Fact]
+    public void RunnerRaisesZonesAndGrandpaPhasesOnlyInTheGreenZone()
+    {
+        Rig();
+        var runnerGo = Go("indicator");
+        var runner = runnerGo.AddComponent<CRunnerIndicatorLogic>();
+        runnerGo.AddComponent<AutoSubscriber>();
+        runner.Runner = Go("runner", 400, 0);
+        runner.LowerBoard = Go("lower", 400, -200).transform;
+        runner.UpperBoard = Go("upper", 400, 200).transform;
+        runner.GreenZoneLower = Go("green lower", 400, 50).transform;
+        runner.GreenZoneUpper = Go("green upper", 400, 150).transform;
+        runner.TimeCicle = 1f;
+        runner.TimeCicleIncrease = 2f;
+        var dedGo = Go("ded", 0, 0, typeof(AutoSubscriber));
+        var ded = Box<CDedLogicS9>(dedGo, 100);
+        Wire(dedGo.AddComponent<CTouchable>().OnTouch, dedGo, "Touch");
+        var green = Wire(runner.OnGreenZone, dedGo, "SetGreenZone");
+        green.ParamType = ActionUnityMessage.ParameterType.Integer;
+        green.IntParam = 1;
+        Wire(runner.OnRedZone, dedGo, "SetGreenZone").ParamType = ActionUnityMessage.ParameterType.Integer;
+        Log(runner.OnGreenZone, "green");
+        Log(runner.OnRedZone, "red");
+        Log(runner.OnShowHelp, "help");
+        Log(ded.OnPhase1, "phase1");
+        Log(ded.OnPhase2, "phase2");
+        Log(ded.OnFail, "fail");
+        On(runnerGo, runner.Runner, dedGo);
+        Engine.Step(0.02f);
+        Assert.Equal(-200f, runner.Runner.transform.position.y);
+        Assert.False(dedGo.collider.enabled);
+        TellerDone();
+        Assert.True(dedGo.collider.enabled);
+
+        Engine.Run(0.3f);
+        Tap(dedGo.transform.position);
+        Assert.Equal(new[] { "fail" }, Events);
+        Engine.Run(0.35f);
+        Assert.Equal(new[] { "fail", "green", "help" }, Events);
+        Tap(dedGo.transform.position);
+        dedGo.SendMessage("NextPhase");
+        Engine.Run(0.3f);
+        Assert.Equal(new[] { "fail", "green", "help", "phase1", "red" }, Events);
+        Engine.Run(0.3f);
+        Tap(dedGo.transform.position);
+        Assert.Equal(new[] { "fail", "green", "help", "phase1", "red", "green", "help", "phase2" }, Events);
+
+        runnerGo.SendMessage("IncreaseSpeed");
+        Engine.Run(0.52f);
+        Assert.Equal(200f, runner.Runner.transform.position.y, 0);
+        Assert.Equal(2, Events.FindAll(e => e == "help").Count);
+    }
 }
