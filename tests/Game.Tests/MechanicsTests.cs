@@ -746,4 +746,76 @@ public class MechanicsTests : PageTest
         Assert.Equal(200f, runner.Runner.transform.position.y, 0);
         Assert.Equal(2, Events.FindAll(e => e == "help").Count);
     }
+
+    [Fact]
+    public void SpeedIndicatorRunsDownRefillsOnTapsAndDrivesScrollAndPitch()
+    {
+        Rig();
+        int steps = 0;
+        var reset = GEvents.I.Subscribe<ProgressTextHelper.ProgressReset>(e => steps = e.Total);
+        var area = Go("back", 0, 0, typeof(MeshRenderer)).AddComponent<CAreaObjectLogic>();
+        area.GetComponent<Renderer>().material = new Material(Shader.Find("Diffuse"));
+        var speedGo = Go("speed", 0, 0, typeof(AutoSubscriber));
+        var speed = speedGo.AddComponent<SpeedIndicator>();
+        speed.AreaObject = area.gameObject;
+        speed.EngineAudio = speedGo.AddComponent<AudioSource>();
+        speed.EngineAudio.pitch = 1.5f;
+        speed.SpeedDecrease = 1f;
+        speed.AccelerateSpeed = 4f;
+        speed.AccelerateValue = 0.5f;
+        speed.PauseBeforeDecreaseSpeed = 0.5f;
+        speed.ProgressSteps = 3;
+        speed.ProgressStepTimeMin = 0.5f;
+        speed.ProgressStepTimeMax = 1.5f;
+        speed.AreaSpeedMin = 0.1f;
+        speed.AreaSpeedMax = 1f;
+        speed.PitchMin = 0.5f;
+        speed.PitchMax = 1.5f;
+        var pedal = Go("pedal", 0, -300);
+        Wire(Box<CTouchable>(pedal, 100).OnTouch, speedGo, "Accelerate");
+        var iceGo = Go("ice cream", 0, 0, typeof(AutoSubscriber));
+        var ice = iceGo.AddComponent<IceCreamIndicator>();
+        ice.MeltTime = 4f;
+        ice.InitValue = 1f;
+        ice.EndValue = 0.2f;
+        foreach (var ep in new[] { "green", "yellow", "red", "progress", "help", "melted" })
+            Log(ep == "green" ? speed.OnGreen : ep == "yellow" ? speed.OnYellow : ep == "red" ? speed.OnRed : ep == "progress" ? speed.OnProgress : ep == "help" ? speed.OnShowHelp : ice.OnFailGame, ep);
+        On(area.gameObject, speedGo, pedal, iceGo);
+        Engine.Step(0.02f);
+        Assert.Equal(1f, area.Speed);
+        TellerDone();
+        reset.Unsubscribe();
+        Assert.Equal(3, steps);
+        Assert.Equal(new[] { "help" }, Events);
+        Engine.Run(1.1f);
+        Assert.Equal(new[] { "help", "progress", "yellow" }, Events);
+        Assert.Equal(0.7f, area.Speed, 1);
+        Assert.Equal(1.5f - 1f / 3f, speed.EngineAudio.pitch, 1);
+        Assert.InRange(area.GetComponent<Renderer>().material.mainTextureOffset.y, 0.85f, 1f);
+        Engine.Run(1.4f);
+        Assert.Equal("red", Events[Events.Count - 1]);
+        float slow = area.Speed;
+        for (int i = 0; i < 3; i++)
+        {
+            Tap(pedal.transform.position);
+            Engine.Run(0.2f);
+        }
+        Assert.Equal(new[] { "help", "progress", "yellow", "progress", "red", "yellow", "progress", "green" }, Events);
+        Assert.True(area.Speed > slow + 0.3f);
+        Assert.True(speed.EngineAudio.pitch > 1.1f);
+        Engine.Run(1f);
+        Assert.Equal("melted", Events[Events.Count - 1]);
+        Assert.Equal(0.2f, iceGo.transform.localScale.y, 3);
+
+        speedGo.SendMessage("StopGame");
+        iceGo.SendMessage("StopGame");
+        speedGo.AddComponent<ActionRestartGame>().DoAction(speedGo);
+        Assert.Equal(1f, area.Speed);
+        Assert.Equal(1f, iceGo.transform.localScale.y);
+        Engine.Run(0.45f);
+        Assert.Equal(1f, speedGo.transform.localScale.y);
+        Assert.True(iceGo.transform.localScale.y < 0.95f);
+        Engine.Run(0.2f);
+        Assert.True(speedGo.transform.localScale.y < 0.95f);
+    }
 }
