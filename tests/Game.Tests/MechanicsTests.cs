@@ -818,4 +818,25 @@ public class MechanicsTests : PageTest
         Engine.Run(0.2f);
         Assert.True(speedGo.transform.localScale.y < 0.95f);
     }
+
+    [Fact]
+    public void UiHeightFollowsTheScreenAspectAndATouchedObjectScalesItsSprite()
+    {
+        Rig();
+        Screen.width = 1280;
+        Screen.height = 720;
+        var root = Go("ui root", 0, 0, typeof(AdjustUI)).GetComponent<UIRoot>();
+        On(Go("progress", 0, 0, typeof(ProgressTextHelper), typeof(AutoSubscriber)));
+        var hidden = Go("hidden");
+        var hiddenObject = Box<HiddenObject>(hidden, 100);
+        hiddenObject.HiddenCopy = Go("copy", 0, 0, typeof(exSprite));
+        hiddenObject.HideCopyOnStart = false;
+        hiddenObject.CustomAction = Go("scale");
+        hiddenObject.CustomAction.AddComponent<ChangeSpriteScale>().Scale = new Vector2(2f, 0.5f);
+        On(root.gameObject, hidden, hiddenObject.HiddenCopy);
+        Engine.Step(0.02f);
+        Assert.Equal(576, root.manualHeight);
+        Tap(Vector3.zero);
+        Assert.Equal(new Vector2(2f, 0.5f), hiddenObject.HiddenCopy.GetComponent<exSprite>().scale);
+    }
 }
