@@ -91,6 +91,7 @@ public class MechanicsTests : PageTest
         k.BallInitPosition.parent = kid.transform;
         k.TrueTargetBallPoint.parent = kid.transform;
         k.FalseTargetBallPoint.parent = kid.transform;
+        On(k.BallInitPosition.gameObject, k.TrueTargetBallPoint.gameObject, k.FalseTargetBallPoint.gameObject);
         Log(k.OnReadyToCatch, name + " ready");
         Log(k.OnIdle, name + " idle");
         Log(k.OnCatch, name + " catch");
@@ -170,6 +171,7 @@ public class MechanicsTests : PageTest
         Assert.True(thrower.collider.enabled);
 
         Engine.Run(0.6f);
+        GameObject holder = ready;
         List<GameObject> newCatchers = changer.KinderLeft.Contains(thrower) ? changer.KinderLeft : changer.KinderRight;
         ready = newCatchers.Find(c => Events.Contains(c.name + " ready"));
         GameObject wrong = newCatchers.Find(c => c != ready);
@@ -177,6 +179,7 @@ public class MechanicsTests : PageTest
         Engine.Run(1.5f);
         Assert.Contains(wrong.name + " fail", Events);
         Assert.DoesNotContain(wrong.name + " catch", Events);
+        Assert.Equal(holder.GetComponent<KinderLogic>().RootForBall, tkc.Ball.transform.parent);
     }
 
     [Fact]
@@ -281,7 +284,7 @@ public class MechanicsTests : PageTest
         var figure = Go("figure", -300, -100);
         figure.tag = "Finish";
         var figureLogic = Box<FigureLogic>(figure, 80);
-        for (int i = 0; i < 3; i++) Go("part", -300, -100 + 20 * i).transform.parent = figure.transform;
+        for (int i = 0; i < 3; i++) new GameObject("part").transform.parent = figure.transform;
         figureLogic.OnDestruct.AttachedActions.Add(figure.AddComponent<ActionFigureDestruction>());
         var obstacle = Go("obstacle", -100, -100);
         obstacle.AddComponent<BoxCollider>().size = new Vector3(40, 40, 1);
@@ -368,7 +371,7 @@ public class MechanicsTests : PageTest
         Log(ball.OnFence, "fence");
         Log(ball.OnRestart, "restart");
         Log(ded.OnCarryBall, "carry");
-        On(ballGo, dedGo, obstaclesGo);
+        On(ballGo, dedGo, obstaclesGo, ball.SnowBallChild, ded.RootForCarry.gameObject);
         Engine.Step(0.02f);
         TellerDone();
         Engine.Run(1.05f);
