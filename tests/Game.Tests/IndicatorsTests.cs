@@ -61,7 +61,7 @@ public class IndicatorsTests : PageTest
         ci.IndicatorLook = look;
         ci.TargetTime = 1f;
         ci.ResetTargetTime = 0.5f;
-        Log(ci.ProgressDone, "done");
+        Log((ci.ProgressDone, "done"));
         On(host);
         Engine.Step(0.02f);
         GameObject disc = host.transform.GetChild(0).gameObject;

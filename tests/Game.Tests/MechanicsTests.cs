@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using static GEvents;
+using Obj = UnityEngine.Object;
 
 // Page scenes built as the editor holds them: objects made inactive, fields set, then activated together.
 public abstract class PageTest : EngineTest
@@ -17,19 +18,40 @@ public abstract class PageTest : EngineTest
         protected override void DoActionImpl(GameObject target) { Log.Add(Name); }
     }
 
+    protected static Vector3 P(float x, float y) { return new Vector3(x, y, 0); }
+
     protected static GameObject Go(string name, float x = 0, float y = 0, params Type[] types)
     {
         var go = new GameObject(name);
         go.SetActive(false);
-        go.transform.position = new Vector3(x, y, 0);
+        go.transform.position = P(x, y);
         foreach (Type t in types) go.AddComponent(t);
         return go;
     }
 
-    protected static T Box<T>(GameObject go, float size) where T : Component
+    // An active marker (board, target point), optionally under a parent.
+    protected static Transform At(float x, float y, Transform parent = null)
     {
-        go.AddComponent<BoxCollider>().size = new Vector3(size, size, 1);
+        var t = new GameObject("at").transform;
+        t.position = P(x, y);
+        t.parent = parent;
+        return t;
+    }
+
+    protected static T Box<T>(GameObject go, float size, bool trigger = false) where T : Component
+    {
+        var box = go.AddComponent<BoxCollider>();
+        box.size = new Vector3(size, size, 1);
+        box.isTrigger = trigger;
         return go.AddComponent<T>();
+    }
+
+    protected static GameObject Tagged(string tag, float x, float y, float size)
+    {
+        var go = new GameObject(tag) { tag = tag };
+        go.transform.position = P(x, y);
+        go.AddComponent<BoxCollider>().size = new Vector3(size, size, 1);
+        return go;
     }
 
     protected static void On(params GameObject[] gos) { foreach (GameObject go in gos) go.SetActive(true); }
@@ -44,58 +66,77 @@ public abstract class PageTest : EngineTest
         return a;
     }
 
-    protected void Log(EventPoint ep, string name)
+    protected void Log(params (EventPoint ep, string name)[] points)
     {
-        var r = m_recorder.AddComponent<Rec>();
-        r.Log = Events;
-        r.Name = name;
-        ep.AttachedActions.Add(r);
+        foreach (var p in points)
+        {
+            var r = m_recorder.AddComponent<Rec>();
+            r.Log = Events;
+            r.Name = p.name;
+            p.ep.AttachedActions.Add(r);
+        }
     }
 
+    protected string Last { get { return Events[Events.Count - 1]; } }
+
     // Main camera (1 unit = 1 pixel, screen centre at the origin), touch controller, page input and picking.
-    protected static Camera Rig()
+    protected static void Rig()
     {
         var cam = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         cam.orthographic = true;
         cam.orthographicSize = Screen.height / 2f;
         cam.transform.position = new Vector3(0, 0, -10);
         On(Go("input", 0, 0, typeof(TouchController), typeof(PageInput), typeof(PickingHelper)));
-        return cam;
     }
-
-    protected static Vector3 ScreenAt(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
 
     protected static void Press(Vector3 world, bool down)
     {
-        Input.SetMousePosition(ScreenAt(world));
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
         Input.SetMouseButton(0, down);
         Engine.Step(1f / 60f);
     }
 
     protected static void Tap(Vector3 world) { Press(world, true); Press(world, false); }
 
+    protected static void Tap(GameObject go) { Tap(go.transform.position); }
+
     protected static void TellerDone() { ActionEvent<Page.StartTellerIsDone>.Call(); }
+
+    // The progress bar's total that the teller's end resets.
+    protected static int TellerDoneResetsProgressTo()
+    {
+        int total = 0;
+        var sub = GEvents.I.Subscribe<ProgressTextHelper.ProgressReset>(e => total = e.Total);
+        TellerDone();
+        sub.Unsubscribe();
+        return total;
+    }
+
+    protected static void Restart(GameObject go) { go.AddComponent<ActionRestartGame>().DoAction(go); }
+
+    protected static Vector3[] Dots()
+    {
+        return Array.ConvertAll(Obj.FindObjectsOfType(typeof(exSprite)), d => ((exSprite)d).transform.position);
+    }
+
+    protected static GameObject DotPrefab() { return Engine.MakePrefab(new GameObject("dot", typeof(exSprite))); }
 }
 
 public class MechanicsTests : PageTest
 {
-    GameObject Kid(string name, float x, GameObject ckc)
+    GameObject Kid(string name, float x, GameObject ckc, GameObject tkc)
     {
-        var kid = Go(name, x, 0);
+        var kid = Go(name, x, 0, typeof(CTouchable));
         var k = Box<KinderLogic>(kid, 100);
-        kid.AddComponent<CTouchable>();
         k.CKC = ckc;
-        k.BallInitPosition = k.RootForBall = Go(name + " hands", x, 60).transform;
-        k.TrueTargetBallPoint = Go(name + " catch", x, 50).transform;
-        k.FalseTargetBallPoint = Go(name + " miss", x, -200).transform;
-        k.BallInitPosition.parent = kid.transform;
-        k.TrueTargetBallPoint.parent = kid.transform;
-        k.FalseTargetBallPoint.parent = kid.transform;
-        On(k.BallInitPosition.gameObject, k.TrueTargetBallPoint.gameObject, k.FalseTargetBallPoint.gameObject);
-        Log(k.OnReadyToCatch, name + " ready");
-        Log(k.OnIdle, name + " idle");
-        Log(k.OnCatch, name + " catch");
-        Log(k.OnFail, name + " fail");
+        k.BallInitPosition = k.RootForBall = At(x, 60, kid.transform);
+        k.TrueTargetBallPoint = At(x, 50, kid.transform);
+        k.FalseTargetBallPoint = At(x, -200, kid.transform);
+        kid.AddComponent<ActionThrowBall>().ThrowResult = true;
+        k.OnPrepareToTargetThrow.AttachedActions.Add(kid.GetComponent<ActionThrowBall>());
+        k.OnPrepareToMissThrow.AttachedActions.Add(kid.AddComponent<ActionThrowBall>());
+        Wire(k.OnThrowBall, tkc, "DoMoveBall");
+        Log((k.OnReadyToCatch, name + " ready"), (k.OnIdle, name + " idle"), (k.OnCatch, name + " catch"), (k.OnFail, name + " fail"));
         return kid;
     }
 
@@ -111,40 +152,29 @@ public class MechanicsTests : PageTest
         var changer = changerGo.AddComponent<KinderChanger>();
         ckc.CatchBallTime = 2f;
         ckc.PauseBeforeNewCatch = 0.5f;
-        ckc.Hand = Go("hand");
-        tkc.Ball = Go("ball");
-        tkc.UpperPointBall = Go("upper", 0, 300).transform;
+        ckc.Hand = new GameObject("hand");
+        tkc.Ball = new GameObject("ball");
+        tkc.UpperPointBall = At(0, 300);
         tkc.BallMoveSpeed = 1f;
         tkc.RotationTime = 0.5f;
-        var kids = new List<GameObject> { Kid("L1", -400, ckcGo), Kid("L2", -250, ckcGo), Kid("R1", 250, ckcGo), Kid("R2", 400, ckcGo) };
+        var kids = new List<GameObject> { Kid("L1", -400, ckcGo, tkcGo), Kid("L2", -250, ckcGo, tkcGo), Kid("R1", 250, ckcGo, tkcGo), Kid("R2", 400, ckcGo, tkcGo) };
         changer.KinderLeft = kids.GetRange(0, 2);
         changer.KinderRight = kids.GetRange(2, 2);
         changer.TKC = tkc;
         changer.CKC = ckc;
-        foreach (GameObject kid in kids)
-        {
-            var k = kid.GetComponent<KinderLogic>();
-            kid.AddComponent<ActionThrowBall>().ThrowResult = true;
-            k.OnPrepareToTargetThrow.AttachedActions.Add(kid.GetComponent<ActionThrowBall>());
-            var miss = kid.AddComponent<ActionThrowBall>();
-            k.OnPrepareToMissThrow.AttachedActions.Add(miss);
-            Wire(k.OnThrowBall, tkcGo, "DoMoveBall");
-        }
         Wire(tkc.OnTargetBall, changerGo, "ExchangeKinder");
         Wire(tkc.OnMissBall, tkcGo, "RepeatThrow");
         Wire(tkc.OnMissBall, ckcGo, "NewCatch");
         Wire(changer.OnExchangeKinder, ckcGo, "NewCatch");
-        Log(ckc.OnShowHelp, "help");
-        Log(tkc.OnBallFly, "fly");
-        On(ckcGo, tkcGo, changerGo, ckc.Hand, tkc.Ball, tkc.UpperPointBall.gameObject);
-        kids.ForEach(k => k.SetActive(true));
+        Log((ckc.OnShowHelp, "help"), (tkc.OnBallFly, "fly"));
+        On(ckcGo, tkcGo, changerGo);
+        On(kids.ToArray());
         Engine.Step(0.02f);
 
         GameObject thrower = tkc.Ball.transform.parent.parent.gameObject;
         List<GameObject> catchers = changer.KinderLeft.Contains(thrower) ? changer.KinderRight : changer.KinderLeft;
         Assert.False(thrower.collider.enabled);
         Assert.True(catchers.TrueForAll(c => c.collider.enabled));
-
         TellerDone();
         GameObject ready = catchers.Find(c => Events.Contains(c.name + " ready"));
         Assert.Contains("help", Events);
@@ -153,11 +183,9 @@ public class MechanicsTests : PageTest
         Events.Clear();
         Engine.Run(0.6f);
         ready = catchers.Find(c => Events.Contains(c.name + " ready"));
-        Assert.NotNull(ready);
 
-        Vector3 start = tkc.Ball.transform.position;
-        Tap(ready.transform.position);
-        float top = start.y;
+        float top = tkc.Ball.transform.position.y;
+        Tap(ready);
         for (int i = 0; i < 90; i++)
         {
             Engine.Step(1f / 60f);
@@ -175,7 +203,7 @@ public class MechanicsTests : PageTest
         List<GameObject> newCatchers = changer.KinderLeft.Contains(thrower) ? changer.KinderLeft : changer.KinderRight;
         ready = newCatchers.Find(c => Events.Contains(c.name + " ready"));
         GameObject wrong = newCatchers.Find(c => c != ready);
-        Tap(wrong.transform.position);
+        Tap(wrong);
         Engine.Run(1.5f);
         Assert.Contains(wrong.name + " fail", Events);
         Assert.DoesNotContain(wrong.name + " catch", Events);
@@ -189,42 +217,35 @@ public class MechanicsTests : PageTest
         var pageGo = Go("page");
         var page = pageGo.AddComponent<Page>();
         var connector = pageGo.AddComponent<CEventsConnector>();
-        var logicGo = Go("buttons");
-        var cab = logicGo.AddComponent<CActionButton>();
-        var manGo = Go("old mans");
-        var man = manGo.AddComponent<COldMansLogic>();
-        cab.OldMans = manGo;
+        var cab = Go("buttons").AddComponent<CActionButton>();
+        var man = Go("old mans").AddComponent<COldMansLogic>();
+        cab.OldMans = man.gameObject;
         cab.ActionButtons = new List<GameObject>();
         var slots = new List<float>();
-        var types = (CActionButton.ActionTouch.ActionType[])Enum.GetValues(typeof(CActionButton.ActionTouch.ActionType));
         for (int i = 0; i < 6; i++)
         {
-            var b = Go(types[i].ToString(), -300 + 120 * i, -250);
+            var type = (CActionButton.ActionTouch.ActionType)i;
+            var b = Go(type.ToString(), -300 + 120 * i, -250);
             Box<exSprite>(b, 100);
             var act = b.AddComponent<ActionTouchActionButton>();
-            act.Action = types[i];
+            act.Action = type;
             b.AddComponent<CTouchable>().OnTouch.AttachedActions.Add(act);
             cab.ActionButtons.Add(b);
             slots.Add(b.transform.position.x);
-            string hide = types[i] + "_HIDE";
+            string hide = type + "_HIDE";
             page.Events.Add(new Page.PageEvent { Uid = "uid-" + hide, Name = hide });
             var entry = new CEventsConnector.PageEventEntry { EventUid = "uid-" + hide };
-            Log(entry.OnPageEvent, hide);
+            Log((entry.OnPageEvent, hide));
             var off = b.AddComponent<ActionChangeActive>();
             off.Activate = false;
-            off.TargetObject = b;
             entry.OnPageEvent.AttachedActions.Add(off);
+            off.TargetObject = b;
             connector.PageEvents.Add(entry);
         }
-        Log(man.OnWriteState, "write");
-        Log(man.OnPutState, "put");
-        Log(man.OnMarkaState, "marka");
-        Log(man.OnLampaState, "lampa");
-        Log(cab.OnGoodAction, "good");
-        Log(cab.OnBadAction, "bad");
-        Log(cab.OnFinish, "finish");
-        On(pageGo, logicGo, manGo);
-        cab.ActionButtons.ForEach(b => b.SetActive(true));
+        Log((man.OnWriteState, "write"), (man.OnPutState, "put"), (man.OnMarkaState, "marka"), (man.OnLampaState, "lampa"),
+            (cab.OnGoodAction, "good"), (cab.OnBadAction, "bad"), (cab.OnFinish, "finish"));
+        On(pageGo, cab.gameObject, man.gameObject);
+        On(cab.ActionButtons.ToArray());
         Engine.Step(0.02f);
         var shuffled = cab.ActionButtons.ConvertAll(b => b.transform.position.x);
         shuffled.Sort();
@@ -233,16 +254,15 @@ public class MechanicsTests : PageTest
         Func<string, GameObject> button = n => cab.ActionButtons.Find(b => b.name == n);
         Action<string> play = n =>
         {
-            Tap(button(n).transform.position);
+            Tap(button(n));
             Assert.False(button("WRITE").collider.enabled);
             Assert.Equal(0.5f, button("PUT").GetComponent<exSprite>().color.a);
             Engine.Run(1.1f);
             cab.SendMessage("AnimationComplete");
         };
-        Tap(button("WRITE").transform.position);
+        Tap(button("WRITE"));
         Assert.Empty(Events);
         TellerDone();
-
         play("LAMPA");
         var rest = cab.ActionButtons.FindAll(b => b.name != "LAMPA").ConvertAll(b => b.transform.position.x);
         rest.Sort();
@@ -261,71 +281,60 @@ public class MechanicsTests : PageTest
     public void RefereeGivesTurnsAndTheKidThrowsAlongTheAimedParabola()
     {
         Rig();
-        var judgeGo = Go("judge", 0, 0, typeof(AutoSubscriber));
-        var judge = judgeGo.AddComponent<JudgeKidLogic>();
+        var judge = Go("judge", 0, 0, typeof(AutoSubscriber)).AddComponent<JudgeKidLogic>();
         judge.PauseBeforeNextFigure = 0.5f;
         var left = Go("left kid", -300, -100, typeof(AutoSubscriber)).AddComponent<ThrowingKidLogic>();
-        var kidGo = Go("right kid", 300, -100, typeof(AutoSubscriber));
-        var kid = kidGo.AddComponent<ThrowingKidLogic>();
-        kid.ParabollaStartPoint = kidGo.transform;
-        kid.UpperBoard = Go("upper", 0, 300).transform;
-        kid.BottomBoard = Go("bottom", 0, 0).transform;
+        var kid = Go("right kid", 300, -100, typeof(AutoSubscriber)).AddComponent<ThrowingKidLogic>();
+        kid.ParabollaStartPoint = kid.transform;
+        kid.UpperBoard = At(0, 300);
+        kid.BottomBoard = At(0, 0);
         kid.FlySpeed = 100f;
         kid.DotCount = 10;
-        kid.DotObj = new GameObject("dot", typeof(exSprite));
-        Engine.MakePrefab(kid.DotObj);
-        var ball = Go("snezhok");
-        ball.AddComponent<BoxCollider>().isTrigger = true;
-        var redirect = ball.AddComponent<RedirectOnTrigger>();
-        Wire(redirect.OnTarget, kidGo, "OnTargetHit");
-        Wire(redirect.OnCollision, kidGo, "OnCollision");
-        ball.SetActive(true);
+        kid.DotObj = DotPrefab();
+        var ball = new GameObject("snezhok");
+        var redirect = Box<RedirectOnTrigger>(ball, 1, true);
+        Wire(redirect.OnTarget, kid.gameObject, "OnTargetHit");
+        Wire(redirect.OnCollision, kid.gameObject, "OnCollision");
         kid.Snezhok = Engine.MakePrefab(ball);
-        var figure = Go("figure", -300, -100);
-        figure.tag = "Finish";
-        var figureLogic = Box<FigureLogic>(figure, 80);
+        var figure = Tagged("Finish", -300, -100, 80);
+        var figureLogic = figure.AddComponent<FigureLogic>();
         for (int i = 0; i < 3; i++) new GameObject("part").transform.parent = figure.transform;
         figureLogic.OnDestruct.AttachedActions.Add(figure.AddComponent<ActionFigureDestruction>());
-        var obstacle = Go("obstacle", -100, -100);
-        obstacle.AddComponent<BoxCollider>().size = new Vector3(40, 40, 1);
+        Tagged("Untagged", -100, -100, 40);
         Wire(judge.OnLeftKidBuilding, left.gameObject, "BuildFigure");
-        Wire(left.OnBuildFigure, judgeGo, "BuildingComplete");
-        Wire(judge.OnRightKidShootMode, kidGo, "ShootMode");
-        Wire(kid.OnThrow, kidGo, "SnezhokThrow");
-        Wire(kid.OnTarget, judgeGo, "ShootComplete");
-        Wire(judge.OnProgress, judgeGo, "JumpComplete");
-        Log(kid.OnShowFlyPath, "aim");
-        Log(kid.OnFlySnow, "fly");
-        Log(judge.OnProgress, "progress");
-        Log(judge.OnRightKidBuilding, "right builds");
-        On(judgeGo, left.gameObject, kidGo, kid.UpperBoard.gameObject, kid.BottomBoard.gameObject, figure, obstacle);
+        Wire(left.OnBuildFigure, judge.gameObject, "BuildingComplete");
+        Wire(judge.OnRightKidShootMode, kid.gameObject, "ShootMode");
+        Wire(kid.OnThrow, kid.gameObject, "SnezhokThrow");
+        Wire(kid.OnTarget, judge.gameObject, "ShootComplete");
+        Wire(judge.OnProgress, judge.gameObject, "JumpComplete");
+        Log((kid.OnShowFlyPath, "aim"), (kid.OnFlySnow, "fly"), (judge.OnProgress, "progress"), (judge.OnRightKidBuilding, "right builds"));
+        On(judge.gameObject, left.gameObject, kid.gameObject);
         Engine.Step(0.02f);
         TellerDone();
 
-        Press(new Vector3(100, 150, 0), true);
+        Press(P(100, 150), true);
         Assert.Equal(new[] { "aim" }, Events);
-        var dots = Array.ConvertAll(UnityEngine.Object.FindObjectsOfType(typeof(exSprite)), d => ((exSprite)d).transform.position);
-        Assert.Equal(11, dots.Length);
-        Assert.Contains(dots, d => Vector3.Distance(d, new Vector3(100, 150, 0)) < 0.1f);
-        Assert.Contains(dots, d => Vector3.Distance(d, new Vector3(-100, -100, 0)) < 0.1f);
-        Press(new Vector3(100, 900, 0), true);
-        Assert.Contains(UnityEngine.Object.FindObjectsOfType(typeof(exSprite)), d => Mathf.Abs(((exSprite)d).transform.position.y - 300) < 0.1f);
-        Press(new Vector3(100, 150, 0), true);
-        Press(new Vector3(100, 150, 0), false);
+        Assert.Equal(11, Dots().Length);
+        Assert.Contains(Dots(), d => Vector3.Distance(d, P(100, 150)) < 0.1f);
+        Assert.Contains(Dots(), d => Vector3.Distance(d, P(-100, -100)) < 0.1f);
+        Press(P(100, 900), true);
+        Assert.Contains(Dots(), d => Mathf.Abs(d.y - 300) < 0.1f);
+        Press(P(100, 150), true);
+        Press(P(100, 150), false);
         Engine.Run(1.2f);
-        Assert.Empty(UnityEngine.Object.FindObjectsOfType(typeof(exSprite)));
+        Assert.Empty(Dots());
         Assert.Equal(new[] { "aim", "fly" }, Events);
         Assert.Equal(3, figure.transform.childCount);
-        var stopped = (RedirectOnTrigger)UnityEngine.Object.FindObjectOfType(typeof(RedirectOnTrigger));
+        var stopped = (RedirectOnTrigger)Obj.FindObjectOfType(typeof(RedirectOnTrigger));
         Assert.InRange(stopped.transform.position.x, -130f, -60f);
 
-        Tap(new Vector3(0, 200, 0));
+        Tap(P(0, 200));
         Engine.Run(1.2f);
         Assert.Equal(new[] { "aim", "fly", "aim", "fly", "progress" }, Events);
         Engine.Run(0.5f);
         Assert.Equal(0, figure.transform.childCount);
-        Assert.Equal("right builds", Events[Events.Count - 1]);
-        Tap(new Vector3(0, 200, 0));
+        Assert.Equal("right builds", Last);
+        Tap(P(0, 200));
         Assert.Equal(6, Events.Count);
     }
 
@@ -333,91 +342,72 @@ public class MechanicsTests : PageTest
     public void SnowballGrowsShrinksInWaterIsCarriedByGrandpaAndStopsAtTheFence()
     {
         Rig();
-        int steps = 0;
-        var reset = GEvents.I.Subscribe<ProgressTextHelper.ProgressReset>(e => steps = e.Total);
-        var ballGo = Go("snowball", 0, 0, typeof(AutoSubscriber));
-        var ball = Box<SnowBallLogic>(ballGo, 100);
-        ballGo.collider.isTrigger = true;
-        ball.SnowBallChild = Go("snow");
-        ball.SnowBallChild.transform.parent = ballGo.transform;
+        var ball = Box<SnowBallLogic>(Go("snowball", 0, 0, typeof(AutoSubscriber)), 100, true);
+        ball.SnowBallChild = At(0, 0, ball.transform).gameObject;
         ball.RotationTime = 1f;
         ball.MinSize = 1f;
         ball.MaxSize = 2f;
         ball.ProgressStepTime = 0.5f;
         ball.ProgressStepCount = 4;
         ball.DecreaseProgressTime = 0.1f;
-        var dedGo = Go("ded", 0, 200, typeof(AutoSubscriber));
-        var ded = Box<DedLogicS3>(dedGo, 100);
-        Wire(dedGo.AddComponent<CTouchable>().OnTouch, dedGo, "Touch");
-        ded.SnowBallRoot = ballGo;
-        ded.RootForCarry = Go("hands", 0, 150).transform;
-        ded.RootForCarry.parent = dedGo.transform;
-        ded.TorsHelperAnim = dedGo.AddComponent<Animation>();
+        var ded = Box<DedLogicS3>(Go("ded", 0, 200, typeof(AutoSubscriber), typeof(CTouchable)), 100);
+        Wire(ded.GetComponent<CTouchable>().OnTouch, ded.gameObject, "Touch");
+        ded.SnowBallRoot = ball.gameObject;
+        ded.RootForCarry = At(0, 150, ded.transform);
+        ded.TorsHelperAnim = ded.gameObject.AddComponent<Animation>();
         ded.MoveSnowBall = new AnimationClip { name = "move", length = 1f };
         ded.TorsHelperAnim.AddClip(ded.MoveSnowBall, "move");
         ded.UpDownTime = 0.25f;
-        ball.Ded = dedGo;
-        var obstaclesGo = Go("obstacles", 0, 0, typeof(AutoSubscriber));
-        var obstacles = obstaclesGo.AddComponent<CObstacleLogicS3>();
-        var water = Go("water", 0, 0);
-        water.tag = "Respawn";
-        water.AddComponent<BoxCollider>().size = new Vector3(100, 100, 1);
+        ball.Ded = ded.gameObject;
+        var obstacles = Go("obstacles", 0, 0, typeof(AutoSubscriber)).AddComponent<CObstacleLogicS3>();
         obstacles.Obstacles = new List<CObstacleLogicS3.ObstacleObjectData> { new CObstacleLogicS3.ObstacleObjectData
-            { Obj = Engine.MakePrefab(water), BirthPoint = Go("birth", 600).transform, EndPoint = Go("end", -600).transform } };
+            { Obj = Engine.MakePrefab(Tagged("Respawn", 0, 0, 100)), BirthPoint = At(600, 0), EndPoint = At(-600, 0) } };
         obstacles.MoveSpeed = 1f;
         obstacles.ObstacleFreq = 1f;
-        Log(ball.OnProgress, "progress");
-        Log(ball.OnWaterIce, "water");
-        Log(ball.OnFence, "fence");
-        Log(ball.OnRestart, "restart");
-        Log(ded.OnCarryBall, "carry");
-        On(ballGo, dedGo, obstaclesGo, ball.SnowBallChild, ded.RootForCarry.gameObject);
+        Log((ball.OnProgress, "progress"), (ball.OnWaterIce, "water"), (ball.OnFence, "fence"), (ball.OnRestart, "restart"), (ded.OnCarryBall, "carry"));
+        On(ball.gameObject, ded.gameObject, obstacles.gameObject);
         Engine.Step(0.02f);
-        TellerDone();
+        Func<Vector3> water = () => GameObject.FindGameObjectsWithTag("Respawn")[0].transform.position;
+        Assert.Equal(4, TellerDoneResetsProgressTo());
         Engine.Run(1.05f);
-        reset.Unsubscribe();
-        Assert.Equal(4, steps);
         Assert.Equal(new[] { "progress", "progress" }, Events);
-        Assert.Equal(1.5f, ballGo.transform.localScale.x, 2);
+        Assert.Equal(1.5f, ball.transform.localScale.x, 2);
         Assert.Equal(0.35f, ded.TorsHelperAnim["move"].normalizedTime, 2);
-        Assert.InRange(GameObject.FindGameObjectsWithTag("Respawn")[0].transform.position.x, 540f, 600f);
+        Assert.InRange(water().x, 540f, 600f);
         Engine.Run(0.7f);
         Assert.Equal(new[] { "progress", "progress", "water", "water" }, Events);
-        Assert.Equal(1.25f, ballGo.transform.localScale.x, 2);
+        Assert.Equal(1.25f, ball.transform.localScale.x, 2);
 
-        Tap(dedGo.transform.position);
+        Tap(ded.gameObject);
         Engine.Run(0.95f);
         Assert.Equal("carry", Events[4]);
-        Assert.Equal(ded.RootForCarry, ballGo.transform.parent);
+        Assert.Equal(ded.RootForCarry, ball.transform.parent);
         Assert.Equal(1f, ded.TorsHelperAnim["move"].normalizedTime);
-        Assert.Equal(1.25f, ballGo.transform.localScale.x, 2);
-        dedGo.SendMessage("CarryElapsed");
+        Assert.Equal(1.25f, ball.transform.localScale.x, 2);
+        ded.SendMessage("CarryElapsed");
         Engine.Run(0.3f);
-        Assert.Null(ballGo.transform.parent);
+        Assert.Null(ball.transform.parent);
         Engine.Run(0.5f);
         Assert.Equal("progress", Events[5]);
 
-        var fence = Go("fence", 0, 0);
-        fence.tag = "Finish";
-        fence.AddComponent<BoxCollider>();
-        Wire(ball.OnFence, obstaclesGo, "StopMoving");
-        On(fence);
+        Wire(ball.OnFence, obstacles.gameObject, "StopMoving");
+        Tagged("Finish", 0, 0, 1);
         Engine.Step(0.02f);
-        var stopped = GameObject.FindGameObjectsWithTag("Respawn")[0].transform.position;
+        var stopped = water();
         Engine.Run(0.3f);
-        Assert.Equal(stopped, GameObject.FindGameObjectsWithTag("Respawn")[0].transform.position);
-        Assert.Equal("fence", Events[Events.Count - 1]);
-        Assert.Equal(0, iTween.Count(ballGo));
-        ballGo.AddComponent<ActionRestartGame>().DoAction(ballGo);
-        Assert.Equal(1f, ballGo.transform.localScale.x);
+        Assert.Equal(stopped, water());
+        Assert.Equal("fence", Last);
+        Assert.Equal(0, iTween.Count(ball.gameObject));
+        Restart(ball.gameObject);
+        Assert.Equal(1f, ball.transform.localScale.x);
         Engine.Step(0.02f);
         Assert.Empty(GameObject.FindGameObjectsWithTag("Respawn"));
-        Assert.Equal("restart", Events[Events.Count - 1]);
+        Assert.Equal("restart", Last);
     }
 
-    GameObject Button(string name, float x, GameObject target, string method)
+    GameObject Button(float x, GameObject target, string method)
     {
-        var b = Go(name, x, -300);
+        var b = Go(method, x, -300);
         Wire(Box<CTouchable>(b, 80).OnTouch, target, method);
         return b;
     }
@@ -428,80 +418,67 @@ public class MechanicsTests : PageTest
         Rig();
         var texts = new List<string>();
         var sub = GEvents.I.Subscribe<ServiceText.SetTaskText>(e => texts.Add(e.Text));
-        var elementsGo = Go("elements");
-        var elements = elementsGo.AddComponent<ChangeElementController>();
-        var partsGo = Go("parts", 0, 0, typeof(AutoSubscriber));
-        var parts = partsGo.AddComponent<ChangePartController>();
-        parts.ElementController = elementsGo;
-        parts.HorizontalArrow = Go("arrow", 300, 200);
+        var elements = Go("elements").AddComponent<ChangeElementController>();
+        var parts = Go("parts", 0, 0, typeof(AutoSubscriber)).AddComponent<ChangePartController>();
+        parts.ElementController = elements.gameObject;
+        parts.HorizontalArrow = new GameObject("arrow");
         parts.TaskHeaders = new[] { "Hair", "Eye", "Nose", "Mouth", "Body" };
         parts.PartPositions = new Transform[5];
+        for (int i = 0; i < 5; i++) parts.PartPositions[i] = At(300, 200 - 100 * i);
         var all = new List<ChangeElementController.BodyElementData>();
-        Func<string, List<ChangeElementController.BodyElementData>> part = n =>
+        Func<List<ChangeElementController.BodyElementData>> part = () =>
         {
-            var list = new List<ChangeElementController.BodyElementData>();
             for (int i = 0; i < 2; i++)
-                list.Add(new ChangeElementController.BodyElementData { Element = Go(n + i), isTrue = i == 1, Contour = new GameObject(n + " contour") });
-            all.AddRange(list);
-            return list;
+                all.Add(new ChangeElementController.BodyElementData { Element = Go("element"), isTrue = i == 1, Contour = new GameObject("contour") });
+            return all.GetRange(all.Count - 2, 2);
         };
         elements.Head = new ChangeElementController.BodyElementData { Element = Go("head"), Contour = new GameObject("head contour") };
-        elements.Hair = part("hair");
-        elements.Eye = part("eye");
-        elements.Nose = part("nose");
-        elements.Mouth = part("mouth");
-        elements.Body = part("body");
-        for (int i = 0; i < 5; i++) parts.PartPositions[i] = new GameObject("slot").transform;
-        for (int i = 0; i < 5; i++) parts.PartPositions[i].position = new Vector3(300, 200 - 100 * i, 0);
-        var show = elementsGo.AddComponent<ActionChangeActive>();
-        var hide = elementsGo.AddComponent<ActionChangeActive>();
+        elements.Hair = part();
+        elements.Eye = part();
+        elements.Nose = part();
+        elements.Mouth = part();
+        elements.Body = part();
+        elements.OnShowElement.AttachedActions.Add(elements.gameObject.AddComponent<ActionChangeActive>());
+        var hide = elements.gameObject.AddComponent<ActionChangeActive>();
         hide.Activate = false;
-        elements.OnShowElement.AttachedActions.Add(show);
         elements.OnHideElement.AttachedActions.Add(hide);
-        Wire(parts.OnCicleChange, partsGo, "SetCiclePos");
-        Wire(parts.OnCicleChange, partsGo, "OnMoveComplete");
-        Log(elements.OnTrueElement, "true");
-        Log(elements.OnFalseElement, "false");
-        Log(parts.OnChanged, "changed");
-        var right = Button("right", 200, elementsGo, "ElementRight");
-        var down = Button("down", -200, partsGo, "PartDown");
-        On(elementsGo, partsGo, parts.HorizontalArrow, right, down);
+        Wire(parts.OnCicleChange, parts.gameObject, "SetCiclePos");
+        Wire(parts.OnCicleChange, parts.gameObject, "OnMoveComplete");
+        Log((elements.OnTrueElement, "true"), (elements.OnFalseElement, "false"), (parts.OnChanged, "changed"));
+        var right = Button(200, elements.gameObject, "ElementRight");
+        var down = Button(-200, parts.gameObject, "PartDown");
+        On(elements.gameObject, parts.gameObject, right, down);
         Engine.Step(0.02f);
         TellerDone();
 
         for (int p = 0; p < 5; p++)
         {
             var pair = all.GetRange(2 * p, 2);
-            Tap(right.transform.position);
+            Tap(right);
             if (!pair[1].Element.activeSelf)
             {
                 Assert.True(pair[0].Element.activeSelf);
-                Tap(right.transform.position);
+                Tap(right);
                 Assert.False(pair[0].Element.activeSelf);
             }
             Assert.True(pair[1].Element.activeSelf);
             Assert.False(pair[1].Contour.activeSelf);
-            Assert.Equal("true", Events[Events.Count - 1]);
+            Assert.Equal("true", Last);
             if (p == 0)
             {
-                Tap(right.transform.position);
-                Assert.Equal("false", Events[Events.Count - 1]);
-                Tap(right.transform.position);
-                Assert.Equal("true", Events[Events.Count - 1]);
+                Tap(right);
+                Assert.Equal("false", Last);
+                Tap(right);
+                Assert.Equal("true", Last);
             }
             Assert.True(elements.Head.Element.activeSelf);
             Assert.False(elements.Head.Contour.activeSelf);
-            if (p < 4)
-            {
-                Tap(down.transform.position);
-                Engine.Run(0.3f);
-                Assert.Equal(parts.PartPositions[p + 1].position, parts.HorizontalArrow.transform.position);
-            }
+            Tap(down);
+            Engine.Run(0.3f);
+            Assert.Equal(parts.PartPositions[(p + 1) % 5].position, parts.HorizontalArrow.transform.position);
         }
-        Tap(down.transform.position);
-        Assert.Equal(parts.PartPositions[0].position, parts.HorizontalArrow.transform.position);
         int count = Events.Count;
-        Tap(right.transform.position);
+        Tap(right);
         sub.Unsubscribe();
         Assert.Equal(count, Events.Count);
         Assert.True(all.TrueForAll(e => e.Element.activeSelf == e.isTrue));
@@ -509,78 +486,58 @@ public class MechanicsTests : PageTest
         Assert.Equal(5, Events.FindAll(e => e == "changed").Count);
     }
 
-    static GameObject Obstacle(string tag)
-    {
-        var o = new GameObject(tag);
-        o.tag = tag;
-        o.AddComponent<BoxCollider>().size = new Vector3(100, 100, 1);
-        return Engine.MakePrefab(o);
-    }
-
     [Fact]
     public void GirlJumpsOnTapSpinsWhenHitAndObstaclesComeWithProgress()
     {
         Rig();
-        int steps = 0;
-        var reset = GEvents.I.Subscribe<ProgressTextHelper.ProgressReset>(e => steps = e.Total);
-        var girlGo = Go("girl", 0, 0, typeof(AutoSubscriber));
-        var girl = Box<SnowGirlLogicS5>(girlGo, 100);
-        girlGo.collider.isTrigger = true;
-        girl.JumpTarget = Go("top", 0, 300).transform;
+        var girl = Box<SnowGirlLogicS5>(Go("girl", 0, 0, typeof(AutoSubscriber)), 100, true);
+        girl.JumpTarget = At(0, 300);
         girl.JumpTime = 0.25f;
         girl.CollisionTime = 0.5f;
-        var obstaclesGo = Go("obstacles", 0, 0, typeof(AutoSubscriber));
-        var obstacles = obstaclesGo.AddComponent<CObstacleLogicS5>();
+        var obstacles = Go("obstacles", 0, 0, typeof(AutoSubscriber)).AddComponent<CObstacleLogicS5>();
         obstacles.Obstacles = new List<CObstacleLogicS5.ObstacleObjectData> { new CObstacleLogicS5.ObstacleObjectData
-            { Obj = Obstacle("Respawn"), BirthPoint = Go("birth", 600).transform, EndPoint = Go("end", -600).transform } };
+            { Obj = Engine.MakePrefab(Tagged("Respawn", 0, 0, 100)), BirthPoint = At(600, 0), EndPoint = At(-600, 0) } };
         obstacles.GameTime = 3f;
         obstacles.ProgressStepCount = 4;
         obstacles.MoveSpeed = 1f;
         obstacles.ObstacleFreq = 1f;
-        Log(girl.OnJump, "jump");
-        Log(girl.OnLanding, "landing");
-        Log(girl.OnCollision, "collision");
-        Log(obstacles.OnProgress, "progress");
-        Log(obstacles.OnRestart, "restart");
-        On(girlGo, obstaclesGo);
+        Log((girl.OnJump, "jump"), (girl.OnLanding, "landing"), (girl.OnCollision, "collision"), (obstacles.OnProgress, "progress"), (obstacles.OnRestart, "restart"));
+        On(girl.gameObject, obstacles.gameObject);
         Engine.Step(0.02f);
         Tap(Vector3.zero);
         Assert.Empty(Events);
-        TellerDone();
-        reset.Unsubscribe();
-        Assert.Equal(4, steps);
+        Assert.Equal(4, TellerDoneResetsProgressTo());
 
         Engine.Run(1.28f);
         Assert.Equal(new[] { "progress" }, Events);
         Assert.InRange(GameObject.FindGameObjectsWithTag("Respawn")[0].transform.position.x, 200f, 400f);
-        Tap(new Vector3(-300, 300, 0));
+        Tap(P(-300, 300));
         Engine.Run(0.25f);
-        Assert.Equal(300f, girlGo.transform.position.y, 0);
+        Assert.Equal(300f, girl.transform.position.y, 0);
         Engine.Run(0.3f);
         Assert.Equal(new[] { "progress", "jump", "landing" }, Events);
-        Assert.Equal(Vector3.zero, girlGo.transform.position);
-
+        Assert.Equal(Vector3.zero, girl.transform.position);
         Engine.Run(0.75f);
         Assert.Equal(new[] { "progress", "jump", "landing", "progress", "collision" }, Events);
         Tap(Vector3.zero);
-        Assert.NotEqual(Quaternion.identity, girlGo.transform.rotation);
-        Assert.Equal(0f, girlGo.transform.position.y);
+        Assert.NotEqual(Quaternion.identity, girl.transform.rotation);
+        Assert.Equal(0f, girl.transform.position.y);
         Engine.Run(0.5f);
         Tap(Vector3.zero);
-        Assert.Equal("jump", Events[Events.Count - 1]);
+        Assert.Equal("jump", Last);
         Engine.Run(0.6f);
         Events.Clear();
 
-        obstaclesGo.SendMessage("EndGame");
-        girlGo.SendMessage("EndGame");
+        obstacles.SendMessage("EndGame");
+        girl.SendMessage("EndGame");
         Engine.Run(2f);
         Assert.Equal(new[] { "jump", "landing" }, Events);
         Assert.Empty(GameObject.FindGameObjectsWithTag("Respawn"));
-        girlGo.AddComponent<ActionRestartGame>().DoAction(girlGo);
-        Assert.Equal("restart", Events[Events.Count - 1]);
-        Assert.Equal(Quaternion.identity, girlGo.transform.rotation);
+        Restart(girl.gameObject);
+        Assert.Equal("restart", Last);
+        Assert.Equal(Quaternion.identity, girl.transform.rotation);
         Engine.Run(1.1f);
-        Assert.Equal("progress", Events[Events.Count - 1]);
+        Assert.Equal("progress", Last);
         Assert.Single(GameObject.FindGameObjectsWithTag("Respawn"));
     }
 
@@ -588,45 +545,38 @@ public class MechanicsTests : PageTest
     public void CatJumpsObstaclesAcceleratesAndFailsOffScreenAndStepsAreCounted()
     {
         Rig();
-        var catGo = Go("cat", 0, 0, typeof(AutoSubscriber));
-        var cat = Box<KotLogic>(catGo, 100);
-        catGo.collider.isTrigger = true;
-        cat.JumpTarget = Go("top", 0, 300).transform;
-        cat.JumpTarget.parent = catGo.transform;
+        var cat = Box<KotLogic>(Go("cat", 0, 0, typeof(AutoSubscriber)), 100, true);
+        cat.JumpTarget = At(0, 300, cat.transform);
         cat.JumpTime = 0.25f;
         cat.AccelerationDistance = 300f;
         cat.AccelerationSpeed = 0.5f;
         var s6 = Go("controller").AddComponent<GameControllerS6>();
         s6.SarafanSteps = 3;
-        Log(cat.OnJump, "jump");
-        Log(cat.OnLanding, "landing");
-        Log(cat.OnFailGame, "fail");
-        Log(cat.OnRestart, "restart");
-        Log(s6.OnShowClock, "clock");
-        Log(s6.OnHideSarafan, "sarafan");
-        On(catGo, s6.gameObject);
+        Log((cat.OnJump, "jump"), (cat.OnLanding, "landing"), (cat.OnFailGame, "fail"), (cat.OnRestart, "restart"),
+            (s6.OnShowClock, "clock"), (s6.OnHideSarafan, "sarafan"));
+        On(cat.gameObject, s6.gameObject);
         Engine.Step(0.02f);
 
-        var obstacle = (GameObject)UnityEngine.Object.Instantiate(Obstacle("Respawn"), Vector3.zero, Quaternion.identity);
+        var obstacle = Tagged("Respawn", 0, 0, 100);
         Engine.Run(0.25f);
-        Assert.InRange(catGo.transform.position.y, 290f, 300f);
+        Assert.InRange(cat.transform.position.y, 290f, 300f);
         Engine.Run(0.3f);
         Assert.Equal(new[] { "jump", "landing" }, Events);
-        UnityEngine.Object.Destroy(obstacle);
-        catGo.SendMessage("Acceleration");
+        Obj.Destroy(obstacle);
+        cat.SendMessage("Acceleration");
         Engine.Run(0.7f);
-        Assert.Equal(new Vector3(300, 0, 0), catGo.transform.position);
-        UnityEngine.Object.Instantiate(Obstacle("Respawn"), new Vector3(300, 0, 0), Quaternion.identity);
+        Assert.Equal(P(300, 0), cat.transform.position);
+        Tagged("Respawn", 300, 0, 100);
         Engine.Run(0.1f);
-        catGo.SendMessage("Acceleration");
-        Assert.Equal(300f, catGo.transform.position.x);
+        cat.SendMessage("Acceleration");
+        Assert.Equal(300f, cat.transform.position.x);
         Engine.Run(0.5f);
         Assert.Equal(new[] { "jump", "landing", "jump", "landing" }, Events);
         Engine.Run(0.7f);
-        Assert.Equal(600f, catGo.transform.position.x);
+        Assert.Equal(600f, cat.transform.position.x);
         Assert.Equal("fail", Events[4]);
-        catGo.AddComponent<ActionRestartGame>().DoAction(catGo);
-        Assert.Equal(Vector3.zero, catGo.transform.position);
+        Restart(cat.gameObject);
+        Assert.Equal(Vector3.zero, cat.transform.position);
         Assert.Equal("restart", Events[5]);
 
         for (int i = 0; i < 3; i++)
@@ -641,110 +591,93 @@ public class MechanicsTests : PageTest
     public void ParkourKidAimsJumpsAlongThePathFailsOnFinishAndRestarts()
     {
         Rig();
-        var kidGo = Go("kid", -300, -100, typeof(AutoSubscriber));
-        var kid = Box<KidJumpingLogic>(kidGo, 50);
-        kidGo.collider.isTrigger = true;
+        var kid = Box<KidJumpingLogic>(Go("kid", -300, -100, typeof(AutoSubscriber)), 50, true);
         kid.isFirst = true;
         kid.isRight = false;
-        kid.ParabollaStartPoint = kidGo.transform;
-        kid.UpperBoard = Go("upper", 0, 300).transform;
-        kid.BottomBoard = Go("bottom", 0, -100).transform;
-        kid.LeftBoard = Go("left", -400).transform;
-        kid.RightBoard = Go("right", 400).transform;
+        kid.ParabollaStartPoint = kid.transform;
+        kid.UpperBoard = At(0, 300);
+        kid.BottomBoard = At(0, -100);
+        kid.LeftBoard = At(-400, 0);
+        kid.RightBoard = At(400, 0);
         kid.JumpTime = 0.5f;
         kid.DotCount = 10;
-        kid.DotObj = new GameObject("dot", typeof(exSprite));
-        Engine.MakePrefab(kid.DotObj);
-        Wire(kid.OnMoveToStartPos, kidGo, "Activate");
-        Wire(kid.OnJump, kidGo, "Jump");
-        Log(kid.OnShowFlyPath, "aim");
-        Log(kid.OnJump, "jump");
-        Log(kid.OnLanding, "landing");
-        Log(kid.OnFail, "fail");
-        On(kidGo);
+        kid.DotObj = DotPrefab();
+        Wire(kid.OnMoveToStartPos, kid.gameObject, "Activate");
+        Wire(kid.OnJump, kid.gameObject, "Jump");
+        Log((kid.OnShowFlyPath, "aim"), (kid.OnJump, "jump"), (kid.OnLanding, "landing"), (kid.OnFail, "fail"));
+        On(kid.gameObject);
         Engine.Step(0.02f);
         Tap(Vector3.zero);
         Assert.Empty(Events);
         TellerDone();
 
-        Tap(new Vector3(0, 200, 0));
+        Tap(P(0, 200));
         Assert.Equal(new[] { "aim" }, Events);
         Engine.Step(0.02f);
-        Assert.Empty(UnityEngine.Object.FindObjectsOfType(typeof(exSprite)));
-        Press(new Vector3(0, 100, 0), true);
-        Press(new Vector3(600, 900, 0), true);
-        var dots = Array.ConvertAll(UnityEngine.Object.FindObjectsOfType(typeof(exSprite)), d => ((exSprite)d).transform.position);
-        Assert.Contains(dots, d => Vector3.Distance(d, new Vector3(400, 300, 0)) < 0.1f);
-        Press(new Vector3(0, 200, 0), true);
-        Press(new Vector3(0, 200, 0), false);
+        Assert.Empty(Dots());
+        Press(P(0, 100), true);
+        Press(P(600, 900), true);
+        Assert.Contains(Dots(), d => Vector3.Distance(d, P(400, 300)) < 0.1f);
+        Press(P(0, 200), true);
+        Press(P(0, 200), false);
         Engine.Run(0.25f);
-        Assert.InRange(kidGo.transform.position.y, 150f, 201f);
+        Assert.InRange(kid.transform.position.y, 150f, 201f);
         Engine.Run(0.3f);
         Assert.Equal(new[] { "aim", "aim", "jump", "landing" }, Events);
-        Assert.True(Vector3.Distance(new Vector3(300, -100, 0), kidGo.transform.position) < 1f);
-        Tap(new Vector3(0, 200, 0));
+        Assert.True(Vector3.Distance(P(300, -100), kid.transform.position) < 1f);
+        Tap(P(0, 200));
         Assert.Equal(4, Events.Count);
 
-        kidGo.AddComponent<ActionRestartGame>().DoAction(kidGo);
-        Assert.Equal(new Vector3(-300, -100, 0), kidGo.transform.position);
-        var wall = Go("wall", 0, 200);
-        wall.tag = "Finish";
-        wall.AddComponent<BoxCollider>().size = new Vector3(50, 50, 1);
-        On(wall);
-        Tap(new Vector3(0, 200, 0));
+        Restart(kid.gameObject);
+        Assert.Equal(P(-300, -100), kid.transform.position);
+        Tagged("Finish", 0, 200, 50);
+        Tap(P(0, 200));
         Engine.Run(0.6f);
-        Assert.Equal("fail", Events[Events.Count - 1]);
-        Assert.InRange(kidGo.transform.position.x, -100f, 0f);
+        Assert.Equal("fail", Last);
+        Assert.InRange(kid.transform.position.x, -100f, 0f);
     }
 
     [Fact]
     public void RunnerRaisesZonesAndGrandpaPhasesOnlyInTheGreenZone()
     {
         Rig();
-        var runnerGo = Go("indicator");
-        var runner = runnerGo.AddComponent<CRunnerIndicatorLogic>();
-        runnerGo.AddComponent<AutoSubscriber>();
-        runner.Runner = Go("runner", 400, 0);
-        runner.LowerBoard = Go("lower", 400, -200).transform;
-        runner.UpperBoard = Go("upper", 400, 200).transform;
-        runner.GreenZoneLower = Go("green lower", 400, 50).transform;
-        runner.GreenZoneUpper = Go("green upper", 400, 150).transform;
+        var runner = Go("indicator").AddComponent<CRunnerIndicatorLogic>();
+        runner.gameObject.AddComponent<AutoSubscriber>();
+        runner.Runner = new GameObject("runner");
+        runner.LowerBoard = At(400, -200);
+        runner.UpperBoard = At(400, 200);
+        runner.GreenZoneLower = At(400, 50);
+        runner.GreenZoneUpper = At(400, 150);
         runner.TimeCicle = 1f;
         runner.TimeCicleIncrease = 2f;
-        var dedGo = Go("ded", 0, 0, typeof(AutoSubscriber));
-        var ded = Box<CDedLogicS9>(dedGo, 100);
-        Wire(dedGo.AddComponent<CTouchable>().OnTouch, dedGo, "Touch");
-        var green = Wire(runner.OnGreenZone, dedGo, "SetGreenZone");
+        var ded = Box<CDedLogicS9>(Go("ded", 0, 0, typeof(AutoSubscriber), typeof(CTouchable)), 100);
+        Wire(ded.GetComponent<CTouchable>().OnTouch, ded.gameObject, "Touch");
+        var green = Wire(runner.OnGreenZone, ded.gameObject, "SetGreenZone");
         green.ParamType = ActionUnityMessage.ParameterType.Integer;
         green.IntParam = 1;
-        Wire(runner.OnRedZone, dedGo, "SetGreenZone").ParamType = ActionUnityMessage.ParameterType.Integer;
-        Log(runner.OnGreenZone, "green");
-        Log(runner.OnRedZone, "red");
-        Log(runner.OnShowHelp, "help");
-        Log(ded.OnPhase1, "phase1");
-        Log(ded.OnPhase2, "phase2");
-        Log(ded.OnFail, "fail");
-        On(runnerGo, runner.Runner, dedGo);
+        Wire(runner.OnRedZone, ded.gameObject, "SetGreenZone").ParamType = ActionUnityMessage.ParameterType.Integer;
+        Log((runner.OnGreenZone, "green"), (runner.OnRedZone, "red"), (runner.OnShowHelp, "help"), (ded.OnPhase1, "phase1"), (ded.OnPhase2, "phase2"), (ded.OnFail, "fail"));
+        On(runner.gameObject, ded.gameObject);
         Engine.Step(0.02f);
         Assert.Equal(-200f, runner.Runner.transform.position.y);
-        Assert.False(dedGo.collider.enabled);
+        Assert.False(ded.collider.enabled);
         TellerDone();
-        Assert.True(dedGo.collider.enabled);
+        Assert.True(ded.collider.enabled);
 
         Engine.Run(0.3f);
-        Tap(dedGo.transform.position);
+        Tap(ded.gameObject);
         Assert.Equal(new[] { "fail" }, Events);
         Engine.Run(0.35f);
         Assert.Equal(new[] { "fail", "green", "help" }, Events);
-        Tap(dedGo.transform.position);
-        dedGo.SendMessage("NextPhase");
+        Tap(ded.gameObject);
+        ded.SendMessage("NextPhase");
         Engine.Run(0.3f);
         Assert.Equal(new[] { "fail", "green", "help", "phase1", "red" }, Events);
         Engine.Run(0.3f);
-        Tap(dedGo.transform.position);
+        Tap(ded.gameObject);
         Assert.Equal(new[] { "fail", "green", "help", "phase1", "red", "green", "help", "phase2" }, Events);
 
-        runnerGo.SendMessage("IncreaseSpeed");
+        runner.SendMessage("IncreaseSpeed");
         Engine.Run(0.52f);
         Assert.Equal(200f, runner.Runner.transform.position.y, 0);
         Assert.Equal(2, Events.FindAll(e => e == "help").Count);
@@ -754,14 +687,11 @@ public class MechanicsTests : PageTest
     public void SpeedIndicatorRunsDownRefillsOnTapsAndDrivesScrollAndPitch()
     {
         Rig();
-        int steps = 0;
-        var reset = GEvents.I.Subscribe<ProgressTextHelper.ProgressReset>(e => steps = e.Total);
         var area = Go("back", 0, 0, typeof(MeshRenderer)).AddComponent<CAreaObjectLogic>();
-        area.GetComponent<Renderer>().material = new Material(Shader.Find("Diffuse"));
-        var speedGo = Go("speed", 0, 0, typeof(AutoSubscriber));
-        var speed = speedGo.AddComponent<SpeedIndicator>();
+        area.renderer.material = new Material(Shader.Find("Diffuse"));
+        var speed = Go("speed", 0, 0, typeof(AutoSubscriber)).AddComponent<SpeedIndicator>();
         speed.AreaObject = area.gameObject;
-        speed.EngineAudio = speedGo.AddComponent<AudioSource>();
+        speed.EngineAudio = speed.gameObject.AddComponent<AudioSource>();
         speed.EngineAudio.pitch = 1.5f;
         speed.SpeedDecrease = 1f;
         speed.AccelerateSpeed = 4f;
@@ -774,52 +704,47 @@ public class MechanicsTests : PageTest
         speed.AreaSpeedMax = 1f;
         speed.PitchMin = 0.5f;
         speed.PitchMax = 1.5f;
-        var pedal = Go("pedal", 0, -300);
-        Wire(Box<CTouchable>(pedal, 100).OnTouch, speedGo, "Accelerate");
-        var iceGo = Go("ice cream", 0, 0, typeof(AutoSubscriber));
-        var ice = iceGo.AddComponent<IceCreamIndicator>();
+        var pedal = Button(0, speed.gameObject, "Accelerate");
+        var ice = Go("ice cream", 0, 0, typeof(AutoSubscriber)).AddComponent<IceCreamIndicator>();
         ice.MeltTime = 4f;
         ice.InitValue = 1f;
         ice.EndValue = 0.2f;
-        foreach (var ep in new[] { "green", "yellow", "red", "progress", "help", "melted" })
-            Log(ep == "green" ? speed.OnGreen : ep == "yellow" ? speed.OnYellow : ep == "red" ? speed.OnRed : ep == "progress" ? speed.OnProgress : ep == "help" ? speed.OnShowHelp : ice.OnFailGame, ep);
-        On(area.gameObject, speedGo, pedal, iceGo);
+        Log((speed.OnGreen, "green"), (speed.OnYellow, "yellow"), (speed.OnRed, "red"), (speed.OnProgress, "progress"), (speed.OnShowHelp, "help"), (ice.OnFailGame, "melted"));
+        On(area.gameObject, speed.gameObject, pedal, ice.gameObject);
         Engine.Step(0.02f);
         Assert.Equal(1f, area.Speed);
-        TellerDone();
-        reset.Unsubscribe();
-        Assert.Equal(3, steps);
+        Assert.Equal(3, TellerDoneResetsProgressTo());
         Assert.Equal(new[] { "help" }, Events);
         Engine.Run(1.1f);
         Assert.Equal(new[] { "help", "progress", "yellow" }, Events);
         Assert.Equal(0.7f, area.Speed, 1);
         Assert.Equal(1.5f - 1f / 3f, speed.EngineAudio.pitch, 1);
-        Assert.InRange(area.GetComponent<Renderer>().material.mainTextureOffset.y, 0.85f, 1f);
+        Assert.InRange(area.renderer.material.mainTextureOffset.y, 0.85f, 1f);
         Engine.Run(1.4f);
-        Assert.Equal("red", Events[Events.Count - 1]);
+        Assert.Equal("red", Last);
         float slow = area.Speed;
         for (int i = 0; i < 3; i++)
         {
-            Tap(pedal.transform.position);
+            Tap(pedal);
             Engine.Run(0.2f);
         }
         Assert.Equal(new[] { "help", "progress", "yellow", "progress", "red", "yellow", "progress", "green" }, Events);
         Assert.True(area.Speed > slow + 0.3f);
         Assert.True(speed.EngineAudio.pitch > 1.1f);
         Engine.Run(1f);
-        Assert.Equal("melted", Events[Events.Count - 1]);
-        Assert.Equal(0.2f, iceGo.transform.localScale.y, 3);
+        Assert.Equal("melted", Last);
+        Assert.Equal(0.2f, ice.transform.localScale.y, 3);
 
-        speedGo.SendMessage("StopGame");
-        iceGo.SendMessage("StopGame");
-        speedGo.AddComponent<ActionRestartGame>().DoAction(speedGo);
+        speed.SendMessage("StopGame");
+        ice.SendMessage("StopGame");
+        Restart(speed.gameObject);
         Assert.Equal(1f, area.Speed);
-        Assert.Equal(1f, iceGo.transform.localScale.y);
+        Assert.Equal(1f, ice.transform.localScale.y);
         Engine.Run(0.45f);
-        Assert.Equal(1f, speedGo.transform.localScale.y);
-        Assert.True(iceGo.transform.localScale.y < 0.95f);
+        Assert.Equal(1f, speed.transform.localScale.y);
+        Assert.True(ice.transform.localScale.y < 0.95f);
         Engine.Run(0.2f);
-        Assert.True(speedGo.transform.localScale.y < 0.95f);
+        Assert.True(speed.transform.localScale.y < 0.95f);
     }
 
     [Fact]
@@ -830,16 +755,15 @@ public class MechanicsTests : PageTest
         Screen.height = 720;
         var root = Go("ui root", 0, 0, typeof(AdjustUI)).GetComponent<UIRoot>();
         On(Go("progress", 0, 0, typeof(ProgressTextHelper), typeof(AutoSubscriber)));
-        var hidden = Go("hidden");
-        var hiddenObject = Box<HiddenObject>(hidden, 100);
-        hiddenObject.HiddenCopy = Go("copy", 0, 0, typeof(exSprite));
-        hiddenObject.HideCopyOnStart = false;
-        hiddenObject.CustomAction = Go("scale");
-        hiddenObject.CustomAction.AddComponent<ChangeSpriteScale>().Scale = new Vector2(2f, 0.5f);
-        On(root.gameObject, hidden, hiddenObject.HiddenCopy);
+        var hidden = Box<HiddenObject>(Go("hidden"), 100);
+        hidden.HiddenCopy = new GameObject("copy", typeof(exSprite));
+        hidden.HideCopyOnStart = false;
+        hidden.CustomAction = new GameObject("scale", typeof(ChangeSpriteScale));
+        hidden.CustomAction.GetComponent<ChangeSpriteScale>().Scale = new Vector2(2f, 0.5f);
+        On(root.gameObject, hidden.gameObject);
         Engine.Step(0.02f);
         Assert.Equal(576, root.manualHeight);
         Tap(Vector3.zero);
-        Assert.Equal(new Vector2(2f, 0.5f), hiddenObject.HiddenCopy.GetComponent<exSprite>().scale);
+        Assert.Equal(new Vector2(2f, 0.5f), hidden.HiddenCopy.GetComponent<exSprite>().scale);
     }
 }
