@@ -18,6 +18,13 @@ public abstract class PageTest : EngineTest
         protected override void DoActionImpl(GameObject target) { Log.Add(Name); }
     }
 
+    // Fields as the inspector sets them, by name.
+    protected static T Set<T>(T c, object fields)
+    {
+        foreach (var f in fields.GetType().GetProperties()) c.GetType().GetField(f.Name).SetValue(c, f.GetValue(fields));
+        return c;
+    }
+
     protected static Vector3 P(float x, float y) { return new Vector3(x, y, 0); }
 
     protected static GameObject Go(string name, float x = 0, float y = 0, params Type[] types)
@@ -128,10 +135,7 @@ public class MechanicsTests : PageTest
     {
         var kid = Go(name, x, 0, typeof(CTouchable));
         var k = Box<KinderLogic>(kid, 100);
-        k.CKC = ckc;
-        k.BallInitPosition = k.RootForBall = At(x, 60, kid.transform);
-        k.TrueTargetBallPoint = At(x, 50, kid.transform);
-        k.FalseTargetBallPoint = At(x, -200, kid.transform);
+        Set(k, new { CKC = ckc, BallInitPosition = k.RootForBall = At(x, 60, kid.transform), TrueTargetBallPoint = At(x, 50, kid.transform), FalseTargetBallPoint = At(x, -200, kid.transform) });
         kid.AddComponent<ActionThrowBall>().ThrowResult = true;
         k.OnPrepareToTargetThrow.AttachedActions.Add(kid.GetComponent<ActionThrowBall>());
         k.OnPrepareToMissThrow.AttachedActions.Add(kid.AddComponent<ActionThrowBall>());
@@ -150,18 +154,10 @@ public class MechanicsTests : PageTest
         var ckc = ckcGo.AddComponent<CatchKinderController>();
         var tkc = tkcGo.AddComponent<ThrowingKinderController>();
         var changer = changerGo.AddComponent<KinderChanger>();
-        ckc.CatchBallTime = 2f;
-        ckc.PauseBeforeNewCatch = 0.5f;
-        ckc.Hand = new GameObject("hand");
-        tkc.Ball = new GameObject("ball");
-        tkc.UpperPointBall = At(0, 300);
-        tkc.BallMoveSpeed = 1f;
-        tkc.RotationTime = 0.5f;
+        Set(ckc, new { CatchBallTime = 2f, PauseBeforeNewCatch = 0.5f, Hand = new GameObject("hand") });
+        Set(tkc, new { Ball = new GameObject("ball"), UpperPointBall = At(0, 300), BallMoveSpeed = 1f, RotationTime = 0.5f });
         var kids = new List<GameObject> { Kid("L1", -400, ckcGo, tkcGo), Kid("L2", -250, ckcGo, tkcGo), Kid("R1", 250, ckcGo, tkcGo), Kid("R2", 400, ckcGo, tkcGo) };
-        changer.KinderLeft = kids.GetRange(0, 2);
-        changer.KinderRight = kids.GetRange(2, 2);
-        changer.TKC = tkc;
-        changer.CKC = ckc;
+        Set(changer, new { KinderLeft = kids.GetRange(0, 2), KinderRight = kids.GetRange(2, 2), TKC = tkc, CKC = ckc });
         Wire(tkc.OnTargetBall, changerGo, "ExchangeKinder");
         Wire(tkc.OnMissBall, tkcGo, "RepeatThrow");
         Wire(tkc.OnMissBall, ckcGo, "NewCatch");
@@ -285,12 +281,7 @@ public class MechanicsTests : PageTest
         judge.PauseBeforeNextFigure = 0.5f;
         var left = Go("left kid", -300, -100, typeof(AutoSubscriber)).AddComponent<ThrowingKidLogic>();
         var kid = Go("right kid", 300, -100, typeof(AutoSubscriber)).AddComponent<ThrowingKidLogic>();
-        kid.ParabollaStartPoint = kid.transform;
-        kid.UpperBoard = At(0, 300);
-        kid.BottomBoard = At(0, 0);
-        kid.FlySpeed = 100f;
-        kid.DotCount = 10;
-        kid.DotObj = DotPrefab();
+        Set(kid, new { ParabollaStartPoint = kid.transform, UpperBoard = At(0, 300), BottomBoard = At(0, 0), FlySpeed = 100f, DotCount = 10, DotObj = DotPrefab() });
         var ball = new GameObject("snezhok");
         var redirect = Box<RedirectOnTrigger>(ball, 1, true);
         Wire(redirect.OnTarget, kid.gameObject, "OnTargetHit");
@@ -343,19 +334,10 @@ public class MechanicsTests : PageTest
     {
         Rig();
         var ball = Box<SnowBallLogic>(Go("snowball", 0, 0, typeof(AutoSubscriber)), 100, true);
-        ball.SnowBallChild = At(0, 0, ball.transform).gameObject;
-        ball.RotationTime = 1f;
-        ball.MinSize = 1f;
-        ball.MaxSize = 2f;
-        ball.ProgressStepTime = 0.5f;
-        ball.ProgressStepCount = 4;
-        ball.DecreaseProgressTime = 0.1f;
+        Set(ball, new { SnowBallChild = At(0, 0, ball.transform).gameObject, RotationTime = 1f, MinSize = 1f, MaxSize = 2f, ProgressStepTime = 0.5f, ProgressStepCount = 4, DecreaseProgressTime = 0.1f });
         var ded = Box<DedLogicS3>(Go("ded", 0, 200, typeof(AutoSubscriber), typeof(CTouchable)), 100);
         Wire(ded.GetComponent<CTouchable>().OnTouch, ded.gameObject, "Touch");
-        ded.SnowBallRoot = ball.gameObject;
-        ded.RootForCarry = At(0, 150, ded.transform);
-        ded.TorsHelperAnim = ded.gameObject.AddComponent<Animation>();
-        ded.MoveSnowBall = new AnimationClip { name = "move", length = 1f };
+        Set(ded, new { SnowBallRoot = ball.gameObject, RootForCarry = At(0, 150, ded.transform), TorsHelperAnim = ded.gameObject.AddComponent<Animation>(), MoveSnowBall = new AnimationClip { name = "move", length = 1f } });
         ded.TorsHelperAnim.AddClip(ded.MoveSnowBall, "move");
         ded.UpDownTime = 0.25f;
         ball.Ded = ded.gameObject;
@@ -420,10 +402,7 @@ public class MechanicsTests : PageTest
         var sub = GEvents.I.Subscribe<ServiceText.SetTaskText>(e => texts.Add(e.Text));
         var elements = Go("elements").AddComponent<ChangeElementController>();
         var parts = Go("parts", 0, 0, typeof(AutoSubscriber)).AddComponent<ChangePartController>();
-        parts.ElementController = elements.gameObject;
-        parts.HorizontalArrow = new GameObject("arrow");
-        parts.TaskHeaders = new[] { "Hair", "Eye", "Nose", "Mouth", "Body" };
-        parts.PartPositions = new Transform[5];
+        Set(parts, new { ElementController = elements.gameObject, HorizontalArrow = new GameObject("arrow"), TaskHeaders = new[] { "Hair", "Eye", "Nose", "Mouth", "Body" }, PartPositions = new Transform[5] });
         for (int i = 0; i < 5; i++) parts.PartPositions[i] = At(300, 200 - 100 * i);
         var all = new List<ChangeElementController.BodyElementData>();
         Func<List<ChangeElementController.BodyElementData>> part = () =>
@@ -432,12 +411,7 @@ public class MechanicsTests : PageTest
                 all.Add(new ChangeElementController.BodyElementData { Element = Go("element"), isTrue = i == 1, Contour = new GameObject("contour") });
             return all.GetRange(all.Count - 2, 2);
         };
-        elements.Head = new ChangeElementController.BodyElementData { Element = Go("head"), Contour = new GameObject("head contour") };
-        elements.Hair = part();
-        elements.Eye = part();
-        elements.Nose = part();
-        elements.Mouth = part();
-        elements.Body = part();
+        Set(elements, new { Head = new ChangeElementController.BodyElementData { Element = Go("head"), Contour = new GameObject("head contour") }, Hair = part(), Eye = part(), Nose = part(), Mouth = part(), Body = part() });
         elements.OnShowElement.AttachedActions.Add(elements.gameObject.AddComponent<ActionChangeActive>());
         var hide = elements.gameObject.AddComponent<ActionChangeActive>();
         hide.Activate = false;
@@ -491,16 +465,11 @@ public class MechanicsTests : PageTest
     {
         Rig();
         var girl = Box<SnowGirlLogicS5>(Go("girl", 0, 0, typeof(AutoSubscriber)), 100, true);
-        girl.JumpTarget = At(0, 300);
-        girl.JumpTime = 0.25f;
-        girl.CollisionTime = 0.5f;
+        Set(girl, new { JumpTarget = At(0, 300), JumpTime = 0.25f, CollisionTime = 0.5f });
         var obstacles = Go("obstacles", 0, 0, typeof(AutoSubscriber)).AddComponent<CObstacleLogicS5>();
         obstacles.Obstacles = new List<CObstacleLogicS5.ObstacleObjectData> { new CObstacleLogicS5.ObstacleObjectData
             { Obj = Engine.MakePrefab(Tagged("Respawn", 0, 0, 100)), BirthPoint = At(600, 0), EndPoint = At(-600, 0) } };
-        obstacles.GameTime = 3f;
-        obstacles.ProgressStepCount = 4;
-        obstacles.MoveSpeed = 1f;
-        obstacles.ObstacleFreq = 1f;
+        Set(obstacles, new { GameTime = 3f, ProgressStepCount = 4, MoveSpeed = 1f, ObstacleFreq = 1f });
         Log((girl.OnJump, "jump"), (girl.OnLanding, "landing"), (girl.OnCollision, "collision"), (obstacles.OnProgress, "progress"), (obstacles.OnRestart, "restart"));
         On(girl.gameObject, obstacles.gameObject);
         Engine.Step(0.02f);
@@ -546,10 +515,7 @@ public class MechanicsTests : PageTest
     {
         Rig();
         var cat = Box<KotLogic>(Go("cat", 0, 0, typeof(AutoSubscriber)), 100, true);
-        cat.JumpTarget = At(0, 300, cat.transform);
-        cat.JumpTime = 0.25f;
-        cat.AccelerationDistance = 300f;
-        cat.AccelerationSpeed = 0.5f;
+        Set(cat, new { JumpTarget = At(0, 300, cat.transform), JumpTime = 0.25f, AccelerationDistance = 300f, AccelerationSpeed = 0.5f });
         var s6 = Go("controller").AddComponent<GameControllerS6>();
         s6.SarafanSteps = 3;
         Log((cat.OnJump, "jump"), (cat.OnLanding, "landing"), (cat.OnFailGame, "fail"), (cat.OnRestart, "restart"),
@@ -592,16 +558,7 @@ public class MechanicsTests : PageTest
     {
         Rig();
         var kid = Box<KidJumpingLogic>(Go("kid", -300, -100, typeof(AutoSubscriber)), 50, true);
-        kid.isFirst = true;
-        kid.isRight = false;
-        kid.ParabollaStartPoint = kid.transform;
-        kid.UpperBoard = At(0, 300);
-        kid.BottomBoard = At(0, -100);
-        kid.LeftBoard = At(-400, 0);
-        kid.RightBoard = At(400, 0);
-        kid.JumpTime = 0.5f;
-        kid.DotCount = 10;
-        kid.DotObj = DotPrefab();
+        Set(kid, new { isFirst = true, isRight = false, ParabollaStartPoint = kid.transform, UpperBoard = At(0, 300), BottomBoard = At(0, -100), LeftBoard = At(-400, 0), RightBoard = At(400, 0), JumpTime = 0.5f, DotCount = 10, DotObj = DotPrefab() });
         Wire(kid.OnMoveToStartPos, kid.gameObject, "Activate");
         Wire(kid.OnJump, kid.gameObject, "Jump");
         Log((kid.OnShowFlyPath, "aim"), (kid.OnJump, "jump"), (kid.OnLanding, "landing"), (kid.OnFail, "fail"));
@@ -643,13 +600,7 @@ public class MechanicsTests : PageTest
         Rig();
         var runner = Go("indicator").AddComponent<CRunnerIndicatorLogic>();
         runner.gameObject.AddComponent<AutoSubscriber>();
-        runner.Runner = new GameObject("runner");
-        runner.LowerBoard = At(400, -200);
-        runner.UpperBoard = At(400, 200);
-        runner.GreenZoneLower = At(400, 50);
-        runner.GreenZoneUpper = At(400, 150);
-        runner.TimeCicle = 1f;
-        runner.TimeCicleIncrease = 2f;
+        Set(runner, new { Runner = new GameObject("runner"), LowerBoard = At(400, -200), UpperBoard = At(400, 200), GreenZoneLower = At(400, 50), GreenZoneUpper = At(400, 150), TimeCicle = 1f, TimeCicleIncrease = 2f });
         var ded = Box<CDedLogicS9>(Go("ded", 0, 0, typeof(AutoSubscriber), typeof(CTouchable)), 100);
         Wire(ded.GetComponent<CTouchable>().OnTouch, ded.gameObject, "Touch");
         var green = Wire(runner.OnGreenZone, ded.gameObject, "SetGreenZone");
@@ -693,22 +644,10 @@ public class MechanicsTests : PageTest
         speed.AreaObject = area.gameObject;
         speed.EngineAudio = speed.gameObject.AddComponent<AudioSource>();
         speed.EngineAudio.pitch = 1.5f;
-        speed.SpeedDecrease = 1f;
-        speed.AccelerateSpeed = 4f;
-        speed.AccelerateValue = 0.5f;
-        speed.PauseBeforeDecreaseSpeed = 0.5f;
-        speed.ProgressSteps = 3;
-        speed.ProgressStepTimeMin = 0.5f;
-        speed.ProgressStepTimeMax = 1.5f;
-        speed.AreaSpeedMin = 0.1f;
-        speed.AreaSpeedMax = 1f;
-        speed.PitchMin = 0.5f;
-        speed.PitchMax = 1.5f;
+        Set(speed, new { SpeedDecrease = 1f, AccelerateSpeed = 4f, AccelerateValue = 0.5f, PauseBeforeDecreaseSpeed = 0.5f, ProgressSteps = 3, ProgressStepTimeMin = 0.5f, ProgressStepTimeMax = 1.5f, AreaSpeedMin = 0.1f, AreaSpeedMax = 1f, PitchMin = 0.5f, PitchMax = 1.5f });
         var pedal = Button(0, speed.gameObject, "Accelerate");
         var ice = Go("ice cream", 0, 0, typeof(AutoSubscriber)).AddComponent<IceCreamIndicator>();
-        ice.MeltTime = 4f;
-        ice.InitValue = 1f;
-        ice.EndValue = 0.2f;
+        Set(ice, new { MeltTime = 4f, InitValue = 1f, EndValue = 0.2f });
         Log((speed.OnGreen, "green"), (speed.OnYellow, "yellow"), (speed.OnRed, "red"), (speed.OnProgress, "progress"), (speed.OnShowHelp, "help"), (ice.OnFailGame, "melted"));
         On(area.gameObject, speed.gameObject, pedal, ice.gameObject);
         Engine.Step(0.02f);
@@ -756,9 +695,7 @@ public class MechanicsTests : PageTest
         var root = Go("ui root", 0, 0, typeof(AdjustUI)).GetComponent<UIRoot>();
         On(Go("progress", 0, 0, typeof(ProgressTextHelper), typeof(AutoSubscriber)));
         var hidden = Box<HiddenObject>(Go("hidden"), 100);
-        hidden.HiddenCopy = new GameObject("copy", typeof(exSprite));
-        hidden.HideCopyOnStart = false;
-        hidden.CustomAction = new GameObject("scale", typeof(ChangeSpriteScale));
+        Set(hidden, new { HiddenCopy = new GameObject("copy", typeof(exSprite)), HideCopyOnStart = false, CustomAction = new GameObject("scale", typeof(ChangeSpriteScale)) });
         hidden.CustomAction.GetComponent<ChangeSpriteScale>().Scale = new Vector2(2f, 0.5f);
         On(root.gameObject, hidden.gameObject);
         Engine.Step(0.02f);
