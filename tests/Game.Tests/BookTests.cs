@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// The book: scenes, pages, narration, help, progress and the page bar, built as the scenes hold them.
+public class BookTests : EngineTest, IDisposable
+{
+    readonly List<GEvents.ISubscriber> m_subs = new List<GEvents.ISubscriber>();
+
+    void IDisposable.Dispose()
+    {
+        m_subs.ForEach(s => s.Unsubscribe());
+        Dispose();
+    }
+
+    protected List<T> Watch<T>() where T : GEvents.ActionEvent<T>
+    {
+        var got = new List<T>();
+        m_subs.Add(GEvents.I.Subscribe<T>(e => got.Add(e)));
+        return got;
+    }
+
+    internal static Camera Cam()
+    {
+        var cam = Make<Camera>("Main Camera");
+        cam.tag = "MainCamera";
+        cam.orthographic = true;
+        cam.orthographicSize = 384;
+        cam.transform.position = new Vector3(0, 0, -10);
+        return cam;
+    }
+
+    // Builds an inactive object, lets the caller set the inspector fields, then activates it (Awake sees them).
+    internal static T Inactive<T>(string name, Action<T> setup, Transform parent = null) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        if (parent != null) go.transform.parent = parent;
+        T c = go.AddComponent<T>();
+        setup(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    // An object whose components are all in place before it wakes, as a scene's objects are.
+    internal static GameObject Scene(string name, params Type[] components)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        foreach (Type t in components) go.AddComponent(t);
+        go.SetActive(true);
+        return go;
+    }
+
+    internal static GameObject Labelled(string name, Transform parent = null)
+    {
+        var go = new GameObject(name, typeof(TextArea));
+        new GameObject("font", typeof(exSpriteFont)).transform.parent = go.transform;
+        if (parent != null) go.transform.parent = parent;
+        return go;
+    }
+
+    internal static string Label(GameObject go) { return go.GetComponentsInChildren<exSpriteFont>(true)[0].text; }
+
+    internal static AudioClip Clip(string name, float seconds) { return AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false); }
+
+    // A page scene as the book's scenes hold it: camera, systems, fader and the page.
+    internal static Page Book(int index, bool menu = false)
+    {
+        Cam();
+        Scene("Sys", typeof(SoundManager), typeof(TouchController), typeof(PickingHelper), typeof(PageInput), typeof(ProgressTextHelper));
+        Inactive<ScreenFader>("Fader", f => { f.PlaneMaterial = new Material(Shader.Find("Diffuse")); f.FadeTime = 0.1f; f.InitialFadeDelay = 0.1f; });
+        return Inactive<Page>("Page", p => { p.IsMenuScene = menu; p.Music = Clip("music", 30); p.MenuMusic = Clip("menu", 30); });
+    }
+
+    internal static void RegisterBook(Action<int> extra = null)
+    {
+        Engine.RegisterScene("menu", () => Book(0, true));
+        for (int i = 1; i <= 4; i++) { int n = i; Engine.RegisterScene("page" + n, () => { Book(n); if (extra != null) extra(n); }); }
+        Engine.RegisterScene("scene-shop", () => Book(-1));
+        Engine.RegisterScene("scene-gameover", () => Book(-1));
+    }
+
+    static void Load(object scene)
+    {
+        if (scene is int) Application.LoadLevel((int)scene); else Application.LoadLevel((string)scene);
+        Engine.Run(0.5f);
+    }
+
+    static void Key(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Engine.Step(0.02f);
+        Input.SetKey(key, false);
+        Engine.Run(0.5f);
+    }
+
+    [Fact]
+    public void ScenesLoadThroughTheFaderUpToTheShopAndTheEnd()
+    {
+        RegisterBook();
+        var closed = Watch<Page.PageClosed>();
+        var appeared = Watch<Page.PageAppear>();
+        var complete = Watch<GameInfo.GameComplete>();
+        Load(0);
+        Assert.Single(appeared);
+
+        GEvents.ActionEvent<Page.ActivateNextScene>.Call();
+        Assert.Single(closed);
+        Assert.Equal(0, Application.loadedLevel);
+        Engine.Run(0.5f);
+        Assert.Equal("page1", Application.loadedLevelName);
+        Assert.Equal(0, Page.PreviousLevelIndex);
+
+        GEvents.ActionEvent<Page.ActivateScene>.Call(new Page.ActivateScene { SceneName = "page3" });
+        Engine.Run(0.5f);
+        Assert.Equal(3, Application.loadedLevel);
+        GEvents.ActionEvent<Page.ActivateNextScene>.Call();
+        Engine.Run(0.5f);
+        Assert.Equal("scene-shop", Application.loadedLevelName);
+
+        Page.I.SceneIndex = GameInfo.PagesCount;
+        GEvents.ActionEvent<Page.ActivateNextScene>.Call();
+        Engine.Run(0.5f);
+        Assert.Equal("scene-gameover", Application.loadedLevelName);
+        Assert.True(GameInfo.GameIsCompleted);
+        Assert.Single(complete);
+        Assert.Equal(4, closed.Count);
+
+        Key(KeyCode.Escape);
+        Assert.Equal(0, Application.loadedLevel);
+        Assert.False(Engine.QuitRequested);
+        Key(KeyCode.Escape);
+        Assert.True(Engine.QuitRequested);
+    }
+
+    [Fact]
+    public void FaderFadesEachWayWithItsCallbacks()
+    {
+        Book(1);
+        var appeared = Watch<Page.PageAppear>();
+        Engine.Run(0.3f);
+        Assert.Single(appeared);
+        var fader = UnityEngine.Object.FindObjectOfType<ScreenFader>();
+        Assert.False(fader.renderer.enabled);
+
+        foreach (ScreenFader.FadeType how in Enum.GetValues(typeof(ScreenFader.FadeType)))
+        {
+            var log = new List<string>();
+            GEvents.ActionEvent<ScreenFader.StartFade>.Call(new ScreenFader.StartFade
+            {
+                HowFade = how, FadeDone = () => log.Add("done"), FadeInDone = () => log.Add("in"), FadeOutDone = () => log.Add("out")
+            });
+            Engine.Run(0.3f);
+            string expected = how == ScreenFader.FadeType.In ? "in,done" : how == ScreenFader.FadeType.Out ? "out,done"
+                : how == ScreenFader.FadeType.InOut ? "in,out,done" : "out,in,done";
+            Assert.Equal(expected, string.Join(",", log));
+            Assert.Equal(how == ScreenFader.FadeType.In || how == ScreenFader.FadeType.OutIn, fader.renderer.enabled);
+        }
+        Assert.Equal(1f, fader.renderer.material.color.a, 3);
+    }
+
+    [Fact]
+    public void PageEventsReachTheirHandlersAndGameDoneStoresProgress()
+    {
+        RegisterBook();
+        Load(1);
+        var page = Page.I;
+        var done = Watch<Page.GameIsDone>();
+        var closed = Watch<Page.PageClosed>();
+        var got = new List<string>();
+        page.Events.Add(new Page.PageEvent { Uid = "door-uid", Name = "Door Opened" });
+        GEvents.ActionEvent<PageCalls.SubscribeToEvent>.Call(new PageCalls.SubscribeToEvent { EventUid = "door-uid", Handler = got.Add });
+        page.RaiseEventByName("Door Opened");
+        Assert.Equal(new[] { "Door Opened" }, got);
+        Assert.Equal(new[] { "Game Done", "Door Opened" }, page.GetAllEventNames());
+
+        Assert.Equal(1, GameInfo.GetGameProgress());
+        page.RaiseGameDone();
+        Assert.Single(done);
+        Assert.Equal(2, GameInfo.GetGameProgress());
+        GEvents.ActionEvent<Page.ActivateNextScene>.Call();
+        Assert.Equal(Page.ClosePageReason.GameComplete, closed[0].Reason);
+    }
+
+    internal class PageUi
+    {
+        public TellerControl Teller;
+        public HelpControl Help;
+        public ServiceText Service;
+    }
+
+    // The page's interface: the teller (icon and tale area), the help (icon and area) and the task/progress texts.
+    internal static PageUi Ui(bool loudest = false)
+    {
+        var ui = new PageUi();
+        var icon = new GameObject("Teller Icon", typeof(TellerIcon), typeof(exSprite));
+        icon.transform.position = new Vector3(-400, 300, 0);
+        var area = Labelled("Tale Area");
+        ui.Teller = Inactive<TellerControl>("Teller", t => { t.TellerIcon = icon; t.TaleArea = area; t.ProcessingTime = 0.1f; t.UseSpeechAsLoudestChannel = loudest; });
+        var helpIcon = new GameObject("Help Icon", typeof(HelpIcon), typeof(exSprite));
+        helpIcon.transform.position = new Vector3(400, 300, 0);
+        var helpArea = Labelled("Help Area");
+        ui.Help = Inactive<HelpControl>("Help", h => { h.HelpArea = helpArea; h.HelpIcon = helpIcon; h.ProcessingTime = 0.1f; });
+        var task = Labelled("Task");
+        var progress = Labelled("Progress");
+        ui.Service = Inactive<ServiceText>("Service Text", s => { s.TaskText = task; s.ProgressText = progress; });
+        return ui;
+    }
+
+    static void Touch(Vector3 world)
+    {
+        Vector3 p = Camera.main.WorldToScreenPoint(world);
+        Input.SetMousePosition(p);
+        Input.SetMouseButton(0, true);
+        Engine.Step(0.02f);
+        Input.SetMouseButton(0, false);
+        Engine.Step(0.02f);
+    }
+
+    [Fact]
+    public void PageStartSendsItsTextsTellsTheTaleAndEndsWithTheNextScene()
+    {
+        PageUi ui = null;
+        RegisterBook(n =>
+        {
+            ui = Ui();
+            Inactive<PageInterfaceData>("Page Data", d =>
+            {
+                d.GetComponent<TextHolder>().Text = new TextAsset(
+                    "%%text name=help\nTouch the apples\n%%text name=tale\nOnce upon a time\n%%text name=task\nfind apples\n%%text name=progress_format\n{0} of {1}\n");
+                d.StartTaleSound = Clip("tale", 1f);
+                d.EndTaleSound = Clip("end", 0.5f);
+                d.TotalItems = 3;
+            });
+        });
+        var started = Watch<TellerControl.TellerStarted>();
+        var input = Watch<PageInput.EnablePageInput>();
+        Load(1);
+        Assert.Equal("Touch the apples", ui.Help.HelpArea.GetComponent<TextArea>().GetText());
+        Assert.Equal("Once upon a time", Label(ui.Teller.TaleArea));
+        Assert.Equal("FIND APPLES", Label(ui.Service.TaskText));
+        Assert.Equal("0 of 3", Label(ui.Service.ProgressText));
+        Assert.Single(started);
+        var speech = SoundCalls.GetChannel.Call(TellerControl.TellerSpeechChannel);
+        Assert.Equal("tale", Array.Find(speech.GetComponents<AudioSource>(), s => s.isPlaying).clip.name);
+
+        Page.I.RaiseGameDone();
+        Engine.Run(0.3f);
+        Assert.Contains(speech.GetComponents<AudioSource>(), s => s.isPlaying && s.clip.name == "end");
+        Assert.False(input[0].Enable);
+        Assert.Equal(1, Application.loadedLevel);
+        Engine.Run(0.6f);
+        Assert.Equal("page2", Application.loadedLevelName);
+        Assert.Equal(2, GameInfo.GetGameProgress());
+    }
+}
