@@ -76,7 +76,7 @@ public class BookTests : EngineTest, IDisposable
 
     internal static void RegisterBook(Action<int> extra = null)
     {
-        Engine.RegisterScene("menu", () => Book(0, true));
+        Engine.RegisterScene("menu", () => { Book(0, true); if (extra != null) extra(0); });
         for (int i = 1; i <= 4; i++) { int n = i; Engine.RegisterScene("page" + n, () => { Book(n); if (extra != null) extra(n); }); }
         Engine.RegisterScene("scene-shop", () => Book(-1));
         Engine.RegisterScene("scene-gameover", () => Book(-1));
@@ -195,11 +195,11 @@ public class BookTests : EngineTest, IDisposable
     internal static PageUi Ui(bool loudest = false)
     {
         var ui = new PageUi();
-        var icon = new GameObject("Teller Icon", typeof(TellerIcon), typeof(exSprite));
+        var icon = Scene("Teller Icon", typeof(TellerIcon), typeof(exSprite));
         icon.transform.position = new Vector3(-400, 300, 0);
         var area = Labelled("Tale Area");
         ui.Teller = Inactive<TellerControl>("Teller", t => { t.TellerIcon = icon; t.TaleArea = area; t.ProcessingTime = 0.1f; t.UseSpeechAsLoudestChannel = loudest; });
-        var helpIcon = new GameObject("Help Icon", typeof(HelpIcon), typeof(exSprite));
+        var helpIcon = Scene("Help Icon", typeof(HelpIcon), typeof(exSprite));
         helpIcon.transform.position = new Vector3(400, 300, 0);
         var helpArea = Labelled("Help Area");
         ui.Help = Inactive<HelpControl>("Help", h => { h.HelpArea = helpArea; h.HelpIcon = helpIcon; h.ProcessingTime = 0.1f; });
@@ -254,5 +254,217 @@ public class BookTests : EngineTest, IDisposable
         Engine.Run(0.6f);
         Assert.Equal("page2", Application.loadedLevelName);
         Assert.Equal(2, GameInfo.GetGameProgress());
+    }
+
+    [Fact]
+    public void TellerTellsThePartsOnTheSpeechChannelAndItsIconSwitchesIt()
+    {
+        Book(1);
+        var ui = Ui(loudest: true);
+        var icon = ui.Teller.TellerIcon;
+        icon.AddComponent<CSoundHost>().Groups = new List<CSoundHost.SoundGroup> { new CSoundHost.SoundGroup {
+            Name = "Icon", SoundChannelName = "Effects", PlayType = CSoundHost.PlayType.ByName, Entries = new List<CSoundHost.SoundEntry> {
+                new CSoundHost.SoundEntry { Name = "Good", Clip = Clip("good", 0.5f) }, new CSoundHost.SoundEntry { Name = "Wrong", Clip = Clip("wrong", 0.5f) } } } };
+        Engine.Step(0.02f);
+        var effects = GEvents.FuncEvent<SoundCalls.AddChannel, SoundChannel>.Call(new SoundCalls.AddChannel { ChannelName = "Effects" });
+        var started = Watch<TellerControl.TellerStarted>();
+        var finished = Watch<TellerControl.TellerFinished>();
+        var firstDone = Watch<Page.StartTellerIsDone>();
+
+        TellerControl.SetMultipartTale.Call(new[] { new TellerControl.TalePart { Sound = Clip("one", 0.3f), Text = "One" },
+            new TellerControl.TalePart { Sound = Clip("two", 0.3f), Text = "Two" } });
+        TellerControl.TaleEvent.Show();
+        Engine.Step(0.02f);
+        Assert.Single(started);
+        Assert.Equal("One", Label(ui.Teller.TaleArea));
+        Assert.Equal(0.15f, effects.Volume2, 3);
+        Engine.Run(0.35f);
+        Assert.Equal("Two", Label(ui.Teller.TaleArea));
+        Assert.Empty(finished);
+        Engine.Run(0.5f);
+        Assert.Single(finished);
+        Assert.Single(firstDone);
+        Assert.False(ui.Teller.TaleArea.activeSelf);
+        Assert.Equal(1f, effects.Volume2, 3);
+
+        GEvents.ActionEvent<TellerControl.SetTale>.Call(new TellerControl.SetTale { TaleSound = Clip("three", 5f), TaleText = "Three" });
+        Touch(icon.transform.position);
+        Engine.Run(0.2f);
+        Assert.Equal(2, started.Count);
+        Assert.Equal("Three", Label(ui.Teller.TaleArea));
+        Touch(Vector3.zero);
+        Engine.Run(0.2f);
+        Assert.Equal(2, finished.Count);
+        Assert.Single(firstDone);
+        Assert.Equal(0.75f, icon.transform.localScale.x, 3);
+
+        TellerIcon.IconAction.Good();
+        Engine.Run(0.1f);
+        Assert.NotEqual(0.75f, icon.transform.localScale.x);
+        Assert.Contains(effects.GetComponents<AudioSource>(), a => a.isPlaying && a.clip.name == "good");
+        Engine.Run(1.6f);
+        TellerIcon.IconAction.Wrong();
+        Engine.Run(0.1f);
+        Assert.NotEqual(0f, icon.transform.rotation.eulerAngles.z);
+        Engine.Run(1.6f);
+
+        TellerIcon.EnableIcon.Call(false);
+        Assert.Equal(0.6f, icon.GetComponent<exSprite>().color.r, 3);
+        Touch(icon.transform.position);
+        Engine.Run(0.2f);
+        Assert.Equal(2, started.Count);
+    }
+
+    [Fact]
+    public void HelpIconSwitchesTheHelpPanelWhichHidesOnATouch()
+    {
+        Book(1);
+        var ui = Ui();
+        Engine.Step(0.02f);
+        GEvents.ActionEvent<HelpControl.SetHelpText>.Call(new HelpControl.SetHelpText { Text = "Find the fox" });
+        Touch(ui.Help.HelpIcon.transform.position);
+        Engine.Run(0.2f);
+        Assert.True(ui.Help.HelpArea.activeSelf);
+        Assert.Equal("Find the fox", Label(ui.Help.HelpArea));
+        Assert.Equal(1f, ui.Help.HelpArea.transform.localScale.x, 3);
+        Touch(Vector3.zero);
+        Engine.Run(0.2f);
+        Assert.False(ui.Help.HelpArea.activeSelf);
+        Touch(ui.Help.HelpIcon.transform.position);
+        Engine.Run(0.2f);
+        Touch(ui.Help.HelpIcon.transform.position);
+        Engine.Run(0.2f);
+        Assert.False(ui.Help.HelpArea.activeSelf);
+
+        HelpControl.EnableIcon.Call(false);
+        Assert.Equal(0.6f, ui.Help.HelpIcon.GetComponent<exSprite>().color.r, 3);
+        Touch(ui.Help.HelpIcon.transform.position);
+        Engine.Run(0.2f);
+        Assert.False(ui.Help.HelpArea.activeSelf);
+    }
+
+    [Fact]
+    public void ProgressCountsIntoTheProgressTextAndReportsDone()
+    {
+        Book(1);
+        var ui = Ui();
+        Engine.Step(0.02f);
+        var done = Watch<ProgressTextHelper.ProgressDone>();
+        GEvents.ActionEvent<ServiceText.SetTaskText>.Call(new ServiceText.SetTaskText { Text = "PICK THE PEARS" });
+        Assert.Equal("PICK THE PEARS", Label(ui.Service.TaskText));
+        GEvents.ActionEvent<ServiceText.SetProgressText>.Call(new ServiceText.SetProgressText { FormattedText = "{0}/{1}", Text = "none yet" });
+        Assert.Equal("none yet", Label(ui.Service.ProgressText));
+
+        var steps = new List<string>();
+        Action<Action> step = a => { a(); steps.Add(Label(ui.Service.ProgressText)); };
+        step(() => ProgressTextHelper.InitializeProgress.Call(2));
+        step(() => ProgressTextHelper.ProgressAdd.Call(1));
+        step(() => ProgressTextHelper.ProgressTotalAdd.Call(1));
+        step(() => ProgressTextHelper.ProgressRemove.Call(5));
+        step(() => GEvents.ActionEvent<ProgressTextHelper.ProgressReset>.Call(new ProgressTextHelper.ProgressReset(3, 2)));
+        Assert.Empty(done);
+        step(() => ProgressTextHelper.ProgressAdd.Call(1));
+        Assert.Equal(new[] { "0/2", "1/2", "1/3", "0/3", "2/3", "3/3" }, steps);
+        Assert.Single(done);
+        var info = GEvents.FuncEvent<ProgressTextHelper.GetProgressInfo, ProgressTextHelper.ProgressInfo>.Call(new ProgressTextHelper.GetProgressInfo());
+        Assert.Equal(3, info.Processed);
+        Assert.Equal(3, info.Total);
+    }
+
+    [Fact]
+    public void GameInfoKeepsProgressCompletionDatesAndLaunches()
+    {
+        var complete = Watch<GameInfo.GameComplete>();
+        Assert.Equal(1, GameInfo.GetGameProgress());
+        GameInfo.SetGameProgress(4);
+        Assert.False(GameInfo.CheckWasLaunched());
+        Assert.True(GameInfo.CheckWasLaunched());
+        GameInfo.LaunchesCount++;
+        GameInfo.RateState = GameInfo.AppRateState.Later;
+        Assert.InRange((DateTime.Now - GameInfo.LastRateAppNotificationDate).TotalSeconds, -1, 2);
+
+        Engine.Reset();
+        Application.persistentDataPath = DataPath;
+        Assert.Equal(4, GameInfo.GetGameProgress());
+        Assert.Equal(1, GameInfo.LaunchesCount);
+        Assert.True(GameInfo.GameWasLaunched);
+        Assert.False(GameInfo.GameIsCompleted);
+
+        GameInfo.GameIsCompleted = true;
+        GameInfo.GameIsCompleted = true;
+        Assert.Single(complete);
+        Assert.Equal(GameInfo.PagesCount, GameInfo.GetGameProgress());
+        Assert.InRange((DateTime.Now - GameInfo.GameCompleteDate).TotalSeconds, -1, 2);
+        GameInfo.GameIsCompleted = false;
+        Assert.Equal(GameInfo.AppRateState.NotRated, GameInfo.RateState);
+    }
+
+    static GameObject Button(string name)
+    {
+        var go = new GameObject(name);
+        go.AddComponent<exSprite>().width = 60;
+        new GameObject("font", typeof(exSpriteFont)).transform.parent = go.transform;
+        return Engine.MakePrefab(go);
+    }
+
+    // The page bar as the scenes hold it: PagesControl with its button prefabs.
+    internal static PagesControl Bar()
+    {
+        return Inactive<PagesControl>("Pages Control", c =>
+        {
+            c.transform.position = new Vector3(0, -300, 0);
+            c.ButtonPrevPagePrefab = Button("Prev");
+            c.ButtonNextPagePrefab = Button("Next");
+            c.ButtonDefaultPagePrefab = Button("Page");
+            c.ButtonActivePagePrefab = Button("Active Page");
+            c.PageLockMarker = Engine.MakePrefab(new GameObject("Lock", typeof(exSprite)));
+        });
+    }
+
+    static GameObject PageButton(object name)
+    {
+        var all = (PageSwitcher[])UnityEngine.Object.FindObjectsOfType(typeof(PageSwitcher));
+        if (name is int) return Array.Find(all, b => b.name == "Button Page " + name).gameObject;
+        Array.Sort(all, (a, b) => a.transform.position.x.CompareTo(b.transform.position.x));
+        return all[all.Length - 1].gameObject; // the next page arrow is the last on the bar
+    }
+
+    static GameObject Lock(int i)
+    {
+        foreach (Transform t in PageButton(i).transform)
+            if (t.GetComponent<exSpriteFont>() == null) return t.gameObject;
+        return null;
+    }
+
+    [Fact]
+    public void PageBarLoadsPagesWithinProgressAndKeepsLockedOnesShut()
+    {
+        RegisterBook(n => Bar());
+        Load(0);
+        Assert.Equal("2", PageButton(2).GetComponentInChildren<exSpriteFont>().text);
+        Assert.Equal(0.5f, PageButton(2).GetComponent<exSprite>().color.a, 3);
+        Assert.Equal(1f, PageButton(1).GetComponent<exSprite>().color.a, 3);
+        Assert.Null(Lock(3));
+        Assert.True(Lock(4).activeSelf);
+        Touch(PageButton(2).transform.position);
+        Engine.Run(0.5f);
+        Assert.Equal(0, Application.loadedLevel);
+
+        Touch(PageButton("next").transform.position);
+        Engine.Run(0.5f);
+        Assert.Equal(1, Application.loadedLevel);
+        GameInfo.SetGameProgress(4);
+        Touch(PageButton(4).transform.position);
+        Engine.Run(0.5f);
+        Assert.Equal(1, Application.loadedLevel);
+        Touch(PageButton(3).transform.position);
+        Engine.Run(0.5f);
+        Assert.Equal(3, Application.loadedLevel);
+
+        UnlockGamePurchase.DoUnlock(Tornevio.Purchase.ProcessPurchaseMode.Purchasing, null);
+        Assert.False(Lock(4).activeSelf);
+        Touch(PageButton(4).transform.position);
+        Engine.Run(0.5f);
+        Assert.Equal(4, Application.loadedLevel);
     }
 }
