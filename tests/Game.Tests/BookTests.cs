@@ -467,4 +467,139 @@ public class BookTests : EngineTest, IDisposable
         Engine.Run(0.5f);
         Assert.Equal(4, Application.loadedLevel);
     }
+
+    public class Tapped : MonoBehaviour
+    {
+        public int Count;
+        void Touched() { Count++; }
+    }
+
+    [Fact]
+    public void HelpingHandShowsATouchInjectsItAndMirrorsRealOnes()
+    {
+        Book(1);
+        var apple = Scene("Apple", typeof(BoxCollider), typeof(Tapped)).GetComponent<Tapped>();
+        apple.transform.position = new Vector3(100, 50, 0);
+        var handObject = Scene("Hand", typeof(MeshRenderer), typeof(exSprite), typeof(exSpriteAnimation));
+        var tap = new exSpriteAnimClip { name = "tap" };
+        tap.frameInfos.Add(new exSpriteAnimClip.FrameInfo { length = 0.2f });
+        tap.frameInfos.Add(new exSpriteAnimClip.FrameInfo { length = 0.2f });
+        var anim = handObject.GetComponent<exSpriteAnimation>();
+        anim.animations.Add(tap);
+        var hand = Inactive<HelpingHand>("Helping Hand", h => h.HandObject = handObject);
+        var control = Scene("Hand Path", typeof(HelpingHandControl)).GetComponent<HelpingHandControl>();
+        control.transform.position = apple.transform.position;
+        var mirror = Scene("Hand Input", typeof(HelpingHandInput)).GetComponent<HelpingHandInput>();
+        Engine.Step(0.02f);
+        Assert.False(handObject.renderer.enabled);
+        var began = Watch<InputEvents.TouchBegan>();
+        var ended = Watch<InputEvents.TouchEnded>();
+
+        control.StartHelpingHand();
+        Assert.True(handObject.renderer.enabled);
+        control.HelpingHandBeginTouch();
+        Engine.Run(0.15f);
+        Assert.Equal(1, apple.Count);
+        Assert.Equal(InputDeviceInjector.DefaultTouchUid, began[0].TouchUid);
+        Assert.True(anim.IsPlaying("tap"));
+        control.HelpingHandEndTouch();
+        Engine.Step(0.02f);
+        Assert.Single(ended);
+        Engine.Run(0.5f);
+        Assert.False(anim.IsPlaying("tap"));
+        Assert.True(handObject.renderer.enabled);
+        Touch(Vector3.zero);
+        Assert.False(handObject.renderer.enabled);
+        Assert.Equal(1, apple.Count);
+
+        mirror.IsEnabled = true;
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(150, -100, 0)));
+        Input.SetMouseButton(0, true);
+        Engine.Step(0.02f);
+        Assert.Equal(150f, hand.transform.position.x, 1);
+        Assert.Equal(-100f, hand.transform.position.y, 1);
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(-200, 100, 0)));
+        Engine.Step(0.02f);
+        Assert.True(handObject.renderer.enabled);
+        Assert.Equal(-200f, hand.transform.position.x, 1);
+        Assert.Equal(100f, hand.transform.position.y, 1);
+        Input.SetMouseButton(0, false);
+        Engine.Step(0.02f);
+        Assert.False(handObject.renderer.enabled);
+    }
+
+    [Fact]
+    public void ControlActionsDriveTheInterfaceThroughItsEvents()
+    {
+        Book(1);
+        var ui = Ui();
+        var texts = Inactive<TextHolder>("Texts", t => t.Text = new TextAsset("%%text name=task\nFEED THE CAT\n%%text name=help\nTouch the bowl\n%%text name=tale\nThe cat is hungry\n"));
+        Engine.Run(0.3f);
+        GEvents.ActionEvent<ServiceText.SetProgressText>.Call(new ServiceText.SetProgressText { FormattedText = "{0}/{1}" });
+        var go = new GameObject("Actions");
+        Func<string, TextReference> text = name => new TextReference { HolderReference = texts, Text = name };
+        Action<ActionBase> run = a => a.DoAction(go);
+
+        var started = Watch<TellerControl.TellerStarted>();
+        run(go.AddComponent<ActionSetTaskText>().With(a => a.Text = text("task")));
+        run(go.AddComponent<ActionSetHelpText>().With(a => a.Text = text("help")));
+        run(go.AddComponent<ActionSetTale>().With(a => { a.Text = text("tale"); a.ShowTeller = true; }));
+        Assert.Equal("FEED THE CAT", Label(ui.Service.TaskText));
+        Assert.Equal("Touch the bowl", ui.Help.HelpArea.GetComponent<TextArea>().GetText());
+        Assert.Single(started);
+        Assert.Equal("The cat is hungry", Label(ui.Teller.TaleArea));
+
+        run(go.AddComponent<ActionProgressReset>().With(a => a.Total = 2));
+        var step = go.AddComponent<ActionProgressStep>();
+        run(step);
+        Assert.Equal("1/2", Label(ui.Service.ProgressText));
+        step.Step = -1;
+        run(step);
+        Assert.Equal("0/2", Label(ui.Service.ProgressText));
+
+        var done = Watch<ProgressTextHelper.ProgressDone>();
+        var fade = go.AddComponent<ActionFadeScreen>().With(a => a.FadeType = ScreenFader.FadeType.InOut);
+        fade.FadeDone.AttachedActions.Add(go.AddComponent<ActionProgressStep>().With(a => a.Step = 2));
+        run(fade);
+        Engine.Run(0.15f);
+        Assert.Empty(done);
+        Engine.Run(0.15f);
+        Assert.Single(done);
+
+        Engine.Run(1f);
+        run(go.AddComponent<ActionTellerIcon>().With(a => { a.ActionType = TellerIcon.IconActionType.Wrong; a.PlaySound = false; }));
+        Engine.Run(0.1f);
+        Assert.NotEqual(0f, ui.Teller.TellerIcon.transform.rotation.eulerAngles.z);
+        run(go.AddComponent<ActionEnableTellerIcon>().With(a => a.EnableIcon = false));
+        Assert.False(ui.Teller.TellerIcon.GetComponent<TellerIcon>().IsEnabled);
+        run(go.AddComponent<ActionEnableInterface>().With(a => a.Enable = true));
+        Assert.True(ui.Teller.TellerIcon.GetComponent<TellerIcon>().IsEnabled);
+        run(go.AddComponent<ActionEnableInterface>().With(a => { a.Enable = false; a.Flags = ActionEnableInterface.ElementFlag.Help; }));
+        Assert.False(ui.Help.HelpIcon.GetComponent<HelpIcon>().IsEnabled);
+        Assert.True(ui.Teller.TellerIcon.GetComponent<TellerIcon>().IsEnabled);
+    }
+
+    [Fact]
+    public void MenuMusicPlaysInTheMenuPausesWithTheAppAndGivesWayToPageMusic()
+    {
+        RegisterBook();
+        Load(0);
+        var menuMusic = UnityEngine.Object.FindObjectOfType<MenuMusic>();
+        Assert.True(menuMusic.audio.isPlaying);
+        AppEvents.RaiseSetPause(true);
+        Assert.False(menuMusic.audio.isPlaying);
+        AppEvents.RaiseSetPause(false);
+        Assert.True(menuMusic.audio.isPlaying);
+
+        Load(1);
+        Assert.False(menuMusic.audio.isPlaying);
+        var music = Array.Find((AudioSource[])UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)), a => a.name == "!Music");
+        Assert.True(music.isPlaying);
+        Assert.Equal("music", music.clip.name);
+    }
+}
+
+static class TestSetup
+{
+    public static T With<T>(this T c, Action<T> setup) { setup(c); return c; }
 }

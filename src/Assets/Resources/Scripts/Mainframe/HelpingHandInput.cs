@@ -15,7 +15,7 @@ public class HelpingHandInput : MonoBehaviour
 		
 		m_canMove = false;
 		HelpingHand.I.IsVisible = true;
-		HelpingHand.I.transform.position = new Vector3( ev.Position.x, ev.Position.y, 0 );
+		HelpingHand.I.ScreenPosition = ev.Position;
 		HelpingHand.I.ShowTouch( 1, () =>
 		{
 			m_canMove = true;
