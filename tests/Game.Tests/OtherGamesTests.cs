@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// The other games catalogue: providers against a catalogue server on 127.0.0.1, the scene grid and the panel.
+public class OtherGamesTests : EngineTest
+{
+    // games.php and the icons, served on a free local port; records each request as "METHOD /path body".
+    sealed class CatalogueServer : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        public readonly string Url;
+        public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
+        public readonly List<string> Requests = new List<string>();
+
+        public CatalogueServer(string xml)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Url = "http://127.0.0.1:" + port;
+            listener.Prefixes.Add(Url + "/");
+            listener.Start();
+            Xml = xml;
+            foreach (string icon in new[] { "cat", "dog", "owl", "fox", "skip" })
+                Files["/icons/" + icon + ".png"] = Png(64, 48);
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        public string Xml { set { lock (Files) Files["/games.php"] = Encoding.UTF8.GetBytes(value); } }
+
+        void Serve()
+        {
+            try
+            {
+                while (true)
+                {
+                    HttpListenerContext ctx = listener.GetContext();
+                    string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                    byte[] data;
+                    lock (Files)
+                    {
+                        Requests.Add(ctx.Request.HttpMethod + " " + ctx.Request.Url.AbsolutePath + " " + body);
+                        Files.TryGetValue(ctx.Request.Url.AbsolutePath, out data);
+                    }
+                    ctx.Response.StatusCode = data == null ? 404 : 200;
+                    ctx.Response.OutputStream.Write(data ?? new byte[0]);
+                    ctx.Response.Close();
+                }
+            }
+            catch (Exception) { }
+        }
+
+        public void Dispose() { listener.Close(); }
+    }
+
+    static byte[] Png(int w, int h)
+    {
+        var png = new MemoryStream();
+        png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+        var header = new byte[13];
+        BigEndian(header, 0, w);
+        BigEndian(header, 4, h);
+        header[8] = 8;
+        header[9] = 2;
+        Chunk(png, "IHDR", header);
+        var z = new MemoryStream();
+        using (var zs = new ZLibStream(z, CompressionLevel.Fastest, true)) zs.Write(new byte[h * (1 + 3 * w)]);
+        Chunk(png, "IDAT", z.ToArray());
+        Chunk(png, "IEND", new byte[0]);
+        return png.ToArray();
+    }
+
+    static void BigEndian(byte[] b, int at, int v) { b[at] = (byte)(v >> 24); b[at + 1] = (byte)(v >> 16); b[at + 2] = (byte)(v >> 8); b[at + 3] = (byte)v; }
+
+    static void Chunk(Stream s, string type, byte[] data)
+    {
+        var buf = new byte[12 + data.Length];
+        BigEndian(buf, 0, data.Length);
+        Encoding.ASCII.GetBytes(type).CopyTo(buf, 4);
+        data.CopyTo(buf, 8);
+        uint c = 0xffffffff;
+        for (int i = 4; i < 8 + data.Length; i++)
+        {
+            c ^= buf[i];
+            for (int k = 0; k < 8; k++) c = (c & 1) != 0 ? 0xedb88320 ^ (c >> 1) : c >> 1;
+        }
+        BigEndian(buf, 8 + data.Length, (int)~c);
+        s.Write(buf);
+    }
+
+    static string Catalogue(int version, string ruGames = null)
+    {
+        return "<?xml version=\"1.0\" encoding=\"utf-8\"?><games version=\"" + version + "\"><!-- catalogue -->"
+            + "<en><game title=\"Owl\" img=\"icons/owl.png\" uid=\"owl\"><url>market://owl</url></game></en><ru>"
+            + (ruGames ?? "<game title=\"Cat\\Book\" img=\"icons/cat.png\" uid=\"cat\" status=\"new\" storeid=\"111\" version=\"3\"><url> market://cat </url></game>"
+                + "<game title=\"Dog\" img=\"icons/dog.png\" uid=\"dog\" status=\"soon\"><url>market://dog</url></game>"
+                + "<game title=\"Skip\" img=\"icons/skip.png\" uid=\"SkipMe\"><url>market://skip</url></game>"
+                + "<game title=\"NoUrl\" img=\"icons/fox.png\" uid=\"nourl\"/>")
+            + "</ru></games>";
+    }
+
+    // Steps frames until cond holds; the WWW requests run on real time.
+    static void RunUntil(Func<bool> cond, double seconds = 10)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!cond() && watch.Elapsed.TotalSeconds < seconds)
+        {
+            Engine.Step(1f / 60f);
+            Thread.Sleep(1);
+        }
+        Assert.True(cond());
+    }
+
+    // Records the provider's events in order while alive.
+    sealed class Events2 : IDisposable
+    {
+        public readonly List<string> Log = new List<string>();
+        public List<OtherGamesDataProvider2.GameEntry> Loaded, Finished;
+        readonly List<GEvents.ISubscriber> subs = new List<GEvents.ISubscriber>();
+
+        public Events2()
+        {
+            subs.Add(GEvents.I.Subscribe<OtherGamesEvents2.StartLoading>(e => Log.Add("start")));
+            subs.Add(GEvents.I.Subscribe<OtherGamesEvents2.GamesDataLoaded>(e => { Log.Add("loaded"); Loaded = e.GameEntries; }));
+            subs.Add(GEvents.I.Subscribe<OtherGamesEvents2.FinishInitializeData>(e => { Log.Add("data"); Finished = e.GameEntries; }));
+            subs.Add(GEvents.I.Subscribe<OtherGamesEvents2.FinishLoading>(e => Log.Add("finish")));
+        }
+
+        public void Dispose() { subs.ForEach(s => s.Unsubscribe()); }
+    }
+
+    static OtherGamesDataProvider2 Provider2(string url)
+    {
+        var provider = Make<OtherGamesDataProvider2>("Other Games Data");
+        provider.RemoteUrl = url;
+        provider.SkipUids.Add(" skipme");
+        provider.RequestParameters.Add(new OtherGamesDataProvider2.CustomParameter { Name = "app", Value = "book" });
+        return provider;
+    }
+
+    static void Process(OtherGamesDataProvider2 provider, Events2 events)
+    {
+        int before = events.Log.Count(e => e == "finish");
+        provider.Process();
+        RunUntil(() => events.Log.Count(e => e == "finish") > before);
+    }
+
+    string CacheDir { get { return Path.Combine(DataPath, "other-games"); } }
+
+    [Fact]
+    public void CatalogueIsDownloadedParsedCachedAndReplayed()
+    {
+        using (var server = new CatalogueServer(Catalogue(1)))
+        using (var events = new Events2())
+        {
+            var provider = Provider2(server.Url);
+            Process(provider, events);
+
+            Assert.Equal(new[] { "start", "loaded", "data", "finish" }, events.Log);
+            Assert.Equal("POST /games.php app=book&platform=default", server.Requests[0]);
+            Assert.Equal(new[] { "cat", "dog" }, events.Loaded.Select(g => g.Uid));
+            Assert.True(provider.IsInitialized);
+            Assert.False(provider.VersionIsChanged);
+            Assert.Same(provider.GameEntries, events.Finished);
+            var cat = provider.GameEntries[0];
+            Assert.Equal(new object[] { "Cat\nBook", "market://cat", "111", OtherGamesDataProvider2.GameStatus.New, 64, 48 },
+                new object[] { cat.Title, cat.AppUrl, cat.StoreId, cat.Status, cat.Texture.width, cat.Texture.height });
+            Assert.Equal(OtherGamesDataProvider2.GameStatus.Soon, provider.GameEntries[1].Status);
+            Assert.True(File.Exists(Path.Combine(CacheDir, "games.xml")) && File.Exists(Path.Combine(CacheDir, "icons", "dog.png")));
+            Assert.False(File.Exists(Path.Combine(CacheDir, "icons", "skip.png")));
+
+            int requests = server.Requests.Count;
+            events.Log.Clear();
+            Process(provider, events);
+            Assert.Equal(new[] { "start", "data", "finish" }, events.Log);
+            Assert.Same(provider.GameEntries, events.Finished);
+            Assert.Equal(requests, server.Requests.Count);
+        }
+    }
+}
