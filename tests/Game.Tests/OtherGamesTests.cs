@@ -188,4 +188,60 @@ public class OtherGamesTests : EngineTest
             Assert.Equal(requests, server.Requests.Count);
         }
     }
+
+    [Fact]
+    public void CacheIsRebuiltOnChangeAndUsedOrLocalCopyWhenOffline()
+    {
+        string streaming = Application.streamingAssetsPath;
+        try
+        {
+            using (var events = new Events2())
+            {
+                OtherGamesDataProvider2 provider = null;
+                Func<string, string[]> load = url =>
+                {
+                    if (provider != null) UnityEngine.Object.DestroyImmediate(provider.gameObject);
+                    provider = Provider2(url);
+                    Process(provider, events);
+                    return provider.GameEntries.Select(g => g.Uid).ToArray();
+                };
+                string twoGames = "<game title=\"Dog\" img=\"icons/dog.png\" uid=\"dog\"><url>market://dog</url></game>"
+                    + "<game title=\"Fox\" img=\"icons/fox.png\" uid=\"fox\"><url>market://fox</url></game>";
+                string url;
+                using (var server = new CatalogueServer(Catalogue(1)))
+                {
+                    url = server.Url;
+                    load(url);
+                    server.Xml = Catalogue(2, twoGames);
+                    Assert.Equal(new[] { "dog", "fox" }, load(url));
+                    Assert.True(provider.VersionIsChanged);
+                    Assert.Contains("fox", File.ReadAllText(Path.Combine(CacheDir, "games.xml")));
+
+                    File.Delete(Path.Combine(CacheDir, "icons", "fox.png"));
+                    Assert.Equal(new[] { "dog", "fox" }, load(url));
+                    Assert.False(provider.VersionIsChanged);
+                    Assert.True(File.Exists(Path.Combine(CacheDir, "icons", "fox.png")));
+                }
+
+                Assert.Equal(new[] { "dog", "fox" }, load(url)); // server gone: the cache serves
+
+                Application.streamingAssetsPath = Directory.CreateDirectory(Path.Combine(DataPath, "sa")).FullName;
+                Directory.Move(CacheDir, Path.Combine(Application.streamingAssetsPath, "other-games"));
+                events.Loaded = null;
+                Assert.Equal(new[] { "dog", "fox" }, load(url)); // no cache: the local copy
+                Assert.Equal(2, events.Loaded.Count);
+                Assert.True(File.Exists(Path.Combine(CacheDir, "icons", "dog.png")));
+
+                Directory.Delete(CacheDir, true);
+                Application.streamingAssetsPath = Path.Combine(DataPath, "none");
+                Assert.Empty(load(url));
+                Assert.True(provider.IsInitialized);
+                Assert.Equal(new[] { "start", "data", "finish" }, events.Log.Skip(events.Log.Count - 3));
+            }
+        }
+        finally
+        {
+            Application.streamingAssetsPath = streaming;
+        }
+    }
 }
