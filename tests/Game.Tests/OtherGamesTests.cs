@@ -244,4 +244,42 @@ public class OtherGamesTests : EngineTest
             Application.streamingAssetsPath = streaming;
         }
     }
+
+    [Fact]
+    public void OlderProviderLoadsTheCatalogueOnStart()
+    {
+        var log = new List<string>();
+        List<OtherGamesDataProvider.GameEntry> loaded = null, finished = null;
+        var subs = new[]
+        {
+            GEvents.I.Subscribe<OtherGamesEvents.StartLoading>(e => log.Add("start")),
+            GEvents.I.Subscribe<OtherGamesEvents.GamesDataLoaded>(e => { log.Add("loaded"); loaded = e.GameEntries; }),
+            GEvents.I.Subscribe<OtherGamesEvents.FinishInitializeData>(e => { log.Add("data"); finished = e.GameEntries; }),
+            GEvents.I.Subscribe<OtherGamesEvents.FinishLoading>(e => log.Add("finish")),
+        };
+        try
+        {
+            using (var server = new CatalogueServer(Catalogue(1)))
+            {
+                Application.platform = RuntimePlatform.Android;
+                var provider = Make<OtherGamesDataProvider>();
+                provider.RemoteUrl = server.Url;
+                provider.SkipTitle.Add("skip");
+                RunUntil(() => log.Contains("finish"));
+
+                Assert.Equal(new[] { "start", "loaded", "data", "finish" }, log);
+                Assert.Equal("POST /games.php platform=android", server.Requests[0]);
+                Assert.Equal(new[] { "Cat\\Book", "Dog" }, loaded.Select(g => g.Title));
+                Assert.Same(provider.GameEntries, finished);
+                Assert.Equal(new object[] { "Cat\\Book", "market://cat", OtherGamesDataProvider.GameStatus.New, 64 },
+                    new object[] { finished[0].Title, finished[0].AppUrl, finished[0].Status, finished[0].Texture.width });
+                Assert.Equal(2, finished.Count);
+                Assert.True(File.Exists(Path.Combine(CacheDir, "icons", "dog.png")));
+            }
+        }
+        finally
+        {
+            Array.ForEach(subs, s => s.Unsubscribe());
+        }
+    }
 }

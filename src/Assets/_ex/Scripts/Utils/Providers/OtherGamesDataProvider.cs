@@ -257,6 +257,7 @@ public class OtherGamesDataProvider: MonoBehaviour
                 Debug.LogWarning(Logs.Fmt("Image path '{0}' is outside of cache folder", fileName));
                 return;
             }
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
             File.WriteAllBytes(target, data);
         };
 
