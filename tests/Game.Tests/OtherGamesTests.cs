@@ -282,4 +282,109 @@ public class OtherGamesTests : EngineTest
             Array.ForEach(subs, s => s.Unsubscribe());
         }
     }
+
+    const string FiveGames = "<game title=\"Cat\" img=\"icons/cat.png\" uid=\"cat\" status=\"new\"><url>market://cat</url></game>"
+        + "<game title=\"Dog\" img=\"icons/dog.png\" uid=\"dog\" status=\"soon\"><url>market://dog</url></game>"
+        + "<game title=\"Owl\" img=\"icons/owl.png\" uid=\"owl\"><url>market://owl</url></game>"
+        + "<game title=\"Fox\" img=\"icons/fox.png\" uid=\"fox\"><url>market://fox</url></game>"
+        + "<game title=\"Emu\" img=\"icons/skip.png\" uid=\"emu\" status=\"free\"><url>market://emu</url></game>";
+
+    // A mouse press at from, a move to to, and the release there.
+    static void Drag(float x0, float y0, float x1, float y1)
+    {
+        Input.SetMousePosition(new Vector3(x0, y0));
+        Input.SetMouseButton(0, true);
+        Engine.Step(0.02f);
+        Input.SetMousePosition(new Vector3(x1, y1));
+        Engine.Step(0.02f);
+        Input.SetMouseButton(0, false);
+        Engine.Step(0.02f);
+    }
+
+    // A scene object: all its components are on it, fields set, before it wakes (AutoSubscriber sees them all).
+    static T Scene<T>(Action<T> setup = null) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        T c = go.AddComponent<T>();
+        if (setup != null) setup(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    static Camera MainCamera(float size)
+    {
+        var cam = Make<Camera>("Main Camera");
+        cam.tag = "MainCamera";
+        cam.orthographic = true;
+        cam.orthographicSize = size;
+        cam.transform.position = new Vector3(0, 0, -10);
+        return cam;
+    }
+
+    static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        var go = new GameObject(name, components);
+        go.transform.parent = parent.transform;
+        return go;
+    }
+
+    [Fact]
+    public void SceneGridLaysOutPagesSwipesAndOpensTappedGames()
+    {
+        using (var server = new CatalogueServer(Catalogue(1, FiveGames)))
+        using (var events = new Events2())
+        {
+            MainCamera(384);
+            Scene<TouchController>();
+            Scene<ScreenScrollHelper>();
+            var prefab = new GameObject("Game Icon");
+            var proto = prefab.AddComponent<OtherGameIcon>();
+            proto.Icon = Child(prefab, "Icon", typeof(MeshRenderer));
+            proto.Icon.renderer.material = new Material(Shader.Find("Unlit/Transparent"));
+            proto.StatusMarker = Child(prefab, "Status", typeof(MeshRenderer));
+            proto.StatusMarker.renderer.material = new Material(Shader.Find("Unlit/Transparent"));
+            proto.Text = Child(prefab, "Text", typeof(exSpriteFont));
+            prefab.AddComponent<BoxCollider>().size = new Vector3(200, 200, 1);
+            Engine.MakePrefab(prefab);
+
+            Provider2(server.Url);
+            var maker = Scene<OtherGamesSceneMaker>(m =>
+            {
+                m.IconPrefab = prefab;
+                m.LoadingIconStub = new Texture2D(200, 200);
+                m.LoadingMarker = new GameObject("Loading");
+                m.LoadingMarker.SetActive(false);
+                m.StatusMarkers = new List<OtherGamesSceneMaker.StatusMarkerEntry>
+                {
+                    new OtherGamesSceneMaker.StatusMarkerEntry { Status = OtherGamesDataProvider2.GameStatus.New, Texture = new Texture2D(8, 8) }
+                };
+                m.Area = new Rect(-400, -300, 800, 600);
+            });
+            Engine.Step(0.02f);
+            Assert.True(maker.LoadingMarker.activeSelf);
+            RunUntil(() => events.Log.Contains("finish"));
+            Assert.False(maker.LoadingMarker.activeSelf);
+
+            var icons = ((OtherGameIcon[])UnityEngine.Object.FindObjectsOfType(typeof(OtherGameIcon))).OrderBy(i => i.Index).ToArray();
+            Assert.Equal(new[] { "Cat", "Dog", "Owl", "Fox", "Emu" }, icons.Select(i => i.Text.GetComponent<exSpriteFont>().text));
+            Assert.Equal(new[] { new Vector3(-125, 150), new Vector3(125, 150), new Vector3(-125, -100), new Vector3(125, -100), new Vector3(800, 150) },
+                icons.Select(i => i.transform.position));
+            Assert.True(icons.All(i => i.transform.parent == maker.transform && i.Icon.renderer.material.mainTexture.width == 64));
+            Assert.Equal(new[] { true, false, false, false, false }, icons.Select(i => i.StatusMarker.activeSelf));
+
+            Drag(900, 384, 300, 384); // swipe to the second page
+            Assert.Equal(new Vector3(0, 150), icons[4].transform.position);
+            Assert.Equal(new Vector3(-925, 150), icons[0].transform.position);
+            Drag(512, 534, 512, 534);
+            Assert.Equal(new[] { "market://emu" }, Engine.OpenedUrls);
+
+            Drag(300, 384, 900, 384); // back to the first page
+            Drag(637, 534, 637, 534); // Dog is Soon
+            Assert.Single(Engine.OpenedUrls);
+            Drag(387, 534, 387, 534);
+            Assert.Equal("market://cat", Engine.OpenedUrls.Last());
+            Assert.Contains("Design OtherGameTap:Cat", GA.Events);
+        }
+    }
 }
