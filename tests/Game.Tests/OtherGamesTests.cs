@@ -387,4 +387,135 @@ public class OtherGamesTests : EngineTest
             Assert.Contains("Design OtherGameTap:Cat", GA.Events);
         }
     }
+
+    static void Click(float x, float y) { Drag(x, y, x, y); }
+
+    [Fact]
+    public void PanelShowsFadesScrollsOpensGamesAndClosesOnOutsideTouch()
+    {
+        var games = new StringBuilder();
+        for (int n = 1; n <= 12; n++)
+            games.Append("<game title=\"Game " + n + "\" img=\"icons/cat.png\" uid=\"g" + n + "\"" + (n == 4 ? " status=\"soon\"" : "") + "><url>market://g" + n + "</url></game>");
+        Directory.CreateDirectory(CacheDir);
+        File.WriteAllText(Path.Combine(CacheDir, "games.xml"), Catalogue(0, "")); // an older catalogue version is cached
+        using (var server = new CatalogueServer(Catalogue(1, games.ToString())))
+        using (var events = new Events2())
+        {
+            Engine.SetLayerName(8, "Gui 2D");
+            MainCamera(384);
+            Scene<TouchController>();
+            Scene<PickingHelper>();
+            Scene<PageInput>();
+            var button = Scene<ButtonShowOtherGames2>();
+            button.gameObject.AddComponent<BoxCollider>().size = new Vector3(100, 100, 1);
+            Provider2(server.Url);
+
+            // The NGUI panel, at x = 5000 under its own camera: 1 unit = 1 pixel, screen (512, 384) = world (5000, 0).
+            var root = new GameObject("Other Games Panel");
+            root.SetActive(false);
+            root.transform.position = new Vector3(5000, 0, 0);
+            Func<GameObject, string, Type[], GameObject> gui = (parent, name, types) =>
+            {
+                var go = new GameObject(name, types) { layer = 8 };
+                go.transform.parent = parent == null ? null : parent.transform;
+                go.transform.localPosition = Vector3.zero;
+                return go;
+            };
+            var cam = gui(null, "Gui Camera", new[] { typeof(Camera), typeof(UICamera) }).GetComponent<Camera>();
+            cam.transform.position = new Vector3(5000, 0, -10);
+            cam.orthographic = true;
+            cam.orthographicSize = 384;
+            cam.cullingMask = 1 << 8;
+            var panel = root.AddComponent<OtherGamesPanel2>();
+            root.layer = 8;
+            panel.Panel = root.AddComponent<UIPanel>();
+            panel.WorkCamera = cam;
+            panel.Background = gui(root, "Background", new[] { typeof(BoxCollider) });
+            panel.Background.GetComponent<BoxCollider>().size = new Vector3(900, 500, 1);
+            panel.Background.transform.localPosition = new Vector3(0, 0, 5);
+            panel.FadeHelper = gui(root, "Fade", new[] { typeof(UISprite), typeof(FadeUiHelper) }).GetComponent<FadeUiHelper>();
+            var scroll = gui(root, "Scroll", new[] { typeof(UIOtherGamesPanel) }).GetComponent<UIOtherGamesPanel>();
+            scroll.transform.localPosition = new Vector3(-400, 0, 0);
+            scroll.Scrollbar = gui(root, "Scrollbar", new[] { typeof(UIScrollBar) }).GetComponent<UIScrollBar>();
+            panel.GameIconsRoot = gui(scroll.gameObject, "Icons", new Type[0]).transform;
+            panel.DefaultIconTexture = new Texture2D(16, 16);
+            var proto = gui(root, "Icon", new[] { typeof(OtherGameIcon2), typeof(UIOtherGameIcon), typeof(BoxCollider) });
+            proto.GetComponent<BoxCollider>().size = new Vector3(150, 150, 1);
+            proto.GetComponent<BoxCollider>().enabled = false;
+            proto.transform.localPosition = new Vector3(0, 100, 0);
+            proto.GetComponent<UIOtherGameIcon>().IsEnabled = true;
+            var protoIcon = proto.GetComponent<OtherGameIcon2>();
+            protoIcon.SpriteStatus = gui(proto, "Status", new[] { typeof(UISprite) }).GetComponent<UISprite>();
+            protoIcon.LabelText = gui(proto, "Label", new[] { typeof(UILabel) }).GetComponent<UILabel>();
+            protoIcon.TextureIcon = gui(proto, "Texture", new[] { typeof(UITexture) }).GetComponent<UITexture>();
+            protoIcon.StatusMarkers = new List<OtherGameIcon2.StatusMarker>
+            {
+                new OtherGameIcon2.StatusMarker { Status = OtherGamesDataProvider2.GameStatus.Soon, SpriteName = "soon", IconColor = Color.gray }
+            };
+            panel.OtherGameIconPrefab = proto;
+            root.SetActive(true);
+
+            RunUntil(() => events.Log.Contains("finish"));
+            var icons = panel.GameIconsRoot.GetComponentsInChildren<OtherGameIcon2>();
+            Assert.Equal(12, icons.Length);
+            Assert.Equal(new[] { "Game 1", "market://g1", "Game 1" }, new[] { icons[0].Title, icons[0].AppUrl, icons[0].LabelText.text });
+            Assert.Equal(64, icons[0].TextureIcon.mainTexture.width);
+            Assert.Equal(new Vector3(170 * 5, -60), icons[11].transform.localPosition);
+            Assert.True(icons[3].SpriteStatus.gameObject.activeSelf && !icons[0].SpriteStatus.gameObject.activeSelf);
+            var texture = new Texture2D(32, 32);
+            GEvents.ActionEvent<OtherGamesEvents2.GameIconLoaded>.Call(new OtherGamesEvents2.GameIconLoaded { Uid = "g5", TextureIcon = texture });
+            Assert.Same(texture, icons[4].TextureIcon.mainTexture);
+            Func<bool> iconsEnabled = () => icons.All(i => i.collider.enabled);
+            Assert.False(panel.IsOpened || iconsEnabled());
+
+            Engine.Run(2.9f); // the new catalogue version opens the panel once, 3 s after the data
+            Assert.False(panel.IsOpened);
+            Engine.Run(0.7f);
+            Assert.True(panel.IsOpened && iconsEnabled());
+            Assert.Equal(1f, panel.Panel.alpha);
+            Assert.Contains("Design OtherGamesPanelOpened", GA.Events);
+
+            Click(1000, 750); // outside the background
+            Engine.Run(0.5f);
+            Assert.False(panel.IsOpened || iconsEnabled() || panel.FadeHelper.gameObject.activeSelf);
+            Assert.Equal(0f, panel.Panel.alpha);
+
+            Click(512, 384); // the button, on the main camera
+            Assert.False(panel.IsOpened);
+            Engine.Run(0.1f);
+            Assert.True(panel.IsOpened);
+            Engine.Run(0.5f);
+
+            Input.SetMousePosition(new Vector3(112, 484)); // drag Game 1 to the left by 150
+            Input.SetMouseButton(0, true);
+            Engine.Step(0.02f);
+            for (int k = 1; k <= 3; k++)
+            {
+                Input.SetMousePosition(new Vector3(112 - 50 * k, 484));
+                Engine.Step(0.02f);
+            }
+            Assert.Equal(-550f, scroll.transform.localPosition.x);
+            Input.SetMouseButton(0, false);
+            Engine.Run(0.6f);
+            Assert.Equal(-740f, scroll.transform.localPosition.x, 2); // inertia, snapped to the last page
+            panel.ScrollPrev();
+            Engine.Run(1.5f);
+            Assert.Equal(-400f, scroll.transform.localPosition.x, 2);
+            panel.ScrollNext();
+            Engine.Run(1.5f);
+            Assert.Equal(-740f, scroll.transform.localPosition.x, 2);
+
+            Click(282, 484); // Game 4 is Soon
+            Assert.Empty(Engine.OpenedUrls);
+            Click(112, 484);
+            Assert.Equal(new[] { "market://g3" }, Engine.OpenedUrls);
+            Assert.Contains("Design OtherGameTap:Game 3", GA.Events);
+
+            Click(1000, 750);
+            Singleton<OtherGamesDataProvider2>.Instance.Process();
+            Engine.Run(3.5f);
+            Assert.False(panel.IsOpened);
+            Assert.Equal(12, panel.TotalIcons);
+        }
+    }
 }
