@@ -518,4 +518,41 @@ public class OtherGamesTests : EngineTest
             Assert.Equal(12, panel.TotalIcons);
         }
     }
+
+    [Fact]
+    public void ScreenHelpersFitTheUiAndAnnounceTheScene()
+    {
+        var root = Make<UIRoot>();
+        Screen.height = 1536;
+        Scene<ApplyUIRootHeight>(a => a.HeightSettigns = new List<ApplyUIRootHeight.HeightEntry>
+        {
+            new ApplyUIRootHeight.HeightEntry { ScreenHeight = 768, UIManualHeight = 900 },
+            new ApplyUIRootHeight.HeightEntry { ScreenHeight = 1536, UIManualHeight = 1000 },
+        });
+        Assert.Equal(1000, root.manualHeight);
+
+        Screen.height = 768;
+        MainCamera(384);
+        var viewport = Scene<UIViewport>(v =>
+        {
+            v.topLeft = new GameObject("Top Left").transform;
+            v.topLeft.position = new Vector3(-256, 192);
+            v.bottomRight = new GameObject("Bottom Right").transform;
+            v.bottomRight.position = new Vector3(256, -192);
+        });
+        int announced = 0;
+        var sub = GEvents.I.Subscribe<OtherGamesNotification.StartOtherGamesScene>(e => announced++);
+        try
+        {
+            Make<OtherGamesNotification>();
+            Engine.Step(0.02f);
+            Assert.Equal(new Rect(0.25f, 0.25f, 0.5f, 0.5f), viewport.camera.rect);
+            Assert.Equal(0.5f, viewport.camera.orthographicSize);
+            Assert.Equal(1, announced);
+        }
+        finally
+        {
+            sub.Unsubscribe();
+        }
+    }
 }
