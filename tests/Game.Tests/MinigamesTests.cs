@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class MinigamesTests : EngineTest
+{
+    // A page scene's input: main camera (1 world unit = 1 pixel, origin at the screen centre), touches, picking, page input.
+    static void InputScene()
+    {
+        var cam = new GameObject("Main Camera");
+        cam.tag = "MainCamera";
+        var c = cam.AddComponent<Camera>();
+        c.orthographic = true;
+        c.orthographicSize = Screen.height / 2f;
+        cam.transform.position = new Vector3(0, 0, -100);
+        Obj("Input", typeof(TouchController), typeof(PickingHelper), typeof(PageInput));
+        Engine.Step(0.02f);
+    }
+
+    // An object as a scene holds it: all its components in place before they wake.
+    static GameObject Obj(string name, params Type[] components)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        foreach (Type t in components) go.AddComponent(t);
+        go.SetActive(true);
+        return go;
+    }
+
+    static T Obj<T>(string name) where T : Component { return Obj(name, typeof(T)).GetComponent<T>(); }
+
+    static Vector3 Screen2(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
+
+    static void Press(Vector3 world, bool down)
+    {
+        Input.SetMousePosition(Screen2(world));
+        Input.SetMouseButton(0, down);
+        Engine.Step(0.02f);
+    }
+
+    static void Tap(Vector3 world) { Press(world, true); Press(world, false); }
+
+    // Drags with the mouse device; `during` runs while the touch is held over `to`.
+    static void Drag(Vector3 from, Vector3 to, Action during = null)
+    {
+        Press(from, true);
+        Press((from + to) / 2, true);
+        Press(to, true);
+        if (during != null) during();
+        Press(to, false);
+    }
+
+    static T Put<T>(string name, Vector3 at, float size = 60) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.position = at;
+        go.AddComponent<BoxCollider>().size = new Vector3(size, size, 1);
+        return go.AddComponent<T>();
+    }
+
+    static List<TellerIcon.IconActionType> Icons(out GEvents.ISubscriber sub)
+    {
+        var got = new List<TellerIcon.IconActionType>();
+        sub = GEvents.I.Subscribe<TellerIcon.IconAction>(e => got.Add(e.Action));
+        return got;
+    }
+
+    [Fact]
+    public void PaintHintsColoursAreasByDragAndEndsWhenAllAreColoured()
+    {
+        InputScene();
+        Obj("Progress", typeof(ProgressTextHelper));
+        var game = Obj<CPaintGame>("Paint");
+        game.ShowHintTime = 1;
+        game.ColorMaterial = new Material(Shader.Find("Unlit/Transparent"));
+        game.Colors.Add(new CPaintGame.ColorEntry { Index = 1, Color = Color.red });
+        game.Colors.Add(new CPaintGame.ColorEntry { Index = 2, Color = Color.blue });
+        var red = new GameObject("red source", typeof(PaintColorSource)).GetComponent<PaintColorSource>();
+        red.ColorIndex = 1;
+        red.transform.position = new Vector3(-300, 100, 0);
+        var blue = new GameObject("blue source", typeof(PaintColorSource)).GetComponent<PaintColorSource>();
+        blue.ColorIndex = 2;
+        blue.transform.position = new Vector3(-300, -100, 0);
+        var areaA = Put<PaintColorDestination>("area A", new Vector3(100, 0, 0), 100);
+        areaA.ColorIndex = 1;
+        var areaB = Put<PaintColorDestination>("area B", new Vector3(300, 0, 0), 100);
+        areaB.ColorIndex = 2;
+        var spriteA = areaA.gameObject.AddComponent<exSprite>();
+        var spriteB = areaB.gameObject.AddComponent<exSprite>();
+        ProgressTextHelper.InitializeProgress.Call(2);
+        var icons = Icons(out var sub);
+
+        Page.StartTellerIsDone.Call();
+        Engine.Run(0.5f);
+        Assert.Equal(Color.red, spriteA.color);
+        Assert.Equal(Color.blue, spriteB.color);
+        Engine.Run(1f);
+        Assert.Equal(Color.white, spriteA.color);
+        Assert.True(game.OnHintDone.IsRaised);
+
+        PaintDragableColor circle = null;
+        Drag(red.transform.position, areaB.transform.position, () =>
+        {
+            circle = (PaintDragableColor)UnityEngine.Object.FindObjectOfType(typeof(PaintDragableColor));
+            Assert.True(circle.gameObject.activeSelf);
+            Assert.Equal(1, circle.ColorIndex);
+            Assert.Equal(300f, circle.transform.position.x, 1);
+        });
+        Assert.True(game.OnTakeColor.IsRaised);
+        Assert.True(game.OnPutColorWrong.IsRaised);
+        Engine.Run(0.3f);
+        Assert.Equal(Color.red, spriteB.color);
+        Engine.Run(2f);
+        Assert.Equal(Color.white, spriteB.color);
+        Assert.False(circle.gameObject.activeSelf);
+
+        Drag(red.transform.position, new Vector3(0, 300, 0));
+        Assert.True(game.OnDropColor.IsRaised);
+        Drag(red.transform.position, areaA.transform.position);
+        Assert.True(game.OnPutColorRight.IsRaised);
+        Engine.Run(0.3f);
+        Assert.Equal(Color.red, spriteA.color);
+        Assert.False(areaA.collider.enabled);
+        Drag(blue.transform.position, areaB.transform.position);
+        Assert.False(game.OnDone.IsRaised);
+        Engine.Run(0.6f);
+        Assert.True(game.OnDone.IsRaised);
+        sub.Unsubscribe();
+        Assert.Equal(new[] { TellerIcon.IconActionType.Wrong, TellerIcon.IconActionType.Good, TellerIcon.IconActionType.Good }, icons);
+    }
+}
