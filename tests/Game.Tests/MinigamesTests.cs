@@ -66,6 +66,23 @@ public class MinigamesTests : EngineTest
         return got;
     }
 
+    static AudioClip Clip(string name) { return AudioClip.Create(name, 4410, 1, 44100, false); }
+
+    // The scene's sound manager with its named channels; returns the names of the clips started.
+    static List<string> Sounds(out GEvents.ISubscriber sub, params string[] channels)
+    {
+        var manager = Obj("Sounds", typeof(SoundManager));
+        foreach (string name in channels)
+        {
+            var channel = new GameObject(name).AddComponent<SoundChannel>();
+            channel.ChannelName = name;
+            channel.transform.parent = manager.transform;
+        }
+        var got = new List<string>();
+        sub = GEvents.I.Subscribe<SoundCalls.BeforeSoundStarted>(e => got.Add(e.Source.clip.name));
+        return got;
+    }
+
     [Fact]
     public void PaintHintsColoursAreasByDragAndEndsWhenAllAreColoured()
     {
@@ -128,5 +145,62 @@ public class MinigamesTests : EngineTest
         Assert.True(game.OnDone.IsRaised);
         sub.Unsubscribe();
         Assert.Equal(new[] { TellerIcon.IconActionType.Wrong, TellerIcon.IconActionType.Good, TellerIcon.IconActionType.Good }, icons);
+    }
+
+    [Fact]
+    public void PuzzleShufflesCellsSwapsThemByDragAndFadesWhenSolved()
+    {
+        InputScene();
+        var sounds = Sounds(out var soundSub, "Default");
+        int initialized = 0, done = 0;
+        var s1 = GEvents.I.Subscribe<CPuzzleGame.PuzzleInitialized>(e => initialized++);
+        var s2 = GEvents.I.Subscribe<CPuzzleGame.PuzzleDone>(e => done++);
+        var picture = new GameObject("picture", typeof(MeshRenderer));
+        var go = new GameObject("Puzzle");
+        go.SetActive(false);
+        var game = go.AddComponent<CPuzzleGame>();
+        game.HideObjects = new GameObject[0];
+        game.CellMaterial = new Material(Shader.Find("Unlit/Texture"));
+        game.CellWidth = game.CellHeight = 100;
+        game.CellsXCount = game.CellsYCount = 2;
+        game.FadeoutTime = 0.2f;
+        game.CellPickedSound = Clip("picked");
+        game.CellSwappedSound = Clip("swapped");
+        game.PuzzleDoneSound = Clip("done");
+        go.SetActive(true);
+        Engine.Step(0.02f);
+
+        Assert.Equal(1, initialized);
+        var cells = (PuzzleCell[])UnityEngine.Object.FindObjectsOfType(typeof(PuzzleCell));
+        Assert.Equal(4, cells.Length);
+        var texture = (Texture2D)cells[0].renderer.material.mainTexture;
+        Assert.Equal(200, texture.width);
+        Assert.Equal(200, texture.height);
+        Func<PuzzleCell, int> home = c => int.Parse(c.name.Substring(5, 1)) + 2 * int.Parse(c.name.Substring(7, 1));
+        Assert.Contains(cells, c => home(c) != c.CellIndex);
+
+        for (int moves = 0; moves < 4; moves++)
+        {
+            PuzzleCell wrong = Array.Find(cells, c => home(c) != c.CellIndex);
+            if (wrong == null) break;
+            PuzzleCell there = Array.Find(cells, c => c.CellIndex == home(wrong));
+            Vector3 target = there.transform.position;
+            Drag(wrong.transform.position, target);
+            Engine.Run(0.6f);
+            Assert.True(Vector3.Distance(target, wrong.transform.position) < 1);
+            Assert.Equal(home(wrong), wrong.CellIndex);
+        }
+        Assert.Equal(0, done);
+        Engine.Run(0.3f);
+        s1.Unsubscribe();
+        s2.Unsubscribe();
+        soundSub.Unsubscribe();
+        Assert.Equal(1, done);
+        Assert.True(game.OnPuzzleDone.IsRaised);
+        Assert.True(game.OnCellSwapped.IsRaised);
+        Assert.All(cells, c => Assert.Equal(0f, c.renderer.material.color.a));
+        Assert.Contains("picked", sounds);
+        Assert.Contains("swapped", sounds);
+        Assert.Equal("done", sounds[sounds.Count - 1]);
     }
 }
