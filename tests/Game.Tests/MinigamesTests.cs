@@ -203,4 +203,68 @@ public class MinigamesTests : EngineTest
         Assert.Contains("swapped", sounds);
         Assert.Equal("done", sounds[sounds.Count - 1]);
     }
+
+    static CChainItem Link(string name, Vector3 at, int index, string uid = "")
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.position = at;
+        go.AddComponent<BoxCollider>().size = new Vector3(60, 60, 1);
+        var item = go.AddComponent<CChainItem>();
+        item.ChainIndex = index;
+        item.ItemUid = uid;
+        item.ConnectorParent = new GameObject("top").AddComponent<CChainConnector>();
+        item.ConnectorParent.transform.parent = go.transform;
+        item.ConnectorParent.transform.localPosition = new Vector3(0, 30, 0);
+        item.ConnectorChild = new GameObject("bottom").AddComponent<CChainConnector>();
+        item.ConnectorChild.transform.parent = go.transform;
+        item.ConnectorChild.transform.localPosition = new Vector3(0, -30, 0);
+        go.SetActive(true);
+        return item;
+    }
+
+    [Fact]
+    public void MemoChainAttachesAllowedItemsReportsOrderAndCompletes()
+    {
+        InputScene();
+        var observer = Obj<CChainObserver>("Observer");
+        var root = Link("root", new Vector3(0, 100, 0), 0);
+        root.IsRoot = root.IsFixed = true;
+        root.RequiredChainLength = 3;
+        root.ConnectorChild.FilterMode = CChainConnector.FilterModeType.AnyNotInFilter;
+        root.ConnectorChild.Filter.Add(new CChainConnector.FilterEntry { EntryType = CChainConnector.FilterEntryType.Item, ItemUid = "stone" });
+        var a = Link("a", new Vector3(-300, -200, 0), 1);
+        var b = Link("b", new Vector3(0, -200, 0), 2);
+        var stone = Link("stone", new Vector3(300, -200, 0), 1, "stone");
+        Engine.Step(0.02f);
+        Assert.Same(observer, a.ChainObserver);
+
+        Drag(stone.transform.position, root.transform.position);
+        Engine.Run(0.6f);
+        Assert.Null(root.Child);
+        Assert.Equal(new Vector3(300, -200, 0), stone.transform.position);
+
+        Drag(b.transform.position, root.transform.position);
+        Engine.Run(0.2f);
+        Assert.Same(b, root.Child);
+        Assert.Equal(new Vector2(0, 40), (Vector2)b.transform.position);
+        Assert.True(observer.OnChainChangetWrong.IsRaised);
+        Assert.True(root.OnInvalidChildConnected.IsRaised);
+        Assert.True(b.OnConectedAsChild.IsRaised);
+
+        Drag(b.transform.position, new Vector3(400, 300, 0));
+        Engine.Run(0.6f);
+        Assert.Null(root.Child);
+        Assert.True(observer.OnInvalidChildDisconnected.IsRaised);
+        Assert.Equal(new Vector3(0, -200, 0), b.transform.position);
+
+        Drag(a.transform.position, root.transform.position);
+        Engine.Run(0.2f);
+        Drag(b.transform.position, a.transform.position);
+        Engine.Run(0.2f);
+        Assert.Same(b, a.Child);
+        Assert.True(observer.OnChainChangedGood.IsRaised);
+        Assert.True(root.OnChainComplete.IsRaised);
+        Assert.Equal(new Vector2(0, -20), (Vector2)b.transform.position);
+    }
 }
