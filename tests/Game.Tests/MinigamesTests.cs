@@ -267,4 +267,135 @@ public class MinigamesTests : EngineTest
         Assert.True(root.OnChainComplete.IsRaised);
         Assert.Equal(new Vector2(0, -20), (Vector2)b.transform.position);
     }
+
+    static GameObject Child(GameObject parent, string name, Vector3 at, float size = 40)
+    {
+        var go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        go.transform.position = at;
+        go.AddComponent<BoxCollider>().size = new Vector3(size, size, 1);
+        return go;
+    }
+
+    static CollectItemAutoConstructor Group(string name, string itemName, bool bad, params Vector3[] at)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        for (int i = 0; i < at.Length; i++) Child(go, name + i, at[i]);
+        var auto = go.AddComponent<CollectItemAutoConstructor>();
+        auto.ItemUID = itemName;
+        auto.BadItems = bad;
+        auto.TouchClip = Clip("touch");
+        auto.ReturnClip = Clip("back");
+        go.SetActive(true);
+        return auto;
+    }
+
+    [Fact]
+    public void CollectorTakesItemsByUidRejectsOthersAndLetsThemOutAgain()
+    {
+        InputScene();
+        var sounds = Sounds(out var soundSub, "Default");
+        var names = Make<ItemsClass>();
+        names.Items = new List<ItemsClass.ItemClass> { new ItemsClass.ItemClass { Uid = "u-apple", Name = "apple" } };
+        var basket = Put<CItemsCollector>("basket", new Vector3(300, 0, 10), 300);
+        basket.Items.Add(new CItemsCollector.ItemDesc { ItemUid = "u-apple" });
+        basket.Items.Add(new CItemsCollector.ItemDesc { ItemUid = "u-pear" });
+        var apples = Group("apple", "apple", false, new Vector3(-300, 100, 0), new Vector3(-200, 100, 0)).GetComponentsInChildren<CCollectedItem>();
+        var stone = Group("stone", "", true, new Vector3(-300, -100, 0)).GetComponentInChildren<CCollectedItem>();
+        var pear = Put<CCollectedItem>("pear", new Vector3(-300, -250, 0), 40);
+        pear.AllowDrag = pear.AllowUnCollect = true;
+        pear.ItemUid = "u-pear";
+        Assert.Equal(2, apples.Length);
+        Assert.Equal("u-apple", apples[0].ItemUid);
+
+        Drag(stone.transform.position, new Vector3(300, 0, 0));
+        Assert.True(basket.OnWrongItem.IsRaised);
+        Assert.True(stone.OnRejected.IsRaised);
+        Assert.Equal(new[] { "touch", "back" }, sounds);
+        Engine.Run(0.8f);
+        Assert.Equal(new Vector3(-300, -100, 0), stone.transform.position);
+        Assert.True(stone.OnReturnEnd.IsRaised);
+
+        Drag(apples[0].transform.position, new Vector3(0, 300, 0));
+        Engine.Run(0.8f);
+        Assert.Equal(new Vector3(-300, 100, 0), apples[0].transform.position);
+        Drag(apples[0].transform.position, new Vector3(250, 50, 0));
+        Assert.True(apples[0].IsCollected);
+        Assert.True(basket.OnAnyCollected.IsRaised);
+        Assert.False(basket.Items[0].OnCollected.IsRaised);
+        Drag(apples[1].transform.position, new Vector3(350, 50, 0));
+        Assert.True(basket.Items[0].OnCollected.IsRaised);
+        Assert.False(basket.OnAllCollected.IsRaised);
+        Drag(pear.transform.position, new Vector3(300, -80, 0));
+        Assert.True(pear.OnCollected.IsRaised);
+        Assert.True(basket.OnAllCollected.IsRaised);
+
+        Drag(pear.transform.position, new Vector3(0, -300, 0));
+        Engine.Run(0.8f);
+        Assert.False(pear.IsCollected);
+        Assert.True(pear.OnUnCollected.IsRaised);
+        Assert.True(basket.OnAnyUnCollected.IsRaised);
+        Assert.Equal(new Vector3(-300, -250, 0), pear.transform.position);
+        Drag(apples[0].transform.position, new Vector3(0, -300, 0));
+        Assert.True(apples[0].IsCollected);
+        Assert.True(Vector3.Distance(new Vector3(250, 50, 0), apples[0].transform.position) < 0.01f);
+        soundSub.Unsubscribe();
+    }
+
+    [Fact]
+    public void PegsPinItemsByClassAndLetThemOff()
+    {
+        InputScene();
+        var go = new GameObject("board");
+        go.SetActive(false);
+        var pegs = new[] { Child(go, "peg1", new Vector3(200, 100, 0), 80), Child(go, "peg2", new Vector3(200, -100, 0), 80) };
+        foreach (var peg in pegs)
+        {
+            var p = peg.AddComponent<CItemsPeg>();
+            p.DefaultPeg = new GameObject("pin").transform;
+            p.DefaultPeg.parent = peg.transform;
+            p.DefaultPeg.localPosition = new Vector3(0, 0, -1);
+            p.ItemClasses.Add(new CItemsPeg.ItemClassEntry { ItemUid = "u-flag" });
+            p.ItemClasses.Add(new CItemsPeg.ItemClassEntry { ItemUid = "u-rag", IsGood = false });
+        }
+        var board = go.AddComponent<CPegCollector>();
+        go.SetActive(true);
+        Func<string, string, float, CPinnedItem> item = (name, uid, y) =>
+        {
+            var i = Put<CPinnedItem>(name, new Vector3(-300, y, 0), 40);
+            i.ItemUid = uid;
+            return i;
+        };
+        var flag1 = item("flag1", "u-flag", 100);
+        var flag2 = item("flag2", "u-flag", 0);
+        var rag = item("rag", "u-rag", -100);
+        var sock = item("sock", "u-sock", -200);
+
+        Drag(sock.transform.position, pegs[0].transform.position);
+        Engine.Run(0.6f);
+        Assert.Equal(new Vector3(-300, -200, 0), sock.transform.position);
+        Assert.Equal(CPegCollector.PegsState.AllFree, board.GetPegsState());
+
+        Drag(rag.transform.position, pegs[0].transform.position);
+        Engine.Run(0.3f);
+        Assert.Equal(new Vector2(200, 100), (Vector2)rag.transform.position);
+        Assert.True(rag.OnPinned.IsRaised);
+        Assert.True(board.OnBadPinned.IsRaised);
+        Drag(flag1.transform.position, pegs[1].transform.position);
+        Engine.Run(0.3f);
+        Assert.True(board.OnGoodPinned.IsRaised);
+        Assert.True(board.OnAllPinned.IsRaised);
+        Assert.False(board.OnAllPinnedGood.IsRaised);
+
+        Drag(rag.transform.position, new Vector3(0, 300, 0));
+        Engine.Run(0.6f);
+        Assert.True(board.OnBadUnpinned.IsRaised);
+        Assert.True(rag.OnUnpinned.IsRaised);
+        Assert.Equal(new Vector3(-300, -100, 0), rag.transform.position);
+        Drag(flag2.transform.position, pegs[0].transform.position);
+        Engine.Run(0.3f);
+        Assert.True(board.OnAllPinnedGood.IsRaised);
+        Assert.Equal(CPegCollector.PegsState.AllPinnedGood, board.GetPegsState());
+    }
 }
