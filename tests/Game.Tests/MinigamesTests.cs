@@ -398,4 +398,63 @@ public class MinigamesTests : EngineTest
         Assert.True(board.OnAllPinnedGood.IsRaised);
         Assert.Equal(CPegCollector.PegsState.AllPinnedGood, board.GetPegsState());
     }
+
+    [Fact]
+    public void HiddenObjectsCountOnceShowCopiesSoundMissesAndFinish()
+    {
+        InputScene();
+        var sounds = Sounds(out var soundSub, "Default");
+        var icons = Icons(out var iconSub);
+        int done = 0;
+        var doneSub = GEvents.I.Subscribe<Page.GameIsDone>(e => done++);
+        Obj("Progress", typeof(ProgressTextHelper));
+        var observerGo = new GameObject("Observer");
+        observerGo.SetActive(false);
+        var observer = observerGo.AddComponent<HiddenObjectSceneObserver>();
+        observer.ClickSound = Clip("miss");
+        observer.ObjectClickSound = Clip("found");
+        observerGo.SetActive(true);
+        Func<string, Vector3, HiddenObject> hidden = (name, at) =>
+        {
+            var copy = new GameObject(name + " copy").AddComponent<exSprite>();
+            copy.transform.position = at;
+            var go = new GameObject(name);
+            go.SetActive(false);
+            go.transform.position = at;
+            go.AddComponent<BoxCollider>().size = new Vector3(50, 50, 1);
+            var h = go.AddComponent<HiddenObject>();
+            h.HiddenCopy = copy.gameObject;
+            go.SetActive(true);
+            return h;
+        };
+        var cup = hidden("cup", new Vector3(-200, 0, 0));
+        var key = hidden("key", new Vector3(200, 100, 0));
+        ProgressTextHelper.InitializeProgress.Call(2);
+        Engine.Step(0.02f);
+        Assert.False(cup.HiddenCopy.activeSelf);
+
+        Tap(cup.transform.position);
+        Engine.Run(1.1f);
+        Assert.True(cup.HiddenCopy.activeSelf);
+        Assert.Equal(1f, cup.HiddenCopy.GetComponent<exSprite>().color.a);
+        Assert.Equal(new[] { "found" }, sounds);
+        Tap(cup.transform.position);
+        Tap(new Vector3(0, -300, 0));
+        Assert.Equal(new[] { "found", "miss" }, sounds);
+        Assert.Equal(1, Processed());
+        Assert.Equal(0, done);
+
+        Tap(key.transform.position);
+        Engine.Step(0.02f);
+        doneSub.Unsubscribe();
+        soundSub.Unsubscribe();
+        iconSub.Unsubscribe();
+        Assert.Equal(1, done);
+        Assert.Equal(new[] { TellerIcon.IconActionType.Good, TellerIcon.IconActionType.Good }, icons);
+    }
+
+    static int Processed()
+    {
+        return GEvents.FuncEvent<ProgressTextHelper.GetProgressInfo, ProgressTextHelper.ProgressInfo>.Call().Processed;
+    }
 }
