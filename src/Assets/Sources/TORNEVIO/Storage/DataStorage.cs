@@ -15,7 +15,7 @@ namespace Tornevio.Storage
             byte[] result = ReadInternal(path);
             if (m_codecs != null)
             {
-                m_codecs.ForEach( (IDataCodec c) => { result = c.Decode(result); });
+                for (int i = m_codecs.Count - 1; i >= 0; i--) { result = m_codecs[i].Decode(result); }
             }
             return result;
         }
