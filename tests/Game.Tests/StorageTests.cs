@@ -135,4 +135,95 @@ public class StorageTests : EngineTest
             Assert.Equal(Convert.ToBase64String(enc), aes.EncryptToBase64String(Encoding.UTF8.GetBytes("sixteen bytes!!!")));
         }
     }
+
+    static IEnumerator Steps(List<int> threads, int result)
+    {
+        for (int i = 0; i < 3; i++) { threads.Add(Thread.CurrentThread.ManagedThreadId); yield return Async.Continue; }
+        yield return result;
+    }
+
+    static IEnumerator Outer(Async async)
+    {
+        var child = async.RunFunc(() => { Thread.Sleep(50); return 20; });
+        yield return Async.Wait(child);
+        var twice = async.Create<int, string>(n => Word(n));
+        twice.Run(child.Result + 1);
+        yield return Async.Wait(twice);
+        yield return twice.Result;
+    }
+
+    static IEnumerator Word(int n) { yield return "n=" + n; }
+
+    static IEnumerator Cancelled() { yield return 1; yield return Async.Cancel("stopped"); yield return 2; }
+
+    [Fact]
+    public void AsyncOperationsStepOnTheWorkerThreadAndCarryResultsAndErrors()
+    {
+        var async = Async.Instance;
+        var threads = new List<int>();
+        var op = async.Create<int>(() => Steps(threads, 42));
+        Assert.False(op.IsDone);
+        Assert.Throws<InvalidOperationException>(() => op.Result);
+        op.Run();
+        op.Wait();
+        Assert.True(op.IsDone);
+        Assert.Equal(42, op.Result);
+        Assert.Equal(3, threads.Count);
+        Assert.DoesNotContain(Thread.CurrentThread.ManagedThreadId, threads);
+        Assert.Throws<InvalidOperationException>(() => op.Run());
+
+        var nested = async.Run<string>(() => Outer(async));
+        nested.Wait();
+        Assert.Equal("n=21", nested.Result);
+
+        var cancelled = async.Run<int>(Cancelled);
+        cancelled.Wait();
+        var e = Assert.Throws<Exception>(() => cancelled.Result);
+        Assert.Equal("stopped", Assert.IsType<OperationCancelledException>(e.InnerException).Message);
+
+        var failing = async.RunFunc<int>(() => { throw new FormatException("bad page"); });
+        failing.Wait();
+        Assert.IsType<FormatException>(Assert.Throws<Exception>(() => failing.Result).InnerException);
+
+        var typed = async.Run<int>(() => Word(1));
+        typed.Wait();
+        Assert.Throws<InvalidOperationException>(() => typed.Result);
+    }
+
+    public class Waiter : MonoBehaviour
+    {
+        public List<string> Log = new List<string>();
+        public JobMarker Job = new JobMarker();
+
+        public IEnumerator Play(IAsyncOpBase<int> op)
+        {
+            yield return op.Wait(this);
+            Log.Add("op " + op.Result);
+            yield return Job.WaitForDone(this);
+            Log.Add("job 1");
+            yield return Job.WaitForDone(this);
+            Log.Add("job 2");
+        }
+    }
+
+    [Fact]
+    public void CoroutinesWaitForAsyncOperationsAndJobMarkers()
+    {
+        var gate = new ManualResetEventSlim();
+        var op = Async.Instance.RunFunc(() => { gate.Wait(); return 7; });
+        var waiter = Make<Waiter>();
+        waiter.StartCoroutine(waiter.Play(op));
+        Engine.Run(0.1f);
+        Assert.Empty(waiter.Log);
+        gate.Set();
+        op.Wait();
+        Engine.Run(0.1f);
+        Assert.Equal(new[] { "op 7" }, waiter.Log);
+        waiter.Job.SetDone();
+        Engine.Run(0.1f);
+        Assert.Equal(new[] { "op 7", "job 1" }, waiter.Log);
+        waiter.Job.SetDone();
+        Engine.Run(0.1f);
+        Assert.Equal("job 2", waiter.Log.Last());
+    }
 }
