@@ -336,6 +336,7 @@ public class MinigamesTests : EngineTest
         Assert.False(pear.IsCollected);
         Assert.True(pear.OnUnCollected.IsRaised);
         Assert.True(basket.OnAnyUnCollected.IsRaised);
+        Assert.False(basket.OnAllUnCollected.IsRaised);
         Assert.Equal(new Vector3(-300, -250, 0), pear.transform.position);
         Drag(apples[0].transform.position, new Vector3(0, -300, 0));
         Assert.True(apples[0].IsCollected);
@@ -399,6 +400,25 @@ public class MinigamesTests : EngineTest
         Assert.Equal(CPegCollector.PegsState.AllPinnedGood, board.GetPegsState());
     }
 
+    static HiddenObject Hidden(string name, Vector3 at)
+    {
+        var copy = new GameObject(name + " copy").AddComponent<exSprite>();
+        copy.transform.position = at;
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.position = at;
+        go.AddComponent<BoxCollider>().size = new Vector3(50, 50, 1);
+        var h = go.AddComponent<HiddenObject>();
+        h.HiddenCopy = copy.gameObject;
+        go.SetActive(true);
+        return h;
+    }
+
+    static int Processed()
+    {
+        return GEvents.FuncEvent<ProgressTextHelper.GetProgressInfo, ProgressTextHelper.ProgressInfo>.Call().Processed;
+    }
+
     [Fact]
     public void HiddenObjectsCountOnceShowCopiesSoundMissesAndFinish()
     {
@@ -408,27 +428,11 @@ public class MinigamesTests : EngineTest
         int done = 0;
         var doneSub = GEvents.I.Subscribe<Page.GameIsDone>(e => done++);
         Obj("Progress", typeof(ProgressTextHelper));
-        var observerGo = new GameObject("Observer");
-        observerGo.SetActive(false);
-        var observer = observerGo.AddComponent<HiddenObjectSceneObserver>();
+        var observer = Obj<HiddenObjectSceneObserver>("Observer");
         observer.ClickSound = Clip("miss");
         observer.ObjectClickSound = Clip("found");
-        observerGo.SetActive(true);
-        Func<string, Vector3, HiddenObject> hidden = (name, at) =>
-        {
-            var copy = new GameObject(name + " copy").AddComponent<exSprite>();
-            copy.transform.position = at;
-            var go = new GameObject(name);
-            go.SetActive(false);
-            go.transform.position = at;
-            go.AddComponent<BoxCollider>().size = new Vector3(50, 50, 1);
-            var h = go.AddComponent<HiddenObject>();
-            h.HiddenCopy = copy.gameObject;
-            go.SetActive(true);
-            return h;
-        };
-        var cup = hidden("cup", new Vector3(-200, 0, 0));
-        var key = hidden("key", new Vector3(200, 100, 0));
+        var cup = Hidden("cup", new Vector3(-200, 0, 0));
+        var key = Hidden("key", new Vector3(200, 100, 0));
         ProgressTextHelper.InitializeProgress.Call(2);
         Engine.Step(0.02f);
         Assert.False(cup.HiddenCopy.activeSelf);
@@ -453,8 +457,29 @@ public class MinigamesTests : EngineTest
         Assert.Equal(new[] { TellerIcon.IconActionType.Good, TellerIcon.IconActionType.Good }, icons);
     }
 
-    static int Processed()
+    [Fact]
+    public void HiddenObjectsLeftOutForTheScreenAspectAreShownAndNotCounted()
     {
-        return GEvents.FuncEvent<ProgressTextHelper.GetProgressInfo, ProgressTextHelper.ProgressInfo>.Call().Processed;
+        InputScene();
+        int done = 0;
+        var doneSub = GEvents.I.Subscribe<Page.GameIsDone>(e => done++);
+        Obj("Progress", typeof(ProgressTextHelper));
+        var cup = Hidden("cup", new Vector3(-200, 0, 0));
+        var key = Hidden("key", new Vector3(200, 100, 0));
+        var observer = Obj<HiddenObjectSceneObserver>("Observer");
+        observer.Filter.Add(new HiddenObjectSceneObserver.ExcludeFilter { ScreenAspectRatio = 4f / 3, Objects = new List<HiddenObject> { cup } });
+        observer.Filter.Add(new HiddenObjectSceneObserver.ExcludeFilter { ScreenAspectRatio = 16f / 9, Objects = new List<HiddenObject> { key } });
+        ProgressTextHelper.InitializeProgress.Call(2);
+        Engine.Step(0.02f);
+        Assert.True(cup.HiddenCopy.activeSelf);
+        Assert.Equal(Color.white, cup.HiddenCopy.GetComponent<exSprite>().color);
+        Assert.False(key.HiddenCopy.activeSelf);
+
+        Tap(cup.transform.position);
+        Assert.Equal(0, Processed());
+        Tap(key.transform.position);
+        Engine.Step(0.02f);
+        doneSub.Unsubscribe();
+        Assert.Equal(1, done);
     }
 }
