@@ -93,12 +93,18 @@ public class MinigamesTests : EngineTest
         game.ColorMaterial = new Material(Shader.Find("Unlit/Transparent"));
         game.Colors.Add(new CPaintGame.ColorEntry { Index = 1, Color = Color.red });
         game.Colors.Add(new CPaintGame.ColorEntry { Index = 2, Color = Color.blue });
-        var red = new GameObject("red source", typeof(PaintColorSource)).GetComponent<PaintColorSource>();
-        red.ColorIndex = 1;
-        red.transform.position = new Vector3(-300, 100, 0);
-        var blue = new GameObject("blue source", typeof(PaintColorSource)).GetComponent<PaintColorSource>();
-        blue.ColorIndex = 2;
-        blue.transform.position = new Vector3(-300, -100, 0);
+        Func<int, float, PaintColorSource> source = (index, y) =>
+        {
+            var go = new GameObject("source");
+            go.SetActive(false);
+            go.transform.position = new Vector3(-300, y, 0);
+            var s = go.AddComponent<PaintColorSource>();
+            s.ColorIndex = index;
+            go.SetActive(true);
+            return s;
+        };
+        var red = source(1, 100);
+        var blue = source(2, -100);
         var areaA = Put<PaintColorDestination>("area A", new Vector3(100, 0, 0), 100);
         areaA.ColorIndex = 1;
         var areaB = Put<PaintColorDestination>("area B", new Vector3(300, 0, 0), 100);
@@ -122,6 +128,7 @@ public class MinigamesTests : EngineTest
             circle = (PaintDragableColor)UnityEngine.Object.FindObjectOfType(typeof(PaintDragableColor));
             Assert.True(circle.gameObject.activeSelf);
             Assert.Equal(1, circle.ColorIndex);
+            Assert.Equal(Color.red, ((Texture2D)circle.renderer.sharedMaterial.mainTexture).GetPixel(64, 64));
             Assert.Equal(300f, circle.transform.position.x, 1);
         });
         Assert.True(game.OnTakeColor.IsRaised);
@@ -176,6 +183,10 @@ public class MinigamesTests : EngineTest
         var texture = (Texture2D)cells[0].renderer.material.mainTexture;
         Assert.Equal(200, texture.width);
         Assert.Equal(200, texture.height);
+        var last = Array.Find(cells, c => c.name == "Cell 1-1").renderer.material;
+        Assert.Same(texture, last.mainTexture);
+        Assert.Equal(new Vector2(0.5f, 0.5f), last.GetTextureOffset("_MainTex"));
+        Assert.Equal(new Vector2(0.5f, 0.5f), last.GetTextureScale("_MainTex"));
         Func<PuzzleCell, int> home = c => int.Parse(c.name.Substring(5, 1)) + 2 * int.Parse(c.name.Substring(7, 1));
         Assert.Contains(cells, c => home(c) != c.CellIndex);
 
