@@ -421,7 +421,7 @@ public class OtherGamesTests : EngineTest
                 go.transform.localPosition = Vector3.zero;
                 return go;
             };
-            var cam = gui(null, "Gui Camera", new[] { typeof(Camera), typeof(UICamera) }).GetComponent<Camera>();
+            var cam = gui(null, "Gui Camera", new[] { typeof(UICamera) }).GetComponent<Camera>();
             cam.transform.position = new Vector3(5000, 0, -10);
             cam.orthographic = true;
             cam.orthographicSize = 384;
