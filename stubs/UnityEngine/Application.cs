@@ -13,8 +13,14 @@ namespace UnityEngine
 
         public static bool isPlaying { get { return true; } }
 
-        public static string persistentDataPath { get; set; } =
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".picturebook");
+        static string s_persistentDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".picturebook");
+
+        // Like Unity's, the folder exists when the game asks for it.
+        public static string persistentDataPath
+        {
+            get { Directory.CreateDirectory(s_persistentDataPath); return s_persistentDataPath; }
+            set { s_persistentDataPath = value; }
+        }
 
         public static string streamingAssetsPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 
