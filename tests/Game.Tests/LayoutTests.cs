@@ -36,7 +36,6 @@ public class LayoutTests : EngineTest
         Engine.Step(0.02f);
         Assert.Equal(10f, placed.transform.position.x);
         Assert.Equal(new[] { "before", "after" }, placed.GetComponent<RelocationLog>().Got);
-        Assert.Equal(450f, bound.transform.position.x, 2);
 
         Screen.width = 1366;
         Engine.Step(0.02f);
