@@ -425,6 +425,7 @@ public class OtherGamesDataProvider2 : Singleton<OtherGamesDataProvider2>
                 if (www != null)
                 {
                     entry.Texture = www.texture;
+                    GEvents.ActionEvent<OtherGamesEvents2.GameIconLoaded>.Call(new OtherGamesEvents2.GameIconLoaded() { Uid = uid, TextureIcon = entry.Texture });
                     XmlNode statusNode = node.Attributes.GetNamedItem("status");
                     entry.Status = (GameStatus)(statusNode == null ? 0 : ParseGameStatus(statusNode.Value));                                        
                     entries.Add(entry);
