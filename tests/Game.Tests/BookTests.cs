@@ -375,8 +375,7 @@ public class BookTests : EngineTest, IDisposable
         GameInfo.RateState = GameInfo.AppRateState.Later;
         Assert.InRange((DateTime.Now - GameInfo.LastRateAppNotificationDate).TotalSeconds, -1, 2);
 
-        Engine.Reset();
-        Application.persistentDataPath = DataPath;
+        Engine.Reset(); // a new session reads what was saved
         Assert.Equal(4, GameInfo.GetGameProgress());
         Assert.Equal(1, GameInfo.LaunchesCount);
         Assert.True(GameInfo.GameWasLaunched);
