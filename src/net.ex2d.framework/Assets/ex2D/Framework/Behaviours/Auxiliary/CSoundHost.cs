@@ -111,10 +111,10 @@ public class CSoundHost : ComponentBase {
 
 		int m_index = -1;
 		int[] m_shuffledIndices;
-		private void PlayByName(PlayParameter param) {
+		private AudioSource PlayByName(PlayParameter param) {
             var entry = Entries.Find((e) => { return e.Name == param.Name; });
 			if(entry!=null) {
-                GEvents.FuncEvent<SoundCalls.PlaySingle, AudioSource>.Call(new SoundCalls.PlaySingle {
+                return GEvents.FuncEvent<SoundCalls.PlaySingle, AudioSource>.Call(new SoundCalls.PlaySingle {
 					Channel = SoundChannelName,
 					Clip    = entry.Clip,
 					Volume  = param.Volume,
@@ -125,6 +125,7 @@ public class CSoundHost : ComponentBase {
 				Logs.LogW("Can't play sound [{0}] - there is no sound entry with such name", param.Name);
 				param.CallCallback();
 			}
+			return null;
 		}
 
         public AudioSource Play(PlayParameter param) {
@@ -154,7 +155,7 @@ public class CSoundHost : ComponentBase {
 			int nextIndex = -1;
 			switch (PlayType) {
 			case PlayType.ByName:
-				PlayByName(param);
+				src = PlayByName(param);
 				break;
 			case PlayType.Sequence:
 				if(++m_index==Entries.Count) {

@@ -1,0 +1,127 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class SoundTests : EngineTest
+{
+    internal static AudioClip Clip(string name, float seconds)
+    {
+        return AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false);
+    }
+
+    internal static SoundManager Manager(params string[] channels)
+    {
+        var go = new GameObject("SoundManager");
+        go.SetActive(false);
+        var manager = go.AddComponent<SoundManager>();
+        foreach (string name in channels)
+        {
+            var channel = new GameObject(name).AddComponent<SoundChannel>();
+            channel.ChannelName = name;
+            channel.transform.parent = manager.transform;
+        }
+        go.SetActive(true);
+        return manager;
+    }
+
+    [Fact]
+    public void ChannelsPlayRepeatLoopSingleSoundAndAttenuate()
+    {
+        var manager = Manager("Fx", "Voice");
+        var voice = SoundCalls.GetChannel.Call("Voice");
+        voice.IsSingleSound = true;
+        voice.FadeOutTime = 0.2f;
+        var log = new List<string>();
+        var s1 = GEvents.I.Subscribe<SoundCalls.BeforeSoundStarted>(e => log.Add("start " + e.ChannelName + " " + e.Source.clip.name));
+        var s2 = GEvents.I.Subscribe<SoundCalls.AfterSoundStoped>(e => log.Add("stop " + e.ChannelName + " " + e.Source.clip.name));
+        try
+        {
+            bool done = false;
+            var twice = SoundCalls.PlaySingle.Call(new SoundCalls.PlaySingle { Channel = "Fx", Clip = Clip("twice", 0.3f), Repeats = 2, StopedCallback = () => done = true });
+            var loop = SoundCalls.PlaySingle.Call(new SoundCalls.PlaySingle { Channel = "Fx", Clip = Clip("loop", 0.2f), Repeats = int.MinValue, Volume = 0.5f });
+            Assert.NotSame(twice, loop);
+            Engine.Run(0.45f);
+            Assert.True(twice.isPlaying);
+            Assert.False(done);
+            Engine.Run(0.25f);
+            Assert.True(done);
+            Assert.True(loop.isPlaying);
+
+            var first = SoundCalls.PlaySingle.Call(new SoundCalls.PlaySingle { Channel = "Voice", Clip = Clip("first", 2f) });
+            Engine.Step(0.1f);
+            var second = SoundCalls.PlaySingle.Call(new SoundCalls.PlaySingle { Channel = "Voice", Clip = Clip("second", 2f) });
+            Engine.Run(0.3f);
+            Assert.False(first.isPlaying);
+            Assert.True(second.isPlaying);
+
+            SoundCalls.SetLoudestChannel.Call("Voice");
+            Assert.Equal(0.5f * manager.AttenuationFactor, loop.volume, 4);
+            Assert.Equal(1f, second.volume, 4);
+            SoundCalls.SetLoudestChannel.Call(null);
+            Assert.Equal(0.5f, loop.volume, 4);
+
+            var music = SoundCalls.AddChannel.Call(new SoundCalls.AddChannel { ChannelName = "Music" });
+            Assert.Same(music, SoundCalls.GetChannel.Call("Music"));
+            Assert.Equal(new[] { "Music", "Fx", "Voice" }, SoundCalls.GetChannels.Call(new SoundCalls.GetChannels()));
+            Assert.Null(SoundCalls.PlaySingle.Call(new SoundCalls.PlaySingle { Channel = "Nowhere", Clip = Clip("x", 1f) }));
+        }
+        finally
+        {
+            s1.Unsubscribe();
+            s2.Unsubscribe();
+        }
+        Assert.Equal(new[] { "start Fx twice", "start Fx loop", "stop Fx twice", "start Voice first", "start Voice second", "stop Voice first" }, log);
+    }
+
+    [Fact]
+    public void SoundHostPlaysByNameInSequenceAndShuffled()
+    {
+        Manager("Fx");
+        var host = Make<CSoundHost>("host");
+        CSoundHost.SoundEntry Entry(string name) { return new CSoundHost.SoundEntry { Name = name, Clip = Clip(name, 0.1f) }; }
+        host.Groups = new List<CSoundHost.SoundGroup>
+        {
+            new CSoundHost.SoundGroup { Name = "seq", PlayType = CSoundHost.PlayType.Sequence, SoundChannelName = "Fx", Entries = { Entry("a"), Entry("b") } },
+            new CSoundHost.SoundGroup { Name = "mix", PlayType = CSoundHost.PlayType.Shuffle, SoundChannelName = "Fx", Entries = { Entry("c"), Entry("d"), Entry("e") } },
+        };
+        Assert.Equal(new[] { "seq", "mix" }, host.GetAllNames());
+        var played = new List<string>();
+        for (int i = 0; i < 3; i++)
+        {
+            played.Add(host.Play(new CSoundHost.PlayParameter { Name = "seq" }).clip.name);
+            Engine.Run(0.2f);
+        }
+        Assert.Equal(new[] { "a", "b", "a" }, played);
+        played.Clear();
+        for (int i = 0; i < 3; i++)
+        {
+            played.Add(host.Play(new CSoundHost.PlayParameter { Name = "mix" }).clip.name);
+            Engine.Run(0.2f);
+        }
+        played.Sort();
+        Assert.Equal(new[] { "c", "d", "e" }, played);
+
+        bool done = false;
+        host.Groups.RemoveAt(1);
+        host.Groups[0].PlayType = CSoundHost.PlayType.ByName;
+        Assert.Equal(new[] { "a", "b" }, host.GetAllNames());
+        var source = host.Play(new CSoundHost.PlayParameter { Name = "b", Callback = () => done = true });
+        Assert.Equal("b", source.clip.name);
+        Engine.Run(0.2f);
+        Assert.True(done);
+    }
+
+    [Fact]
+    public void MenuMusicSurvivesSceneLoad()
+    {
+        MenuMusic music = null;
+        GameObject page = null;
+        Engine.RegisterScene("Menu", () => music = Make<MenuMusic>("music"));
+        Engine.RegisterScene("Page", () => page = new GameObject("page"));
+        Application.LoadLevel("Menu");
+        Engine.Run(0.1f);
+        Application.LoadLevel("Page");
+        Engine.Run(0.1f);
+        Assert.True(music != null && page != null);
+    }
+}
