@@ -124,4 +124,58 @@ public class SoundTests : EngineTest
         Engine.Run(0.1f);
         Assert.True(music != null && page != null);
     }
+
+    [Fact]
+    public void PlaySoundActionUsesHostSourcePointOrChannelAndStopSoundStopsIt()
+    {
+        Manager("Fx");
+        var speaker = new GameObject("speaker").AddComponent<AudioSource>();
+        var spot = new GameObject("spot");
+        spot.transform.position = new Vector3(1, 2, 3);
+        var hosted = Make<CSoundHost>("hosted");
+        hosted.Groups[0].SoundChannelName = "Fx";
+        hosted.Groups[0].Entries.Add(new CSoundHost.SoundEntry { Name = "bell", Clip = Clip("bell", 0.3f) });
+        var actions = new GameObject("actions");
+        ActionPlaySound Play(EventPoint point, string channel, string name)
+        {
+            var a = actions.AddComponent<ActionPlaySound>();
+            a.Clip = name == null ? Clip("clip", 0.3f) : null;
+            a.SoundName = name;
+            a.SoundChannel = channel;
+            point.AttachedActions.Add(a);
+            return a;
+        }
+        var play = new EventPoint();
+        var done = RecordAction.On(Play(play, null, null).OnSoundDone, actions);
+        var playHosted = new EventPoint();
+        Play(playHosted, null, "bell").OnSoundDone.AttachedActions.Add(done);
+        var playChannel = new EventPoint();
+        Play(playChannel, "Fx", null).OnSoundDone.AttachedActions.Add(done);
+        var stop = new EventPoint();
+        stop.AttachedActions.Add(actions.AddComponent<ActionStopSound>());
+
+        play.Raise(speaker.gameObject);
+        Assert.True(speaker.isPlaying);
+        Assert.Equal("clip", speaker.clip.name);
+        stop.Raise(speaker.gameObject);
+        Assert.False(speaker.isPlaying);
+        play.Raise(spot);
+        var oneShot = (AudioSource)Object.FindObjectsOfType(typeof(AudioSource))[^1];
+        Assert.Equal(spot.transform.position, oneShot.transform.position);
+        Assert.True(oneShot.isPlaying);
+        Engine.Run(0.4f);
+        Assert.True(oneShot == null);
+        Assert.Equal(new[] { "speaker", "spot" }, done.Got);
+
+        playHosted.Raise(hosted.gameObject);
+        var channelSources = SoundCalls.GetChannel.Call("Fx").GetComponents<AudioSource>();
+        Assert.Contains(channelSources, s => s.isPlaying && s.clip.name == "bell");
+        Engine.Run(0.4f);
+        playChannel.Raise(actions);
+        Assert.Contains(channelSources, s => s.isPlaying && s.clip.name == "clip");
+        stop.Raise(actions);
+        Engine.Run(0.1f);
+        Assert.DoesNotContain(channelSources, s => s.isPlaying);
+        Assert.Equal(new[] { "speaker", "spot", "actions", "actions" }, done.Got);
+    }
 }

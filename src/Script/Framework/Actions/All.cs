@@ -532,6 +532,7 @@ public class	ActionPlaySound : ActionBase
 													AudioSource	audioSource = target.GetComponent< AudioSource >();
 													
 													audioSource.loop = Repeats < 0;
+													audioSource.clip = Clip;
 													audioSource.volume = Volume;
 													
 													StartCoroutine( PlayAudioSource_Routine( target, audioSource ) );
