@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 // Records the objects an event point hands to it, as any attached action would get them.
 public class RecordAction : ActionBase
@@ -126,5 +127,119 @@ public class ActionsTests : EngineTest
         Assert.True(doomed == null);
         Assert.InRange(endlessTicks.Got.Count, 5, 6);
         Assert.Equal(new[] { "endless" }, endlessDone.Got);
+    }
+
+    [Fact]
+    public void AnimationActionsPlayRewindStopAndReportDone()
+    {
+        var actor = new GameObject("actor");
+        var anim = actor.AddComponent<Animation>();
+        anim.AddClip(new AnimationClip { name = "wave", length = 0.3f }, "wave");
+        var frames = new exSpriteAnimClip { name = "blink", frameInfos = { new exSpriteAnimClip.FrameInfo { length = 0.5f } } };
+        actor.AddComponent<exSpriteAnimation>().animations.Add(frames);
+        var play = new EventPoint();
+        var playAction = Add<ActionPlayAnimation>(play, actor, a => { a.AnimationName = "wave"; a.SpriteAnimationName = "blink"; });
+        var done = RecordAction.On(playAction.OnAnimationDone, actor);
+        var rewind = new EventPoint();
+        var special = Add<ActionPlayAnimationSpecial>(rewind, actor, a => { a.AnimationName = "wave"; a.Rewind = true; a.Speed = 2f; a.AnimationWrapMode = WrapMode.Once; });
+        var rewound = RecordAction.On(special.OnAnimationDone, actor);
+        var stop = new EventPoint();
+        Add<ActionStopAnimation>(stop, actor);
+
+        play.Raise(actor);
+        Assert.True(anim.IsPlaying("wave"));
+        Engine.Run(0.4f);
+        Assert.False(anim.IsPlaying("wave"));
+        Assert.Empty(done.Got);
+        Engine.Run(0.2f);
+        Assert.Equal(new[] { "actor" }, done.Got);
+
+        rewind.Raise(actor);
+        Assert.Equal(0.3f, anim["wave"].time, 3);
+        Assert.Equal(-2f, anim["wave"].speed);
+        Engine.Run(0.2f);
+        Assert.Equal(new[] { "actor" }, rewound.Got);
+
+        anim["wave"].speed = 1f;
+        play.Raise(actor);
+        Engine.Step(0.1f);
+        stop.Raise(actor);
+        Assert.False(anim.IsPlaying("wave"));
+        Engine.Run(0.6f);
+        Assert.Single(done.Got);
+        play.Raise(actor);
+        Assert.True(anim.IsPlaying("wave"));
+    }
+
+    [Fact]
+    public void TransformActionsMoveTurnScalePunchAndBranch()
+    {
+        var host = new GameObject("actions");
+        var box = new GameObject("box");
+        var mark = new GameObject("mark");
+        mark.transform.position = new Vector3(4, 5, 6);
+        var point = new EventPoint();
+        Add<ActionSetPosition>(point, host, a => a.Target = mark.transform);
+        Add<ActionSetRotation>(point, host, a => a.Angles = new Vector3(0, 0, 90));
+        var scale = Add<ActionScaleTo>(point, host, a => { a.TargetScale = new Vector2(2, 3); a.ScaleTime = 0.2f; });
+        var scaled = RecordAction.On(scale.OnComplete, host);
+        point.Raise(box);
+        Assert.Equal(mark.transform.position, box.transform.position);
+        Assert.True((box.transform.right - Vector3.up).magnitude < 1e-5f);
+        Engine.Run(0.3f);
+        Assert.Equal(new Vector3(2, 3, 1), box.transform.localScale);
+        Assert.Equal(new[] { "actions" }, scaled.Got);
+
+        var move = new EventPoint();
+        Add<ActionSetPosition>(move, host, a => a.Position = new Vector3(1, 1, 0));
+        Add<ActionPunchScale>(move, host, a => { a.PunchTime = 0.5f; a.TargetObject = mark; });
+        move.Raise(box);
+        Assert.Equal(new Vector3(1, 1, 0), box.transform.position);
+        Engine.Run(0.1f);
+        Assert.NotEqual(Vector3.one, mark.transform.localScale);
+        Engine.Run(0.5f);
+        Assert.Equal(Vector3.one, mark.transform.localScale);
+
+        var flag = host.AddComponent<Flag>();
+        var split = new EventPoint();
+        var branch = Add<ActionSplitActions>(split, host, a => { a.ObjectClass = flag; a.SplitCheckMethod = "IsOn"; });
+        var yes = RecordAction.On(branch.OnTrueAction, host);
+        var no = RecordAction.On(branch.OnFalseAction, host);
+        var uids = new List<string>();
+        var sub = GEvents.I.Subscribe<PageCalls.RaiseEvent>(e => uids.Add(e.EventUid));
+        Add<ActionPageEvent>(split, host, a => a.EventUid = "door-open");
+        split.Raise(box);
+        flag.On = true;
+        split.Raise(mark);
+        sub.Unsubscribe();
+        Assert.Equal(new[] { "box" }, no.Got);
+        Assert.Equal(new[] { "mark" }, yes.Got);
+        Assert.Equal(new[] { "door-open", "door-open" }, uids);
+    }
+
+    [Fact]
+    public void ExplosionBreaksSpriteIntoPartsThatFlyOff()
+    {
+        var cam = Make<Camera>("camera");
+        cam.tag = "MainCamera";
+        cam.orthographic = true;
+        cam.orthographicSize = 384;
+        cam.transform.position = new Vector3(0, 0, -10);
+        var atlas = new exAtlas { elements = new[] { new exAtlas.Element { name = "pot", coords = new Rect(0, 0, 0.5f, 0.5f) } } };
+        var sprite = Make<exSprite>("pot");
+        sprite.width = 100;
+        sprite.height = 100;
+        sprite.SetSprite(atlas, 0, true);
+        var point = new EventPoint();
+        Add<ActionObjectExplosion>(point, new GameObject("actions"), a => { a.SquareSize = 2; a.ParticleSpeed = 1000; a.ParticleRotation = 90; });
+        point.Raise(sprite.gameObject);
+        var parts = Array.FindAll((MeshFilter[])Object.FindObjectsOfType(typeof(MeshFilter)), f => f.name.StartsWith("Cell_"));
+        Assert.Equal(4, parts.Length);
+        Assert.All(parts, p => Assert.Equal(4, p.mesh.vertexCount));
+        Assert.Equal(new Vector2(0.25f, 0.25f), parts[3].mesh.uv[0]);
+        Engine.Run(0.05f);
+        Assert.All(parts, p => Assert.NotEqual(Vector3.zero, p.transform.position));
+        Engine.Run(1.5f);
+        Assert.All(parts, p => Assert.True(p == null));
     }
 }

@@ -97,6 +97,7 @@ public class ActionPlayAnimation : ActionBase
         m_animCounter--;
         if(!m_isBreaked && m_animCounter == 0)
             OnAnimationDone.Raise(tagretObject);
-        m_isBreaked = false;
+        if(m_animCounter == 0)
+            m_isBreaked = false;
     }
 }

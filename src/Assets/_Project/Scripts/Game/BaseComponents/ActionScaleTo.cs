@@ -23,7 +23,7 @@ public class ActionScaleTo : ActionBase
 				"easetype", EasyType, 
 				"time", ScaleTime,
 				"oncomplete", "OnScaleComplete",
-				"oncompletetarget", scaleTarget,
+				"oncompletetarget", gameObject,
 				"oncompleteparams", gameObject));
 	}
 
