@@ -242,4 +242,25 @@ public class ActionsTests : EngineTest
         Engine.Run(1.5f);
         Assert.All(parts, p => Assert.True(p == null));
     }
+
+    [Fact]
+    public void CloningCopiesMissingFrameworkComponentsWithTheirActions()
+    {
+        var lamp = new GameObject("lamp");
+        var source = new GameObject("source");
+        var touch = source.AddComponent<CTouchable>();
+        Add<ActionChangeActive>(touch.OnTouch, source, a => { a.Activate = false; a.TargetObject = lamp; });
+        RecordAction.On(source.AddComponent<CInputKeyListener>().OnKey, source);
+        var copy = new GameObject("copy");
+        copy.AddComponent<CInputKeyListener>();
+        source.GetComponent<FrameworkObject>().CloneFrameworkComponents(copy);
+        Assert.Empty(copy.GetComponent<CInputKeyListener>().OnKey.AttachedActions);
+        var cloned = copy.GetComponent<CTouchable>();
+        var action = Assert.IsType<ActionChangeActive>(Assert.Single(cloned.OnTouch.AttachedActions));
+        Assert.Same(copy, action.gameObject);
+        Assert.NotSame(touch.OnTouch, cloned.OnTouch);
+        copy.SendMessage("Touched");
+        Assert.False(lamp.activeSelf);
+        Assert.Single(touch.OnTouch.AttachedActions);
+    }
 }
