@@ -112,6 +112,8 @@ public class ActionsTests : EngineTest
         Add<ActionStopTimer>(stop, counted, a => a.TargetObject = endless);
         var doomed = new GameObject("doomed");
         Add<ActionDestroyObject>(stop, counted, a => a.TargetObject = doomed);
+        var gone = new GameObject("gone");
+        Add<ActionDestroyObject>(stop, counted, a => { a.TargetObject = gone; a.Delayed = false; });
         var ticks = RecordAction.On(counter.OnTime, counted);
         var done = RecordAction.On(counter.OnDone, counted);
         var endlessTicks = RecordAction.On(ticker.OnTime, endless);
@@ -124,7 +126,7 @@ public class ActionsTests : EngineTest
         stop.Raise(counted);
         Assert.True(doomed != null);
         Engine.Run(0.3f);
-        Assert.True(doomed == null);
+        Assert.True(doomed == null && gone == null);
         Assert.InRange(endlessTicks.Got.Count, 5, 6);
         Assert.Equal(new[] { "endless" }, endlessDone.Got);
     }

@@ -83,8 +83,11 @@ public class SoundTests : EngineTest
         {
             new CSoundHost.SoundGroup { Name = "seq", PlayType = CSoundHost.PlayType.Sequence, SoundChannelName = "Fx", Entries = { Entry("a"), Entry("b") } },
             new CSoundHost.SoundGroup { Name = "mix", PlayType = CSoundHost.PlayType.Shuffle, SoundChannelName = "Fx", Entries = { Entry("c"), Entry("d"), Entry("e") } },
+            new CSoundHost.SoundGroup { Name = "any", PlayType = CSoundHost.PlayType.Random, SoundChannelName = "Fx", Entries = { Entry("f"), Entry("g") } },
         };
-        Assert.Equal(new[] { "seq", "mix" }, host.GetAllNames());
+        Assert.Equal(new[] { "seq", "mix", "any" }, host.GetAllNames());
+        Assert.Contains(host.Play(new CSoundHost.PlayParameter { Name = "any" }).clip.name, new[] { "f", "g" });
+        Engine.Run(0.2f);
         var played = new List<string>();
         for (int i = 0; i < 3; i++)
         {
@@ -102,7 +105,7 @@ public class SoundTests : EngineTest
         Assert.Equal(new[] { "c", "d", "e" }, played);
 
         bool done = false;
-        host.Groups.RemoveAt(1);
+        host.Groups.RemoveRange(1, 2);
         host.Groups[0].PlayType = CSoundHost.PlayType.ByName;
         Assert.Equal(new[] { "a", "b" }, host.GetAllNames());
         var source = host.Play(new CSoundHost.PlayParameter { Name = "b", Callback = () => done = true });
