@@ -12,22 +12,11 @@ public class ConnectorsTests : EngineTest
         public void OnTouchEnd(InputEvents.TouchEnded ev) { Got.Add("end " + ev.Position); }
     }
 
-    // Builds an object the way a loaded scene holds it: all components present before it wakes.
-    static T Scene<T>(string name, System.Action<T> setup) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        T c = go.AddComponent<T>();
-        setup(c);
-        go.SetActive(true);
-        return c;
-    }
-
     [Fact]
     public void EventsConnectorRaisesItsPointsOnPageEventsByUid()
     {
-        Scene<Page>("page", p => p.Events.Add(new Page.PageEvent { Uid = "u-door", Name = "Door" }));
-        var connector = Scene<CEventsConnector>("connector", c => c.PageEvents.Add(new CEventsConnector.PageEventEntry { EventUid = "u-door" }));
+        SceneKit.Scene<Page>("page", p => p.Events.Add(new Page.PageEvent { Uid = "u-door", Name = "Door" }));
+        var connector = SceneKit.Scene<CEventsConnector>("connector", c => c.PageEvents.Add(new CEventsConnector.PageEventEntry { EventUid = "u-door" }));
         var started = RecordAction.On(connector.OnStart, connector.gameObject);
         var enabled = RecordAction.On(connector.OnEnabled, connector.gameObject);
         var appear = RecordAction.On(connector.OnPageAppear, connector.gameObject);
@@ -98,10 +87,7 @@ public class ConnectorsTests : EngineTest
     [Fact]
     public void ScreenPositionReportsEnteringAndLeavingOnce()
     {
-        var cam = Make<Camera>("camera");
-        cam.tag = "MainCamera";
-        cam.orthographic = true;
-        cam.transform.position = new Vector3(0, 0, -10);
+        SceneKit.MainCamera();
         var watched = Make<CScreenPosition>("bird");
         watched.transform.position = new Vector3(-20, 0, 0);
         var came = RecordAction.On(watched.OnScreenIn, watched.gameObject);
@@ -119,7 +105,7 @@ public class ConnectorsTests : EngineTest
     public void TouchHelperForwardsTouchesToItsInterfaceObject()
     {
         var sink = Make<TouchSink>("sink");
-        Scene<CTouchHelper>("helper", h => h.TouchInterfaceObject = sink.gameObject);
+        SceneKit.Scene<CTouchHelper>("helper", h => h.TouchInterfaceObject = sink.gameObject);
         InputEvents.TouchBegan.Call(new InputEvents.TouchBegan { Position = new Vector2(1, 2) });
         InputEvents.TouchUpdated.Call(new InputEvents.TouchUpdated { Position = new Vector2(3, 4) });
         InputEvents.TouchEnded.Call(new InputEvents.TouchEnded { Position = new Vector2(5, 6) });

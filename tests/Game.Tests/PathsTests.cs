@@ -6,15 +6,6 @@ using Object = UnityEngine.Object;
 
 public class PathsTests : EngineTest
 {
-    static Camera MainCamera()
-    {
-        var cam = Make<Camera>("camera");
-        cam.tag = "MainCamera";
-        cam.orthographic = true;
-        cam.transform.position = new Vector3(0, 0, -10);
-        return cam;
-    }
-
     static Transform Point(float x, float y)
     {
         var t = new GameObject("point").transform;
@@ -27,11 +18,8 @@ public class PathsTests : EngineTest
     [Fact]
     public void SimplePathWalksStepByStepOnTouchesAndRejectsWrongSteps()
     {
-        var cam = MainCamera();
-        var picking = new GameObject("picking");
-        picking.SetActive(false);
-        picking.AddComponent<PickingHelper>();
-        picking.SetActive(true);
+        var cam = SceneKit.MainCamera();
+        SceneKit.Scene<PickingHelper>("picking", p => { });
         var walker = new GameObject("walker");
         walker.transform.position = new Vector3(-4, 0, 0);
         var steps = new List<GameObject>();
@@ -41,14 +29,9 @@ public class PathsTests : EngineTest
             step.transform.position = new Vector3(x, 1, 0);
             steps.Add(step);
         }
-        var pathObject = new GameObject("path");
-        pathObject.SetActive(false);
-        var path = pathObject.AddComponent<CSimplePath>();
-        path.PathWalker = walker;
-        path.PathSteps = steps;
-        path.MoveTime = 0.2f;
         steps[2].AddComponent<CSimplePathStep>().OverrideMoveTime = 0.5f;
-        pathObject.SetActive(true);
+        var path = SceneKit.Scene<CSimplePath>("path", p => { p.PathWalker = walker; p.PathSteps = steps; p.MoveTime = 0.2f; });
+        var pathObject = path.gameObject;
         var begun = RecordAction.On(path.OnStepBegin, pathObject);
         var done = RecordAction.On(path.OnStepDone, pathObject);
         var finished = RecordAction.On(path.OnDone, pathObject);
@@ -86,12 +69,8 @@ public class PathsTests : EngineTest
     public void PathMoveAndPathWalkerFollowTheirPoints()
     {
         var path = new[] { Point(0, 0), Point(2, 0), Point(2, 2) };
-        var mover = new GameObject("mover");
-        mover.SetActive(false);
-        var move = mover.AddComponent<CPathMove>();
-        move.Path = path;
-        move.Time = 0.3f;
-        mover.SetActive(true);
+        var move = SceneKit.Scene<CPathMove>("mover", m => { m.Path = path; m.Time = 0.3f; });
+        var mover = move.gameObject;
         var completed = RecordAction.On(move.OnComplete, mover);
         Engine.Run(0.15f);
         Assert.NotEqual(Vector3.zero, mover.transform.position);
@@ -99,14 +78,7 @@ public class PathsTests : EngineTest
         Assert.True(Near(new Vector3(2, 2, 0), mover.transform.position));
         Assert.Equal(new[] { "mover" }, completed.Got);
 
-        var walkerObject = new GameObject("walker");
-        walkerObject.SetActive(false);
-        var walker = walkerObject.AddComponent<PathWalker>();
-        walker.WalkOnStart = false;
-        walker.Speed = 10f;
-        walker.LoopType = iTween.LoopType.none;
-        walker.WayPoints.AddRange(path);
-        walkerObject.SetActive(true);
+        var walker = SceneKit.Scene<PathWalker>("walker", w => { w.WalkOnStart = false; w.Speed = 10f; w.LoopType = iTween.LoopType.none; w.WayPoints.AddRange(path); });
         bool arrived = false;
         Engine.Step(0.02f);
         walker.StartWalk(() => arrived = true);
@@ -145,11 +117,8 @@ public class PathsTests : EngineTest
     [Fact]
     public void DottedLineLaysSizedColouredDotsAndReusesThem()
     {
-        var drawer = new GameObject("line");
-        drawer.SetActive(false);
-        var line = drawer.AddComponent<DotedLineDrawer>();
-        line.DotMaterial = new Material(Shader.Find("Unlit/Transparent"));
-        drawer.SetActive(true);
+        var line = SceneKit.Scene<DotedLineDrawer>("line", d => d.DotMaterial = new Material(Shader.Find("Unlit/Transparent")));
+        var drawer = line.gameObject;
         line.SetLine(Vector3.zero, new Vector3(100, 0, 0), DotedLineDrawer.DefaultLine(10f, 20f, Color.red));
         var dots = drawer.GetComponentsInChildren<MeshRenderer>();
         Assert.True(dots.Length >= 4);
