@@ -5,23 +5,23 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Records the objects an event point hands to it, as any attached action would get them.
-public class RecordAction : ActionBase
+public class ActionsTests : EngineTest
 {
-    public List<string> Got = new List<string>();
-    protected override void DoActionImpl(GameObject target) { Got.Add(target.name); }
-
-    public static RecordAction On(EventPoint point, GameObject host)
+    // Records the objects an event point hands to it, as any attached action would get them.
+    public class RecordAction : ActionBase
     {
-        var rec = host.AddComponent<RecordAction>();
-        point.AttachedActions.Add(rec);
-        return rec;
-    }
-}
+        public List<string> Got = new List<string>();
+        protected override void DoActionImpl(GameObject target) { Got.Add(target.name); }
 
-// Objects built the way a loaded scene holds them: all components present before the object wakes.
-public static class SceneKit
-{
+        public static RecordAction On(EventPoint point, GameObject host)
+        {
+            var rec = host.AddComponent<RecordAction>();
+            point.AttachedActions.Add(rec);
+            return rec;
+        }
+    }
+
+    // Objects built the way a loaded scene holds them: all components present before the object wakes.
     public static T Scene<T>(string name, Action<T> setup) where T : Component
     {
         var go = new GameObject(name);
@@ -36,10 +36,7 @@ public static class SceneKit
     {
         return Scene<Camera>("camera", c => { c.tag = "MainCamera"; c.orthographic = true; c.orthographicSize = size; c.transform.position = new Vector3(0, 0, -10); });
     }
-}
 
-public class ActionsTests : EngineTest
-{
     public class Receiver : MonoBehaviour
     {
         public List<object> Got = new List<object>();
@@ -229,7 +226,7 @@ public class ActionsTests : EngineTest
     [Fact]
     public void ExplosionBreaksSpriteIntoPartsThatFlyOff()
     {
-        SceneKit.MainCamera(384);
+        MainCamera(384);
         var atlas = new exAtlas { elements = new[] { new exAtlas.Element { name = "pot", coords = new Rect(0, 0, 0.5f, 0.5f) } } };
         var sprite = Make<exSprite>("pot");
         sprite.width = 100;

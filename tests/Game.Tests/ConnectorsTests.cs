@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static ActionsTests;
 
 public class ConnectorsTests : EngineTest
 {
@@ -15,8 +16,8 @@ public class ConnectorsTests : EngineTest
     [Fact]
     public void EventsConnectorRaisesItsPointsOnPageEventsByUid()
     {
-        SceneKit.Scene<Page>("page", p => p.Events.Add(new Page.PageEvent { Uid = "u-door", Name = "Door" }));
-        var connector = SceneKit.Scene<CEventsConnector>("connector", c => c.PageEvents.Add(new CEventsConnector.PageEventEntry { EventUid = "u-door" }));
+        Scene<Page>("page", p => p.Events.Add(new Page.PageEvent { Uid = "u-door", Name = "Door" }));
+        var connector = Scene<CEventsConnector>("connector", c => c.PageEvents.Add(new CEventsConnector.PageEventEntry { EventUid = "u-door" }));
         var started = RecordAction.On(connector.OnStart, connector.gameObject);
         var enabled = RecordAction.On(connector.OnEnabled, connector.gameObject);
         var appear = RecordAction.On(connector.OnPageAppear, connector.gameObject);
@@ -87,7 +88,7 @@ public class ConnectorsTests : EngineTest
     [Fact]
     public void ScreenPositionReportsEnteringAndLeavingOnce()
     {
-        SceneKit.MainCamera();
+        MainCamera();
         var watched = Make<CScreenPosition>("bird");
         watched.transform.position = new Vector3(-20, 0, 0);
         var came = RecordAction.On(watched.OnScreenIn, watched.gameObject);
@@ -105,7 +106,7 @@ public class ConnectorsTests : EngineTest
     public void TouchHelperForwardsTouchesToItsInterfaceObject()
     {
         var sink = Make<TouchSink>("sink");
-        SceneKit.Scene<CTouchHelper>("helper", h => h.TouchInterfaceObject = sink.gameObject);
+        Scene<CTouchHelper>("helper", h => h.TouchInterfaceObject = sink.gameObject);
         InputEvents.TouchBegan.Call(new InputEvents.TouchBegan { Position = new Vector2(1, 2) });
         InputEvents.TouchUpdated.Call(new InputEvents.TouchUpdated { Position = new Vector2(3, 4) });
         InputEvents.TouchEnded.Call(new InputEvents.TouchEnded { Position = new Vector2(5, 6) });

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static ActionsTests;
 using Object = UnityEngine.Object;
 
 public class PathsTests : EngineTest
@@ -18,8 +19,8 @@ public class PathsTests : EngineTest
     [Fact]
     public void SimplePathWalksStepByStepOnTouchesAndRejectsWrongSteps()
     {
-        var cam = SceneKit.MainCamera();
-        SceneKit.Scene<PickingHelper>("picking", p => { });
+        var cam = MainCamera();
+        Scene<PickingHelper>("picking", p => { });
         var walker = new GameObject("walker");
         walker.transform.position = new Vector3(-4, 0, 0);
         var steps = new List<GameObject>();
@@ -30,7 +31,7 @@ public class PathsTests : EngineTest
             steps.Add(step);
         }
         steps[2].AddComponent<CSimplePathStep>().OverrideMoveTime = 0.5f;
-        var path = SceneKit.Scene<CSimplePath>("path", p => { p.PathWalker = walker; p.PathSteps = steps; p.MoveTime = 0.2f; });
+        var path = Scene<CSimplePath>("path", p => { p.PathWalker = walker; p.PathSteps = steps; p.MoveTime = 0.2f; });
         var pathObject = path.gameObject;
         var begun = RecordAction.On(path.OnStepBegin, pathObject);
         var done = RecordAction.On(path.OnStepDone, pathObject);
@@ -69,7 +70,7 @@ public class PathsTests : EngineTest
     public void PathMoveAndPathWalkerFollowTheirPoints()
     {
         var path = new[] { Point(0, 0), Point(2, 0), Point(2, 2) };
-        var move = SceneKit.Scene<CPathMove>("mover", m => { m.Path = path; m.Time = 0.3f; });
+        var move = Scene<CPathMove>("mover", m => { m.Path = path; m.Time = 0.3f; });
         var mover = move.gameObject;
         var completed = RecordAction.On(move.OnComplete, mover);
         Engine.Run(0.15f);
@@ -78,7 +79,7 @@ public class PathsTests : EngineTest
         Assert.True(Near(new Vector3(2, 2, 0), mover.transform.position));
         Assert.Equal(new[] { "mover" }, completed.Got);
 
-        var walker = SceneKit.Scene<PathWalker>("walker", w => { w.WalkOnStart = false; w.Speed = 10f; w.LoopType = iTween.LoopType.none; w.WayPoints.AddRange(path); });
+        var walker = Scene<PathWalker>("walker", w => { w.WalkOnStart = false; w.Speed = 10f; w.LoopType = iTween.LoopType.none; w.WayPoints.AddRange(path); });
         bool arrived = false;
         Engine.Step(0.02f);
         walker.StartWalk(() => arrived = true);
@@ -117,7 +118,7 @@ public class PathsTests : EngineTest
     [Fact]
     public void DottedLineLaysSizedColouredDotsAndReusesThem()
     {
-        var line = SceneKit.Scene<DotedLineDrawer>("line", d => d.DotMaterial = new Material(Shader.Find("Unlit/Transparent")));
+        var line = Scene<DotedLineDrawer>("line", d => d.DotMaterial = new Material(Shader.Find("Unlit/Transparent")));
         var drawer = line.gameObject;
         line.SetLine(Vector3.zero, new Vector3(100, 0, 0), DotedLineDrawer.DefaultLine(10f, 20f, Color.red));
         var dots = drawer.GetComponentsInChildren<MeshRenderer>();

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static ActionsTests;
 
 public class SoundTests : EngineTest
 {
