@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-public class IndicatorsTests : PageTest
+public class IndicatorsTests : MechanicsScene
 {
     // Share of the progress disc drawn: the second layer's triangles over the 30 of the full disc.
     static float Drawn(GameObject indicator)
