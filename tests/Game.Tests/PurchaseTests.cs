@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Tornevio.Purchase;
+using Tornevio.Purchase.Edittime;
+using UnityEngine;
+using Xunit;
+
+public class PurchaseTests : EngineTest
+{
+    // Records the purchase events; unsubscribes on Dispose.
+    protected sealed class PurchaseLog : IDisposable
+    {
+        public readonly List<string> Lines = new List<string>();
+        readonly List<GEvents.ISubscriber> subs = new List<GEvents.ISubscriber>();
+
+        public PurchaseLog()
+        {
+            subs.Add(GEvents.I.Subscribe<PurchaseWasStarted>(e => Lines.Add("started " + e.Product)));
+            subs.Add(GEvents.I.Subscribe<PurchaseWasFinished>(e => Lines.Add((e.Success ? "paid " : "failed ") + e.Product)));
+            subs.Add(GEvents.I.Subscribe<GameInfo.GameUnlocked>(e => Lines.Add("unlocked")));
+        }
+
+        public void Dispose() { subs.ForEach(s => s.Unsubscribe()); }
+    }
+
+    // Adds a component the way a loaded scene holds it: every component in place before the object wakes.
+    protected static T Scene<T>(string name = null, Action<T> setup = null) where T : Component
+    {
+        var go = new GameObject(name ?? typeof(T).Name);
+        go.SetActive(false);
+        var c = go.AddComponent<T>();
+        setup?.Invoke(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    protected static GameInfo MakeShopGame()
+    {
+        var manager = Make<PurchaseManager>("Purchase Manager");
+        manager.InGameProducts = new List<PurchaseManager.ProductEntry> { new PurchaseManager.ProductEntry { InGameCode = "game.unlock", Description = "Unlock all pages" } };
+        return Scene<GameInfo>("Game Info", g => g.GameUnlockProduct = "game.unlock");
+    }
+
+    [Fact]
+    public void EditorPurchaseFailsUnpaidThenUnlocksStoresAndRestores()
+    {
+        Application.isEditor = true;
+        var info = MakeShopGame();
+        using var log = new PurchaseLog();
+        GA.Events.Clear();
+
+        Product product = null;
+        info.GetUnlockProductDescription(p => product = p);
+        Assert.Equal("0.00", product.FormattedPrice);
+        Assert.Equal("Unlock all pages", product.Description);
+
+        info.UnlockGame();
+        Assert.False(info.GameIsUnlocked);
+        Assert.False(UserNotifications.Instance.ActivityIsVisible);
+        DevmodePurchase.TestSetPurchaseOutcome(true);
+        info.UnlockGame();
+        Assert.True(info.GameIsUnlocked);
+        Assert.Equal(new[] { "started game.unlock", "failed game.unlock", "started game.unlock", "unlocked", "paid game.unlock" }, log.Lines);
+        Assert.Contains("Design GameUnlockedAfterPurchase", GA.Events);
+        Assert.True(UserNotifications.Instance.ActivityIsVisible == false);
+    }
+
+    [Fact]
+    public void RestoreWithNothingPaidNotifiesAndAPaidUnlockComesBackStored()
+    {
+        Application.isEditor = true;
+        var info = MakeShopGame();
+        info.RestoreGameUnlock();
+        Assert.Equal("Message: There is no products to restore [OK]", UserNotifications.Instance.LastNotification);
+        Assert.False(info.GameIsUnlocked);
+
+        DevmodePurchase.TestSetPurchaseOutcome(true);
+        info.UnlockGame();
+        info.ModifyGameData(d => d.LevelsUnlocked = false); // the unlock lost, as on a new device
+        string[] restored = null;
+        PurchaseManager.Instance.RestoreTransactions(codes => restored = codes);
+        Assert.Equal(new[] { "game.unlock" }, restored);
+        Assert.Contains("Design GameUnlockedAfterRestore", GA.Events);
+        Assert.True(GameDataStorage.Instance.Restore<GameInfo.GamePersistentData>("game/common", out var stored) && stored.LevelsUnlocked);
+    }
+
+    static GameInfo LaunchOnAndroid()
+    {
+        Application.platform = RuntimePlatform.Android;
+        var prefab = new GameObject("Android Purchase");
+        prefab.SetActive(false);
+        prefab.AddComponent<AndroidIABPurchase>().PlatformProducts = new List<PurchaseManager.PlatformProductEntry>
+            { new PurchaseManager.PlatformProductEntry { InGameCode = "game.unlock", PlatformCode = "com.book.unlock" } };
+        Resources.Register("Android Purchase", prefab);
+        prefab.SetActive(true);
+        return MakeShopGame();
+    }
+
+    // One test only builds the Google Play API: its SDK events are static and it never leaves them.
+    [Fact]
+    public void GooglePlayLoadsCatalogBuysForcesOwnedAndConsumes()
+    {
+        var console = new StringWriter();
+        var stdout = Console.Out;
+        Console.SetOut(console);
+        try
+        {
+            var info = LaunchOnAndroid();
+            using var log = new PurchaseLog();
+            GA.Events.Clear();
+            EtceteraAndroid.Calls.Clear();
+            Product product = null;
+            info.GetUnlockProductDescription(p => product = p);
+            Engine.Run(0.1f);
+            Assert.IsType<AndroidIABPurchase.IABProduct>(product);
+            Assert.Equal("com.book.unlock $0.99", product.PlatformCode + " " + product.FormattedPrice);
+
+            info.UnlockGame();
+            Engine.Run(0.1f);
+            Assert.False(info.GameIsUnlocked);
+            GoogleIAB.TestSetPurchaseOutcome(true);
+            info.UnlockGame();
+            Engine.Run(0.1f);
+            Assert.True(info.GameIsUnlocked);
+            Assert.Equal(new[] { "started game.unlock", "failed game.unlock", "started game.unlock", "unlocked", "paid game.unlock" }, log.Lines);
+            Assert.Contains("Business Purchased USD 99", GA.Events);
+            Assert.Contains("Design ProductWasPurchased:product:com.book.unlock", GA.Events);
+            Assert.Equal("hideProgressDialog", EtceteraAndroid.Calls[EtceteraAndroid.Calls.Count - 1]);
+
+            // The next launch finds the purchase owned in the inventory and forces it.
+            Engine.Reset();
+            info = LaunchOnAndroid();
+            info.ModifyGameData(d => d.LevelsUnlocked = false);
+            Engine.Run(0.1f);
+            Assert.True(info.GameIsUnlocked);
+
+            Array.Find(typeof(AndroidIABPurchase).GetMethods(), m => m.GetCustomAttribute<CUDLR.CommandAttribute>()?.m_command == "purchase.consume-unlock").Invoke(null, null);
+            Engine.Run(0.1f);
+            Assert.Contains("Product (com.book.unlock) succesfully consumed", console.ToString());
+        }
+        finally
+        {
+            Console.SetOut(stdout);
+        }
+    }
+
+    [Fact]
+    public void ManagerPicksNoApiOffMobileAndStoreKitRefusesOffIos()
+    {
+        Application.platform = RuntimePlatform.IPhonePlayer;
+        MakeShopGame();
+        Assert.True(StoreKitPurchase.Exists);
+        Assert.Throws<NotSupportedException>(() => PurchaseManager.Instance.PurchaseSupported);
+        Assert.Throws<NotSupportedException>(() => PurchaseManager.Instance.PurchaseProduct("game.unlock"));
+        Engine.Reset();
+        var info = MakeShopGame();
+        Assert.False(PurchaseManager.Instance.PurchaseSupported);
+        Assert.Throws<InvalidOperationException>(() => PurchaseManager.Instance.GetCatalog(c => { }));
+        Product product = new object() as Product;
+        info.GetUnlockProductDescription(p => product = p);
+        Assert.Null(product);
+    }
+}
