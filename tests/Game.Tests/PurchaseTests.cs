@@ -7,8 +7,12 @@ using Tornevio.Purchase.Edittime;
 using UnityEngine;
 using Xunit;
 
-public class PurchaseTests : EngineTest
+// Shared by the purchase, shop, parental gate, ads and rating tests.
+public abstract class ShopTest : EngineTest
 {
+    protected const int GuiLayer = 8;
+    protected static readonly Vector3 GuiOrigin = new Vector3(1000, 0, 0);
+
     // Records the purchase events; unsubscribes on Dispose.
     protected sealed class PurchaseLog : IDisposable
     {
@@ -43,6 +47,44 @@ public class PurchaseTests : EngineTest
         return Scene<GameInfo>("Game Info", g => g.GameUnlockProduct = "game.unlock");
     }
 
+    // The game camera (main, touches through TouchController/PageInput) and NGUI's camera on the "Gui 2D" layer.
+    protected static void MakeCameras()
+    {
+        Engine.SetLayerName(GuiLayer, "Gui 2D");
+        Scene<Camera>("Main Camera", c => { c.orthographic = true; c.tag = "MainCamera"; c.transform.position = new Vector3(0, 0, -10); });
+        Scene<UICamera>("UI Camera", u =>
+        {
+            var c = u.GetComponent<Camera>();
+            c.orthographic = true;
+            c.cullingMask = 1 << GuiLayer;
+            c.transform.position = GuiOrigin + new Vector3(0, 0, -10);
+        });
+        Scene<TouchController>("Input", t => { t.gameObject.AddComponent<PageInput>(); t.gameObject.AddComponent<PickingHelper>(); });
+    }
+
+    protected static GameObject Widget(string name, Transform parent, float x, float y, params Type[] components)
+    {
+        var go = new GameObject(name, components);
+        go.layer = GuiLayer;
+        go.transform.parent = parent;
+        go.transform.position = GuiOrigin + new Vector3(x, y, 0);
+        return go;
+    }
+
+    // A mouse click at the object's place on the screen of the camera that sees its layer.
+    protected static void Click(GameObject target)
+    {
+        var camera = target.layer == GuiLayer ? UICamera.FindCameraForLayer(GuiLayer).GetComponent<Camera>() : Camera.main;
+        Input.SetMousePosition(camera.WorldToScreenPoint(target.transform.position));
+        Input.SetMouseButton(0, true);
+        Engine.Step(0.02f);
+        Input.SetMouseButton(0, false);
+        Engine.Step(0.02f);
+    }
+}
+
+public class PurchaseTests : ShopTest
+{
     [Fact]
     public void EditorPurchaseFailsUnpaidThenUnlocksStoresAndRestores()
     {

@@ -118,6 +118,8 @@ public class ParentalControl2 : Singleton<ParentalControl2>
         this.NextQuestion();
 
         this.FadeHelper.FadeIn(0.5f);
+
+        GEvents.ActionEvent<ParentalControlUiShowed>.Call(new ParentalControlUiShowed(true));
     }
 
     private Coroutine ShowWidget(UIWidget widget, bool show)
