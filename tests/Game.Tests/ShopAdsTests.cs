@@ -69,4 +69,201 @@ public class ShopAdsTests : ShopTest
             sub.Unsubscribe();
         }
     }
+
+    // A touchable ex2D button that sends its message to the target, as the scene wires it.
+    static GameObject TouchButton(string name, Transform parent, float x, GameObject target, string message)
+    {
+        var go = new GameObject(name);
+        go.transform.parent = parent;
+        go.transform.position = new Vector3(x, -3, 0);
+        var send = go.AddComponent<ActionUnityMessage>();
+        send.TargetObject = target;
+        send.MethodName = message;
+        go.AddComponent<CTouchable>().OnTouch.AttachedActions.Add(send);
+        return go;
+    }
+
+    [Fact]
+    public void NumberPadGateTakesDigitsFromTheKeyboardAndAnswersTrueOnlyWhenRight()
+    {
+        MakeCameras();
+        GameObject keys = null, ok = null, cancel = null;
+        var gate = Scene<ParentalControlUi>("Parental Control", pc =>
+        {
+            pc.QuestionsText = new TextAsset(Questions);
+            pc.WindowRoot = new GameObject("Window");
+            pc.WindowRoot.transform.parent = pc.transform;
+            pc.WindowContent = new GameObject("Content", typeof(exSprite));
+            pc.WindowContent.transform.parent = pc.WindowRoot.transform;
+            pc.SpriteBack = pc.WindowContent.GetComponent<exSprite>();
+            pc.TextQuestion = new GameObject("Question").AddComponent<exSpriteFont>();
+            pc.TextAnswer = new GameObject("Answer").AddComponent<exSpriteFont>();
+            pc.FailText = new GameObject("Fail");
+            keys = TouchButton("Keyboard", pc.WindowRoot.transform, -2, pc.gameObject, "DisplayKeyboard");
+            ok = TouchButton("Ok", pc.WindowRoot.transform, 0, pc.gameObject, "TryAnswer");
+            cancel = TouchButton("Cancel", pc.WindowRoot.transform, 2, pc.gameObject, "Cancel");
+        });
+        var results = new List<bool>();
+        gate.ShowWindow(results.Add);
+        Engine.Run(0.6f);
+        Assert.True(gate.WindowRoot.activeSelf);
+        int right = AnswerOf(gate.TextQuestion.text);
+
+        Click(keys);
+        TouchScreenKeyboard.current.text = "x";
+        Engine.Step(0.02f);
+        Assert.Equal("", TouchScreenKeyboard.current.text);
+        TouchScreenKeyboard.current.text = (right + 1).ToString();
+        Click(ok);
+        Assert.True(gate.FailText.activeSelf);
+        Assert.Empty(results);
+        TouchScreenKeyboard.current.text = right.ToString();
+        Engine.Step(0.02f);
+        Assert.StartsWith(right.ToString(), gate.TextAnswer.text);
+        Click(ok);
+        Assert.False(gate.WindowRoot.activeSelf);
+
+        gate.ShowWindow(results.Add);
+        Engine.Run(0.6f);
+        Click(cancel);
+        Assert.Equal(new[] { true, false }, results);
+    }
+
+    static PanelShop MakeShop(PanelShop.PanelModeType mode)
+    {
+        return Scene<PanelShop>("Panel Shop", shop =>
+        {
+            shop.PanelMode = mode;
+            shop.gameObject.AddComponent<UIPanel>();
+            var t = shop.transform;
+            shop.Background = Widget("Background", t, 0, 0, typeof(BoxCollider));
+            shop.Background.GetComponent<BoxCollider>().size = new Vector3(6, 4, 0.1f);
+            shop.Background.transform.position += Vector3.forward;
+            if (mode == PanelShop.PanelModeType.Banner) shop.FadeHelper = Widget("Fade", t, 0, 0, typeof(UISprite), typeof(FadeUiHelper)).GetComponent<FadeUiHelper>();
+            shop.LabelPrice = Widget("Price", t, 0, 1, typeof(UILabel)).GetComponent<UILabel>();
+            shop.ButtonBuy = Widget("Buy", t, -1, -1, typeof(BoxCollider), typeof(UIButton));
+            shop.ButtonBuyNoConnection = Widget("Buy offline", t, -1, -1, typeof(BoxCollider), typeof(UIButton));
+            shop.ButtonRestore = Widget("Restore", t, 1, -1, typeof(BoxCollider), typeof(UIButton));
+            shop.ButtonClose = Widget("Close", t, 2, 1, typeof(BoxCollider), typeof(UIButton));
+            shop.ButtonYoutube = Widget("Youtube", t, 0, -1, typeof(BoxCollider), typeof(UIButton));
+            shop.InputBlocker = Widget("Input blocker", t, 0, 0);
+            shop.TitleNoConnection = "Shop";
+            shop.MessageNoConnection = "No connection";
+        });
+    }
+
+    static ButtonShowShop MakeShopButton()
+    {
+        return Scene<ButtonShowShop>("Shop button", b =>
+        {
+            b.gameObject.AddComponent<BoxCollider>();
+            b.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
+            b.transform.position = new Vector3(-4, 3, 0);
+        });
+    }
+
+    [Fact]
+    public void ShopButtonOpensTheBannerShopWhichBuysRestoresAndClosesOnOutsideTouchOrUnlock()
+    {
+        Application.isEditor = true;
+        MakeCameras();
+        var info = MakeShopGame();
+        var shop = MakeShop(PanelShop.PanelModeType.Banner);
+        var button = MakeShopButton();
+        GA.Events.Clear();
+        Engine.Run(0.1f);
+        Assert.False(shop.IsVisible);
+
+        Click(button.gameObject);
+        Engine.Run(0.7f);
+        Assert.True(shop.IsVisible);
+        Assert.Equal("0.00", shop.LabelPrice.text);
+        bool? buyEnabledWhilePaying = null;
+        var sub = GEvents.I.Subscribe<PurchaseWasStarted>(e => buyEnabledWhilePaying = shop.ButtonBuy.GetComponent<UIButton>().isEnabled);
+        try
+        {
+            Click(shop.ButtonRestore);
+            Assert.Equal("Message: There is no products to restore [OK]", UserNotifications.Instance.LastNotification);
+            Engine.Run(0.6f);
+            Assert.False(shop.IsVisible); // a finished restore closes the banner
+            shop.Show();
+            Engine.Run(0.6f);
+            Click(shop.ButtonBuy);
+            Assert.False(buyEnabledWhilePaying);
+        }
+        finally
+        {
+            sub.Unsubscribe();
+        }
+        Assert.True(shop.ButtonBuy.GetComponent<UIButton>().isEnabled);
+        Assert.False(info.GameIsUnlocked);
+        Click(shop.Background);
+        Engine.Run(0.6f);
+        Assert.True(shop.IsVisible);
+        Click(Widget("Outside", null, 5, 3));
+        Engine.Run(0.6f);
+        Assert.False(shop.IsVisible);
+
+        shop.Show();
+        Engine.Run(0.6f);
+        DevmodePurchase.TestSetPurchaseOutcome(true);
+        Click(shop.ButtonBuy);
+        Engine.Run(0.6f);
+        Assert.True(info.GameIsUnlocked);
+        Assert.False(shop.IsVisible);
+        Assert.False(button.collider.enabled);
+        Assert.Equal(new[] { "Design ShopMenuShowed", "Design MenuShopRestore", "Design ShopMenuShowed", "Design MenuShopBuy", "Design ShopMenuShowed", "Design MenuShopBuy" }, GA.Events.Where(e => e.Contains("Shop")));
+    }
+
+    [Fact]
+    public void SceneShopBlocksInputUnderTheGateShowsTheVideoAndMovesToTheFirstPaidPage()
+    {
+        Application.isEditor = true;
+        MakeCameras();
+        MakeShopGame();
+        var shop = MakeShop(PanelShop.PanelModeType.Scene);
+        var gate = MakeParentalControl2();
+        var scenes = new List<int>();
+        var sub = GEvents.I.Subscribe<Page.ActivateScene>(e => scenes.Add(e.SceneIndex));
+        try
+        {
+            Engine.Run(0.1f);
+            Assert.False(shop.InputBlocker.activeSelf);
+            gate.ShowControl(null);
+            Assert.True(shop.InputBlocker.activeSelf);
+            Engine.Run(0.6f);
+            Click(gate.ButtonClose);
+            Engine.Run(0.6f);
+            Assert.False(shop.InputBlocker.activeSelf);
+
+            Click(shop.ButtonYoutube);
+            Assert.Equal(new[] { "https://www.youtube.com/watch?v=youtube ad url" }, Engine.OpenedUrls);
+            Assert.True(YoutubePlayer.Instance.IsVisible);
+            Click(shop.ButtonClose);
+            DevmodePurchase.TestSetPurchaseOutcome(true);
+            Click(shop.ButtonBuy);
+            Assert.Equal(new[] { 0, 4 }, scenes);
+        }
+        finally
+        {
+            sub.Unsubscribe();
+        }
+    }
+
+    [Fact]
+    public void WithoutAStoreTheShopButtonAndTheSceneShopReportNoConnection()
+    {
+        MakeCameras();
+        MakeShopGame();
+        var shop = MakeShop(PanelShop.PanelModeType.Scene);
+        var button = MakeShopButton();
+        Engine.Run(0.1f);
+        Assert.False(shop.ButtonBuy.activeSelf);
+        Click(shop.ButtonBuyNoConnection);
+        Assert.Equal("Shop: No connection [Ok]", UserNotifications.Instance.LastNotification);
+        Click(button.gameObject);
+        Engine.Run(0.2f);
+        Assert.Equal("no inet: no inet [Ok]", UserNotifications.Instance.LastNotification);
+        Assert.True(button.collider.enabled);
+    }
 }
