@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using ChartboostSDK;
 using Tornevio.Purchase;
 using Tornevio.Purchase.Edittime;
 using UnityEngine;
@@ -265,5 +267,101 @@ public class ShopAdsTests : ShopTest
         Engine.Run(0.2f);
         Assert.Equal("no inet: no inet [Ok]", UserNotifications.Instance.LastNotification);
         Assert.True(button.collider.enabled);
+    }
+
+    // The main menu scene: cameras and input, the other games panel and the ad controller.
+    static void MenuScene()
+    {
+        MakeCameras();
+        Scene<OtherGamesPanel2>("Other Games", p =>
+        {
+            p.Panel = p.gameObject.AddComponent<UIPanel>();
+            p.GameIconsRoot = Widget("Icons", p.transform, 0, 0).transform;
+            p.OtherGameIconPrefab = Widget("Icon", p.transform, 0, 0);
+            p.FadeHelper = Widget("Fade", p.transform, 0, 0, typeof(UISprite), typeof(FadeUiHelper)).GetComponent<FadeUiHelper>();
+        });
+        Scene<AdDisplayController>("Ads", a => a.WorkInEditor = true);
+    }
+
+    // A new process: the menu was never shown.
+    static void NewLaunch()
+    {
+        AdDisplayController.MenuShowCounter = 0;
+        typeof(AdDisplayController).GetField("LastTimeSomethingIsShowed", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+    }
+
+    static void PressScreenCenter()
+    {
+        Input.SetMousePosition(new Vector3(Screen.width / 2, Screen.height / 2));
+        Input.SetMouseButton(0, true);
+        Engine.Step(0.02f);
+        Input.SetMouseButton(0, false);
+        Engine.Step(0.02f);
+    }
+
+    [Fact]
+    public void MenuVisitsSkipTheFirstLaunchAndEveryOtherVisitCycleTheAdsAndStopAfterUnlock()
+    {
+        Application.isEditor = true;
+        NewLaunch();
+        var info = MakeShopGame();
+        Engine.RegisterScene("menu", MenuScene);
+        var seen = new List<string>();
+        for (int visit = 0; visit < 10; visit++)
+        {
+            if (visit < 2) NewLaunch();
+            if (visit == 8)
+            {
+                info.HideAdvertisementAfterUnlock = true;
+                DevmodePurchase.TestSetPurchaseOutcome(true);
+                info.UnlockGame();
+            }
+            Application.LoadLevel(0);
+            Engine.Run(4f);
+            var ad = AdManager.Instance.Api;
+            seen.Add(ad.IsVisible ? "banner " + PlayerPrefs.GetInt("LastAdType") : OtherGamesPanel2.Instance.IsOpened ? "other games" : "-");
+            if (ad.IsVisible)
+            {
+                PressScreenCenter(); // the stub's CLOSE button
+                Assert.False(ad.IsVisible);
+            }
+        }
+        Assert.IsType<DefaultStubAd>(AdManager.Instance.Api);
+        Assert.Equal(new[] { "-", "banner 1", "-", "banner 2", "-", "other games", "-", "banner 1", "-", "-" }, seen);
+        Assert.Equal(2, GameInfo.LaunchesCount);
+    }
+
+    [Fact]
+    public void ChartboostShowsOnlyOverAFreeMenuReportsItsEventsAndAFailureOpensOtherGames()
+    {
+        Application.platform = RuntimePlatform.Android;
+        NewLaunch();
+        Scene<GameInfo>("Game Info");
+        Engine.RegisterScene("menu", MenuScene);
+        Application.LoadLevel(0);
+        Engine.Run(0.5f);
+        var ad = AdManager.Instance.Api;
+        Assert.IsType<ChartBoostAd>(ad);
+        Assert.True(Chartboost.hasInterstitial(CBLocation.Default)); // prefetched
+        GA.Events.Clear();
+
+        var otherGames = OtherGamesPanel2.Instance;
+        otherGames.Show();
+        ad.Show();
+        Assert.False(ad.IsVisible);
+        otherGames.Close();
+        Engine.Run(0.6f);
+        ad.Show();
+        Assert.True(ad.IsVisible);
+        Chartboost.SimulateClick(CBLocation.Default); // passes the age gate as the game answers it
+        Chartboost.SimulateClose(CBLocation.Default);
+        Assert.False(ad.IsVisible);
+        Assert.Equal(new[] { "Design AdvertisementShow", "Design AdvertisementClick", "Design AdvertisementDismiss", "Design AdvertisementClose", "Design AdvertisementDismiss" }, GA.Events.Where(e => e.Contains("Advertisement")));
+
+        AppEvents.SetPause.Call(new AppEvents.SetPause(true));
+        ad.Show();
+        Chartboost.SimulateFailure(CBLocation.Default, CBImpressionError.NoAdFound);
+        Assert.True(otherGames.IsOpened);
+        AppEvents.SetPause.Call(new AppEvents.SetPause(false));
     }
 }
