@@ -280,6 +280,18 @@ public class ShopAdsTests : ShopTest
             p.OtherGameIconPrefab = Widget("Icon", p.transform, 0, 0);
             p.FadeHelper = Widget("Fade", p.transform, 0, 0, typeof(UISprite), typeof(FadeUiHelper)).GetComponent<FadeUiHelper>();
         });
+        Scene<RateApplicationControl>("Rate App", r =>
+        {
+            r.RateWindow = new GameObject("Rate Window", typeof(exSprite));
+            r.RateWindow.transform.parent = r.transform;
+            foreach (var state in new[] { GameInfo.AppRateState.Rated, GameInfo.AppRateState.Later })
+            {
+                var button = new GameObject(state.ToString(), typeof(BoxCollider), typeof(exSprite)).AddComponent<RateAppButton>();
+                button.RateType = state;
+                button.transform.parent = r.RateWindow.transform;
+                button.transform.position = new Vector3(state == GameInfo.AppRateState.Rated ? -2 : 2, -2, 0);
+            }
+        });
         Scene<AdDisplayController>("Ads", a => a.WorkInEditor = true);
     }
 
@@ -363,5 +375,61 @@ public class ShopAdsTests : ShopTest
         Chartboost.SimulateFailure(CBLocation.Default, CBImpressionError.NoAdFound);
         Assert.True(otherGames.IsOpened);
         AppEvents.SetPause.Call(new AppEvents.SetPause(false));
+    }
+
+    static GameObject RateButton(GameInfo.AppRateState state)
+    {
+        return Array.Find(RateApplicationControl.Instance.RateWindow.GetComponentsInChildren<RateAppButton>(), b => b.RateType == state).gameObject;
+    }
+
+    [Fact]
+    public void RateWindowFadesInAfterTheLastPageAndAgainAfterLaterByItsRuleThenRatingOpensTheStore()
+    {
+        Application.isEditor = true;
+        Scene<GameInfo>("Game Info");
+        GameInfo.SetGameProgress(GameInfo.PagesCount);
+        Engine.RegisterScene("menu", MenuScene);
+        int appeared = 0;
+        var sub = GEvents.I.Subscribe<RateApplicationControl.RateWindowAppear>(e => appeared++);
+        var shown = new List<bool>();
+        try
+        {
+            for (int launch = 0; launch < 5; launch++)
+            {
+                NewLaunch();
+                Application.LoadLevel(0);
+                Engine.Run(0.5f);
+                var window = RateApplicationControl.Instance.RateWindow;
+                if (window.activeSelf) Assert.Equal(0.5f, window.GetComponent<exSprite>().color.a, 1); // half faded in
+                Engine.Run(0.6f);
+                shown.Add(window.activeSelf);
+                if (launch == 0)
+                {
+                    Assert.Equal(1f, window.GetComponent<exSprite>().color.a);
+                    Click(RateButton(GameInfo.AppRateState.Later));
+                    Assert.False(window.activeSelf);
+                    Assert.Equal(GameInfo.AppRateState.Later, GameInfo.RateState);
+                    GameInfo.LastRateAppNotificationDate = DateTime.Now.AddDays(-3);
+                }
+                if (launch == 3)
+                {
+                    EtceteraAndroid.Calls.Clear();
+                    Click(RateButton(GameInfo.AppRateState.Rated));
+                    Assert.Equal(GameInfo.AppRateState.Rated, GameInfo.RateState);
+                    Assert.False(window.activeSelf);
+                    Assert.Equal(new[] { "openReviewPageInPlayStore False" }, EtceteraAndroid.Calls);
+                    Assert.Contains("Design Rate:Rated", GA.Events);
+                }
+            }
+        }
+        finally
+        {
+            sub.Unsubscribe();
+        }
+        Assert.Equal(new[] { true, false, false, true, false }, shown);
+        Assert.Equal(2, appeared);
+        GameInfo.OpenAppStore();
+        GameInfo.OpenYoutube();
+        Assert.Equal(new[] { "rate url", "https://www.youtube.com/watch?v=youtube url" }, Engine.OpenedUrls);
     }
 }
