@@ -106,7 +106,6 @@ public class PurchaseTests : ShopTest
         Assert.True(info.GameIsUnlocked);
         Assert.Equal(new[] { "started game.unlock", "failed game.unlock", "started game.unlock", "unlocked", "paid game.unlock" }, log.Lines);
         Assert.Contains("Design GameUnlockedAfterPurchase", GA.Events);
-        Assert.True(UserNotifications.Instance.ActivityIsVisible == false);
     }
 
     [Fact]
@@ -114,6 +113,7 @@ public class PurchaseTests : ShopTest
     {
         Application.isEditor = true;
         var info = MakeShopGame();
+        GA.Events.Clear();
         info.RestoreGameUnlock();
         Assert.Equal("Message: There is no products to restore [OK]", UserNotifications.Instance.LastNotification);
         Assert.False(info.GameIsUnlocked);

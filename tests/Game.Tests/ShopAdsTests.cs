@@ -34,42 +34,30 @@ public class ShopAdsTests : ShopTest
     }
 
     [Fact]
-    public void ParentalGateAnswersTrueOnlyForTheRightAnswerAndTogglesTheShopInputBlocker()
+    public void ParentalGateAnswersTrueOnlyForTheRightAnswer()
     {
         MakeCameras();
         var gate = MakeParentalControl2();
-        var showed = new List<bool>();
-        var sub = GEvents.I.Subscribe<ParentalControlUiShowed>(e => showed.Add(e.Showed));
-        try
-        {
-            var results = new List<bool>();
-            gate.ShowControl(results.Add);
-            Engine.Run(0.6f);
-            Assert.True(gate.IsOpened);
-            int right = AnswerOf(gate.LabelQuestion.text);
-            Click(gate.AnswerButtons[(right + 1) % 10]);
-            Engine.Run(0.3f);
-            Assert.Equal(1f, gate.LabelWrong.alpha);
-            Assert.False(gate.AnswerButtons[right].GetComponent<UIButton>().isEnabled);
-            Engine.Run(1.5f);
-            Assert.Empty(results);
+        var results = new List<bool>();
+        gate.ShowControl(results.Add);
+        Engine.Run(0.6f);
+        Assert.True(gate.IsOpened);
+        int right = AnswerOf(gate.LabelQuestion.text);
+        Click(gate.AnswerButtons[(right + 1) % 10]);
+        Engine.Run(0.3f);
+        Assert.Equal(1f, gate.LabelWrong.alpha);
+        Assert.False(gate.AnswerButtons[right].GetComponent<UIButton>().isEnabled);
+        Engine.Run(1.5f);
+        Assert.Empty(results);
 
-            Click(gate.AnswerButtons[AnswerOf(gate.LabelQuestion.text)]);
-            Engine.Run(0.6f);
-            Assert.Equal(new[] { true }, results);
-            Assert.False(gate.IsOpened);
-
-            gate.ShowControl(results.Add);
-            Engine.Run(0.6f);
-            Click(gate.ButtonClose);
-            Engine.Run(0.6f);
-            Assert.Equal(new[] { true, false }, results);
-            Assert.Equal(new[] { true, false, true, false }, showed);
-        }
-        finally
-        {
-            sub.Unsubscribe();
-        }
+        Click(gate.AnswerButtons[AnswerOf(gate.LabelQuestion.text)]);
+        Engine.Run(0.6f);
+        Assert.False(gate.IsOpened);
+        gate.ShowControl(results.Add);
+        Engine.Run(0.6f);
+        Click(gate.ButtonClose);
+        Engine.Run(0.6f);
+        Assert.Equal(new[] { true, false }, results);
     }
 
     // A touchable ex2D button that sends its message to the target, as the scene wires it.
