@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+using static GEvents;
+
+public class InputTests : EngineTest, IDisposable
+{
+    readonly List<ISubscriber> m_subs = new List<ISubscriber>();
+
+    void IDisposable.Dispose()
+    {
+        m_subs.ForEach(s => s.Unsubscribe());
+        Dispose();
+    }
+
+    // The page scene's camera: 1 world unit = 1 pixel, the world origin at the screen centre (512, 384).
+    internal static void MainCamera()
+    {
+        var cam = new GameObject("Main Camera");
+        cam.tag = "MainCamera";
+        var c = cam.AddComponent<Camera>();
+        c.orthographic = true;
+        c.orthographicSize = Screen.height / 2f;
+        cam.transform.position = new Vector3(0, 0, -100);
+    }
+
+    // An object as a scene holds it: all its components in place before they wake.
+    internal static GameObject Obj(string name, params Type[] components)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        foreach (Type t in components) go.AddComponent(t);
+        go.SetActive(true);
+        return go;
+    }
+
+    internal static T Put<T>(string name, float x, float y, float z = 0, float size = 60) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.position = new Vector3(x, y, z);
+        go.AddComponent<BoxCollider>().size = new Vector3(size, size, 1);
+        var c = go.AddComponent<T>();
+        go.SetActive(true);
+        return c;
+    }
+
+    // Camera, touches, picking and the page input dispatcher.
+    internal static void PageScene()
+    {
+        MainCamera();
+        Obj("Input", typeof(TouchController), typeof(PickingHelper), typeof(PageInput));
+        Engine.Step(0.02f);
+    }
+
+    internal static Vector2 Scr(float x, float y) { return new Vector2(x + 512, y + 384); }
+
+    internal static void Mouse(float x, float y, bool down)
+    {
+        Input.SetMousePosition(Scr(x, y));
+        Input.SetMouseButton(0, down);
+        Engine.Step(0.02f);
+    }
+
+    internal static void Tap(float x, float y) { Mouse(x, y, true); Mouse(x, y, false); }
+
+    // The touch events as "B|U|E uid#index x,y" (screen, relative to the centre) and the update's delta.
+    List<string> Touches()
+    {
+        var log = new List<string>();
+        Func<Vector2, string> p = v => (v.x - 512) + "," + (v.y - 384);
+        m_subs.Add(GEvents.I.Subscribe<InputEvents.TouchBegan>(e => log.Add("B " + e.TouchUid + "#" + e.TouchIndex + " " + p(e.Position))));
+        m_subs.Add(GEvents.I.Subscribe<InputEvents.TouchUpdated>(e => log.Add("U " + e.TouchUid + "#" + e.TouchIndex + " " + p(e.Position) + " d" + e.Delta.x + "," + e.Delta.y)));
+        m_subs.Add(GEvents.I.Subscribe<InputEvents.TouchEnded>(e => log.Add("E " + e.TouchUid + "#" + e.TouchIndex + " " + p(e.Position))));
+        return log;
+    }
+
+    [Fact]
+    public void TouchControllerTurnsTheMouseAndRegisteredDevicesIntoIndexedTouches()
+    {
+        MainCamera();
+        Obj("Input", typeof(TouchController));
+        var log = Touches();
+        Engine.Step(0.02f);
+
+        Mouse(100, 100, true);
+        Mouse(130, 110, true);
+        ActionEvent<TouchController.RegisterDevice>.Call(new TouchController.RegisterDevice { DeviceType = typeof(InputDeviceInjector) });
+        var marker = TouchController.GetDevice<InputDeviceInjector>().CreateTouchMarker();
+        marker.Position = Scr(-50, 0);
+        marker.Begin();
+        Mouse(130, 110, true);
+        marker.End();
+        Mouse(130, 110, false);
+        int devices = 0;
+        ActionEvent<TouchController.ForEachDeviceInstance>.Call(new TouchController.ForEachDeviceInstance { Callback = d => devices++ });
+        ActionEvent<TouchController.UnregisterDevice>.Call(new TouchController.UnregisterDevice { DeviceType = typeof(InputDeviceInjector) });
+
+        Assert.Equal(2, devices);
+        Assert.Null(TouchController.GetDeivceInstance.Call<InputDeviceInjector>());
+        Assert.Equal(new[] { "B 10000#0 100,100", "U 10000#0 130,110 d30,10", "U 10000#0 130,110 d0,0", "B 1600#1 -50,0", "E 10000#0 130,110", "E 1600#1 -50,0" }, log);
+    }
+
+    [Fact]
+    public void TouchMarkerInjectsATouchThatItsReleaseEnds()
+    {
+        MainCamera();
+        Obj("Input", typeof(TouchController));
+        var log = Touches();
+        Engine.Step(0.02f);
+
+        var injector = TouchController.GetDevice<InputDeviceInjector>();
+        var marker = injector.CreateTouchMarker();
+        marker.WorldPosition = new Vector3(10, 20, 0);
+        marker.Begin();
+        Engine.Step(0.02f);
+        marker.Position = Scr(40, 20);
+        Engine.Step(0.02f);
+        marker.End();
+        Engine.Step(0.02f);
+        marker.Begin();
+        Engine.Step(0.02f);
+        marker.Release();
+        Engine.Step(0.02f);
+
+        Assert.NotNull(injector.CreateTouchMarker());
+        Assert.Equal(new[] { "B 1600#0 10,20", "U 1600#0 40,20 d30,0", "E 1600#0 40,20", "B 1600#0 40,20", "E 1600#0 40,20" }, log);
+    }
+
+    [Fact]
+    public void AutoPlayHelperPlaysItsScriptAndStopsOnARealTouch()
+    {
+        MainCamera();
+        Obj("Input", typeof(TouchController), typeof(MTInputState));
+        var go = new GameObject("Input help");
+        go.SetActive(false);
+        go.AddComponent<InputAutoPlayHelper>().InputScript = new TextAsset(
+            "// show the move\n0 move_to 0;0;0.04\n1 wait 0.04\n2 move_to 40;0;0.04\n3 ended\n4 began 100;100\n5 wait 5");
+        go.SetActive(true);
+        var log = Touches();
+        Engine.Run(0.3f);
+        Mouse(0, -100, true);
+        Engine.Run(0.1f);
+
+        Assert.Equal("B 1500#0 0,0", log[0]);
+        int end = log.IndexOf("E 1500#0 40,0");
+        Assert.StartsWith("U 1500#0 40,0 d", log[end - 1]);
+        Assert.Equal("B 1500#0 100,100", log[end + 1]);
+        int real = log.IndexOf("B 10000#1 0,-100");
+        Assert.Equal(new[] { "E 1500#0 100,100" }, log.GetRange(real, log.Count - real).FindAll(s => s.Contains(" 1500#")));
+    }
+}
