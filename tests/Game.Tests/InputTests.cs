@@ -150,4 +150,110 @@ public class InputTests : EngineTest, IDisposable
         int real = log.IndexOf("B 10000#1 0,-100");
         Assert.Equal(new[] { "E 1500#0 100,100" }, log.GetRange(real, log.Count - real).FindAll(s => s.Contains(" 1500#")));
     }
+
+    [Fact]
+    public void TouchSendsTouchedToTheObjectUnderIt()
+    {
+        PageScene();
+        var a = Put<CTouchable>("a", 0, 0);
+        var b = Put<CTouchable>("b", 200, 0);
+
+        Tap(10, -10);
+
+        Assert.True(a.OnTouch.IsRaised);
+        Assert.False(b.OnTouch.IsRaised);
+    }
+
+    [Fact]
+    public void RedirectTouchPassesTouchedToItsTarget()
+    {
+        PageScene();
+        var target = Put<CTouchable>("target", 200, 0);
+        Put<RedirectTouch>("redirect", 0, 0).Target = target.gameObject;
+
+        Tap(0, 0);
+
+        Assert.True(target.OnTouch.IsRaised);
+    }
+
+    [Fact]
+    public void DisabledPageInputLeavesOnlyAcquiringObjectsTouchable()
+    {
+        PageScene();
+        var behind = Put<CTouchable>("behind", 0, 0, 10);
+        var other = Put<CTouchable>("other", 200, 200);
+        Put<RedirectTouch>("cover", 0, 0, 0, 100).Target = other.gameObject;
+
+        ActionEvent<PageInput.EnablePageInput>.Call(new PageInput.EnablePageInput { Enable = false });
+        Tap(0, 0);
+        Assert.True(behind.OnTouch.IsRaised);
+        Assert.False(other.OnTouch.IsRaised);
+
+        ActionEvent<PageInput.EnablePageInput>.Call(new PageInput.EnablePageInput { Enable = true });
+        Tap(0, 0);
+        Assert.True(other.OnTouch.IsRaised);
+    }
+
+    [Fact]
+    public void MouseHoverScalesADefaultMouseInteractionObjectUpAndBack()
+    {
+        PageScene();
+        var button = Put<DefaultMouseInteraction>("button", 0, 0).transform;
+
+        Mouse(5, 5, false);
+        Engine.Run(0.3f);
+        Assert.Equal(1.2f, button.localScale.x, 3);
+        Mouse(300, 5, false);
+        Engine.Run(0.3f);
+        Assert.Equal(1f, button.localScale.x, 3);
+    }
+
+    [Fact]
+    public void DragPerformsOnAnAcceptingDestinationRejectsOnARefusingOneAndStopsElsewhere()
+    {
+        PageScene();
+        var a = Put<PuzzleCell>("a", -100, 0);
+        var events = a.gameObject.AddComponent<CDragAndDropEvents>();
+        var b = Put<PuzzleCell>("b", 100, 0);
+        b.CellIndex = 1;
+        var paint = Obj("Paint", typeof(CPaintGame)).GetComponent<CPaintGame>();
+        paint.ColorMaterial = new Material(Shader.Find("Unlit/Transparent"));
+        Put<PaintColorSource>("red", -300, -200);
+        var area = Put<PaintColorDestination>("blue area", 300, -200);
+        area.ColorIndex = 2;
+        area.gameObject.AddComponent<exSprite>();
+        var log = new List<string>();
+        m_subs.Add(GEvents.I.Subscribe<InputEvents.DragStarted>(e => log.Add("started")));
+        m_subs.Add(GEvents.I.Subscribe<InputEvents.DragFinished>(e => log.Add("finished")));
+        m_subs.Add(GEvents.I.Subscribe<TellerIcon.IconAction>(e => log.Add(e.Action.ToString())));
+        m_subs.Add(GEvents.I.Subscribe<CPaintGame.DropColor>(e => log.Add("dropped")));
+        Engine.Step(0.02f);
+
+        int updates = 0;
+        m_subs.Add(GEvents.I.Subscribe<InputEvents.DragUpdated>(e => updates++));
+        Mouse(-100, 0, true);
+        Mouse(0, 50, true);
+        Assert.True(Vector3.Distance(new Vector3(0, 50, 0), a.transform.position) < 0.01f);
+        Assert.Equal(1, updates);
+        Mouse(100, 0, true);
+        Mouse(100, 0, false);
+        Engine.Run(0.6f);
+        Assert.True(events.OnStart.IsRaised && events.OnPerform.IsRaised && !events.OnStop.IsRaised);
+        Assert.Equal(1, a.CellIndex);
+        Assert.True(Vector3.Distance(new Vector3(100, 0, 0), a.transform.position) < 0.01f);
+        Assert.True(Vector3.Distance(new Vector3(-100, 0, 0), b.transform.position) < 1);
+
+        Mouse(100, 0, true);
+        Mouse(0, 300, true);
+        Mouse(0, 300, false);
+        Engine.Run(0.6f);
+        Assert.True(events.OnStop.IsRaised);
+        Assert.True(Vector3.Distance(new Vector3(100, 0, 0), a.transform.position) < 1);
+
+        Mouse(-300, -200, true);
+        Mouse(300, -200, true);
+        Mouse(300, -200, false);
+        Assert.True(paint.OnTakeColor.IsRaised);
+        Assert.Equal(new[] { "started", "finished", "started", "finished", "started", "Wrong", "dropped", "finished" }, log);
+    }
 }
