@@ -256,4 +256,49 @@ public class InputTests : EngineTest, IDisposable
         Assert.True(paint.OnTakeColor.IsRaised);
         Assert.Equal(new[] { "started", "finished", "started", "finished", "started", "Wrong", "dropped", "finished" }, log);
     }
+
+    [Fact]
+    public void PickAtScreenReturnsTheNearestObjectSkippingIgnoredOnesAndHonouringTheFilter()
+    {
+        PageScene();
+        var near = Put<CTouchable>("near", 0, 0, 0).gameObject;
+        var middle = Put<CTouchable>("middle", 0, 0, 10).gameObject;
+        Put<CTouchable>("far", 0, 0, 20);
+        Func<PickingHelper.PickAtScreen, string> pick = ev =>
+        {
+            ev.PickAt = Scr(5, 5);
+            GameObject go = FuncEvent<PickingHelper.PickAtScreen, GameObject>.Call(ev);
+            return go == null ? null : go.name;
+        };
+
+        Assert.Equal("near", pick(new PickingHelper.PickAtScreen()));
+        Assert.Equal("middle", pick(new PickingHelper.PickAtScreen { Ignore = new[] { near } }));
+        Assert.Equal(0, near.layer);
+        Assert.Equal("far", pick(new PickingHelper.PickAtScreen { Ignore = new[] { near }, Filter = go => go != middle }));
+        Assert.Null(pick(new PickingHelper.PickAtScreen { Filter = go => false }));
+    }
+
+    [Fact]
+    public void PickAtScreenRegionReturnsTheObjectsInACircle()
+    {
+        PageScene();
+        Put<CTouchable>("centre", 0, 0, 10);
+        Put<CTouchable>("beside", 70, 0, 0);
+        Put<CTouchable>("away", 300, 0);
+        var found = new List<string>();
+        Action<bool> pick = all => ActionEvent<PickingHelper.PickAtScreenRegion>.Call(new PickingHelper.PickAtScreenRegion
+        {
+            PickAt = Scr(0, 0),
+            RegionRadius = 60,
+            PickAll = all,
+            Callback = gos => found.Add(string.Join(" ", Array.ConvertAll(gos, g => g.name)))
+        });
+
+        pick(true);
+        Engine.Run(0.1f);
+        pick(false);
+        Engine.Run(0.1f);
+
+        Assert.Equal(new[] { "beside centre", "beside" }, found);
+    }
 }

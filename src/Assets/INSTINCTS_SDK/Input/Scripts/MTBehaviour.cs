@@ -29,6 +29,9 @@ public class MTBehaviour : MonoBehaviour
 		if (MTInputState.I == null)
 		{
 			gameObject.AddComponent<MTInputState>();
+			// the AutoSubscriber subscribed this object's components when enabled: subscribe the added one too
+			GetComponent<AutoSubscriber>().enabled = false;
+			GetComponent<AutoSubscriber>().enabled = true;
 		}
 
 	}
