@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: Camera (orthographic and perspective projection; rendering does nothing).
+// Stand-in for the Unity engine: Camera (orthographic and perspective projection; rendering draws nothing but sends OnPostRender).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -117,6 +118,20 @@ namespace UnityEngine
 
         public void Render()
         {
+        }
+    }
+
+    public static partial class Engine
+    {
+        // After LateUpdate each enabled camera renders, by depth; the scripts on its object get OnPostRender.
+        static partial void RenderCameras()
+        {
+            List<Camera> cameras = FindComponents<Camera>();
+            cameras.RemoveAll(c => !c.enabled);
+            cameras.Sort((a, b) => a.depth.CompareTo(b.depth));
+            foreach (Camera c in cameras)
+                foreach (MonoBehaviour m in c.GetComponents<MonoBehaviour>())
+                    if (m.m_started && Live(m)) Call(m, "OnPostRender");
         }
     }
 

@@ -20,6 +20,7 @@ namespace UnityEngine
         public static bool QuitRequested;
 
         static partial void PhysicsStep();
+        static partial void RenderCameras();
         static partial void EndOfFrame();
         static partial void OnReset();
 
@@ -53,6 +54,7 @@ namespace UnityEngine
                 foreach (Component c in go.m_components.ToArray())
                     if (!c.destroyed && go.activeInHierarchy) c.EngineUpdate();
             CallAll("LateUpdate");
+            RenderCameras();
             CallAll("OnGUI");
             Resume(2);
             var ready = s_destroyQueue.FindAll(e => e.Value <= Time.time);

@@ -92,4 +92,201 @@ public class GesturesTests : EngineTest, IDisposable
         Press(700, 150, true);
         Assert.Equal(1.5f, picture.transform.localScale.x, 3);
     }
+
+    // A ground plane seen from the front: its depth axis runs up the screen (800 wide, 600 deep, centre at the origin).
+    static VirtualPlane Ground()
+    {
+        var plane = Obj("Ground", typeof(VirtualPlane)).GetComponent<VirtualPlane>();
+        plane.transform.position = new Vector3(0, 0, 50);
+        plane.transform.rotation = Quaternion.Euler(-90, 0, 0);
+        plane.PlaneWidth = 800;
+        plane.PlaneLength = 600;
+        return plane;
+    }
+
+    [Fact]
+    public void VirtualPlaneMapsAScreenPointToItsWorldAndNormalizedPositionAndDepth()
+    {
+        MainCamera();
+        var plane = Ground();
+
+        var hit = plane.TouchPlane(Scr(100, 150));
+        var outside = plane.TouchPlane(Scr(500, 0));
+
+        Assert.True(hit.IsTouched && hit.InRegion);
+        Near(new Vector3(100, 150, 50), hit.WorldPosition);
+        Assert.Equal(0.625f, hit.NormalizedPosition.x, 3);
+        Assert.Equal(0.75f, hit.NormalizedPosition.y, 3);
+        Assert.Equal(0.75f, hit.VirtualDepth, 3);
+        Assert.True(outside.IsTouched);
+        Assert.False(outside.InRegion);
+        Assert.Equal(-1f, outside.VirtualDepth);
+    }
+
+    [Fact]
+    public void VirtualPlaneHelperScalesItsObjectsByDepthAndReportsPlaneTouches()
+    {
+        MainCamera();
+        Obj("Input", typeof(TouchController));
+        Ground();
+        var far = new GameObject("far").transform;
+        far.position = new Vector3(0, 150, 50);
+        far.localScale = new Vector3(2, 2, 1);
+        var near = new GameObject("near").transform;
+        near.position = new Vector3(0, -300, 50);
+        var go = new GameObject("Plane helper");
+        go.SetActive(false);
+        go.AddComponent<VirtualPlaneHelper>().AutoScale.AddRange(new[] { far, near });
+        go.SetActive(true);
+        var touched = new List<VirtualPlaneHelper.PlaneTouched>();
+        m_subs.Add(GEvents.I.Subscribe<VirtualPlaneHelper.PlaneTouched>(e => touched.Add(e)));
+
+        Engine.Step(0.02f);
+        Tap(100, 150);
+        Tap(500, 0);
+
+        Assert.Equal(0.8f, far.localScale.x, 3);
+        Assert.Equal(1f, near.localScale.x, 3);
+        Assert.Single(touched);
+        Near(new Vector3(100, 150, 50), touched[0].PlaneWorldPoint);
+        Assert.Equal(0.75f, touched[0].VirtualDepth, 3);
+    }
+
+    [Fact]
+    public void ScaleByDepthScalesItsTransformsByTheirDepth()
+    {
+        var mid = new GameObject("mid").transform;
+        mid.position = new Vector3(0, 0, 50);
+        var back = new GameObject("back").transform;
+        back.position = new Vector3(0, 0, 150);
+        var scaler = Make<ScaleByDepth>();
+        scaler.ControlledTransform = new List<Transform> { mid, back };
+
+        Engine.Step(0.02f);
+
+        Assert.Equal(0.625f, mid.localScale.x, 3);
+        Assert.Equal(0.25f, back.localScale.y, 3);
+    }
+
+    [Fact]
+    public void TransformByPositionTurnsAndScalesTowardTheNearestTarget()
+    {
+        var near = new GameObject("near").transform;
+        near.position = new Vector3(100, 0, 0);
+        near.rotation = Quaternion.Euler(0, 0, 90);
+        near.localScale = new Vector3(2, 3, 1);
+        var far = new GameObject("far").transform;
+        far.position = new Vector3(-300, 0, 0);
+        var walker = Make<TransformByPosition>();
+        walker.Targets = new List<Transform> { far, near };
+        Engine.Step(0.02f);
+
+        walker.transform.position = new Vector3(50, 0, 0);
+        Engine.Step(0.02f);
+
+        Assert.Equal(45f, walker.transform.rotation.eulerAngles.z, 2);
+        Assert.Equal(1.5f, walker.transform.localScale.x, 3);
+        Assert.Equal(2f, walker.transform.localScale.y, 3);
+    }
+
+    [Fact]
+    public void LocalOffsetGivesAPathStepItsPoint()
+    {
+        var step = new GameObject("step").transform;
+        step.position = new Vector3(10, 20, 5);
+        var offset = new GameObject("offset").AddComponent<LocalOffset>();
+        offset.transform.parent = step;
+        offset.transform.localPosition = new Vector3(30, 0, 0);
+        offset.Offset = new Vector2(0, -15);
+
+        Near(new Vector3(40, 5, 4.9f), CSimplePath.GetStepPosition(step.gameObject));
+    }
+
+    // A scene's own space and its closed regions, as RandomizedMotion finds them on its object.
+    class FreeRightHalf : MonoBehaviour, IDiscreteSpaceProvider, IRegionsProvider
+    {
+        public DiscreteSpace GetSpace() { return new UniformDiscreteSpace { UniformCellWidth = 256, UniformCellHeight = 192 }; }
+
+        public IEnumerable<Rect> GetRegions() { return new[] { new Rect(-512, -384, 512, 768) }; }
+    }
+
+    [Fact]
+    public void RandomizedMotionWandersAmongTheFreeCells()
+    {
+        MainCamera();
+        UnityEngine.Random.InitState(7);
+        var go = new GameObject("bug");
+        go.transform.position = new Vector3(300, 0, 0);
+        go.SetActive(false);
+        go.AddComponent<FreeRightHalf>();
+        go.AddComponent<RandomizedMotion>();
+        go.SetActive(true);
+
+        var seen = new List<Vector3>();
+        for (int i = 0; i < 100; i++)
+        {
+            Engine.Run(0.1f, 0.05f);
+            seen.Add(go.transform.position);
+        }
+
+        Assert.All(seen, p => Assert.True(p.x >= 0 && p.x <= 512 && p.y >= -384 && p.y <= 384, p.ToString()));
+        Assert.True(seen.FindAll(p => p.x > 256).Count > 0 && seen.FindAll(p => p.x < 256).Count > 0);
+        Assert.True(seen.FindAll(p => p.y > 0).Count > 0 && seen.FindAll(p => p.y < -192).Count > 0);
+    }
+
+    [Fact]
+    public void SetToAnimationTimeHoldsTheObjectAtItsClipsStart()
+    {
+        var clip = new AnimationClip { name = "wave", length = 1 };
+        clip.AddEvent(new AnimationEvent { time = 0.1f, functionName = "Touched" });
+        Func<bool, CTouchable> make = hold =>
+        {
+            var go = new GameObject("waving");
+            go.SetActive(false);
+            go.AddComponent<Animation>().clip = clip;
+            if (hold) go.AddComponent<SetToAnimationTime>();
+            var touchable = go.AddComponent<CTouchable>();
+            go.SetActive(true);
+            return touchable;
+        };
+        var held = make(true);
+        var free = make(false);
+
+        Engine.Run(0.5f);
+
+        Assert.False(held.animation.IsPlaying("wave"));
+        Assert.Equal(0f, held.animation["wave"].time);
+        Assert.False(held.OnTouch.IsRaised);
+        Assert.True(free.OnTouch.IsRaised);
+    }
+
+    [Fact]
+    public void DebugDrawersRunWithoutErrors()
+    {
+        var console = Console.Out;
+        var output = new System.IO.StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            var finger = GestureScene(new List<Matrix4x4>());
+            var cam = Camera.main.gameObject;
+            cam.SetActive(false);
+            cam.AddComponent<TouchDeviceDebugDrawer>();
+            cam.AddComponent<MTBehaviourDebugDrawer>();
+            cam.SetActive(true);
+            Input.SetTouches(new Touch { fingerId = 1, position = new Vector2(100, 100), phase = TouchPhase.Began });
+            finger.Position = new Vector2(300, 300);
+            finger.Begin();
+            Press(100, 100, true);
+            Press(150, 120, true);
+            Press(150, 120, false);
+            Engine.Run(0.2f);
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.DoesNotContain("Exception", output.ToString());
+        Assert.DoesNotContain("Error", output.ToString());
+    }
 }
