@@ -40,7 +40,10 @@ public class Singleton<T> : MonoBehaviour where T : Singleton<T>
                 }
                 if (s_instance == null)
                 {
-                    s_instance = new GameObject(typeof(T).Name).AddComponent<T>();
+                    GameObject host = new GameObject(typeof(T).Name);
+                    host.SetActive(false);
+                    s_instance = host.AddComponent<T>();
+                    host.SetActive(true);
                 }
             }
             return s_instance;
