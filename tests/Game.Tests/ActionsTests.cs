@@ -21,22 +21,6 @@ public class ActionsTests : EngineTest
         }
     }
 
-    // Objects built the way a loaded scene holds them: all components present before the object wakes.
-    public static T Scene<T>(string name, Action<T> setup) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        T c = go.AddComponent<T>();
-        setup(c);
-        go.SetActive(true);
-        return c;
-    }
-
-    public static Camera MainCamera(float size = 5f)
-    {
-        return Scene<Camera>("camera", c => { c.tag = "MainCamera"; c.orthographic = true; c.orthographicSize = size; c.transform.position = new Vector3(0, 0, -10); });
-    }
-
     public class Receiver : MonoBehaviour
     {
         public List<object> Got = new List<object>();
@@ -226,7 +210,7 @@ public class ActionsTests : EngineTest
     [Fact]
     public void ExplosionBreaksSpriteIntoPartsThatFlyOff()
     {
-        MainCamera(384);
+        MainCamera();
         var atlas = new exAtlas { elements = new[] { new exAtlas.Element { name = "pot", coords = new Rect(0, 0, 0.5f, 0.5f) } } };
         var sprite = Make<exSprite>("pot");
         sprite.width = 100;

@@ -4,54 +4,8 @@ using UnityEngine;
 using Xunit;
 
 // The book: scenes, pages, narration, help, progress and the page bar, built as the scenes hold them.
-public class BookTests : EngineTest, IDisposable
+public class BookTests : EngineTest
 {
-    readonly List<GEvents.ISubscriber> m_subs = new List<GEvents.ISubscriber>();
-
-    void IDisposable.Dispose()
-    {
-        m_subs.ForEach(s => s.Unsubscribe());
-        Dispose();
-    }
-
-    protected List<T> Watch<T>() where T : GEvents.ActionEvent<T>
-    {
-        var got = new List<T>();
-        m_subs.Add(GEvents.I.Subscribe<T>(e => got.Add(e)));
-        return got;
-    }
-
-    internal static Camera Cam()
-    {
-        var cam = Make<Camera>("Main Camera");
-        cam.tag = "MainCamera";
-        cam.orthographic = true;
-        cam.orthographicSize = 384;
-        cam.transform.position = new Vector3(0, 0, -10);
-        return cam;
-    }
-
-    // Builds an inactive object, lets the caller set the inspector fields, then activates it (Awake sees them).
-    internal static T Inactive<T>(string name, Action<T> setup) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        T c = go.AddComponent<T>();
-        setup(c);
-        go.SetActive(true);
-        return c;
-    }
-
-    // An object whose components are all in place before it wakes, as a scene's objects are.
-    internal static GameObject Scene(string name, params Type[] components)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        foreach (Type t in components) go.AddComponent(t);
-        go.SetActive(true);
-        return go;
-    }
-
     internal static GameObject Labelled(string name)
     {
         var go = new GameObject(name, typeof(TextArea));
@@ -61,15 +15,13 @@ public class BookTests : EngineTest, IDisposable
 
     internal static string Label(GameObject go) { return go.GetComponentsInChildren<exSpriteFont>(true)[0].text; }
 
-    internal static AudioClip Clip(string name, float seconds) { return AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false); }
-
     // A page scene as the book's scenes hold it: camera, systems, fader and the page.
     internal static Page Book(bool menu = false)
     {
-        Cam();
-        Scene("Sys", typeof(SoundManager), typeof(TouchController), typeof(PickingHelper), typeof(PageInput), typeof(ProgressTextHelper));
-        Inactive<ScreenFader>("Fader", f => { f.PlaneMaterial = new Material(Shader.Find("Diffuse")); f.FadeTime = 0.1f; f.InitialFadeDelay = 0.1f; });
-        return Inactive<Page>("Page", p => { p.IsMenuScene = menu; p.Music = Clip("music", 30); p.MenuMusic = Clip("menu", 30); });
+        TouchRig();
+        Scene("Sys", typeof(SoundManager), typeof(ProgressTextHelper));
+        Scene<ScreenFader>("Fader", f => { f.PlaneMaterial = new Material(Shader.Find("Diffuse")); f.FadeTime = 0.1f; f.InitialFadeDelay = 0.1f; });
+        return Scene<Page>("Page", p => { p.IsMenuScene = menu; p.Music = Clip("music", 30); p.MenuMusic = Clip("menu", 30); });
     }
 
     internal static void RegisterBook(Action<int> extra = null)
@@ -204,24 +156,15 @@ public class BookTests : EngineTest, IDisposable
         var icon = Scene("Teller Icon", typeof(TellerIcon), typeof(exSprite));
         icon.transform.position = new Vector3(-400, 300, 0);
         var area = Labelled("Tale Area");
-        ui.Teller = Inactive<TellerControl>("Teller", t => { t.TellerIcon = icon; t.TaleArea = area; t.ProcessingTime = 0.1f; t.UseSpeechAsLoudestChannel = loudest; });
+        ui.Teller = Scene<TellerControl>("Teller", t => { t.TellerIcon = icon; t.TaleArea = area; t.ProcessingTime = 0.1f; t.UseSpeechAsLoudestChannel = loudest; });
         var helpIcon = Scene("Help Icon", typeof(HelpIcon), typeof(exSprite));
         helpIcon.transform.position = new Vector3(400, 300, 0);
         var helpArea = Labelled("Help Area");
-        ui.Help = Inactive<HelpControl>("Help", h => { h.HelpArea = helpArea; h.HelpIcon = helpIcon; h.ProcessingTime = 0.1f; });
+        ui.Help = Scene<HelpControl>("Help", h => { h.HelpArea = helpArea; h.HelpIcon = helpIcon; h.ProcessingTime = 0.1f; });
         var task = Labelled("Task");
         var progress = Labelled("Progress");
-        ui.Service = Inactive<ServiceText>("Service Text", s => { s.TaskText = task; s.ProgressText = progress; });
+        ui.Service = Scene<ServiceText>("Service Text", s => { s.TaskText = task; s.ProgressText = progress; });
         return ui;
-    }
-
-    static void Touch(Vector3 world, float then = 0.2f)
-    {
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
-        Input.SetMouseButton(0, true);
-        Engine.Step(0.02f);
-        Input.SetMouseButton(0, false);
-        Engine.Run(then);
     }
 
     [Fact]
@@ -231,7 +174,7 @@ public class BookTests : EngineTest, IDisposable
         RegisterBook(n =>
         {
             ui = Ui();
-            Inactive<PageInterfaceData>("Page Data", d =>
+            Scene<PageInterfaceData>("Page Data", d =>
             {
                 d.GetComponent<TextHolder>().Text = new TextAsset(
                     "%%text name=help\nTouch the apples\n%%text name=tale\nOnce upon a time\n%%text name=task\nfind apples\n%%text name=progress_format\n{0} of {1}\n");
@@ -292,10 +235,10 @@ public class BookTests : EngineTest, IDisposable
         Assert.Equal(1f, effects.Volume2, 3);
 
         GEvents.ActionEvent<TellerControl.SetTale>.Call(new TellerControl.SetTale { TaleSound = Clip("three", 5f), TaleText = "Three" });
-        Touch(icon.transform.position);
+        Tap(icon.transform.position, 0.2f);
         Assert.Equal(2, started.Count);
         Assert.Equal("Three", Label(ui.Teller.TaleArea));
-        Touch(Vector3.zero);
+        Tap(Vector3.zero, 0.2f);
         Assert.Equal(2, finished.Count);
         Assert.Single(firstDone);
 
@@ -311,7 +254,7 @@ public class BookTests : EngineTest, IDisposable
 
         TellerIcon.EnableIcon.Call(false);
         Assert.Equal(0.6f, icon.GetComponent<exSprite>().color.r, 3);
-        Touch(icon.transform.position);
+        Tap(icon.transform.position, 0.2f);
         Assert.Equal(2, started.Count);
     }
 
@@ -322,16 +265,16 @@ public class BookTests : EngineTest, IDisposable
         var ui = Ui();
         Engine.Step(0.02f);
         GEvents.ActionEvent<HelpControl.SetHelpText>.Call(new HelpControl.SetHelpText { Text = "Find the fox" });
-        Touch(ui.Help.HelpIcon.transform.position);
+        Tap(ui.Help.HelpIcon.transform.position, 0.2f);
         Assert.True(ui.Help.HelpArea.activeSelf);
         Assert.Equal("Find the fox", Label(ui.Help.HelpArea));
         Assert.Equal(1f, ui.Help.HelpArea.transform.localScale.x, 3);
-        Touch(Vector3.zero);
+        Tap(Vector3.zero, 0.2f);
         Assert.False(ui.Help.HelpArea.activeSelf);
 
         HelpControl.EnableIcon.Call(false);
         Assert.Equal(0.6f, ui.Help.HelpIcon.GetComponent<exSprite>().color.r, 3);
-        Touch(ui.Help.HelpIcon.transform.position);
+        Tap(ui.Help.HelpIcon.transform.position, 0.2f);
         Assert.False(ui.Help.HelpArea.activeSelf);
     }
 
@@ -401,7 +344,7 @@ public class BookTests : EngineTest, IDisposable
     // The page bar as the scenes hold it: PagesControl with its button prefabs.
     internal static PagesControl Bar()
     {
-        return Inactive<PagesControl>("Pages Control", c =>
+        return Scene<PagesControl>("Pages Control", c =>
         {
             c.transform.position = new Vector3(0, -300, 0);
             c.ButtonPrevPagePrefab = Button("Prev");
@@ -437,20 +380,20 @@ public class BookTests : EngineTest, IDisposable
         Assert.Equal(1f, PageButton(1).GetComponent<exSprite>().color.a, 3);
         Assert.Null(Lock(3));
         Assert.True(Lock(4).activeSelf);
-        Touch(PageButton(2).transform.position, 0.5f);
+        Tap(PageButton(2).transform.position, 0.5f);
         Assert.Equal(0, Application.loadedLevel);
 
-        Touch(PageButton("next").transform.position, 0.5f);
+        Tap(PageButton("next").transform.position, 0.5f);
         Assert.Equal(1, Application.loadedLevel);
         GameInfo.SetGameProgress(4);
-        Touch(PageButton(4).transform.position, 0.5f);
+        Tap(PageButton(4).transform.position, 0.5f);
         Assert.Equal(1, Application.loadedLevel);
-        Touch(PageButton(3).transform.position, 0.5f);
+        Tap(PageButton(3).transform.position, 0.5f);
         Assert.Equal(3, Application.loadedLevel);
 
         UnlockGamePurchase.DoUnlock(Tornevio.Purchase.ProcessPurchaseMode.Purchasing, null);
         Assert.False(Lock(4).activeSelf);
-        Touch(PageButton(4).transform.position, 0.5f);
+        Tap(PageButton(4).transform.position, 0.5f);
         Assert.Equal(4, Application.loadedLevel);
     }
 
@@ -471,7 +414,7 @@ public class BookTests : EngineTest, IDisposable
         tap.frameInfos.Add(new exSpriteAnimClip.FrameInfo { length = 0.4f });
         var anim = handObject.GetComponent<exSpriteAnimation>();
         anim.animations.Add(tap);
-        var hand = Inactive<HelpingHand>("Helping Hand", h => h.HandObject = handObject);
+        var hand = Scene<HelpingHand>("Helping Hand", h => h.HandObject = handObject);
         var control = Scene("Hand Path", typeof(HelpingHandControl)).GetComponent<HelpingHandControl>();
         control.transform.position = apple.transform.position;
         var mirror = Scene("Hand Input", typeof(HelpingHandInput)).GetComponent<HelpingHandInput>();
@@ -493,20 +436,16 @@ public class BookTests : EngineTest, IDisposable
         Engine.Run(0.5f);
         Assert.False(anim.IsPlaying("tap"));
         Assert.True(handObject.renderer.enabled);
-        Touch(Vector3.zero);
+        Tap(Vector3.zero, 0.2f);
         Assert.False(handObject.renderer.enabled);
 
         mirror.IsEnabled = true;
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(150, -100, 0)));
-        Input.SetMouseButton(0, true);
-        Engine.Step(0.02f);
+        Press(new Vector3(150, -100, 0), true);
         Assert.Equal(-100f, hand.transform.position.y, 1);
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(new Vector3(-200, 100, 0)));
-        Engine.Step(0.02f);
+        Press(new Vector3(-200, 100, 0), true);
         Assert.True(handObject.renderer.enabled);
         Assert.Equal(-200f, hand.transform.position.x, 1);
-        Input.SetMouseButton(0, false);
-        Engine.Step(0.02f);
+        Press(new Vector3(-200, 100, 0), false);
         Assert.False(handObject.renderer.enabled);
     }
 
@@ -515,7 +454,7 @@ public class BookTests : EngineTest, IDisposable
     {
         Book();
         var ui = Ui();
-        var texts = Inactive<TextHolder>("Texts", t => t.Text = new TextAsset("%%text name=task\nFEED THE CAT\n%%text name=help\nTouch the bowl\n%%text name=tale\nThe cat is hungry\n"));
+        var texts = Scene<TextHolder>("Texts", t => t.Text = new TextAsset("%%text name=task\nFEED THE CAT\n%%text name=help\nTouch the bowl\n%%text name=tale\nThe cat is hungry\n"));
         Engine.Run(0.3f);
         GEvents.ActionEvent<ServiceText.SetProgressText>.Call(new ServiceText.SetProgressText { FormattedText = "{0}/{1}" });
         var go = new GameObject("Actions");

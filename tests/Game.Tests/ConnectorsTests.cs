@@ -88,7 +88,7 @@ public class ConnectorsTests : EngineTest
     [Fact]
     public void ScreenPositionReportsEnteringAndLeavingOnce()
     {
-        MainCamera();
+        MainCamera(5);
         var watched = Make<CScreenPosition>("bird");
         watched.transform.position = new Vector3(-20, 0, 0);
         var came = RecordAction.On(watched.OnScreenIn, watched.gameObject);

@@ -5,23 +5,15 @@ using Xunit;
 using static GEvents;
 using static InputTests;
 
-public class GesturesTests : EngineTest, IDisposable
+public class GesturesTests : EngineTest
 {
-    readonly List<ISubscriber> m_subs = new List<ISubscriber>();
-
-    void IDisposable.Dispose()
-    {
-        m_subs.ForEach(s => s.Unsubscribe());
-        Dispose();
-    }
-
     // Camera, touches (the mouse and a touch marker for the second finger) and the gesture behaviour.
     TouchMarker GestureScene(List<Matrix4x4> transforms)
     {
         MainCamera();
-        Obj("Input", typeof(TouchController));
-        m_subs.Add(GEvents.I.Subscribe<MTBehaviour.TransformUpdated>(e => transforms.Add(e.CurrentMatrix)));
-        Obj("Gestures", typeof(MTBehaviour));
+        Scene("Input", typeof(TouchController));
+        Watch<MTBehaviour.TransformUpdated>(e => transforms.Add(e.CurrentMatrix));
+        Scene("Gestures", typeof(MTBehaviour));
         Engine.Step(0.02f);
         return TouchController.GetDevice<InputDeviceInjector>().CreateTouchMarker();
     }
@@ -31,12 +23,7 @@ public class GesturesTests : EngineTest, IDisposable
         Assert.True(Vector3.Distance(expected, actual) < 0.01f, expected + " != " + actual);
     }
 
-    static void Press(float x, float y, bool down)
-    {
-        Input.SetMousePosition(new Vector3(x, y, 0));
-        Input.SetMouseButton(0, down);
-        Engine.Step(0.02f);
-    }
+    static void Press(float x, float y, bool down) { Mouse(new Vector3(x, y, 0), down); }
 
     [Fact]
     public void MTBehaviourTurnsOneTouchIntoPanAndTwoIntoRotationAndScaling()
@@ -46,22 +33,22 @@ public class GesturesTests : EngineTest, IDisposable
         Assert.Equal(new[] { Matrix4x4.identity }, got);
         Assert.NotNull(MTInputState.I);
 
-        Mouse(0, 0, true);
-        Mouse(30, 20, true);
+        InputTests.Mouse(0, 0, true);
+        InputTests.Mouse(30, 20, true);
         Near(new Vector3(30, 20, 0), got[got.Count - 1].MultiplyPoint(Vector3.zero));
         Assert.Equal(new Vector2(30, 20), MTInputState.I.PrimaryTouch.Delta);
-        Mouse(30, 20, false);
+        InputTests.Mouse(30, 20, false);
         Engine.Step(0.02f);
         Assert.Empty(MTInputState.I.Touches);
 
         finger.Position = Scr(100, 0);
         finger.Begin();
-        Mouse(0, 0, true);
-        Mouse(100, -100, true);
+        InputTests.Mouse(0, 0, true);
+        InputTests.Mouse(100, -100, true);
         Matrix4x4 m = got[got.Count - 1];
         Near(Scr(100, 0), m.MultiplyPoint(Scr(70, -20)));   // the still finger's point before the turn (after the pan) stays under it
         Near(new Vector3(0, 1, 0), m.MultiplyVector(Vector3.right));
-        Mouse(100, -200, true);
+        InputTests.Mouse(100, -200, true);
         m = got[got.Count - 1];
         Assert.Equal(2f, m.MultiplyVector(Vector3.right).magnitude, 3);
     }
@@ -96,7 +83,7 @@ public class GesturesTests : EngineTest, IDisposable
     // A ground plane seen from the front: its depth axis runs up the screen (800 wide, 600 deep, centre at the origin).
     static VirtualPlane Ground()
     {
-        var plane = Obj("Ground", typeof(VirtualPlane)).GetComponent<VirtualPlane>();
+        var plane = Scene("Ground", typeof(VirtualPlane)).GetComponent<VirtualPlane>();
         plane.transform.position = new Vector3(0, 0, 50);
         plane.transform.rotation = Quaternion.Euler(-90, 0, 0);
         plane.PlaneWidth = 800;
@@ -127,23 +114,19 @@ public class GesturesTests : EngineTest, IDisposable
     public void VirtualPlaneHelperScalesItsObjectsByDepthAndReportsPlaneTouches()
     {
         MainCamera();
-        Obj("Input", typeof(TouchController));
+        Scene("Input", typeof(TouchController));
         Ground();
         var far = new GameObject("far").transform;
         far.position = new Vector3(0, 150, 50);
         far.localScale = new Vector3(2, 2, 1);
         var near = new GameObject("near").transform;
         near.position = new Vector3(0, -300, 50);
-        var go = new GameObject("Plane helper");
-        go.SetActive(false);
-        go.AddComponent<VirtualPlaneHelper>().AutoScale.AddRange(new[] { far, near });
-        go.SetActive(true);
-        var touched = new List<VirtualPlaneHelper.PlaneTouched>();
-        m_subs.Add(GEvents.I.Subscribe<VirtualPlaneHelper.PlaneTouched>(e => touched.Add(e)));
+        Scene<VirtualPlaneHelper>("Plane helper", h => h.AutoScale.AddRange(new[] { far, near }));
+        var touched = Watch<VirtualPlaneHelper.PlaneTouched>();
 
         Engine.Step(0.02f);
-        Tap(100, 150);
-        Tap(500, 0);
+        InputTests.Tap(100, 150);
+        InputTests.Tap(500, 0);
 
         Assert.Equal(0.8f, far.localScale.x, 3);
         Assert.Equal(1f, near.localScale.x, 3);

@@ -17,10 +17,10 @@ public class IndicatorsTests : MechanicsScene
         var sub = GEvents.I.Subscribe<SoundCalls.PlaySingle, AudioSource>(e => { played.Add(e.Clip); return null; });
         var host = Go("indicator");
         var look = host.AddComponent<RadialProgressIndicatorLook>();
-        look.Settings.ProgressResetSound = AudioClip.Create("reset", 100, 1, 1000, false);
+        look.Settings.ProgressResetSound = Clip("reset");
         host.AddComponent<RadialProgressIndicator>().LookSettings = look;
         var step = host.AddComponent<AudioSource>();
-        step.clip = AudioClip.Create("step", 100000, 1, 1000, false);
+        step.clip = Clip("step", 100);
         On(host);
         var radial = host.GetComponent<RadialProgressIndicator>();
         var helper = new RadialProgressIndicator.IndicatorProgressHelper { Indicator = radial.Controller, StepSound = step, ProgressTime = 1f, ResetProgressTime = 0.5f };
@@ -56,7 +56,7 @@ public class IndicatorsTests : MechanicsScene
         var host = Go("complex");
         var look = host.AddComponent<ComplexIndicatorLook>();
         look.ZoneIndicatorLook.ElementsMaterial = new Material(Shader.Find("Diffuse"));
-        look.RadialIndicatorLook.ProgressStepSound = AudioClip.Create("step", 100000, 1, 1000, false);
+        look.RadialIndicatorLook.ProgressStepSound = Clip("step", 100);
         var ci = host.AddComponent<ComplexIndicator>();
         ci.IndicatorLook = look;
         ci.TargetTime = 1f;

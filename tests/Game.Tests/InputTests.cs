@@ -4,75 +4,29 @@ using UnityEngine;
 using Xunit;
 using static GEvents;
 
-public class InputTests : EngineTest, IDisposable
+public class InputTests : EngineTest
 {
-    readonly List<ISubscriber> m_subs = new List<ISubscriber>();
-
-    void IDisposable.Dispose()
-    {
-        m_subs.ForEach(s => s.Unsubscribe());
-        Dispose();
-    }
-
-    // The page scene's camera: 1 world unit = 1 pixel, the world origin at the screen centre (512, 384).
-    internal static void MainCamera()
-    {
-        var cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        var c = cam.AddComponent<Camera>();
-        c.orthographic = true;
-        c.orthographicSize = Screen.height / 2f;
-        cam.transform.position = new Vector3(0, 0, -100);
-    }
-
-    // An object as a scene holds it: all its components in place before they wake.
-    internal static GameObject Obj(string name, params Type[] components)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        foreach (Type t in components) go.AddComponent(t);
-        go.SetActive(true);
-        return go;
-    }
-
-    internal static T Put<T>(string name, float x, float y, float z = 0, float size = 60) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        go.transform.position = new Vector3(x, y, z);
-        go.AddComponent<BoxCollider>().size = new Vector3(size, size, 1);
-        var c = go.AddComponent<T>();
-        go.SetActive(true);
-        return c;
-    }
-
     // Camera, touches, picking and the page input dispatcher.
-    internal static void PageScene()
+    static void PageScene()
     {
-        MainCamera();
-        Obj("Input", typeof(TouchController), typeof(PickingHelper), typeof(PageInput));
+        TouchRig();
         Engine.Step(0.02f);
     }
 
     internal static Vector2 Scr(float x, float y) { return new Vector2(x + 512, y + 384); }
 
-    internal static void Mouse(float x, float y, bool down)
-    {
-        Input.SetMousePosition(Scr(x, y));
-        Input.SetMouseButton(0, down);
-        Engine.Step(0.02f);
-    }
+    internal static void Mouse(float x, float y, bool down) { Mouse(Scr(x, y), down); }
 
-    internal static void Tap(float x, float y) { Mouse(x, y, true); Mouse(x, y, false); }
+    internal static void Tap(float x, float y) { Tap(new Vector3(x, y)); }
 
     // The touch events as "B|U|E uid#index x,y" (screen, relative to the centre) and the update's delta.
     List<string> Touches()
     {
         var log = new List<string>();
         Func<Vector2, string> p = v => (v.x - 512) + "," + (v.y - 384);
-        m_subs.Add(GEvents.I.Subscribe<InputEvents.TouchBegan>(e => log.Add("B " + e.TouchUid + "#" + e.TouchIndex + " " + p(e.Position))));
-        m_subs.Add(GEvents.I.Subscribe<InputEvents.TouchUpdated>(e => log.Add("U " + e.TouchUid + "#" + e.TouchIndex + " " + p(e.Position) + " d" + e.Delta.x + "," + e.Delta.y)));
-        m_subs.Add(GEvents.I.Subscribe<InputEvents.TouchEnded>(e => log.Add("E " + e.TouchUid + "#" + e.TouchIndex + " " + p(e.Position))));
+        Watch<InputEvents.TouchBegan>(e => log.Add("B " + e.TouchUid + "#" + e.TouchIndex + " " + p(e.Position)));
+        Watch<InputEvents.TouchUpdated>(e => log.Add("U " + e.TouchUid + "#" + e.TouchIndex + " " + p(e.Position) + " d" + e.Delta.x + "," + e.Delta.y));
+        Watch<InputEvents.TouchEnded>(e => log.Add("E " + e.TouchUid + "#" + e.TouchIndex + " " + p(e.Position)));
         return log;
     }
 
@@ -80,7 +34,7 @@ public class InputTests : EngineTest, IDisposable
     public void TouchControllerTurnsTheMouseAndRegisteredDevicesIntoIndexedTouches()
     {
         MainCamera();
-        Obj("Input", typeof(TouchController));
+        Scene("Input", typeof(TouchController));
         var log = Touches();
         Engine.Step(0.02f);
 
@@ -106,7 +60,7 @@ public class InputTests : EngineTest, IDisposable
     public void TouchMarkerInjectsATouchThatItsReleaseEnds()
     {
         MainCamera();
-        Obj("Input", typeof(TouchController));
+        Scene("Input", typeof(TouchController));
         var log = Touches();
         Engine.Step(0.02f);
 
@@ -132,12 +86,9 @@ public class InputTests : EngineTest, IDisposable
     public void AutoPlayHelperPlaysItsScriptAndStopsOnARealTouch()
     {
         MainCamera();
-        Obj("Input", typeof(TouchController), typeof(MTInputState));
-        var go = new GameObject("Input help");
-        go.SetActive(false);
-        go.AddComponent<InputAutoPlayHelper>().InputScript = new TextAsset(
-            "// show the move\n0 move_to 0;0;0.04\n1 wait 0.04\n2 move_to 40;0;0.04\n3 ended\n4 began 100;100\n5 wait 5");
-        go.SetActive(true);
+        Scene("Input", typeof(TouchController), typeof(MTInputState));
+        Scene<InputAutoPlayHelper>("Input help", h => h.InputScript = new TextAsset(
+            "// show the move\n0 move_to 0;0;0.04\n1 wait 0.04\n2 move_to 40;0;0.04\n3 ended\n4 began 100;100\n5 wait 5"));
         var log = Touches();
         Engine.Run(0.3f);
         Mouse(0, -100, true);
@@ -216,21 +167,21 @@ public class InputTests : EngineTest, IDisposable
         var events = a.gameObject.AddComponent<CDragAndDropEvents>();
         var b = Put<PuzzleCell>("b", 100, 0);
         b.CellIndex = 1;
-        var paint = Obj("Paint", typeof(CPaintGame)).GetComponent<CPaintGame>();
+        var paint = Scene("Paint", typeof(CPaintGame)).GetComponent<CPaintGame>();
         paint.ColorMaterial = new Material(Shader.Find("Unlit/Transparent"));
         Put<PaintColorSource>("red", -300, -200);
         var area = Put<PaintColorDestination>("blue area", 300, -200);
         area.ColorIndex = 2;
         area.gameObject.AddComponent<exSprite>();
         var log = new List<string>();
-        m_subs.Add(GEvents.I.Subscribe<InputEvents.DragStarted>(e => log.Add("started")));
-        m_subs.Add(GEvents.I.Subscribe<InputEvents.DragFinished>(e => log.Add("finished")));
-        m_subs.Add(GEvents.I.Subscribe<TellerIcon.IconAction>(e => log.Add(e.Action.ToString())));
-        m_subs.Add(GEvents.I.Subscribe<CPaintGame.DropColor>(e => log.Add("dropped")));
+        Watch<InputEvents.DragStarted>(e => log.Add("started"));
+        Watch<InputEvents.DragFinished>(e => log.Add("finished"));
+        Watch<TellerIcon.IconAction>(e => log.Add(e.Action.ToString()));
+        Watch<CPaintGame.DropColor>(e => log.Add("dropped"));
         Engine.Step(0.02f);
 
         int updates = 0;
-        m_subs.Add(GEvents.I.Subscribe<InputEvents.DragUpdated>(e => updates++));
+        Watch<InputEvents.DragUpdated>(e => updates++);
         Mouse(-100, 0, true);
         Mouse(0, 50, true);
         Assert.True(Vector3.Distance(new Vector3(0, 50, 0), a.transform.position) < 0.01f);

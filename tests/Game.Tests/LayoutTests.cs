@@ -21,17 +21,17 @@ public class LayoutTests : EngineTest
     [Fact]
     public void ElementsFollowTheScreenAspectAndPlatform()
     {
-        var cam = BookTests.Cam();
+        var cam = MainCamera();
         cam.orthographicSize = 100;
         cam.gameObject.AddComponent<CameraAutoSize>();
         Assert.Equal(384f, cam.orthographicSize);
-        var placed = BookTests.Scene("Sign", typeof(RelocationLog), typeof(CustomScreenPlacement));
+        var placed = Scene("Sign", typeof(RelocationLog), typeof(CustomScreenPlacement));
         placed.transform.position = new Vector3(7, 0, 0);
         placed.GetComponent<CustomScreenPlacement>().Entries = new List<CustomScreenPlacement.PlacementEntry> {
             Entry(4f / 3f, 10), Entry(16f / 9f, 20), Entry(0.5f, 30, SceneLoader.SimplePlatform.Android) };
-        var bound = BookTests.Inactive<BindToScreenSide>("Corner", b => { b.BindX = BindToScreenSide.BindXType.Right; b.BindY = BindToScreenSide.BindYType.Top; });
+        var bound = Scene<BindToScreenSide>("Corner", b => { b.BindX = BindToScreenSide.BindXType.Right; b.BindY = BindToScreenSide.BindYType.Top; });
         bound.transform.position = new Vector3(450, 300, 0);
-        var locator = BookTests.Scene("Interface", typeof(InterfaceLocator));
+        var locator = Scene("Interface", typeof(InterfaceLocator));
         Assert.Equal(-9.2f, locator.transform.position.z, 3);
         Engine.Step(0.02f);
         Assert.Equal(10f, placed.transform.position.x);
@@ -60,7 +60,7 @@ public class LayoutTests : EngineTest
         var loaded = new List<string>();
         Engine.RegisterScene("page", () =>
         {
-            BookTests.Inactive<SceneLoader>("Scene Loader", l => l.Scenes = new List<SceneLoader.SceneEntry> {
+            Scene<SceneLoader>("Scene Loader", l => l.Scenes = new List<SceneLoader.SceneEntry> {
                 new SceneLoader.SceneEntry { SceneName = "page ios", Platform = SceneLoader.SimplePlatform.iOS, AspectRatios = new List<float> { 4f / 3f } },
                 new SceneLoader.SceneEntry { SceneName = "page wide", AspectRatios = new List<float> { 16f / 9f } } });
         });
@@ -82,18 +82,18 @@ public class LayoutTests : EngineTest
     [Fact]
     public void DecorationsTurnSlideAndPlay()
     {
-        BookTests.Cam();
-        var spinner = BookTests.Scene("Loading", typeof(LoadingIndicator));
-        var t1 = BookTests.Scene("Slide 1", typeof(UITexture)).GetComponent<UITexture>();
-        var t2 = BookTests.Scene("Slide 2", typeof(UITexture)).GetComponent<UITexture>();
+        MainCamera();
+        var spinner = Scene("Loading", typeof(LoadingIndicator));
+        var t1 = Scene("Slide 1", typeof(UITexture)).GetComponent<UITexture>();
+        var t2 = Scene("Slide 2", typeof(UITexture)).GetComponent<UITexture>();
         var slides = new List<Texture> { new Texture2D(4, 4), new Texture2D(4, 4), new Texture2D(4, 4) };
-        BookTests.Inactive<SlideChanger>("Slides", s => { s.Texture1 = t1; s.Texture2 = t2; s.SlideTextures = slides; s.SlideShowTime = 1f; s.SlideCrossfadeTime = 0.5f; });
+        Scene<SlideChanger>("Slides", s => { s.Texture1 = t1; s.Texture2 = t2; s.SlideTextures = slides; s.SlideShowTime = 1f; s.SlideCrossfadeTime = 0.5f; });
 
         var blink = new exSpriteAnimClip { name = "blink" };
         blink.frameInfos.Add(new exSpriteAnimClip.FrameInfo { length = 0.3f });
-        var eye = BookTests.Scene("Eye", typeof(exSprite), typeof(exSpriteAnimation));
+        var eye = Scene("Eye", typeof(exSprite), typeof(exSpriteAnimation));
         eye.GetComponent<exSpriteAnimation>().animations.Add(blink);
-        var element = BookTests.Inactive<AnimatedElement>("Blinker", a => { a.AnimatedObject = eye; a.RandomPeriodMin = a.RandomPeriodMax = 0.5f; a.SpriteAnimationName = "blink"; });
+        var element = Scene<AnimatedElement>("Blinker", a => { a.AnimatedObject = eye; a.RandomPeriodMin = a.RandomPeriodMax = 0.5f; a.SpriteAnimationName = "blink"; });
         Assert.Equal(0f, eye.GetComponent<exSprite>().color.a);
 
         var walk = new AnimationClip { name = "walk", length = 1f };

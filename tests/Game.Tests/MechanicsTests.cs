@@ -86,25 +86,6 @@ public abstract class MechanicsScene : EngineTest
 
     protected string Last { get { return Events[Events.Count - 1]; } }
 
-    // Main camera (1 unit = 1 pixel, screen centre at the origin), touch controller, page input and picking.
-    protected static void Rig()
-    {
-        var cam = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-        cam.orthographic = true;
-        cam.orthographicSize = Screen.height / 2f;
-        cam.transform.position = new Vector3(0, 0, -10);
-        On(Go("input", 0, 0, typeof(TouchController), typeof(PageInput), typeof(PickingHelper)));
-    }
-
-    protected static void Press(Vector3 world, bool down)
-    {
-        Input.SetMousePosition(Camera.main.WorldToScreenPoint(world));
-        Input.SetMouseButton(0, down);
-        Engine.Step(1f / 60f);
-    }
-
-    protected static void Tap(Vector3 world) { Press(world, true); Press(world, false); }
-
     protected static void Tap(GameObject go) { Tap(go.transform.position); }
 
     protected static void TellerDone() { ActionEvent<Page.StartTellerIsDone>.Call(); }
@@ -147,7 +128,7 @@ public class MechanicsTests : MechanicsScene
     [Fact]
     public void BallGameThrowsToTheReadyKidAndSwapsSidesMissesOnTheWrongOne()
     {
-        Rig();
+        TouchRig();
         var ckcGo = Go("catchers", 0, 0, typeof(AutoSubscriber));
         var tkcGo = Go("throwers", 0, 0, typeof(AutoSubscriber));
         var changerGo = Go("changer");
@@ -206,7 +187,7 @@ public class MechanicsTests : MechanicsScene
     [Fact]
     public void OldMansSequenceAdvancesOnTheExpectedActionsAndResetsOnWrongOnes()
     {
-        Rig();
+        TouchRig();
         var pageGo = Go("page");
         var page = pageGo.AddComponent<Page>();
         var connector = pageGo.AddComponent<CEventsConnector>();
@@ -270,7 +251,7 @@ public class MechanicsTests : MechanicsScene
     [Fact]
     public void RefereeGivesTurnsAndTheKidThrowsAlongTheAimedParabola()
     {
-        Rig();
+        TouchRig();
         var judge = Go("judge", 0, 0, typeof(AutoSubscriber)).AddComponent<JudgeKidLogic>();
         judge.PauseBeforeNextFigure = 0.5f;
         var left = Go("left kid", -300, -100, typeof(AutoSubscriber)).AddComponent<ThrowingKidLogic>();
@@ -325,7 +306,7 @@ public class MechanicsTests : MechanicsScene
     [Fact]
     public void SnowballGrowsShrinksInWaterIsCarriedByGrandpaAndStopsAtTheFence()
     {
-        Rig();
+        TouchRig();
         var ball = Box<SnowBallLogic>(Go("snowball", 0, 0, typeof(AutoSubscriber)), 100, true);
         Set(ball, new { SnowBallChild = At(0, 0, ball.transform).gameObject, RotationTime = 1f, MinSize = 1f, MaxSize = 2f, ProgressStepTime = 0.5f, ProgressStepCount = 4, DecreaseProgressTime = 0.1f });
         var ded = Box<DedLogicS3>(Go("ded", 0, 200, typeof(AutoSubscriber), typeof(CTouchable)), 100);
@@ -389,7 +370,7 @@ public class MechanicsTests : MechanicsScene
     [Fact]
     public void FacePickerCyclesElementsPerPartAndLocksWhenAllAreRight()
     {
-        Rig();
+        TouchRig();
         var texts = new List<string>();
         var sub = GEvents.I.Subscribe<ServiceText.SetTaskText>(e => texts.Add(e.Text));
         var elements = Go("elements").AddComponent<ChangeElementController>();
@@ -454,7 +435,7 @@ public class MechanicsTests : MechanicsScene
     [Fact]
     public void GirlJumpsOnTapSpinsWhenHitAndObstaclesComeWithProgress()
     {
-        Rig();
+        TouchRig();
         var girl = Box<SnowGirlLogicS5>(Go("girl", 0, 0, typeof(AutoSubscriber)), 100, true);
         Set(girl, new { JumpTarget = At(0, 300), JumpTime = 0.25f, CollisionTime = 0.5f });
         var obstacles = Go("obstacles", 0, 0, typeof(AutoSubscriber)).AddComponent<CObstacleLogicS5>();
@@ -503,7 +484,7 @@ public class MechanicsTests : MechanicsScene
     [Fact]
     public void CatJumpsObstaclesAcceleratesAndFailsOffScreenAndStepsAreCounted()
     {
-        Rig();
+        TouchRig();
         var cat = Box<KotLogic>(Go("cat", 0, 0, typeof(AutoSubscriber)), 100, true);
         Set(cat, new { JumpTarget = At(0, 300, cat.transform), JumpTime = 0.25f, AccelerationDistance = 300f, AccelerationSpeed = 0.5f });
         var s6 = Go("controller").AddComponent<GameControllerS6>();
@@ -546,7 +527,7 @@ public class MechanicsTests : MechanicsScene
     [Fact]
     public void ParkourKidAimsJumpsAlongThePathFailsOnFinishAndRestarts()
     {
-        Rig();
+        TouchRig();
         var kid = Box<KidJumpingLogic>(Go("kid", -300, -100, typeof(AutoSubscriber)), 50, true);
         Set(kid, new { isFirst = true, isRight = false, ParabollaStartPoint = kid.transform, UpperBoard = At(0, 300), BottomBoard = At(0, -100), LeftBoard = At(-400, 0), RightBoard = At(400, 0), JumpTime = 0.5f, DotCount = 10, DotObj = DotPrefab() });
         Wire(kid.OnMoveToStartPos, kid.gameObject, "Activate");
@@ -587,7 +568,7 @@ public class MechanicsTests : MechanicsScene
     [Fact]
     public void RunnerRaisesZonesAndGrandpaPhasesOnlyInTheGreenZone()
     {
-        Rig();
+        TouchRig();
         var runner = Go("indicator").AddComponent<CRunnerIndicatorLogic>();
         runner.gameObject.AddComponent<AutoSubscriber>();
         Set(runner, new { Runner = new GameObject("runner"), LowerBoard = At(400, -200), UpperBoard = At(400, 200), GreenZoneLower = At(400, 50), GreenZoneUpper = At(400, 150), TimeCicle = 1f, TimeCicleIncrease = 2f });
@@ -626,7 +607,7 @@ public class MechanicsTests : MechanicsScene
     [Fact]
     public void SpeedIndicatorRunsDownRefillsOnTapsAndDrivesScrollAndPitch()
     {
-        Rig();
+        TouchRig();
         var area = Go("back", 0, 0, typeof(MeshRenderer)).AddComponent<CAreaObjectLogic>();
         area.renderer.material = new Material(Shader.Find("Diffuse"));
         var speed = Go("speed", 0, 0, typeof(AutoSubscriber)).AddComponent<SpeedIndicator>();
@@ -677,7 +658,7 @@ public class MechanicsTests : MechanicsScene
     [Fact]
     public void UiHeightFollowsTheScreenAspectAndATouchedObjectScalesItsSprite()
     {
-        Rig();
+        TouchRig();
         Screen.width = 1280;
         Screen.height = 720;
         var root = Go("ui root", 0, 0, typeof(AdjustUI)).GetComponent<UIRoot>();

@@ -5,114 +5,47 @@ using Xunit;
 
 public class MinigamesTests : EngineTest
 {
-    // A page scene's input: main camera (1 world unit = 1 pixel, origin at the screen centre), touches, picking, page input.
-    static void InputScene()
-    {
-        var cam = new GameObject("Main Camera");
-        cam.tag = "MainCamera";
-        var c = cam.AddComponent<Camera>();
-        c.orthographic = true;
-        c.orthographicSize = Screen.height / 2f;
-        cam.transform.position = new Vector3(0, 0, -100);
-        Obj("Input", typeof(TouchController), typeof(PickingHelper), typeof(PageInput));
-        Engine.Step(0.02f);
-    }
-
-    // An object as a scene holds it: all its components in place before they wake.
-    static GameObject Obj(string name, params Type[] components)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        foreach (Type t in components) go.AddComponent(t);
-        go.SetActive(true);
-        return go;
-    }
-
-    static T Obj<T>(string name) where T : Component { return Obj(name, typeof(T)).GetComponent<T>(); }
-
-    static Vector3 Screen2(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
-
-    static void Press(Vector3 world, bool down)
-    {
-        Input.SetMousePosition(Screen2(world));
-        Input.SetMouseButton(0, down);
-        Engine.Step(0.02f);
-    }
-
-    static void Tap(Vector3 world) { Press(world, true); Press(world, false); }
-
-    // Drags with the mouse device; `during` runs while the touch is held over `to`.
-    static void Drag(Vector3 from, Vector3 to, Action during = null)
-    {
-        Press(from, true);
-        Press((from + to) / 2, true);
-        Press(to, true);
-        if (during != null) during();
-        Press(to, false);
-    }
-
-    static T Put<T>(string name, Vector3 at, float size = 60) where T : Component
-    {
-        var go = new GameObject(name);
-        go.transform.position = at;
-        go.AddComponent<BoxCollider>().size = new Vector3(size, size, 1);
-        return go.AddComponent<T>();
-    }
-
-    static List<TellerIcon.IconActionType> Icons(out GEvents.ISubscriber sub)
+    List<TellerIcon.IconActionType> Icons()
     {
         var got = new List<TellerIcon.IconActionType>();
-        sub = GEvents.I.Subscribe<TellerIcon.IconAction>(e => got.Add(e.Action));
+        Watch<TellerIcon.IconAction>(e => got.Add(e.Action));
         return got;
     }
 
-    static AudioClip Clip(string name) { return AudioClip.Create(name, 4410, 1, 44100, false); }
-
     // The scene's sound manager with its named channels; returns the names of the clips started.
-    static List<string> Sounds(out GEvents.ISubscriber sub, params string[] channels)
+    List<string> Sounds(params string[] channels)
     {
-        var manager = Obj("Sounds", typeof(SoundManager));
-        foreach (string name in channels)
-        {
-            var channel = new GameObject(name).AddComponent<SoundChannel>();
-            channel.ChannelName = name;
-            channel.transform.parent = manager.transform;
-        }
+        Channels(channels);
         var got = new List<string>();
-        sub = GEvents.I.Subscribe<SoundCalls.BeforeSoundStarted>(e => got.Add(e.Source.clip.name));
+        Watch<SoundCalls.BeforeSoundStarted>(e => got.Add(e.Source.clip.name));
         return got;
     }
 
     [Fact]
     public void PaintHintsColoursAreasByDragAndEndsWhenAllAreColoured()
     {
-        InputScene();
-        Obj("Progress", typeof(ProgressTextHelper));
-        var game = Obj<CPaintGame>("Paint");
+        TouchRig();
+        Scene("Progress", typeof(ProgressTextHelper));
+        var game = Scene<CPaintGame>("Paint");
         game.ShowHintTime = 1;
         game.ColorMaterial = new Material(Shader.Find("Unlit/Transparent"));
         game.Colors.Add(new CPaintGame.ColorEntry { Index = 1, Color = Color.red });
         game.Colors.Add(new CPaintGame.ColorEntry { Index = 2, Color = Color.blue });
-        Func<int, float, PaintColorSource> source = (index, y) =>
+        Func<int, float, PaintColorSource> source = (index, y) => Scene<PaintColorSource>("source", s =>
         {
-            var go = new GameObject("source");
-            go.SetActive(false);
-            go.transform.position = new Vector3(-300, y, 0);
-            var s = go.AddComponent<PaintColorSource>();
+            s.transform.position = new Vector3(-300, y, 0);
             s.ColorIndex = index;
-            go.SetActive(true);
-            return s;
-        };
+        });
         var red = source(1, 100);
         var blue = source(2, -100);
-        var areaA = Put<PaintColorDestination>("area A", new Vector3(100, 0, 0), 100);
+        var areaA = Put<PaintColorDestination>("area A", 100, 0, 0, 100);
         areaA.ColorIndex = 1;
-        var areaB = Put<PaintColorDestination>("area B", new Vector3(300, 0, 0), 100);
+        var areaB = Put<PaintColorDestination>("area B", 300, 0, 0, 100);
         areaB.ColorIndex = 2;
         var spriteA = areaA.gameObject.AddComponent<exSprite>();
         var spriteB = areaB.gameObject.AddComponent<exSprite>();
         ProgressTextHelper.InitializeProgress.Call(2);
-        var icons = Icons(out var sub);
+        var icons = Icons();
 
         Page.StartTellerIsDone.Call();
         Engine.Run(0.5f);
@@ -150,31 +83,29 @@ public class MinigamesTests : EngineTest
         Assert.False(game.OnDone.IsRaised);
         Engine.Run(0.6f);
         Assert.True(game.OnDone.IsRaised);
-        sub.Unsubscribe();
         Assert.Equal(new[] { TellerIcon.IconActionType.Wrong, TellerIcon.IconActionType.Good, TellerIcon.IconActionType.Good }, icons);
     }
 
     [Fact]
     public void PuzzleShufflesCellsSwapsThemByDragAndFadesWhenSolved()
     {
-        InputScene();
-        var sounds = Sounds(out var soundSub, "Default");
+        TouchRig();
+        var sounds = Sounds("Default");
         int initialized = 0, done = 0;
-        var s1 = GEvents.I.Subscribe<CPuzzleGame.PuzzleInitialized>(e => initialized++);
-        var s2 = GEvents.I.Subscribe<CPuzzleGame.PuzzleDone>(e => done++);
+        Watch<CPuzzleGame.PuzzleInitialized>(e => initialized++);
+        Watch<CPuzzleGame.PuzzleDone>(e => done++);
         var picture = new GameObject("picture", typeof(MeshRenderer));
-        var go = new GameObject("Puzzle");
-        go.SetActive(false);
-        var game = go.AddComponent<CPuzzleGame>();
-        game.HideObjects = new GameObject[0];
-        game.CellMaterial = new Material(Shader.Find("Unlit/Texture"));
-        game.CellWidth = game.CellHeight = 100;
-        game.CellsXCount = game.CellsYCount = 2;
-        game.FadeoutTime = 0.2f;
-        game.CellPickedSound = Clip("picked");
-        game.CellSwappedSound = Clip("swapped");
-        game.PuzzleDoneSound = Clip("done");
-        go.SetActive(true);
+        var game = Scene<CPuzzleGame>("Puzzle", g =>
+        {
+            g.HideObjects = new GameObject[0];
+            g.CellMaterial = new Material(Shader.Find("Unlit/Texture"));
+            g.CellWidth = g.CellHeight = 100;
+            g.CellsXCount = g.CellsYCount = 2;
+            g.FadeoutTime = 0.2f;
+            g.CellPickedSound = Clip("picked");
+            g.CellSwappedSound = Clip("swapped");
+            g.PuzzleDoneSound = Clip("done");
+        });
         Engine.Step(0.02f);
 
         Assert.Equal(1, initialized);
@@ -203,9 +134,6 @@ public class MinigamesTests : EngineTest
         }
         Assert.Equal(0, done);
         Engine.Run(0.3f);
-        s1.Unsubscribe();
-        s2.Unsubscribe();
-        soundSub.Unsubscribe();
         Assert.Equal(1, done);
         Assert.True(game.OnPuzzleDone.IsRaised);
         Assert.True(game.OnCellSwapped.IsRaised);
@@ -217,28 +145,24 @@ public class MinigamesTests : EngineTest
 
     static CChainItem Link(string name, Vector3 at, int index, string uid = "")
     {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        go.transform.position = at;
-        go.AddComponent<BoxCollider>().size = new Vector3(60, 60, 1);
-        var item = go.AddComponent<CChainItem>();
-        item.ChainIndex = index;
-        item.ItemUid = uid;
-        item.ConnectorParent = new GameObject("top").AddComponent<CChainConnector>();
-        item.ConnectorParent.transform.parent = go.transform;
-        item.ConnectorParent.transform.localPosition = new Vector3(0, 30, 0);
-        item.ConnectorChild = new GameObject("bottom").AddComponent<CChainConnector>();
-        item.ConnectorChild.transform.parent = go.transform;
-        item.ConnectorChild.transform.localPosition = new Vector3(0, -30, 0);
-        go.SetActive(true);
-        return item;
+        return Put<CChainItem>(name, at.x, at.y, at.z, 60, item =>
+        {
+            item.ChainIndex = index;
+            item.ItemUid = uid;
+            item.ConnectorParent = new GameObject("top").AddComponent<CChainConnector>();
+            item.ConnectorParent.transform.parent = item.transform;
+            item.ConnectorParent.transform.localPosition = new Vector3(0, 30, 0);
+            item.ConnectorChild = new GameObject("bottom").AddComponent<CChainConnector>();
+            item.ConnectorChild.transform.parent = item.transform;
+            item.ConnectorChild.transform.localPosition = new Vector3(0, -30, 0);
+        });
     }
 
     [Fact]
     public void MemoChainAttachesAllowedItemsReportsOrderAndCompletes()
     {
-        InputScene();
-        var observer = Obj<CChainObserver>("Observer");
+        TouchRig();
+        var observer = Scene<CChainObserver>("Observer");
         var root = Link("root", new Vector3(0, 100, 0), 0);
         root.IsRoot = root.IsFixed = true;
         root.RequiredChainLength = 3;
@@ -290,31 +214,29 @@ public class MinigamesTests : EngineTest
 
     static CollectItemAutoConstructor Group(string name, string itemName, bool bad, params Vector3[] at)
     {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        for (int i = 0; i < at.Length; i++) Child(go, name + i, at[i]);
-        var auto = go.AddComponent<CollectItemAutoConstructor>();
-        auto.ItemUID = itemName;
-        auto.BadItems = bad;
-        auto.TouchClip = Clip("touch");
-        auto.ReturnClip = Clip("back");
-        go.SetActive(true);
-        return auto;
+        return Scene<CollectItemAutoConstructor>(name, auto =>
+        {
+            for (int i = 0; i < at.Length; i++) Child(auto.gameObject, name + i, at[i]);
+            auto.ItemUID = itemName;
+            auto.BadItems = bad;
+            auto.TouchClip = Clip("touch");
+            auto.ReturnClip = Clip("back");
+        });
     }
 
     [Fact]
     public void CollectorTakesItemsByUidRejectsOthersAndLetsThemOutAgain()
     {
-        InputScene();
-        var sounds = Sounds(out var soundSub, "Default");
+        TouchRig();
+        var sounds = Sounds("Default");
         var names = Make<ItemsClass>();
         names.Items = new List<ItemsClass.ItemClass> { new ItemsClass.ItemClass { Uid = "u-apple", Name = "apple" } };
-        var basket = Put<CItemsCollector>("basket", new Vector3(300, 0, 10), 300);
+        var basket = Put<CItemsCollector>("basket", 300, 0, 10, 300);
         basket.Items.Add(new CItemsCollector.ItemDesc { ItemUid = "u-apple" });
         basket.Items.Add(new CItemsCollector.ItemDesc { ItemUid = "u-pear" });
         var apples = Group("apple", "apple", false, new Vector3(-300, 100, 0), new Vector3(-200, 100, 0)).GetComponentsInChildren<CCollectedItem>();
         var stone = Group("stone", "", true, new Vector3(-300, -100, 0)).GetComponentInChildren<CCollectedItem>();
-        var pear = Put<CCollectedItem>("pear", new Vector3(-300, -250, 0), 40);
+        var pear = Put<CCollectedItem>("pear", -300, -250, 0, 40);
         pear.AllowDrag = pear.AllowUnCollect = true;
         pear.ItemUid = "u-pear";
         Assert.Equal(2, apples.Length);
@@ -352,13 +274,12 @@ public class MinigamesTests : EngineTest
         Drag(apples[0].transform.position, new Vector3(0, -300, 0));
         Assert.True(apples[0].IsCollected);
         Assert.True(Vector3.Distance(new Vector3(250, 50, 0), apples[0].transform.position) < 0.01f);
-        soundSub.Unsubscribe();
     }
 
     [Fact]
     public void PegsPinItemsByClassAndLetThemOff()
     {
-        InputScene();
+        TouchRig();
         var go = new GameObject("board");
         go.SetActive(false);
         var pegs = new[] { Child(go, "peg1", new Vector3(200, 100, 0), 80), Child(go, "peg2", new Vector3(200, -100, 0), 80) };
@@ -375,7 +296,7 @@ public class MinigamesTests : EngineTest
         go.SetActive(true);
         Func<string, string, float, CPinnedItem> item = (name, uid, y) =>
         {
-            var i = Put<CPinnedItem>(name, new Vector3(-300, y, 0), 40);
+            var i = Put<CPinnedItem>(name, -300, y, 0, 40);
             i.ItemUid = uid;
             return i;
         };
@@ -415,14 +336,7 @@ public class MinigamesTests : EngineTest
     {
         var copy = new GameObject(name + " copy").AddComponent<exSprite>();
         copy.transform.position = at;
-        var go = new GameObject(name);
-        go.SetActive(false);
-        go.transform.position = at;
-        go.AddComponent<BoxCollider>().size = new Vector3(50, 50, 1);
-        var h = go.AddComponent<HiddenObject>();
-        h.HiddenCopy = copy.gameObject;
-        go.SetActive(true);
-        return h;
+        return Put<HiddenObject>(name, at.x, at.y, 0, 50, h => h.HiddenCopy = copy.gameObject);
     }
 
     static int Processed()
@@ -433,13 +347,13 @@ public class MinigamesTests : EngineTest
     [Fact]
     public void HiddenObjectsCountOnceShowCopiesSoundMissesAndFinish()
     {
-        InputScene();
-        var sounds = Sounds(out var soundSub, "Default");
-        var icons = Icons(out var iconSub);
+        TouchRig();
+        var sounds = Sounds("Default");
+        var icons = Icons();
         int done = 0;
-        var doneSub = GEvents.I.Subscribe<Page.GameIsDone>(e => done++);
-        Obj("Progress", typeof(ProgressTextHelper));
-        var observer = Obj<HiddenObjectSceneObserver>("Observer");
+        Watch<Page.GameIsDone>(e => done++);
+        Scene("Progress", typeof(ProgressTextHelper));
+        var observer = Scene<HiddenObjectSceneObserver>("Observer");
         observer.ClickSound = Clip("miss");
         observer.ObjectClickSound = Clip("found");
         var cup = Hidden("cup", new Vector3(-200, 0, 0));
@@ -461,9 +375,6 @@ public class MinigamesTests : EngineTest
 
         Tap(key.transform.position);
         Engine.Step(0.02f);
-        doneSub.Unsubscribe();
-        soundSub.Unsubscribe();
-        iconSub.Unsubscribe();
         Assert.Equal(1, done);
         Assert.Equal(new[] { TellerIcon.IconActionType.Good, TellerIcon.IconActionType.Good }, icons);
     }
@@ -471,13 +382,13 @@ public class MinigamesTests : EngineTest
     [Fact]
     public void HiddenObjectsLeftOutForTheScreenAspectAreShownAndNotCounted()
     {
-        InputScene();
+        TouchRig();
         int done = 0;
-        var doneSub = GEvents.I.Subscribe<Page.GameIsDone>(e => done++);
-        Obj("Progress", typeof(ProgressTextHelper));
+        Watch<Page.GameIsDone>(e => done++);
+        Scene("Progress", typeof(ProgressTextHelper));
         var cup = Hidden("cup", new Vector3(-200, 0, 0));
         var key = Hidden("key", new Vector3(200, 100, 0));
-        var observer = Obj<HiddenObjectSceneObserver>("Observer");
+        var observer = Scene<HiddenObjectSceneObserver>("Observer");
         observer.Filter.Add(new HiddenObjectSceneObserver.ExcludeFilter { ScreenAspectRatio = 4f / 3, Objects = new List<HiddenObject> { cup } });
         observer.Filter.Add(new HiddenObjectSceneObserver.ExcludeFilter { ScreenAspectRatio = 16f / 9, Objects = new List<HiddenObject> { key } });
         ProgressTextHelper.InitializeProgress.Call(2);
@@ -490,7 +401,6 @@ public class MinigamesTests : EngineTest
         Assert.Equal(0, Processed());
         Tap(key.transform.position);
         Engine.Step(0.02f);
-        doneSub.Unsubscribe();
         Assert.Equal(1, done);
     }
 }

@@ -292,34 +292,9 @@ public class OtherGamesTests : EngineTest
     // A mouse press at from, a move to to, and the release there.
     static void Drag(float x0, float y0, float x1, float y1)
     {
-        Input.SetMousePosition(new Vector3(x0, y0));
-        Input.SetMouseButton(0, true);
-        Engine.Step(0.02f);
-        Input.SetMousePosition(new Vector3(x1, y1));
-        Engine.Step(0.02f);
-        Input.SetMouseButton(0, false);
-        Engine.Step(0.02f);
-    }
-
-    // A scene object: all its components are on it, fields set, before it wakes (AutoSubscriber sees them all).
-    static T Scene<T>(Action<T> setup = null) where T : Component
-    {
-        var go = new GameObject(typeof(T).Name);
-        go.SetActive(false);
-        T c = go.AddComponent<T>();
-        if (setup != null) setup(c);
-        go.SetActive(true);
-        return c;
-    }
-
-    static Camera MainCamera(float size)
-    {
-        var cam = Make<Camera>("Main Camera");
-        cam.tag = "MainCamera";
-        cam.orthographic = true;
-        cam.orthographicSize = size;
-        cam.transform.position = new Vector3(0, 0, -10);
-        return cam;
+        Mouse(new Vector3(x0, y0), true);
+        Mouse(new Vector3(x1, y1), true);
+        Mouse(new Vector3(x1, y1), false);
     }
 
     static GameObject Child(GameObject parent, string name, params Type[] components)
@@ -335,7 +310,7 @@ public class OtherGamesTests : EngineTest
         using (var server = new CatalogueServer(Catalogue(1, FiveGames)))
         using (var events = new Events2())
         {
-            MainCamera(384);
+            MainCamera();
             Scene<TouchController>();
             Scene<ScreenScrollHelper>();
             var prefab = new GameObject("Game Icon");
@@ -349,7 +324,7 @@ public class OtherGamesTests : EngineTest
             Engine.MakePrefab(prefab);
 
             Provider2(server.Url);
-            var maker = Scene<OtherGamesSceneMaker>(m =>
+            var maker = Scene<OtherGamesSceneMaker>(null, m =>
             {
                 m.IconPrefab = prefab;
                 m.LoadingIconStub = new Texture2D(200, 200);
@@ -402,10 +377,7 @@ public class OtherGamesTests : EngineTest
         using (var events = new Events2())
         {
             Engine.SetLayerName(8, "Gui 2D");
-            MainCamera(384);
-            Scene<TouchController>();
-            Scene<PickingHelper>();
-            Scene<PageInput>();
+            TouchRig();
             var button = Scene<ButtonShowOtherGames2>();
             button.gameObject.AddComponent<BoxCollider>().size = new Vector3(100, 100, 1);
             Provider2(server.Url);
@@ -524,7 +496,7 @@ public class OtherGamesTests : EngineTest
     {
         var root = Make<UIRoot>();
         Screen.height = 1536;
-        Scene<ApplyUIRootHeight>(a => a.HeightSettigns = new List<ApplyUIRootHeight.HeightEntry>
+        Scene<ApplyUIRootHeight>(null, a => a.HeightSettigns = new List<ApplyUIRootHeight.HeightEntry>
         {
             new ApplyUIRootHeight.HeightEntry { ScreenHeight = 768, UIManualHeight = 900 },
             new ApplyUIRootHeight.HeightEntry { ScreenHeight = 1536, UIManualHeight = 1000 },
@@ -532,8 +504,8 @@ public class OtherGamesTests : EngineTest
         Assert.Equal(1000, root.manualHeight);
 
         Screen.height = 768;
-        MainCamera(384);
-        var viewport = Scene<UIViewport>(v =>
+        MainCamera();
+        var viewport = Scene<UIViewport>(null, v =>
         {
             v.topLeft = new GameObject("Top Left").transform;
             v.topLeft.position = new Vector3(-256, 192);

@@ -19,8 +19,8 @@ public class PathsTests : EngineTest
     [Fact]
     public void SimplePathWalksStepByStepOnTouchesAndRejectsWrongSteps()
     {
-        var cam = MainCamera();
-        Scene<PickingHelper>("picking", p => { });
+        var cam = MainCamera(5);
+        Scene<PickingHelper>("picking");
         var walker = new GameObject("walker");
         walker.transform.position = new Vector3(-4, 0, 0);
         var steps = new List<GameObject>();

@@ -29,17 +29,6 @@ public abstract class ShopTest : EngineTest
         public void Dispose() { subs.ForEach(s => s.Unsubscribe()); }
     }
 
-    // Adds a component the way a loaded scene holds it: every component in place before the object wakes.
-    protected static T Scene<T>(string name = null, Action<T> setup = null) where T : Component
-    {
-        var go = new GameObject(name ?? typeof(T).Name);
-        go.SetActive(false);
-        var c = go.AddComponent<T>();
-        setup?.Invoke(c);
-        go.SetActive(true);
-        return c;
-    }
-
     protected static GameInfo MakeShopGame()
     {
         var manager = Make<PurchaseManager>("Purchase Manager");
@@ -51,7 +40,7 @@ public abstract class ShopTest : EngineTest
     protected static void MakeCameras()
     {
         Engine.SetLayerName(GuiLayer, "Gui 2D");
-        Scene<Camera>("Main Camera", c => { c.orthographic = true; c.tag = "MainCamera"; c.transform.position = new Vector3(0, 0, -10); });
+        TouchRig(5);
         Scene<UICamera>("UI Camera", u =>
         {
             var c = u.GetComponent<Camera>();
@@ -59,7 +48,6 @@ public abstract class ShopTest : EngineTest
             c.cullingMask = 1 << GuiLayer;
             c.transform.position = GuiOrigin + new Vector3(0, 0, -10);
         });
-        Scene<TouchController>("Input", t => { t.gameObject.AddComponent<PageInput>(); t.gameObject.AddComponent<PickingHelper>(); });
     }
 
     protected static GameObject Widget(string name, Transform parent, float x, float y, params Type[] components)
@@ -75,11 +63,9 @@ public abstract class ShopTest : EngineTest
     protected static void Click(GameObject target)
     {
         var camera = target.layer == GuiLayer ? UICamera.FindCameraForLayer(GuiLayer).GetComponent<Camera>() : Camera.main;
-        Input.SetMousePosition(camera.WorldToScreenPoint(target.transform.position));
-        Input.SetMouseButton(0, true);
-        Engine.Step(0.02f);
-        Input.SetMouseButton(0, false);
-        Engine.Step(0.02f);
+        Vector3 at = camera.WorldToScreenPoint(target.transform.position);
+        Mouse(at, true);
+        Mouse(at, false);
     }
 }
 

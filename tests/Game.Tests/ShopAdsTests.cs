@@ -292,11 +292,9 @@ public class ShopAdsTests : ShopTest
 
     static void PressScreenCenter()
     {
-        Input.SetMousePosition(new Vector3(Screen.width / 2, Screen.height / 2));
-        Input.SetMouseButton(0, true);
-        Engine.Step(0.02f);
-        Input.SetMouseButton(0, false);
-        Engine.Step(0.02f);
+        var centre = new Vector3(Screen.width / 2, Screen.height / 2);
+        Mouse(centre, true);
+        Mouse(centre, false);
     }
 
     [Fact]

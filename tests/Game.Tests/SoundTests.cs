@@ -5,30 +5,10 @@ using static ActionsTests;
 
 public class SoundTests : EngineTest
 {
-    internal static AudioClip Clip(string name, float seconds)
-    {
-        return AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false);
-    }
-
-    internal static SoundManager Manager(params string[] channels)
-    {
-        var go = new GameObject("SoundManager");
-        go.SetActive(false);
-        var manager = go.AddComponent<SoundManager>();
-        foreach (string name in channels)
-        {
-            var channel = new GameObject(name).AddComponent<SoundChannel>();
-            channel.ChannelName = name;
-            channel.transform.parent = manager.transform;
-        }
-        go.SetActive(true);
-        return manager;
-    }
-
     [Fact]
     public void ChannelsPlayRepeatLoopSingleSoundAndAttenuate()
     {
-        var manager = Manager("Fx", "Voice");
+        var manager = Channels("Fx", "Voice");
         var voice = SoundCalls.GetChannel.Call("Voice");
         voice.IsSingleSound = true;
         voice.FadeOutTime = 0.2f;
@@ -69,7 +49,7 @@ public class SoundTests : EngineTest
     [Fact]
     public void SoundHostPlaysByNameInSequenceAndShuffled()
     {
-        Manager("Fx");
+        Channels("Fx");
         var host = Make<CSoundHost>("host");
         CSoundHost.SoundEntry Entry(string name) { return new CSoundHost.SoundEntry { Name = name, Clip = Clip(name, 0.1f) }; }
         host.Groups = new List<CSoundHost.SoundGroup>
@@ -124,7 +104,7 @@ public class SoundTests : EngineTest
     [Fact]
     public void PlaySoundActionUsesHostSourcePointOrChannelAndStopSoundStopsIt()
     {
-        Manager("Fx");
+        Channels("Fx");
         var speaker = new GameObject("speaker").AddComponent<AudioSource>();
         var spot = new GameObject("spot");
         spot.transform.position = new Vector3(1, 2, 3);
