@@ -196,12 +196,11 @@ public class ActionsTests : EngineTest
         var yes = RecordAction.On(branch.OnTrueAction, host);
         var no = RecordAction.On(branch.OnFalseAction, host);
         var uids = new List<string>();
-        var sub = GEvents.I.Subscribe<PageCalls.RaiseEvent>(e => uids.Add(e.EventUid));
+        Watch<PageCalls.RaiseEvent>(e => uids.Add(e.EventUid));
         Add<ActionPageEvent>(split, host, a => a.EventUid = "door-open");
         split.Raise(box);
         flag.On = true;
         split.Raise(mark);
-        sub.Unsubscribe();
         Assert.Equal(new[] { "box" }, no.Got);
         Assert.Equal(new[] { "mark" }, yes.Got);
         Assert.Equal(new[] { "door-open", "door-open" }, uids);

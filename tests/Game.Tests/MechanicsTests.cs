@@ -372,7 +372,7 @@ public class MechanicsTests : MechanicsScene
     {
         TouchRig();
         var texts = new List<string>();
-        var sub = GEvents.I.Subscribe<ServiceText.SetTaskText>(e => texts.Add(e.Text));
+        Watch<ServiceText.SetTaskText>(e => texts.Add(e.Text));
         var elements = Go("elements").AddComponent<ChangeElementController>();
         var parts = Go("parts", 0, 0, typeof(AutoSubscriber)).AddComponent<ChangePartController>();
         Set(parts, new { ElementController = elements.gameObject, HorizontalArrow = new GameObject("arrow"), TaskHeaders = new[] { "Hair", "Eye", "Nose", "Mouth", "Body" }, PartPositions = new Transform[5] });
@@ -424,7 +424,6 @@ public class MechanicsTests : MechanicsScene
         }
         int count = Events.Count;
         Tap(right);
-        sub.Unsubscribe();
         Assert.Equal(count, Events.Count);
         Assert.True(all.TrueForAll(e => e.Element.activeSelf == e.isTrue));
         Assert.Equal(new[] { "HAIR", "EYE", "NOSE", "MOUTH", "BODY", "HAIR" }, texts);

@@ -250,36 +250,26 @@ public class OtherGamesTests : EngineTest
     {
         var log = new List<string>();
         List<OtherGamesDataProvider.GameEntry> loaded = null, finished = null;
-        var subs = new[]
+        Watch<OtherGamesEvents.StartLoading>(e => log.Add("start"));
+        Watch<OtherGamesEvents.GamesDataLoaded>(e => { log.Add("loaded"); loaded = e.GameEntries; });
+        Watch<OtherGamesEvents.FinishInitializeData>(e => { log.Add("data"); finished = e.GameEntries; });
+        Watch<OtherGamesEvents.FinishLoading>(e => log.Add("finish"));
+        using (var server = new CatalogueServer(Catalogue(1)))
         {
-            GEvents.I.Subscribe<OtherGamesEvents.StartLoading>(e => log.Add("start")),
-            GEvents.I.Subscribe<OtherGamesEvents.GamesDataLoaded>(e => { log.Add("loaded"); loaded = e.GameEntries; }),
-            GEvents.I.Subscribe<OtherGamesEvents.FinishInitializeData>(e => { log.Add("data"); finished = e.GameEntries; }),
-            GEvents.I.Subscribe<OtherGamesEvents.FinishLoading>(e => log.Add("finish")),
-        };
-        try
-        {
-            using (var server = new CatalogueServer(Catalogue(1)))
-            {
-                Application.platform = RuntimePlatform.Android;
-                var provider = Make<OtherGamesDataProvider>();
-                provider.RemoteUrl = server.Url;
-                provider.SkipTitle.Add("skip");
-                RunUntil(() => log.Contains("finish"));
+            Application.platform = RuntimePlatform.Android;
+            var provider = Make<OtherGamesDataProvider>();
+            provider.RemoteUrl = server.Url;
+            provider.SkipTitle.Add("skip");
+            RunUntil(() => log.Contains("finish"));
 
-                Assert.Equal(new[] { "start", "loaded", "data", "finish" }, log);
-                Assert.Equal("POST /games.php platform=android", server.Requests[0]);
-                Assert.Equal(new[] { "Cat\\Book", "Dog" }, loaded.Select(g => g.Title));
-                Assert.Same(provider.GameEntries, finished);
-                Assert.Equal(new object[] { "Cat\\Book", "market://cat", OtherGamesDataProvider.GameStatus.New, 64 },
-                    new object[] { finished[0].Title, finished[0].AppUrl, finished[0].Status, finished[0].Texture.width });
-                Assert.Equal(2, finished.Count);
-                Assert.True(File.Exists(Path.Combine(CacheDir, "icons", "dog.png")));
-            }
-        }
-        finally
-        {
-            Array.ForEach(subs, s => s.Unsubscribe());
+            Assert.Equal(new[] { "start", "loaded", "data", "finish" }, log);
+            Assert.Equal("POST /games.php platform=android", server.Requests[0]);
+            Assert.Equal(new[] { "Cat\\Book", "Dog" }, loaded.Select(g => g.Title));
+            Assert.Same(provider.GameEntries, finished);
+            Assert.Equal(new object[] { "Cat\\Book", "market://cat", OtherGamesDataProvider.GameStatus.New, 64 },
+                new object[] { finished[0].Title, finished[0].AppUrl, finished[0].Status, finished[0].Texture.width });
+            Assert.Equal(2, finished.Count);
+            Assert.True(File.Exists(Path.Combine(CacheDir, "icons", "dog.png")));
         }
     }
 
@@ -513,18 +503,11 @@ public class OtherGamesTests : EngineTest
             v.bottomRight.position = new Vector3(256, -192);
         });
         int announced = 0;
-        var sub = GEvents.I.Subscribe<OtherGamesNotification.StartOtherGamesScene>(e => announced++);
-        try
-        {
-            Make<OtherGamesNotification>();
-            Engine.Step(0.02f);
-            Assert.Equal(new Rect(0.25f, 0.25f, 0.5f, 0.5f), viewport.camera.rect);
-            Assert.Equal(0.5f, viewport.camera.orthographicSize);
-            Assert.Equal(1, announced);
-        }
-        finally
-        {
-            sub.Unsubscribe();
-        }
+        Watch<OtherGamesNotification.StartOtherGamesScene>(e => announced++);
+        Make<OtherGamesNotification>();
+        Engine.Step(0.02f);
+        Assert.Equal(new Rect(0.25f, 0.25f, 0.5f, 0.5f), viewport.camera.rect);
+        Assert.Equal(0.5f, viewport.camera.orthographicSize);
+        Assert.Equal(1, announced);
     }
 }

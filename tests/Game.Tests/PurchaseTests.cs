@@ -13,20 +13,14 @@ public abstract class ShopTest : EngineTest
     protected const int GuiLayer = 8;
     protected static readonly Vector3 GuiOrigin = new Vector3(1000, 0, 0);
 
-    // Records the purchase events; unsubscribes on Dispose.
-    protected sealed class PurchaseLog : IDisposable
+    // Records the purchase events.
+    protected List<string> PurchaseLog()
     {
-        public readonly List<string> Lines = new List<string>();
-        readonly List<GEvents.ISubscriber> subs = new List<GEvents.ISubscriber>();
-
-        public PurchaseLog()
-        {
-            subs.Add(GEvents.I.Subscribe<PurchaseWasStarted>(e => Lines.Add("started " + e.Product)));
-            subs.Add(GEvents.I.Subscribe<PurchaseWasFinished>(e => Lines.Add((e.Success ? "paid " : "failed ") + e.Product)));
-            subs.Add(GEvents.I.Subscribe<GameInfo.GameUnlocked>(e => Lines.Add("unlocked")));
-        }
-
-        public void Dispose() { subs.ForEach(s => s.Unsubscribe()); }
+        var lines = new List<string>();
+        Watch<PurchaseWasStarted>(e => lines.Add("started " + e.Product));
+        Watch<PurchaseWasFinished>(e => lines.Add((e.Success ? "paid " : "failed ") + e.Product));
+        Watch<GameInfo.GameUnlocked>(e => lines.Add("unlocked"));
+        return lines;
     }
 
     protected static GameInfo MakeShopGame()
@@ -76,7 +70,7 @@ public class PurchaseTests : ShopTest
     {
         Application.isEditor = true;
         var info = MakeShopGame();
-        using var log = new PurchaseLog();
+        var log = PurchaseLog();
         GA.Events.Clear();
 
         Product product = null;
@@ -90,7 +84,7 @@ public class PurchaseTests : ShopTest
         DevmodePurchase.TestSetPurchaseOutcome(true);
         info.UnlockGame();
         Assert.True(info.GameIsUnlocked);
-        Assert.Equal(new[] { "started game.unlock", "failed game.unlock", "started game.unlock", "unlocked", "paid game.unlock" }, log.Lines);
+        Assert.Equal(new[] { "started game.unlock", "failed game.unlock", "started game.unlock", "unlocked", "paid game.unlock" }, log);
         Assert.Contains("Design GameUnlockedAfterPurchase", GA.Events);
     }
 
@@ -136,7 +130,7 @@ public class PurchaseTests : ShopTest
         try
         {
             var info = LaunchOnAndroid();
-            using var log = new PurchaseLog();
+            var log = PurchaseLog();
             GA.Events.Clear();
             EtceteraAndroid.Calls.Clear();
             Product product = null;
@@ -152,7 +146,7 @@ public class PurchaseTests : ShopTest
             info.UnlockGame();
             Engine.Run(0.1f);
             Assert.True(info.GameIsUnlocked);
-            Assert.Equal(new[] { "started game.unlock", "failed game.unlock", "started game.unlock", "unlocked", "paid game.unlock" }, log.Lines);
+            Assert.Equal(new[] { "started game.unlock", "failed game.unlock", "started game.unlock", "unlocked", "paid game.unlock" }, log);
             Assert.Contains("Business Purchased USD 99", GA.Events);
             Assert.Contains("Design ProductWasPurchased:product:com.book.unlock", GA.Events);
             Assert.Equal("hideProgressDialog", EtceteraAndroid.Calls[EtceteraAndroid.Calls.Count - 1]);

@@ -169,22 +169,15 @@ public class ShopAdsTests : ShopTest
         Assert.True(shop.IsVisible);
         Assert.Equal("0.00", shop.LabelPrice.text);
         bool? buyEnabledWhilePaying = null;
-        var sub = GEvents.I.Subscribe<PurchaseWasStarted>(e => buyEnabledWhilePaying = shop.ButtonBuy.GetComponent<UIButton>().isEnabled);
-        try
-        {
-            Click(shop.ButtonRestore);
-            Assert.Equal("Message: There is no products to restore [OK]", UserNotifications.Instance.LastNotification);
-            Engine.Run(0.6f);
-            Assert.False(shop.IsVisible); // a finished restore closes the banner
-            shop.Show();
-            Engine.Run(0.6f);
-            Click(shop.ButtonBuy);
-            Assert.False(buyEnabledWhilePaying);
-        }
-        finally
-        {
-            sub.Unsubscribe();
-        }
+        Watch<PurchaseWasStarted>(e => buyEnabledWhilePaying = shop.ButtonBuy.GetComponent<UIButton>().isEnabled);
+        Click(shop.ButtonRestore);
+        Assert.Equal("Message: There is no products to restore [OK]", UserNotifications.Instance.LastNotification);
+        Engine.Run(0.6f);
+        Assert.False(shop.IsVisible); // a finished restore closes the banner
+        shop.Show();
+        Engine.Run(0.6f);
+        Click(shop.ButtonBuy);
+        Assert.False(buyEnabledWhilePaying);
         Assert.True(shop.ButtonBuy.GetComponent<UIButton>().isEnabled);
         Assert.False(info.GameIsUnlocked);
         Click(shop.Background);
@@ -214,30 +207,23 @@ public class ShopAdsTests : ShopTest
         var shop = MakeShop(PanelShop.PanelModeType.Scene);
         var gate = MakeParentalControl2();
         var scenes = new List<int>();
-        var sub = GEvents.I.Subscribe<Page.ActivateScene>(e => scenes.Add(e.SceneIndex));
-        try
-        {
-            Engine.Run(0.1f);
-            Assert.False(shop.InputBlocker.activeSelf);
-            gate.ShowControl(null);
-            Assert.True(shop.InputBlocker.activeSelf);
-            Engine.Run(0.6f);
-            Click(gate.ButtonClose);
-            Engine.Run(0.6f);
-            Assert.False(shop.InputBlocker.activeSelf);
+        Watch<Page.ActivateScene>(e => scenes.Add(e.SceneIndex));
+        Engine.Run(0.1f);
+        Assert.False(shop.InputBlocker.activeSelf);
+        gate.ShowControl(null);
+        Assert.True(shop.InputBlocker.activeSelf);
+        Engine.Run(0.6f);
+        Click(gate.ButtonClose);
+        Engine.Run(0.6f);
+        Assert.False(shop.InputBlocker.activeSelf);
 
-            Click(shop.ButtonYoutube);
-            Assert.Equal(new[] { "https://www.youtube.com/watch?v=youtube ad url" }, Engine.OpenedUrls);
-            Assert.True(YoutubePlayer.Instance.IsVisible);
-            Click(shop.ButtonClose);
-            DevmodePurchase.TestSetPurchaseOutcome(true);
-            Click(shop.ButtonBuy);
-            Assert.Equal(new[] { 0, 4 }, scenes);
-        }
-        finally
-        {
-            sub.Unsubscribe();
-        }
+        Click(shop.ButtonYoutube);
+        Assert.Equal(new[] { "https://www.youtube.com/watch?v=youtube ad url" }, Engine.OpenedUrls);
+        Assert.True(YoutubePlayer.Instance.IsVisible);
+        Click(shop.ButtonClose);
+        DevmodePurchase.TestSetPurchaseOutcome(true);
+        Click(shop.ButtonBuy);
+        Assert.Equal(new[] { 0, 4 }, scenes);
     }
 
     [Fact]
@@ -376,41 +362,34 @@ public class ShopAdsTests : ShopTest
         GameInfo.SetGameProgress(GameInfo.PagesCount);
         Engine.RegisterScene("menu", MenuScene);
         int appeared = 0;
-        var sub = GEvents.I.Subscribe<RateApplicationControl.RateWindowAppear>(e => appeared++);
+        Watch<RateApplicationControl.RateWindowAppear>(e => appeared++);
         var shown = new List<bool>();
-        try
+        for (int launch = 0; launch < 5; launch++)
         {
-            for (int launch = 0; launch < 5; launch++)
+            NewLaunch();
+            Application.LoadLevel(0);
+            Engine.Run(0.5f);
+            var window = RateApplicationControl.Instance.RateWindow;
+            if (window.activeSelf) Assert.Equal(0.5f, window.GetComponent<exSprite>().color.a, 1); // half faded in
+            Engine.Run(0.6f);
+            shown.Add(window.activeSelf);
+            if (launch == 0)
             {
-                NewLaunch();
-                Application.LoadLevel(0);
-                Engine.Run(0.5f);
-                var window = RateApplicationControl.Instance.RateWindow;
-                if (window.activeSelf) Assert.Equal(0.5f, window.GetComponent<exSprite>().color.a, 1); // half faded in
-                Engine.Run(0.6f);
-                shown.Add(window.activeSelf);
-                if (launch == 0)
-                {
-                    Assert.Equal(1f, window.GetComponent<exSprite>().color.a);
-                    Click(RateButton(GameInfo.AppRateState.Later));
-                    Assert.False(window.activeSelf);
-                    Assert.Equal(GameInfo.AppRateState.Later, GameInfo.RateState);
-                    GameInfo.LastRateAppNotificationDate = DateTime.Now.AddDays(-3);
-                }
-                if (launch == 3)
-                {
-                    EtceteraAndroid.Calls.Clear();
-                    Click(RateButton(GameInfo.AppRateState.Rated));
-                    Assert.Equal(GameInfo.AppRateState.Rated, GameInfo.RateState);
-                    Assert.False(window.activeSelf);
-                    Assert.Equal(new[] { "openReviewPageInPlayStore False" }, EtceteraAndroid.Calls);
-                    Assert.Contains("Design Rate:Rated", GA.Events);
-                }
+                Assert.Equal(1f, window.GetComponent<exSprite>().color.a);
+                Click(RateButton(GameInfo.AppRateState.Later));
+                Assert.False(window.activeSelf);
+                Assert.Equal(GameInfo.AppRateState.Later, GameInfo.RateState);
+                GameInfo.LastRateAppNotificationDate = DateTime.Now.AddDays(-3);
             }
-        }
-        finally
-        {
-            sub.Unsubscribe();
+            if (launch == 3)
+            {
+                EtceteraAndroid.Calls.Clear();
+                Click(RateButton(GameInfo.AppRateState.Rated));
+                Assert.Equal(GameInfo.AppRateState.Rated, GameInfo.RateState);
+                Assert.False(window.activeSelf);
+                Assert.Equal(new[] { "openReviewPageInPlayStore False" }, EtceteraAndroid.Calls);
+                Assert.Contains("Design Rate:Rated", GA.Events);
+            }
         }
         Assert.Equal(new[] { true, false, false, true, false }, shown);
         Assert.Equal(2, appeared);

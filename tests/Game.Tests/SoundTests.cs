@@ -13,8 +13,8 @@ public class SoundTests : EngineTest
         voice.IsSingleSound = true;
         voice.FadeOutTime = 0.2f;
         var log = new List<string>();
-        var s1 = GEvents.I.Subscribe<SoundCalls.BeforeSoundStarted>(e => log.Add("start " + e.ChannelName + " " + e.Source.clip.name));
-        var s2 = GEvents.I.Subscribe<SoundCalls.AfterSoundStoped>(e => log.Add("stop " + e.ChannelName + " " + e.Source.clip.name));
+        Watch<SoundCalls.BeforeSoundStarted>(e => log.Add("start " + e.ChannelName + " " + e.Source.clip.name));
+        Watch<SoundCalls.AfterSoundStoped>(e => log.Add("stop " + e.ChannelName + " " + e.Source.clip.name));
         bool done = false;
         var twice = SoundCalls.PlaySingle.Call(new SoundCalls.PlaySingle { Channel = "Fx", Clip = Clip("twice", 0.3f), Repeats = 2, StopedCallback = () => done = true });
         var loop = SoundCalls.PlaySingle.Call(new SoundCalls.PlaySingle { Channel = "Fx", Clip = Clip("loop", 0.2f), Repeats = int.MinValue, Volume = 0.5f });
@@ -41,8 +41,6 @@ public class SoundTests : EngineTest
         Assert.Same(music, SoundCalls.GetChannel.Call("Music"));
         Assert.Equal(new[] { "Music", "Fx", "Voice" }, SoundCalls.GetChannels.Call(new SoundCalls.GetChannels()));
         Assert.Null(SoundCalls.PlaySingle.Call(new SoundCalls.PlaySingle { Channel = "Nowhere", Clip = Clip("x", 1f) }));
-        s1.Unsubscribe();
-        s2.Unsubscribe();
         Assert.Equal(new[] { "start Fx twice", "start Fx loop", "stop Fx twice", "start Voice first", "start Voice second", "stop Voice first" }, log);
     }
 
