@@ -7,20 +7,6 @@ using Object = UnityEngine.Object;
 
 public class ActionsTests : EngineTest
 {
-    // Records the objects an event point hands to it, as any attached action would get them.
-    public class RecordAction : ActionBase
-    {
-        public List<string> Got = new List<string>();
-        protected override void DoActionImpl(GameObject target) { Got.Add(target.name); }
-
-        public static RecordAction On(EventPoint point, GameObject host)
-        {
-            var rec = host.AddComponent<RecordAction>();
-            point.AttachedActions.Add(rec);
-            return rec;
-        }
-    }
-
     public class Receiver : MonoBehaviour
     {
         public List<object> Got = new List<object>();

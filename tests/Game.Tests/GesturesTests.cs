@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
-using static GEvents;
 using static InputTests;
 
 public class GesturesTests : EngineTest

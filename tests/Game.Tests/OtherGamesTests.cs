@@ -448,14 +448,8 @@ public class OtherGamesTests : EngineTest
             Assert.True(panel.IsOpened);
             Engine.Run(0.5f);
 
-            Input.SetMousePosition(new Vector3(112, 484)); // drag Game 1 to the left by 150
-            Input.SetMouseButton(0, true);
-            Engine.Step(0.02f);
-            for (int k = 1; k <= 3; k++)
-            {
-                Input.SetMousePosition(new Vector3(112 - 50 * k, 484));
-                Engine.Step(0.02f);
-            }
+            Mouse(new Vector3(112, 484), true); // drag Game 1 to the left by 150
+            for (int k = 1; k <= 3; k++) Mouse(new Vector3(112 - 50 * k, 484), true);
             Assert.Equal(-550f, scroll.transform.localPosition.x);
             Input.SetMouseButton(0, false);
             Engine.Run(0.6f);

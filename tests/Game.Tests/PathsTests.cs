@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
-using static ActionsTests;
 using Object = UnityEngine.Object;
 
 public class PathsTests : EngineTest

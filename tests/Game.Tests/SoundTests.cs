@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
-using static ActionsTests;
 
 public class SoundTests : EngineTest
 {

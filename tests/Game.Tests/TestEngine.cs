@@ -27,6 +27,20 @@ public abstract class EngineTest : IDisposable
         try { Directory.Delete(DataPath, true); } catch (IOException) { }
     }
 
+    // Records the objects an event point hands to it, as any attached action would get them.
+    public class RecordAction : ActionBase
+    {
+        public List<string> Got = new List<string>();
+        protected override void DoActionImpl(GameObject target) { Got.Add(target.name); }
+
+        public static RecordAction On(EventPoint point, GameObject host)
+        {
+            var rec = host.AddComponent<RecordAction>();
+            point.AttachedActions.Add(rec);
+            return rec;
+        }
+    }
+
     protected static T Make<T>(string name = null) where T : Component
     {
         return new GameObject(name ?? typeof(T).Name).AddComponent<T>();
