@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         Default = 0,
         Once = 1,
-        Clamp = 1,
         Loop = 2,
         PingPong = 4,
         ClampForever = 8
@@ -261,6 +260,5 @@ namespace UnityEngine
 
     public sealed partial class GameObject
     {
-        public Animation animation { get { return GetComponent<Animation>(); } }
     }
 }

@@ -100,17 +100,6 @@ namespace UnityEngine
         }
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-
-        internal override Bounds WorldBounds()
-        {
-            return new Bounds(ToWorld(center), Vector3.one * (2 * radius * MaxScale(-1)));
-        }
-    }
-
     public class CapsuleCollider : Collider
     {
         public Vector3 center { get; set; }
@@ -126,16 +115,6 @@ namespace UnityEngine
             Bounds b = new Bounds(ToWorld(center + a), s);
             b.Encapsulate(new Bounds(ToWorld(center - a), s));
             return b;
-        }
-    }
-
-    public class MeshCollider : Collider
-    {
-        internal override Bounds WorldBounds()
-        {
-            MeshFilter filter = GetComponent<MeshFilter>();
-            Bounds b = filter != null && filter.sharedMesh != null ? filter.sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.one);
-            return WorldBox(b.center, b.size);
         }
     }
 

@@ -15,8 +15,6 @@ namespace UnityEngine
 
         public string tag { get { return m_go.tag; } set { m_go.tag = value; } }
 
-        public Component GetComponent(Type type) { return m_go.GetComponent(type); }
-
         public T GetComponent<T>() { return m_go.GetComponent<T>(); }
 
         public T[] GetComponents<T>() { return m_go.GetComponents<T>(); }
@@ -27,19 +25,9 @@ namespace UnityEngine
 
         public void SendMessage(string methodName) { m_go.SendMessage(methodName); }
 
-        public void SendMessage(string methodName, object value) { m_go.SendMessage(methodName, value); }
-
         public void SendMessage(string methodName, SendMessageOptions options) { m_go.SendMessage(methodName, options); }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options) { m_go.SendMessage(methodName, value, options); }
-
-        public void BroadcastMessage(string methodName) { m_go.BroadcastMessage(methodName); }
-
-        public void BroadcastMessage(string methodName, object parameter) { m_go.BroadcastMessage(methodName, parameter); }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { m_go.BroadcastMessage(methodName, options); }
-
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { m_go.BroadcastMessage(methodName, parameter, options); }
 
         public void SendMessageUpwards(string methodName, SendMessageOptions options) { m_go.SendMessageUpwards(methodName, options); }
 

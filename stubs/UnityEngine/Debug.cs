@@ -5,23 +5,13 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static bool isDebugBuild { get; set; } = true;
-
         public static void Log(object message) { Write("", message); }
-
-        public static void Log(object message, Object context) { Write("", message); }
 
         public static void LogWarning(object message) { Write("Warning: ", message); }
 
-        public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
-
         public static void LogError(object message) { Write("Error: ", message); }
 
-        public static void LogError(object message, Object context) { Write("Error: ", message); }
-
         public static void LogException(Exception exception) { Write("Exception: ", exception); }
-
-        public static void LogException(Exception exception, Object context) { Write("Exception: ", exception); }
 
         static void Write(string prefix, object message) { Console.WriteLine(prefix + (message == null ? "Null" : message.ToString())); }
     }

@@ -12,8 +12,6 @@ namespace UnityEngine
         internal bool m_dontDestroy;
         internal bool m_prefab;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -134,10 +132,6 @@ namespace UnityEngine
         public void SendMessage(string methodName, SendMessageOptions options) { Engine.Send(this, methodName, null, options, 0); }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options) { Engine.Send(this, methodName, value, options, 0); }
-
-        public void BroadcastMessage(string methodName) { Engine.Send(this, methodName, null, SendMessageOptions.RequireReceiver, 1); }
-
-        public void BroadcastMessage(string methodName, object parameter) { Engine.Send(this, methodName, parameter, SendMessageOptions.RequireReceiver, 1); }
 
         public void BroadcastMessage(string methodName, SendMessageOptions options) { Engine.Send(this, methodName, null, options, 1); }
 

@@ -83,17 +83,12 @@ namespace UnityEngine
 
         public Vector2 deltaPosition { get; set; }
 
-        public float deltaTime { get; set; }
-
-        public int tapCount { get; set; }
-
         public TouchPhase phase { get; set; }
     }
 
     public enum TouchPhase
     {
         Began = 0,
-        Moved = 1,
         Stationary = 2,
         Ended = 3,
         Canceled = 4
@@ -101,7 +96,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
         Escape = 27,
         F4 = 285
     }

@@ -69,12 +69,6 @@ namespace UnityEngine
             set { SetTextureOffset("_MainTex", value); }
         }
 
-        public Vector2 mainTextureScale
-        {
-            get { return GetTextureScale("_MainTex"); }
-            set { SetTextureScale("_MainTex", value); }
-        }
-
         private static T Get<T>(Dictionary<string, T> d, string name, T fallback)
         {
             T v;
@@ -83,8 +77,6 @@ namespace UnityEngine
 
         public void SetColor(string propertyName, Color color) { m_colors[propertyName] = color; }
         public Color GetColor(string propertyName) { return Get(m_colors, propertyName, Color.clear); }
-        public void SetFloat(string propertyName, float value) { m_floats[propertyName] = value; }
-        public float GetFloat(string propertyName) { return Get(m_floats, propertyName, 0f); }
         public void SetTexture(string propertyName, Texture texture) { m_textures[propertyName] = texture; }
         public Texture GetTexture(string propertyName) { return Get(m_textures, propertyName, null); }
         public void SetTextureOffset(string propertyName, Vector2 offset) { m_offsets[propertyName] = offset; }

@@ -62,24 +62,6 @@ namespace UnityEngine
             bounds = b;
         }
 
-        public void RecalculateNormals()
-        {
-            Vector3[] n = new Vector3[m_vertices.Length];
-            for (int i = 0; i + 2 < triangles.Length; i += 3)
-            {
-                int a = triangles[i], b = triangles[i + 1], c = triangles[i + 2];
-                Vector3 f = Vector3.Cross(m_vertices[b] - m_vertices[a], m_vertices[c] - m_vertices[a]);
-                n[a] += f;
-                n[b] += f;
-                n[c] += f;
-            }
-            for (int i = 0; i < n.Length; i++)
-            {
-                n[i] = n[i].normalized;
-            }
-            normals = n;
-        }
-
         internal Mesh Copy()
         {
             Mesh m = new Mesh();

@@ -6,12 +6,6 @@ namespace UnityEngine
         private static int s_seed = System.Environment.TickCount;
         private static System.Random s_rng = new System.Random(s_seed);
 
-        public static int seed
-        {
-            get { return s_seed; }
-            set { InitState(value); }
-        }
-
         public static void InitState(int seed)
         {
             s_seed = seed;
@@ -37,37 +31,6 @@ namespace UnityEngine
                 return min;
             }
             return min < max ? s_rng.Next(min, max) : max + 1 + s_rng.Next(min - max);
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float a = value * 2f * Mathf.PI;
-                float r = Mathf.Sqrt(value);
-                return new Vector2(r * Mathf.Cos(a), r * Mathf.Sin(a));
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = Range(-1f, 1f);
-                float a = value * 2f * Mathf.PI;
-                float r = Mathf.Sqrt(1f - z * z);
-                return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); }
-        }
-
-        public static Quaternion rotation
-        {
-            get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); }
         }
     }
 }

@@ -5,30 +5,17 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        ARGB4444 = 2,
         RGB24 = 3,
-        RGBA32 = 4,
         ARGB32 = 5
     }
 
     public enum RenderTextureFormat
     {
-        ARGB32 = 0,
-        Depth = 1,
         Default = 7
-    }
-
-    public enum FilterMode
-    {
-        Point,
-        Bilinear,
-        Trilinear
     }
 
     public enum TextureWrapMode
     {
-        Repeat,
         Clamp
     }
 
@@ -37,7 +24,6 @@ namespace UnityEngine
         protected int m_width;
         protected int m_height;
 
-        public FilterMode filterMode = FilterMode.Bilinear;
         public TextureWrapMode wrapMode;
 
         public virtual int width { get { return m_width; } set { m_width = value; } }
@@ -90,11 +76,6 @@ namespace UnityEngine
             {
                 m_pixels[y * m_width + x] = color;
             }
-        }
-
-        public Color[] GetPixels()
-        {
-            return (Color[])m_pixels.Clone();
         }
 
         public void SetPixels(Color[] colors)
@@ -171,22 +152,6 @@ namespace UnityEngine
             this.depth = depth;
             this.format = format;
             name = "";
-        }
-
-        public RenderTexture(int width, int height, int depth)
-            : this(width, height, depth, RenderTextureFormat.Default)
-        {
-        }
-
-        public bool IsCreated()
-        {
-            return m_created;
-        }
-
-        public bool Create()
-        {
-            m_created = true;
-            return true;
         }
 
         public void Release()

@@ -4,26 +4,16 @@ namespace UnityEngine
     public enum TouchScreenKeyboardType
     {
         Default,
-        ASCIICapable,
-        NumbersAndPunctuation,
-        URL,
-        NumberPad,
-        PhonePad,
-        NamePhonePad,
-        EmailAddress
+        NumberPad
     }
 
     public class TouchScreenKeyboard
     {
-        public static bool hideInput;
-
         // The keyboard opened last (null before any), for the host to type into.
         public static TouchScreenKeyboard current { get; private set; }
 
         public string text;
         public bool active;
-        public bool done;
-        public bool wasCanceled;
 
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default,
             bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false, string textPlaceholder = "")

@@ -38,7 +38,6 @@ namespace UnityEngine
 
         public string url { get; private set; }
         public string error { get; private set; }
-        public bool isDone { get { return done; } }
         public byte[] bytes { get { return data; } }
         public override bool keepWaiting { get { return !done; } }
 

@@ -24,11 +24,7 @@ namespace ChartboostSDK
 
     public enum CBImpressionError
     {
-        Internal,
-        InternetUnavailable,
-        NetworkFailure,
-        NoAdFound,
-        UserCancellation
+        NoAdFound
     }
 
     public class Chartboost : MonoBehaviour
