@@ -193,7 +193,7 @@ namespace UnityEngine
             return true;
         }
 
-        public void CrossFade(string animation, float fadeLength = 0.3f)
+        public void CrossFade(string animation)
         {
             AnimationState st = this[animation];
             if (st == null)
@@ -204,13 +204,13 @@ namespace UnityEngine
             {
                 if (s != st && s.enabled && s.fade < 0f)
                 {
-                    s.fade = fadeLength;
+                    s.fade = 0.3f;
                 }
             }
             st.Start();
         }
 
-        public void Blend(string animation, float targetWeight = 1f, float fadeLength = 0.3f)
+        public void Blend(string animation)
         {
             AnimationState st = this[animation];
             if (st != null)

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: Component and Behaviour (owner object, lookups, messages, enabled).
-using System;
 
 namespace UnityEngine
 {
@@ -21,7 +20,7 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() { return m_go.GetComponentInChildren<T>(); }
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_go.GetComponentsInChildren<T>(includeInactive); }
+        public T[] GetComponentsInChildren<T>() { return m_go.GetComponentsInChildren<T>(); }
 
         public void SendMessage(string methodName) { m_go.SendMessage(methodName); }
 

@@ -10,7 +10,7 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> AllObjects = new List<GameObject>();
         internal static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
-        static readonly List<KeyValuePair<Object, float>> s_destroyQueue = new List<KeyValuePair<Object, float>>();
+        static readonly List<Object> s_destroyQueue = new List<Object>();
         static readonly List<KeyValuePair<string, Action>> s_scenes = new List<KeyValuePair<string, Action>>();
         static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo[]> s_methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo[]>();
         static int s_pendingScene = -1;
@@ -57,9 +57,9 @@ namespace UnityEngine
             RenderCameras();
             CallAll("OnGUI");
             Resume(2);
-            var ready = s_destroyQueue.FindAll(e => e.Value <= Time.time);
-            s_destroyQueue.RemoveAll(e => e.Value <= Time.time);
-            foreach (var e in ready) DestroyNow(e.Key);
+            var ready = new List<Object>(s_destroyQueue);
+            s_destroyQueue.Clear();
+            foreach (Object o in ready) DestroyNow(o);
             if (s_pendingScene >= 0) LoadScene();
             Input.EndFrame();
             EndOfFrame();
@@ -258,9 +258,9 @@ namespace UnityEngine
                 if (c.m_owner == (object)owner) c.m_done = true;
         }
 
-        internal static void QueueDestroy(Object obj, float t)
+        internal static void QueueDestroy(Object obj)
         {
-            if (obj != null) s_destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
+            if (obj != null) s_destroyQueue.Add(obj);
         }
 
         internal static void DestroyNow(Object obj)

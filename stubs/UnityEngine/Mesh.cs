@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: Mesh and MeshFilter (mesh data only).
-using System;
 
 namespace UnityEngine
 {

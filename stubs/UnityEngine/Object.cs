@@ -41,9 +41,9 @@ namespace UnityEngine
 
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
-        public static void Destroy(Object obj, float t = 0f) { Engine.QueueDestroy(obj, t); }
+        public static void Destroy(Object obj) { Engine.QueueDestroy(obj); }
 
-        public static void DestroyObject(Object obj, float t = 0f) { Engine.QueueDestroy(obj, t); }
+        public static void DestroyObject(Object obj) { Engine.QueueDestroy(obj); }
 
         public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 

@@ -1,9 +1,8 @@
-// Stand-in for the Unity engine: TouchScreenKeyboard (its text, done and wasCanceled are set by the host).
+// Stand-in for the Unity engine: TouchScreenKeyboard (its text is set by the host).
 namespace UnityEngine
 {
     public enum TouchScreenKeyboardType
     {
-        Default,
         NumberPad
     }
 
@@ -15,8 +14,7 @@ namespace UnityEngine
         public string text;
         public bool active;
 
-        public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default,
-            bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false, string textPlaceholder = "")
+        public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType)
         {
             current = new TouchScreenKeyboard { text = text ?? "", active = true };
             return current;
