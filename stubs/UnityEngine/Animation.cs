@@ -30,7 +30,7 @@ namespace UnityEngine
         internal readonly List<AnimationEvent> events = new List<AnimationEvent>();
 
         public float length { get; set; }
-        public WrapMode wrapMode { get; set; }
+        public WrapMode wrapMode { get; }
 
         public void AddEvent(AnimationEvent evt)
         {
@@ -159,10 +159,7 @@ namespace UnityEngine
             }
         }
 
-        public AnimationState this[string name]
-        {
-            get { return states.Find(s => s.name == name); }
-        }
+        public AnimationState this[string name] { get { return states.Find(s => s.name == name); } }
 
         public void AddClip(AnimationClip clip, string newName)
         {

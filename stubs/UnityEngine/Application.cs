@@ -71,8 +71,8 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static string operatingSystem { get; set; } = RuntimeInformation.OSDescription;
+        public static string operatingSystem { get; } = RuntimeInformation.OSDescription;
 
-        public static string deviceModel { get; set; } = Environment.MachineName;
+        public static string deviceModel { get; } = Environment.MachineName;
     }
 }

@@ -8,10 +8,10 @@ namespace UnityEngine
     {
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5;
-        public float fieldOfView { get; set; } = 60;
+        public float fieldOfView { get; } = 60;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000;
-        public float depth { get; set; }
+        public float depth { get; }
         public int cullingMask { get; set; } = -1;
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public RenderTexture targetTexture { get; set; }
@@ -22,11 +22,7 @@ namespace UnityEngine
             set { orthographic = value; }
         }
 
-        public float near
-        {
-            get { return nearClipPlane; }
-            set { nearClipPlane = value; }
-        }
+        public float near { get { return nearClipPlane; } }
 
         // The first enabled camera whose object is tagged "MainCamera".
         public static Camera main
@@ -44,10 +40,7 @@ namespace UnityEngine
             }
         }
 
-        public static Camera mainCamera
-        {
-            get { return main; }
-        }
+        public static Camera mainCamera { get { return main; } }
 
         public Rect pixelRect
         {
@@ -60,20 +53,11 @@ namespace UnityEngine
             }
         }
 
-        public int pixelWidth
-        {
-            get { return (int)pixelRect.width; }
-        }
+        public int pixelWidth { get { return (int)pixelRect.width; } }
 
-        public int pixelHeight
-        {
-            get { return (int)pixelRect.height; }
-        }
+        public int pixelHeight { get { return (int)pixelRect.height; } }
 
-        float aspect
-        {
-            get { Rect r = pixelRect; return r.width / r.height; }
-        }
+        float aspect { get { Rect r = pixelRect; return r.width / r.height; } }
 
         // Half the view's height at distance z along the camera's forward axis.
         float HalfHeight(float z)
@@ -137,17 +121,11 @@ namespace UnityEngine
 
     public partial class Component
     {
-        public Camera camera
-        {
-            get { return GetComponent<Camera>(); }
-        }
+        public Camera camera { get { return GetComponent<Camera>(); } }
     }
 
     public sealed partial class GameObject
     {
-        public Camera camera
-        {
-            get { return GetComponent<Camera>(); }
-        }
+        public Camera camera { get { return GetComponent<Camera>(); } }
     }
 }

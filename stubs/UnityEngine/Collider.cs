@@ -8,20 +8,14 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
 
-        public Bounds bounds
-        {
-            get { return WorldBounds(); }
-        }
+        public Bounds bounds { get { return WorldBounds(); } }
 
         internal virtual Bounds WorldBounds()
         {
             return new Bounds(transform.position, Vector3.zero);
         }
 
-        internal bool Live
-        {
-            get { return this != null && enabled && gameObject.activeInHierarchy; }
-        }
+        internal bool Live { get { return this != null && enabled && gameObject.activeInHierarchy; } }
 
         internal Vector3 ToWorld(Vector3 local)
         {
@@ -102,7 +96,7 @@ namespace UnityEngine
 
     public class CapsuleCollider : Collider
     {
-        public Vector3 center { get; set; }
+        public Vector3 center { get; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2;
         public int direction { get; set; } = 1;
@@ -120,17 +114,11 @@ namespace UnityEngine
 
     public partial class Component
     {
-        public Collider collider
-        {
-            get { return GetComponent<Collider>(); }
-        }
+        public Collider collider { get { return GetComponent<Collider>(); } }
     }
 
     public sealed partial class GameObject
     {
-        public Collider collider
-        {
-            get { return GetComponent<Collider>(); }
-        }
+        public Collider collider { get { return GetComponent<Collider>(); } }
     }
 }

@@ -36,12 +36,9 @@ namespace UnityEngine
 
         public bool activeSelf { get { return m_activeSelf; } }
 
-        public bool activeInHierarchy
-        {
-            get { return m_activeSelf && !m_prefab && !destroyed && (m_transform.m_parent == null || m_transform.m_parent.m_go.activeInHierarchy); }
-        }
+        public bool activeInHierarchy { get { return m_activeSelf && !m_prefab && !destroyed && (m_transform.m_parent == null || m_transform.m_parent.m_go.activeInHierarchy); } }
 
-        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
+        public bool active { get { return activeInHierarchy; } }
 
         public void SetActive(bool value)
         {

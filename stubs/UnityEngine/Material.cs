@@ -63,11 +63,7 @@ namespace UnityEngine
             set { SetTexture("_MainTex", value); }
         }
 
-        public Vector2 mainTextureOffset
-        {
-            get { return GetTextureOffset("_MainTex"); }
-            set { SetTextureOffset("_MainTex", value); }
-        }
+        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } }
 
         private static T Get<T>(Dictionary<string, T> d, string name, T fallback)
         {

@@ -33,7 +33,7 @@ namespace UnityEngine
         }
 
         // Unity 4's old name of the second UV set.
-        public Vector2[] uv1 { get { return uv2; } set { uv2 = value; } }
+        public Vector2[] uv1 { get { return uv2; } }
 
         public void Clear()
         {

@@ -13,10 +13,7 @@ namespace UnityEngine
         }
 
         // In [0, 1], both ends included.
-        public static float value
-        {
-            get { return (float)(s_rng.Next() / (double)(int.MaxValue - 1)); }
-        }
+        public static float value { get { return (float)(s_rng.Next() / (double)(int.MaxValue - 1)); } }
 
         public static float Range(float min, float max)
         {

@@ -24,16 +24,12 @@ namespace UnityEngine
             return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
         }
 
-        public float x { get { return m_XMin; } set { m_XMin = value; } }
-        public float y { get { return m_YMin; } set { m_YMin = value; } }
-        public float width { get { return m_Width; } set { m_Width = value; } }
-        public float height { get { return m_Height; } set { m_Height = value; } }
+        public float x { get { return m_XMin; } }
+        public float y { get { return m_YMin; } }
+        public float width { get { return m_Width; } }
+        public float height { get { return m_Height; } }
 
-        public Vector2 position
-        {
-            get { return new Vector2(m_XMin, m_YMin); }
-            set { m_XMin = value.x; m_YMin = value.y; }
-        }
+        public Vector2 position { get { return new Vector2(m_XMin, m_YMin); } }
 
         public Vector2 center
         {
@@ -41,29 +37,13 @@ namespace UnityEngine
             set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
         }
 
-        public float xMin
-        {
-            get { return m_XMin; }
-            set { float old = xMax; m_XMin = value; m_Width = old - m_XMin; }
-        }
+        public float xMin { get { return m_XMin; } }
 
-        public float yMin
-        {
-            get { return m_YMin; }
-            set { float old = yMax; m_YMin = value; m_Height = old - m_YMin; }
-        }
+        public float yMin { get { return m_YMin; } }
 
-        public float xMax
-        {
-            get { return m_Width + m_XMin; }
-            set { m_Width = value - m_XMin; }
-        }
+        public float xMax { get { return m_Width + m_XMin; } }
 
-        public float yMax
-        {
-            get { return m_Height + m_YMin; }
-            set { m_Height = value - m_YMin; }
-        }
+        public float yMax { get { return m_Height + m_YMin; } }
 
         public bool Contains(Vector2 point)
         {

@@ -26,8 +26,8 @@ namespace UnityEngine
 
         public TextureWrapMode wrapMode;
 
-        public virtual int width { get { return m_width; } set { m_width = value; } }
-        public virtual int height { get { return m_height; } set { m_height = value; } }
+        public virtual int width { get { return m_width; } }
+        public virtual int height { get { return m_height; } }
     }
 
     public class Texture2D : Texture
