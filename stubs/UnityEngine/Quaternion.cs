@@ -68,10 +68,6 @@ namespace UnityEngine
                 return new Vector3(Mathf.Repeat(ex * Mathf.Rad2Deg, 360f), Mathf.Repeat(ey * Mathf.Rad2Deg, 360f),
                     Mathf.Repeat(ez * Mathf.Rad2Deg, 360f));
             }
-            set
-            {
-                this = Euler(value);
-            }
         }
 
         public static Quaternion Inverse(Quaternion q)
