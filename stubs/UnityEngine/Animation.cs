@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         Default = 0,
         Once = 1,
-        Clamp = 1,
         Loop = 2,
         PingPong = 4,
         ClampForever = 8
@@ -31,7 +30,7 @@ namespace UnityEngine
         internal readonly List<AnimationEvent> events = new List<AnimationEvent>();
 
         public float length { get; set; }
-        public WrapMode wrapMode { get; set; }
+        public WrapMode wrapMode { get; }
 
         public void AddEvent(AnimationEvent evt)
         {
@@ -160,10 +159,7 @@ namespace UnityEngine
             }
         }
 
-        public AnimationState this[string name]
-        {
-            get { return states.Find(s => s.name == name); }
-        }
+        public AnimationState this[string name] { get { return states.Find(s => s.name == name); } }
 
         public void AddClip(AnimationClip clip, string newName)
         {
@@ -194,7 +190,7 @@ namespace UnityEngine
             return true;
         }
 
-        public void CrossFade(string animation, float fadeLength = 0.3f)
+        public void CrossFade(string animation)
         {
             AnimationState st = this[animation];
             if (st == null)
@@ -205,13 +201,13 @@ namespace UnityEngine
             {
                 if (s != st && s.enabled && s.fade < 0f)
                 {
-                    s.fade = fadeLength;
+                    s.fade = 0.3f;
                 }
             }
             st.Start();
         }
 
-        public void Blend(string animation, float targetWeight = 1f, float fadeLength = 0.3f)
+        public void Blend(string animation)
         {
             AnimationState st = this[animation];
             if (st != null)
@@ -261,6 +257,5 @@ namespace UnityEngine
 
     public sealed partial class GameObject
     {
-        public Animation animation { get { return GetComponent<Animation>(); } }
     }
 }

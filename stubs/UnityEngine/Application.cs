@@ -55,10 +55,8 @@ namespace UnityEngine
 
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
         OSXPlayer = 1,
         WindowsPlayer = 2,
-        WindowsEditor = 7,
         IPhonePlayer = 8,
         Android = 11,
         LinuxPlayer = 13
@@ -73,8 +71,8 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static string operatingSystem { get; set; } = RuntimeInformation.OSDescription;
+        public static string operatingSystem { get; } = RuntimeInformation.OSDescription;
 
-        public static string deviceModel { get; set; } = Environment.MachineName;
+        public static string deviceModel { get; } = Environment.MachineName;
     }
 }

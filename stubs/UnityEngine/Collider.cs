@@ -8,20 +8,14 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
 
-        public Bounds bounds
-        {
-            get { return WorldBounds(); }
-        }
+        public Bounds bounds { get { return WorldBounds(); } }
 
         internal virtual Bounds WorldBounds()
         {
             return new Bounds(transform.position, Vector3.zero);
         }
 
-        internal bool Live
-        {
-            get { return this != null && enabled && gameObject.activeInHierarchy; }
-        }
+        internal bool Live { get { return this != null && enabled && gameObject.activeInHierarchy; } }
 
         internal Vector3 ToWorld(Vector3 local)
         {
@@ -100,20 +94,9 @@ namespace UnityEngine
         }
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-
-        internal override Bounds WorldBounds()
-        {
-            return new Bounds(ToWorld(center), Vector3.one * (2 * radius * MaxScale(-1)));
-        }
-    }
-
     public class CapsuleCollider : Collider
     {
-        public Vector3 center { get; set; }
+        public Vector3 center { get; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2;
         public int direction { get; set; } = 1;
@@ -129,29 +112,13 @@ namespace UnityEngine
         }
     }
 
-    public class MeshCollider : Collider
-    {
-        internal override Bounds WorldBounds()
-        {
-            MeshFilter filter = GetComponent<MeshFilter>();
-            Bounds b = filter != null && filter.sharedMesh != null ? filter.sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.one);
-            return WorldBox(b.center, b.size);
-        }
-    }
-
     public partial class Component
     {
-        public Collider collider
-        {
-            get { return GetComponent<Collider>(); }
-        }
+        public Collider collider { get { return GetComponent<Collider>(); } }
     }
 
     public sealed partial class GameObject
     {
-        public Collider collider
-        {
-            get { return GetComponent<Collider>(); }
-        }
+        public Collider collider { get { return GetComponent<Collider>(); } }
     }
 }

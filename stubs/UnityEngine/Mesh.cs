@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: Mesh and MeshFilter (mesh data only).
-using System;
 
 namespace UnityEngine
 {
@@ -34,7 +33,7 @@ namespace UnityEngine
         }
 
         // Unity 4's old name of the second UV set.
-        public Vector2[] uv1 { get { return uv2; } set { uv2 = value; } }
+        public Vector2[] uv1 { get { return uv2; } }
 
         public void Clear()
         {
@@ -60,24 +59,6 @@ namespace UnityEngine
                 b.Encapsulate(v);
             }
             bounds = b;
-        }
-
-        public void RecalculateNormals()
-        {
-            Vector3[] n = new Vector3[m_vertices.Length];
-            for (int i = 0; i + 2 < triangles.Length; i += 3)
-            {
-                int a = triangles[i], b = triangles[i + 1], c = triangles[i + 2];
-                Vector3 f = Vector3.Cross(m_vertices[b] - m_vertices[a], m_vertices[c] - m_vertices[a]);
-                n[a] += f;
-                n[b] += f;
-                n[c] += f;
-            }
-            for (int i = 0; i < n.Length; i++)
-            {
-                n[i] = n[i].normalized;
-            }
-            normals = n;
         }
 
         internal Mesh Copy()

@@ -32,10 +32,7 @@ namespace UnityEngine
             set { m_localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
         }
 
-        public Vector3 lossyScale
-        {
-            get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); }
-        }
+        public Vector3 lossyScale { get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); } }
 
         public Vector3 forward { get { return rotation * Vector3.forward; } }
 
@@ -91,8 +88,6 @@ namespace UnityEngine
                 m_localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
             });
         }
-
-        public Transform root { get { return m_parent == null ? this : m_parent.root; } }
 
         public int childCount { get { return m_children.Count; } }
 
