@@ -21,6 +21,16 @@ public class MinigamesTests : EngineTest
         return got;
     }
 
+    // Drags with the mouse device; `during` runs while the touch is held over `to`.
+    static void Drag(Vector3 from, Vector3 to, Action during = null)
+    {
+        Press(from, true);
+        Press((from + to) / 2, true);
+        Press(to, true);
+        if (during != null) during();
+        Press(to, false);
+    }
+
     [Fact]
     public void PaintHintsColoursAreasByDragAndEndsWhenAllAreColoured()
     {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using ChartboostSDK;
 using Tornevio.Purchase;
 using Tornevio.Purchase.Edittime;
@@ -302,6 +303,11 @@ public class ShopAdsTests : ShopTest
             }
             Application.LoadLevel(0);
             Engine.Run(4f);
+            for (int wait = 0; visit == 0 && wait < 1000 && !Singleton<OtherGamesDataProvider2>.Instance.IsInitialized; wait++)
+            {
+                Thread.Sleep(5); // the catalogue request runs on real time
+                Engine.Step(0.02f);
+            }
             var ad = AdManager.Instance.Api;
             seen.Add(ad.IsVisible ? "banner " + PlayerPrefs.GetInt("LastAdType") : OtherGamesPanel2.Instance.IsOpened ? "other games" : "-");
             if (ad.IsVisible)

@@ -109,16 +109,6 @@ public abstract class EngineTest : IDisposable
         if (then > 0) Engine.Run(then);
     }
 
-    // Drags with the mouse device; `during` runs while the touch is held over `to`.
-    protected static void Drag(Vector3 from, Vector3 to, Action during = null)
-    {
-        Press(from, true);
-        Press((from + to) / 2, true);
-        Press(to, true);
-        during?.Invoke();
-        Press(to, false);
-    }
-
     protected static AudioClip Clip(string name, float seconds = 0.1f) { return AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false); }
 
     // The scene's sound manager with its named channels.
