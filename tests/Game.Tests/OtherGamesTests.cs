@@ -133,6 +133,7 @@ public class OtherGamesTests : EngineTest
         {
             subs.Add(GEvents.I.Subscribe<OtherGamesEvents2.StartLoading>(e => Log.Add("start")));
             subs.Add(GEvents.I.Subscribe<OtherGamesEvents2.GamesDataLoaded>(e => { Log.Add("loaded"); Loaded = e.GameEntries; }));
+            subs.Add(GEvents.I.Subscribe<OtherGamesEvents2.GameIconLoaded>(e => Log.Add("icon " + e.Uid)));
             subs.Add(GEvents.I.Subscribe<OtherGamesEvents2.FinishInitializeData>(e => { Log.Add("data"); Finished = e.GameEntries; }));
             subs.Add(GEvents.I.Subscribe<OtherGamesEvents2.FinishLoading>(e => Log.Add("finish")));
         }
@@ -167,7 +168,7 @@ public class OtherGamesTests : EngineTest
             var provider = Provider2(server.Url);
             Process(provider, events);
 
-            Assert.Equal(new[] { "start", "loaded", "data", "finish" }, events.Log);
+            Assert.Equal(new[] { "start", "loaded", "icon cat", "icon dog", "data", "finish" }, events.Log);
             Assert.Equal("POST /games.php app=book&platform=default", server.Requests[0]);
             Assert.Equal(new[] { "cat", "dog" }, events.Loaded.Select(g => g.Uid));
             Assert.True(provider.IsInitialized);
