@@ -228,6 +228,9 @@ public class BookTests : EngineTest
         Assert.Equal(0.15f, effects.Volume2, 3);
         Engine.Run(0.35f);
         Assert.Equal("Two", Label(ui.Teller.TaleArea));
+        TellerControl.TaleEvent.Show();
+        Engine.Run(0.15f);
+        Assert.Empty(finished);
         Engine.Run(0.5f);
         Assert.Single(finished);
         Assert.Single(firstDone);

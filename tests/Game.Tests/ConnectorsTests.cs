@@ -1,17 +1,8 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
 public class ConnectorsTests : EngineTest
 {
-    public class TouchSink : MonoBehaviour, ITouchHelper
-    {
-        public List<string> Got = new List<string>();
-        public void OnTouchBegan(InputEvents.TouchBegan ev) { Got.Add("began " + ev.Position); }
-        public void OnTouchUpdate(InputEvents.TouchUpdated ev) { Got.Add("update " + ev.Position); }
-        public void OnTouchEnd(InputEvents.TouchEnded ev) { Got.Add("end " + ev.Position); }
-    }
-
     [Fact]
     public void EventsConnectorRaisesItsPointsOnPageEventsByUid()
     {
@@ -99,16 +90,5 @@ public class ConnectorsTests : EngineTest
         }
         Assert.Single(came.Got);
         Assert.Single(left.Got);
-    }
-
-    [Fact]
-    public void TouchHelperForwardsTouchesToItsInterfaceObject()
-    {
-        var sink = Make<TouchSink>("sink");
-        Scene<CTouchHelper>("helper", h => h.TouchInterfaceObject = sink.gameObject);
-        InputEvents.TouchBegan.Call(new InputEvents.TouchBegan { Position = new Vector2(1, 2) });
-        InputEvents.TouchUpdated.Call(new InputEvents.TouchUpdated { Position = new Vector2(3, 4) });
-        InputEvents.TouchEnded.Call(new InputEvents.TouchEnded { Position = new Vector2(5, 6) });
-        Assert.Equal(new[] { "began " + new Vector2(1, 2), "update " + new Vector2(3, 4), "end " + new Vector2(5, 6) }, sink.Got);
     }
 }

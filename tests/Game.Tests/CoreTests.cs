@@ -22,6 +22,8 @@ public class CoreTests : EngineTest
     public void EventBusReachesSubscribedAndAutoSubscribedHandlers()
     {
         var got = new List<int>();
+        ISubscriber once = null;
+        once = GEvents.I.Subscribe<Ping>(p => once.Unsubscribe());
         var sub = GEvents.I.Subscribe<Ping>(p => got.Add(p.Value));
         var go = new GameObject("listener");
         var listener = go.AddComponent<PingListener>();
@@ -39,6 +41,10 @@ public class CoreTests : EngineTest
 
         int steps = 0;
         bool done = false;
+        var idle = Slow.Prepare(s => done = true);
+        while (idle.MoveNext()) { }
+        Assert.True(done);
+        done = false;
         var asub = GEvents.I.SubscribeAsync<Slow>(s => Count(() => steps++));
         var routine = Slow.Prepare(s => done = true);
         while (routine.MoveNext()) { }
@@ -55,6 +61,7 @@ public class CoreTests : EngineTest
     [Fact]
     public void RequiredEventWithoutHandlerThrowsAndFiltersStopCalls()
     {
+        GEvents.I.RegisterEventsFilter<MustHandle>(0, (e, hosts) => hosts.Clear());
         Assert.Throws<EventRequirementException>(() => MustHandle.Call());
 
         var a = new GameObject("a").AddComponent<PingListener>();

@@ -184,14 +184,6 @@ public class GesturesTests : EngineTest
         Near(new Vector3(40, 5, 4.9f), CSimplePath.GetStepPosition(step.gameObject));
     }
 
-    // A scene's own space and its closed regions, as RandomizedMotion finds them on its object.
-    class FreeRightHalf : MonoBehaviour, IDiscreteSpaceProvider, IRegionsProvider
-    {
-        public DiscreteSpace GetSpace() { return new UniformDiscreteSpace { UniformCellWidth = 256, UniformCellHeight = 192 }; }
-
-        public IEnumerable<Rect> GetRegions() { return new[] { new Rect(-512, -384, 512, 768) }; }
-    }
-
     [Fact]
     public void RandomizedMotionWandersAmongTheFreeCells()
     {
@@ -200,7 +192,10 @@ public class GesturesTests : EngineTest
         var go = new GameObject("bug");
         go.transform.position = new Vector3(300, 0, 0);
         go.SetActive(false);
-        go.AddComponent<FreeRightHalf>();
+        var space = go.AddComponent<UniformSpaceProvider>();
+        space.CellWidth = 256;
+        space.CellHeight = 192;
+        space.ClosedRegions = new[] { new Rect(-512, -384, 512, 768) };
         go.AddComponent<RandomizedMotion>();
         go.SetActive(true);
 

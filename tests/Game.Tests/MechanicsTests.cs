@@ -255,7 +255,9 @@ public class MechanicsTests : MechanicsScene
         var judge = Go("judge", 0, 0, typeof(AutoSubscriber)).AddComponent<JudgeKidLogic>();
         judge.PauseBeforeNextFigure = 0.5f;
         var left = Go("left kid", -300, -100, typeof(AutoSubscriber)).AddComponent<ThrowingKidLogic>();
-        var kid = Go("right kid", 300, -100, typeof(AutoSubscriber)).AddComponent<ThrowingKidLogic>();
+        var kid = Go("right kid", 300, -100).AddComponent<ThrowingKidLogic>();
+        var helper = Go("touch helper", 0, 0, typeof(AutoSubscriber)).AddComponent<CTouchHelper>();
+        helper.TouchInterfaceObject = kid.gameObject;
         Set(kid, new { ParabollaStartPoint = kid.transform, UpperBoard = At(0, 300), BottomBoard = At(0, 0), FlySpeed = 100f, DotCount = 10, DotObj = DotPrefab() });
         var ball = new GameObject("snezhok");
         var redirect = Box<RedirectOnTrigger>(ball, 1, true);
@@ -274,7 +276,7 @@ public class MechanicsTests : MechanicsScene
         Wire(kid.OnTarget, judge.gameObject, "ShootComplete");
         Wire(judge.OnProgress, judge.gameObject, "JumpComplete");
         Log((kid.OnShowFlyPath, "aim"), (kid.OnFlySnow, "fly"), (judge.OnProgress, "progress"), (judge.OnRightKidBuilding, "right builds"));
-        On(judge.gameObject, left.gameObject, kid.gameObject);
+        On(judge.gameObject, left.gameObject, kid.gameObject, helper.gameObject);
         Engine.Step(0.02f);
         TellerDone();
 

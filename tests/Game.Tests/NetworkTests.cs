@@ -202,6 +202,10 @@ public class NetworkTests : EngineTest
                 Assert.Throws<Exception>(() => lost.VoidResult());
                 Assert.Equal("read", other.ReadText("book/page1"));
             }
+            var refused = FtpStorage.Create("ftp://127.0.0.1:" + port, "refused.db", "mila", "wrong").SyncOut(GameDataStorage.Instance.GetStorage(), paths);
+            refused.Wait();
+            Assert.Throws<Exception>(() => refused.VoidResult());
+            Assert.False(File.Exists(Path.Combine(root, "refused.db")));
         }
         finally
         {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 [ComponentDescriptionAttribute(Name = "Jumping Kid Logic", WorkingScene = "scene-1")]
-public class KidJumpingLogic : ComponentBase
+public class KidJumpingLogic : ComponentBase, ITouchHelper
 {
     public bool isFirst;
     public bool isRight = true;
@@ -56,7 +56,7 @@ public class KidJumpingLogic : ComponentBase
     }
 	
 	[GEvents.EventHandler]
-    void OnTouchBegan(InputEvents.TouchBegan ev)
+    public void OnTouchBegan(InputEvents.TouchBegan ev)
     {
 		if (m_flyingMode || !m_controlActive)
         {
@@ -69,7 +69,7 @@ public class KidJumpingLogic : ComponentBase
     }
 	
     [GEvents.EventHandler]
-    void OnTouchUpdate(InputEvents.TouchUpdated ev)
+    public void OnTouchUpdate(InputEvents.TouchUpdated ev)
     {
 		if (ev.IsMoved && !m_flyingMode && m_controlActive)
         {
@@ -106,7 +106,7 @@ public class KidJumpingLogic : ComponentBase
 	}
 	
 	[GEvents.EventHandler]
-    void OnTouchEnd(InputEvents.TouchEnded ev)
+    public void OnTouchEnd(InputEvents.TouchEnded ev)
     {
 		if (m_flyingMode || !m_controlActive || m_dotList.Count == 0)
         {

@@ -225,7 +225,7 @@ public class GEvents : IGEventsInternal
     List<HandlerEntry> GetFilteredHandlers(Object eventData)
     {
         Type t = eventData.GetType();
-        var handlers = GetHandlers(t, false);
+        var handlers = new List<HandlerEntry>(GetHandlers(t, false) ?? new List<HandlerEntry>());
 
         var eventFillers = GetEventFilters(t);
 

@@ -43,7 +43,7 @@ public class TellerControl : MonoBehaviour
 
 	public class TaleEvent : GEvents.ActionEvent<TaleEvent>
 	{
-		public TaleEventType Event = TaleEventType.Switch;
+		public TaleEventType Event = TaleEventType.Show;
 		public Action DoneCallback;
 
 		public static void Show(Action callback = null)

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Net;
 using Tornevio.Threading;
-using UnityEngine;
 
 namespace Tornevio.Network
 {
@@ -32,25 +31,17 @@ namespace Tornevio.Network
 
         private bool Upload(string fileName, byte[] content)
         {
-            try
+            var request = CreateRequest(fileName, WebRequestMethods.Ftp.UploadFile);
+            request.ContentLength = content.Length;
+
+            using(var stream = request.GetRequestStream())
             {
-                var request = CreateRequest(fileName, WebRequestMethods.Ftp.UploadFile);
-                request.ContentLength = content.Length;
-
-                using(var stream = request.GetRequestStream())
-                {
-                    stream.Write(content, 0, content.Length);
-                }
-
-                using(var response = (FtpWebResponse)request.GetResponse())
-                {
-                    return response.StatusCode == FtpStatusCode.ClosingData || response.StatusCode == FtpStatusCode.FileActionOK;
-                }
+                stream.Write(content, 0, content.Length);
             }
-            catch(WebException err)
+
+            using(var response = (FtpWebResponse)request.GetResponse())
             {
-                Debug.LogWarning(Logs.Fmt("Fail to upload ({0}) to ({1}): {2}", fileName, m_baseUrl, err.Message));
-                return false;
+                return response.StatusCode == FtpStatusCode.ClosingData || response.StatusCode == FtpStatusCode.FileActionOK;
             }
         }
 

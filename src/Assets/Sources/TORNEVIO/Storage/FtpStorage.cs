@@ -97,6 +97,7 @@ namespace Tornevio.Storage
 
             var uploadOp = Async.Instance.Run<bool>(() => { return UploadFileAsync(content);});
             yield return Async.Wait(uploadOp);
+            var uploaded = uploadOp.Result;
             yield return VoidType.Value;
         }
 

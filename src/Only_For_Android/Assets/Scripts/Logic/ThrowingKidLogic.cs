@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 [UserComponent("ПАРАМЕТРЫ БРОСАЮЩЕГО")]
 [ComponentDescription(Name = "Throwing Kid Logic", WorkingScene = "scene-02")]
-public class ThrowingKidLogic : ComponentBase
+public class ThrowingKidLogic : ComponentBase, ITouchHelper
 {
 	public GameObject[] Figures;
 	public GameObject Snezhok;
@@ -53,7 +53,7 @@ public class ThrowingKidLogic : ComponentBase
 	}
 
 	[GEvents.EventHandlerAttribute]
-	private void OnTouchBegan(InputEvents.TouchBegan ev)
+	public void OnTouchBegan(InputEvents.TouchBegan ev)
 	{
 		if (m_flyingMode || !m_shootMode)
 			return;
@@ -63,7 +63,7 @@ public class ThrowingKidLogic : ComponentBase
 	}
 
 	[GEvents.EventHandlerAttribute]
-	private void OnTouchUpdate(InputEvents.TouchUpdated ev)
+	public void OnTouchUpdate(InputEvents.TouchUpdated ev)
 	{
 		if (ev.IsMoved && !m_flyingMode && m_shootMode)
 			DrawParabollaWithCalculateTopVertex((Vector3)ev.Position);
@@ -82,7 +82,7 @@ public class ThrowingKidLogic : ComponentBase
 	}
 
 	[GEvents.EventHandlerAttribute]
-	private void OnTouchEnd(InputEvents.TouchEnded ev)
+	public void OnTouchEnd(InputEvents.TouchEnded ev)
 	{
 		if (m_flyingMode || !m_shootMode)
 			return;
