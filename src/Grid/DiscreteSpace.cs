@@ -8,7 +8,7 @@ public static class DiscreteSpaceUtils
 	{
 		float zMin = cam.transform.position.z + cam.nearClipPlane;
 		float zMax = cam.transform.position.z + cam.farClipPlane;
-		float a = 1.3333334f;
+		float a = cam.aspect;
 		float height = cam.orthographicSize * 2f;
 		float width = a * height;
 		Vector3 zero2 = cam.transform.position + new Vector3(0f, 0f, (zMax - zMin) / 2f);
@@ -47,7 +47,7 @@ public static class DiscreteSpaceUtils
 		int cellsYCount = Mathf.CeilToInt(worldBounds.size.y / uniformSpace.UniformCellHeight);
 
 		float y = worldBounds.min.y;
-		for (int j = 0; j < (cellsYCount - 1); ++j)
+		for (int j = 0; j < cellsYCount; ++j)
 		{
 			float x = worldBounds.min.x;
 

@@ -57,7 +57,7 @@ namespace UnityEngine
 
         public int pixelHeight { get { return (int)pixelRect.height; } }
 
-        float aspect { get { Rect r = pixelRect; return r.width / r.height; } }
+        public float aspect { get { Rect r = pixelRect; return r.width / r.height; } }
 
         // Half the view's height at distance z along the camera's forward axis.
         float HalfHeight(float z)

@@ -231,4 +231,16 @@ public class ActionsTests : EngineTest
         copy.SendMessage("Touched");
         Assert.False(lamp.activeSelf);
     }
+
+    public abstract class Editor<T> { }
+    public class IntEditor : Editor<int> { }
+    public class WideIntEditor : IntEditor { }
+
+    [Fact]
+    public void GenericEditorsMapEachArgumentToTheEditorDerivingFromTheBase()
+    {
+        var editors = ReflectionHelper.GetAllGenericEditors(typeof(Editor<>));
+        Assert.Equal(typeof(IntEditor), Assert.Single(editors).Value);
+        Assert.Equal(typeof(int), Assert.Single(editors).Key);
+    }
 }

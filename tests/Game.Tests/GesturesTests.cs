@@ -50,6 +50,9 @@ public class GesturesTests : EngineTest
         InputTests.Mouse(100, -200, true);
         m = got[got.Count - 1];
         Assert.Equal(2f, m.MultiplyVector(Vector3.right).magnitude, 3);
+
+        // The turn's angle from vectors of any length.
+        Assert.Equal(-45f, MathUtils.AngleBetweenXYVectors(new Vector3(2, 0, 0), new Vector3(3, 3, 0)), 3);
     }
 
     [Fact]
@@ -209,6 +212,14 @@ public class GesturesTests : EngineTest
         Assert.All(seen, p => Assert.True(p.x >= 0 && p.x <= 512 && p.y >= -384 && p.y <= 384, p.ToString()));
         Assert.True(seen.FindAll(p => p.x > 256).Count > 0 && seen.FindAll(p => p.x < 256).Count > 0);
         Assert.True(seen.FindAll(p => p.y > 0).Count > 0 && seen.FindAll(p => p.y < -192).Count > 0);
+
+        // The cells cover the camera's whole view, on a wide screen too; a region crossing a cell like a plus closes it.
+        List<Rect> cells = DiscreteSpaceUtils.GenerateCells(space.GetSpace(), r => r);
+        Assert.Equal(16, cells.Count);
+        Assert.Equal(384f, cells[cells.Count - 1].yMax);
+        Screen.width = 1366;
+        Assert.Equal(1366f, DiscreteSpaceUtils.GetDefaultCameraBounds(Camera.main).size.x, 2);
+        Assert.True(MathUtils.RectanglesIsOverlap(new Rect(0, -10, 100, 20), new Rect(40, -50, 20, 100)));
     }
 
     [Fact]

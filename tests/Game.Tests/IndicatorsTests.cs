@@ -48,6 +48,10 @@ public class IndicatorsTests : MechanicsScene
         sub.Unsubscribe();
         Assert.Equal(0f, Drawn(disc));
         Assert.Equal(new[] { look.Settings.ProgressResetSound }, played);
+
+        // With its own textures and auto size the disc is as wide as the texture.
+        var own = new RadialProgressIndicatorLook.LookSettings { AutoTextures = false, AutoSize = true, Textures = new List<Texture2D> { new Texture2D(64, 64), new Texture2D(64, 64) } };
+        Assert.Equal(32f, RadialProgressIndicator.CreateInstance(Go("own"), own).GetGameObject().transform.localScale.x);
     }
 
     [Fact]

@@ -262,7 +262,7 @@ public class RadialProgressIndicator : MonoBehaviour
                     }
                     else
                     {
-                        newSize = width;
+                        newSize = width / 2.0f;
 
                         if (secondLayer.width != width || secondLayer.height != height)
                         {

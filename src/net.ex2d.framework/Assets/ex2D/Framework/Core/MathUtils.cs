@@ -60,7 +60,7 @@ public static class MathUtils
 			}
 		}
 		
-		return false;
+		return r1.xMin < r2.xMax && r2.xMin < r1.xMax && r1.yMin < r2.yMax && r2.yMin < r1.yMax;
 	}
 
 	public static Vector2 V2FromV3(this Vector3 v) {
@@ -77,7 +77,7 @@ public static class MathUtils
 		var crossVector = Vector3.Cross(v1, v3).normalized;
 		var delta = (Vector3.Dot(crossVector, Vector3.forward) > 0) ? 1 : -1;
 
-		var dot = Vector3.Dot(v1, v2);
+		var dot = Vector3.Dot(v1.normalized, v2.normalized);
 		dot = dot > 1 ? 1 : (dot < -1 ?  -1 : dot);
 		var angle = Mathf.Acos(dot) * delta;
 

@@ -119,7 +119,7 @@ public static class ReflectionHelper
 		var allTypes = currAssembly.GetTypes();
 		foreach(Type t in allTypes) {
 			var editorType = GetEditorType(editorBaseType, t);
-			if(editorType!=null) {
+			if(editorType==t) {
 				var genericArgumentType = editorType.BaseType.GetGenericArguments()[0];
 				res.Add(genericArgumentType, editorType);
 			}
