@@ -145,12 +145,12 @@ public class DotedLineDrawer : MonoBehaviour
 			GameObject dotObj = GetDotObject();
 			dotObj.transform.position = nextPos;
 			curLen = (nextPos - pos1).magnitude;
-			DotParam dotParam = dotData.Invoke(curLen / totalLen);
+			DotParam dotParam = dotData.Invoke(totalLen > 0f ? curLen / totalLen : 0f);
 			float sz = dotParam.DotSize;
 			if (sz < 10f)
 				sz = 10f;
 			SetDot(dotObj, sz, dotParam.DotColor);
-			nextPos = nextPos + stepVec * ((sz + SpaceBetweenDots));
+			nextPos = (curLen + sz + SpaceBetweenDots < totalLen) ? nextPos + stepVec * ((sz + SpaceBetweenDots)) : pos2;
 		} while(curLen < totalLen);
 	}
 }

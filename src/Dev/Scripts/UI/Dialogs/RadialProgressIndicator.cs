@@ -383,6 +383,7 @@ public class RadialProgressIndicator : MonoBehaviour
             if (!lookSettings.AutoSize)
             {
                 ((IRadialProgressIndicator)this).SetSize(lookSettings.Size);
+                ((IRadialProgressIndicator)this).Progress = 0.0f;
             }
             else
             {
