@@ -154,13 +154,17 @@ public class TextHolder : ComponentBase
 				if (m_currentLineName != string.Empty)
 				{
 					m_currentLineValue = m_currentLineValue.TrimEnd(lineSeparator);
-					m_text.Add(m_currentLineName, m_currentLineValue);
+					if (!m_text.ContainsKey(m_currentLineName))
+						m_text.Add(m_currentLineName, m_currentLineValue);
+					else
+						Logs.LogE("Text key duplication [{0}]", m_currentLineName);
 				}
 				m_currentLineValue = string.Empty;
 				string opt = line.Substring(optSymbol.Length, line.Length - optSymbol.Length).TrimEnd(lineSeparator);
 				opt = opt.TrimStart(new char[] { ' ' });
 				ParseTextOpt(opt);
-				m_textOptions.Add(m_currentLineName, m_currentOptions);
+				if (!m_textOptions.ContainsKey(m_currentLineName))
+					m_textOptions.Add(m_currentLineName, m_currentOptions);
 			}
 			else
 			{	// It is just text line

@@ -61,6 +61,9 @@ public class BookTests : EngineTest
         Assert.Equal("page1", Application.loadedLevelName);
         Assert.Equal(0, Page.PreviousLevelIndex);
         Assert.False(menuMusic.audio.isPlaying);
+        AppEvents.RaiseSetPause(true);
+        AppEvents.RaiseSetPause(false);
+        Assert.False(menuMusic.audio.isPlaying);
         var music = Array.Find((AudioSource[])UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)), a => a.name == "!Music");
         Assert.Equal("music", music.clip.name);
         Assert.True(music.isPlaying);
@@ -259,6 +262,13 @@ public class BookTests : EngineTest
         Assert.Equal(0.6f, icon.GetComponent<exSprite>().color.r, 3);
         Tap(icon.transform.position, 0.2f);
         Assert.Equal(2, started.Count);
+
+        bool hidden = false;
+        TellerControl.TaleEvent.Show();
+        Engine.Run(0.2f);
+        TellerControl.TaleEvent.Hide(() => hidden = true);
+        Engine.Run(0.2f);
+        Assert.True(hidden);
     }
 
     [Fact]
@@ -458,6 +468,9 @@ public class BookTests : EngineTest
         Book();
         var ui = Ui();
         var texts = Scene<TextHolder>("Texts", t => t.Text = new TextAsset("%%text name=task\nFEED THE CAT\n%%text name=help\nTouch the bowl\n%%text name=tale\nThe cat is hungry\n"));
+        var twice = Scene<TextHolder>("Twice", t => t.Text = new TextAsset("%%text name=task\nFEED\n%%text name=task\nFEED AGAIN\n%%text name=help\nTouch\n"));
+        Assert.Equal("FEED", twice.GetText("task"));
+        Assert.Equal("Touch", twice.GetText("help"));
         Engine.Run(0.3f);
         GEvents.ActionEvent<ServiceText.SetProgressText>.Call(new ServiceText.SetProgressText { FormattedText = "{0}/{1}" });
         var go = new GameObject("Actions");

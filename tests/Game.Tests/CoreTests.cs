@@ -108,6 +108,20 @@ public class CoreTests : EngineTest
         while (manager.Update()) frames++;
         Assert.Equal(new[] { "outer", "b0", "a0", "a1", "after" }, log);
         Assert.Equal(4, frames);
+
+        // routines that start and stop others while they run
+        log.Clear();
+        manager.RunRoutine(Act(() => manager.RunRoutine(Inner(log, "c"), "c")));
+        manager.RunRoutine(Act(() => manager.StopRoutines("d")));
+        manager.RunRoutine(Inner(log, "d"), "d");
+        while (manager.Update()) { }
+        Assert.Equal(new[] { "c0", "c1" }, log);
+    }
+
+    static IEnumerator Act(System.Action act)
+    {
+        act();
+        yield break;
     }
 
     static IEnumerator Outer(List<string> log)

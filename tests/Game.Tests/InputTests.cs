@@ -85,6 +85,13 @@ public class InputTests : EngineTest
     [Fact]
     public void AutoPlayHelperPlaysItsScriptAndStopsOnARealTouch()
     {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try { AutoPlay(); } finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+    }
+
+    void AutoPlay()
+    {
         MainCamera();
         Scene("Input", typeof(TouchController), typeof(MTInputState));
         Scene<InputAutoPlayHelper>("Input help", h => h.InputScript = new TextAsset(
@@ -100,6 +107,12 @@ public class InputTests : EngineTest
         Assert.Equal("B 1500#0 100,100", log[end + 1]);
         int real = log.IndexOf("B 10000#1 0,-100");
         Assert.Equal(new[] { "E 1500#0 100,100" }, log.GetRange(real, log.Count - real).FindAll(s => s.Contains(" 1500#")));
+
+        // a stop callback that starts the next script
+        var device = TouchController.GetDevice<InputDeviceAutoPlayer>();
+        device.PlayScript("0 began 0;50\n1 ended", () => device.PlayScript("0 began 0;60\n1 wait 0.1", null));
+        Engine.Run(0.2f);
+        Assert.Contains(log, s => s.StartsWith("U 1500#") && s.EndsWith(" 0,60 d0,0"));
     }
 
     [Fact]
@@ -125,6 +138,17 @@ public class InputTests : EngineTest
         Tap(0, 0);
 
         Assert.True(target.OnTouch.IsRaised);
+    }
+
+    [Fact]
+    public void InputRegionsOverlapOnTheGivenCamera()
+    {
+        var cam = Scene<Camera>("UI Camera", c => { c.orthographic = true; c.orthographicSize = 384; c.transform.position = new Vector3(1000, 0, -10); });
+        var regions = Make<InputRegions>();
+        regions.Regions.Add(new InputRegions.Region { MinPos = new Vector2(1000, 0), MaxPos = new Vector2(1100, 100) });
+
+        Assert.True(regions.IsOverlapped(cam, new Rect(550, 420, 10, 10)));
+        Assert.False(regions.IsOverlapped(cam, new Rect(0, 0, 10, 10)));
     }
 
     [Fact]
@@ -157,6 +181,14 @@ public class InputTests : EngineTest
         Mouse(300, 5, false);
         Engine.Run(0.3f);
         Assert.Equal(1f, button.localScale.x, 3);
+
+        // back in while it still shrinks
+        Mouse(5, 5, false);
+        Engine.Run(0.3f);
+        Mouse(300, 5, false);
+        Mouse(5, 5, false);
+        Engine.Run(0.3f);
+        Assert.Equal(1.2f, button.localScale.x, 3);
     }
 
     [Fact]

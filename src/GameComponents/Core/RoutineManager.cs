@@ -28,15 +28,20 @@ public class RoutineManager
 
     public void StopRoutines(object marker)
     {
-        m_activeRoutines.RemoveAll(entry => entry.Marker == marker);
+        m_activeRoutines.RemoveAll(entry => Equals(entry.Marker, marker));
     }
 
     // True if one or more routines are active. Run until false.
     public bool Update()
     {
         List<RoutineEntry> toRemove = null;
-        foreach (var entry in m_activeRoutines)
+        foreach (var entry in new List<RoutineEntry>(m_activeRoutines))
         {
+            if (!m_activeRoutines.Contains(entry))
+            {
+                continue;
+            }
+
             bool moveNextResult = entry.Active.MoveNext();
             if (!moveNextResult)
             {

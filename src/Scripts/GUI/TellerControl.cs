@@ -327,6 +327,8 @@ public class TellerControl : MonoBehaviour
 					m_currentDoneCallback = null;
 					callback();
 				}
+				if (doneCallback != null)
+					doneCallback();
 
 				GEvents.ActionEvent<TellerFinished>.Call();
 

@@ -62,6 +62,7 @@ public class InputDeviceAutoPlayer : TouchController.InputDevice
 
         m_callback = stopedCallback;
 
+        m_forceToDisable = false;
         IsEnabled = true;
     }
 
@@ -89,6 +90,7 @@ public class InputDeviceAutoPlayer : TouchController.InputDevice
         }
 
         m_script = null;
+        m_forceToDisable = true;
 
         var cb = m_callback;
         m_callback = null;
@@ -97,8 +99,6 @@ public class InputDeviceAutoPlayer : TouchController.InputDevice
         {
             cb();
         }
-
-        m_forceToDisable = true;
     }
 
     public void PauseScript(bool pause)
@@ -109,6 +109,7 @@ public class InputDeviceAutoPlayer : TouchController.InputDevice
     private class ScriptPlayer
     {
         private Vector2 m_lastPosition = new Vector2(float.PositiveInfinity, float.PositiveInfinity);
+        private bool m_isTouched = false;
 
         private static Vector2 WorldToScreen(Vector2 worldPos)
         {
@@ -124,7 +125,7 @@ public class InputDeviceAutoPlayer : TouchController.InputDevice
                 float[] par = new float[p.Length];
                 for (int i = 0; i<par.Length; i++)
                 {
-                    par[i] = float.Parse(p[i]);
+                    par[i] = float.Parse(p[i], System.Globalization.CultureInfo.InvariantCulture);
                 }
                 return par;
             };
@@ -208,7 +209,7 @@ public class InputDeviceAutoPlayer : TouchController.InputDevice
                         t = 0;
                     }
 
-                    var newPos = Vector2.Lerp( startPos, WorldToScreen(pos), 1-t / time);
+                    var newPos = Vector2.Lerp( startPos, WorldToScreen(pos), time > 0 ? 1-t / time : 1);
 
                     yield return new TouchData() 
                         { 
@@ -249,6 +250,11 @@ public class InputDeviceAutoPlayer : TouchController.InputDevice
             while (t > 0)
             {
                 t -= Time.deltaTime;
+                if (!m_isTouched)
+                {
+                    yield return null;
+                    continue;
+                }
                 yield return new TouchData() 
                     { 
                         Position = m_lastPosition, 
@@ -282,6 +288,7 @@ public class InputDeviceAutoPlayer : TouchController.InputDevice
                 if (t != null)
                 {
                     m_lastPosition = t.Position;
+                    m_isTouched = t.State != TouchState.Ended;
                     inputCallback( new [] { t } );
                 }
                 return true;

@@ -426,7 +426,7 @@ public class Page : MonoBehaviour
         }
         else
         {
-            if( menuMusic != null )
+            if( menuMusic != null && IsMenuScene )
                 menuMusic.audio.Play();
         }
     }

@@ -28,7 +28,7 @@ public class InputRegions : MonoBehaviour
 	{
 		foreach (Region r in Regions)
 		{
-			if(MathUtils.RectanglesIsOverlap(r.GetScreenRect(Camera.main), screenRect))
+			if(MathUtils.RectanglesIsOverlap(r.GetScreenRect(cam), screenRect))
 			{
 				return true;
 			}

@@ -25,9 +25,10 @@ public class DefaultMouseInteraction : MonoBehaviour, IScreenMouseInteraction
 
         if (m_isInteracted) 
         {
-            m_initialScale = transform.localScale;
-            Vector3 scale = new Vector3(m_initialScale.x * 1.2f, m_initialScale.y * 1.2f, 1);
-            iTween.ScaleTo(gameObject, scale, 0.2f);
+            if (m_initialScale == Vector3.zero)
+                m_initialScale = transform.localScale;
+            Vector3 scale = new Vector3(m_initialScale.x * ScaleModulator, m_initialScale.y * ScaleModulator, 1);
+            iTween.ScaleTo(gameObject, scale, ScaleTime);
         }
     }
 
@@ -35,7 +36,7 @@ public class DefaultMouseInteraction : MonoBehaviour, IScreenMouseInteraction
     {
         if (m_isInteracted)
         {
-            iTween.ScaleTo (gameObject, this.m_initialScale, 0.2f);
+            iTween.ScaleTo (gameObject, this.m_initialScale, ScaleTime);
         }
     }
 }
