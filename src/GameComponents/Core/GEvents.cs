@@ -393,8 +393,10 @@ public class GEvents : IGEventsInternal
                 catch (IgnoreCallException)
                 {
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    if (!(e.InnerException is IgnoreCallException))
+                        throw;
                 }
             }
         }

@@ -97,8 +97,8 @@ public class TouchDeviceDebugDrawer : MonoBehaviour
         if (m_mtl != null) 
             m_mtl.SetPass(0);
         // we are on the right coordinates already, rewert unity default camera matrix
-        GL.LoadPixelMatrix();
         GL.PushMatrix();
+        GL.LoadPixelMatrix();
 
         if (m_multiTouchInput != null)
         {

@@ -25,7 +25,7 @@ public class InputAutoPlayHelper : MonoBehaviour
 
 		if (PlayOnStart)
 		{
-			RunScript();
+			PlayScript();
 		}
 
 	}

@@ -86,8 +86,8 @@ public class MTBehaviourDebugDrawer : MonoBehaviour
 
 	public static void DrawWorldAxis()
 	{
-		GL.Color(Color.white);
 		GL.Begin(GL.LINES);
+		GL.Color(Color.white);
 
 		GL.Vertex3(Screen.width / 2f, 0, 0);
 		GL.Vertex3(Screen.width / 2f, Screen.height, 0);

@@ -81,7 +81,11 @@ public class HelpingHand : MonoBehaviour
 	public void ShowTouch( int count, Action callback )
 	{
 		if( m_touchInProgress || !enabled )
+		{
+			if( callback != null )
+				callback();
 			return;
+		}
 		
 		Camera cam = Camera.main;
 		Vector3 pp = transform.position;

@@ -25,7 +25,7 @@ public class HelpingHandInput : MonoBehaviour
 	[GEvents.EventHandler]
 	private void HandleTouchUpdated( InputEvents.TouchUpdated ev )
 	{
-		if( !IsEnabled )
+		if( !HelpingHand.Is || !IsEnabled )
 			return;
 		
 		HelpingHand.I.ScreenPosition = new Vector3( ev.Position.x, ev.Position.y, 0 );
@@ -34,7 +34,7 @@ public class HelpingHandInput : MonoBehaviour
 	[GEvents.EventHandler]
 	private void HandleTouchEnded( InputEvents.TouchEnded ev )
 	{
-		if( !IsEnabled )
+		if( !HelpingHand.Is || !IsEnabled )
 			return;
 		
 		HelpingHand.I.IsVisible = false;

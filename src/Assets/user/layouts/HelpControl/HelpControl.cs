@@ -57,7 +57,9 @@ public class HelpControl : MonoBehaviour {
         // reset help area scale
         HelpArea.transform.localScale = new Vector3(0f, 0f, 1f);
         HelpArea.SetActiveRecursively(ev.Enable);
-        HelpIcon.GetComponent<HelpIcon>().IsEnabled = ev.Enable;
+        m_helpIsVisible = false;
+        if (HelpIcon != null)
+            HelpIcon.GetComponent<HelpIcon>().IsEnabled = ev.Enable;
     }
 
     [GEvents.EventHandler]
