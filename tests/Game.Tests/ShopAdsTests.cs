@@ -56,9 +56,13 @@ public class ShopAdsTests : ShopTest
         Assert.False(gate.IsOpened);
         gate.ShowControl(results.Add);
         Engine.Run(0.6f);
-        Click(gate.ButtonClose);
+        Click(gate.AnswerButtons[(AnswerOf(gate.LabelQuestion.text) + 1) % 10]);
+        Engine.Run(0.1f);
+        Click(gate.ButtonClose); // while the labels fade
         Engine.Run(0.6f);
         Assert.Equal(new[] { true, false }, results);
+        gate.ShowControl(results.Add);
+        Assert.Equal(new[] { 1f, 0f }, new[] { gate.LabelQuestion.alpha, gate.LabelWrong.alpha });
     }
 
     // A touchable ex2D button that sends its message to the target, as the scene wires it.
@@ -339,6 +343,7 @@ public class ShopAdsTests : ShopTest
         otherGames.Show();
         ad.Show();
         Assert.False(ad.IsVisible);
+        Assert.Equal(3, PlayerPrefs.GetInt("LastAdType")); // reported failed: the open other games panel takes the ad's turn
         otherGames.Close();
         Engine.Run(0.6f);
         ad.Show();
@@ -353,6 +358,11 @@ public class ShopAdsTests : ShopTest
         Chartboost.SimulateFailure(CBLocation.Default, CBImpressionError.NoAdFound);
         Assert.True(otherGames.IsOpened);
         AppEvents.SetPause.Call(new AppEvents.SetPause(false));
+
+        typeof(ChartBoostAd).GetField("m_awaitForCache", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ad, true); // a cache request on its way
+        Chartboost.SimulateFailure(CBLocation.Default, CBImpressionError.NoAdFound); // fails to load
+        ad.Prefetch();
+        Assert.True(Chartboost.hasInterstitial(CBLocation.Default));
     }
 
     static GameObject RateButton(GameInfo.AppRateState state)

@@ -113,6 +113,7 @@ public class ChartBoostAd : Singleton<ChartBoostAd>, IAdvertisement
     void HandleFailToLoad(CBLocation location, CBImpressionError error)
     {
         Debug.LogWarning(Logs.Fmt("Chartboost fail load event: at:({0}), error: ({1})", location, error));
+        m_awaitForCache = false;
         if (m_needToShow)
         {
             m_needToShow = false;
@@ -170,7 +171,8 @@ public class ChartBoostAd : Singleton<ChartBoostAd>, IAdvertisement
             }
             else
             {
-                Debug.Log("Advertisement showing is delayed, because current scene isn't main menu or other window (or youtube player) is visible ");
+                Debug.Log("Advertisement isn't showed, because current scene isn't main menu or other window (or youtube player) is visible ");
+                AdvertisementFailed.Call();
             }
         }
     }

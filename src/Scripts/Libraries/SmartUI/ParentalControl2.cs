@@ -199,6 +199,8 @@ public class ParentalControl2 : Singleton<ParentalControl2>
     private void CloseWithResult(bool result)
     {
         StopAllCoroutines();
+        this.LabelWrong.alpha = 0f;
+        this.LabelQuestion.alpha = 1f;
         this.StartCoroutine(CloseWithResult_Routine(result));
     }
 }
