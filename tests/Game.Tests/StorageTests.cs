@@ -128,7 +128,7 @@ public class StorageTests : EngineTest
         {
             string b64 = aes.EncryptStringToBase64String("Snow queen");
             Assert.NotEqual("Snow queen", Encoding.UTF8.GetString(Convert.FromBase64String(b64)));
-            Assert.Equal("Snow queen", aes.DecryptStringFromBase64String(b64).TrimEnd('\0'));
+            Assert.Equal("Snow queen", aes.DecryptStringFromBase64String(b64));
             byte[] enc = aes.EncryptToBytes(Encoding.UTF8.GetBytes("sixteen bytes!!!"));
             Assert.Equal(16, enc.Length);
             Assert.Equal("sixteen bytes!!!", aes.DecryptStringFromBytes(enc));

@@ -98,6 +98,10 @@ namespace Tornevio.Storage
             var uploadOp = Async.Instance.Run<bool>(() => { return UploadFileAsync(content);});
             yield return Async.Wait(uploadOp);
             var uploaded = uploadOp.Result;
+            if (!uploaded)
+            {
+                yield return Async.Cancel(Logs.Fmt("Fail to upload ({0})", m_fileName));
+            }
             yield return VoidType.Value;
         }
 
@@ -117,7 +121,7 @@ namespace Tornevio.Storage
             }
             catch(Exception)
             {
-                result = null;
+                throw;
             }
             yield return result;
         }

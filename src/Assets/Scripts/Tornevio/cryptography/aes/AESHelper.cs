@@ -138,7 +138,7 @@ namespace Tornevio.Cryptography
                     {
                         // Read the decrypted bytes from the decrypting stream
                         // and place them in a string.
-                        text = streamReader.ReadToEnd();
+                        text = streamReader.ReadToEnd().TrimEnd('\0');
                     }
                 }
             }
