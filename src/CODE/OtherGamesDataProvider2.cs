@@ -105,7 +105,7 @@ public class OtherGamesDataProvider2 : Singleton<OtherGamesDataProvider2>
         localPath = localPath.Replace('\\', '/');
         if (Path.DirectorySeparatorChar != '/')
             localPath = localPath.Replace('/', Path.DirectorySeparatorChar);        
-        return string.Format("file://{0}", localPath);
+        return localPath.Contains("://") ? localPath : string.Format("file://{0}", localPath);
     }
 
     private static string GetCachePath()
@@ -165,7 +165,7 @@ public class OtherGamesDataProvider2 : Singleton<OtherGamesDataProvider2>
     // Download raw data
     private IEnumerator GetRawDescData_Routine(string path, Action<RawDescData> callback)
     {
-        bool isHttp = path.StartsWith("http:");
+        bool isHttp = path.StartsWith("http:") || path.StartsWith("https:");
         string fileName = isHttp ? RemoteFilename : LocalFilename;
         string url = Path.Combine(path, fileName);
      
@@ -199,6 +199,7 @@ public class OtherGamesDataProvider2 : Singleton<OtherGamesDataProvider2>
                 DescData = www.bytes,
                 DescDataMD5 = hasher.ComputeHash(www.bytes),
             };
+            hasher.Dispose();
             callback(rawData);
         }
     }
@@ -407,12 +408,17 @@ public class OtherGamesDataProvider2 : Singleton<OtherGamesDataProvider2>
             string uid = uidNode == null ? title : uidNode.Value;
             XmlNode storeIdNode = node.Attributes.GetNamedItem("storeid");
             string storeId = storeIdNode == null ? string.Empty : storeIdNode.Value; 
+            XmlNode versionNode = node.Attributes.GetNamedItem("version");
+            int version = 0;
+            if (versionNode != null)
+                int.TryParse(versionNode.Value, out version);
             GameEntry entry = new GameEntry
             {
                 Title = title,
                 AppUrl = EntryUrl(node),
                 Uid = uid,
-                StoreId = storeId
+                StoreId = storeId,
+                Version = version
             };
 
             if (SkipUid(uid))

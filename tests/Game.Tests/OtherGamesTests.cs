@@ -159,6 +159,17 @@ public class OtherGamesTests : EngineTest
 
     string CacheDir { get { return Path.Combine(DataPath, "other-games"); } }
 
+    // The console's lines while run runs.
+    static string Logged(Action run)
+    {
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try { run(); }
+        finally { Console.SetOut(console); }
+        return output.ToString();
+    }
+
     [Fact]
     public void CatalogueIsDownloadedParsedCachedAndReplayed()
     {
@@ -234,6 +245,11 @@ public class OtherGamesTests : EngineTest
                 Assert.True(File.Exists(Path.Combine(CacheDir, "icons", "dog.png")));
 
                 Directory.Delete(CacheDir, true);
+                Application.streamingAssetsPath = "file://" + Application.streamingAssetsPath; // with its scheme, as on Android
+                string log = Logged(() => Assert.Equal(new[] { "dog", "fox" }, load("https://127.0.0.1:1")));
+                Assert.Contains("[https://127.0.0.1:1/games.php]", log); // a secure address is remote too
+
+                Directory.Delete(CacheDir, true);
                 Application.streamingAssetsPath = Path.Combine(DataPath, "none");
                 Assert.Empty(load(url));
                 Assert.True(provider.IsInitialized);
@@ -271,6 +287,27 @@ public class OtherGamesTests : EngineTest
                 new object[] { finished[0].Title, finished[0].AppUrl, finished[0].Status, finished[0].Texture.width });
             Assert.Equal(2, finished.Count);
             Assert.True(File.Exists(Path.Combine(CacheDir, "icons", "dog.png")));
+        }
+
+        string streaming = Application.streamingAssetsPath;
+        Directory.Move(CacheDir, Path.Combine(Directory.CreateDirectory(Path.Combine(DataPath, "sa")).FullName, "other-games"));
+        Application.streamingAssetsPath = "file://" + Path.Combine(DataPath, "sa"); // with its scheme, as on Android
+        log.Clear();
+        try
+        {
+            string console = Logged(() =>
+            {
+                var bundled = Make<OtherGamesDataProvider>();
+                bundled.RemoteUrl = "https://127.0.0.1:1";
+                bundled.SkipTitle.Add("skip");
+                RunUntil(() => log.Contains("finish"));
+            });
+            Assert.Contains("[https://127.0.0.1:1/games.php]", console); // a secure address is remote too
+            Assert.Equal(new[] { "Cat\\Book", "Dog" }, finished.Select(g => g.Title)); // the bundled copy
+        }
+        finally
+        {
+            Application.streamingAssetsPath = streaming;
         }
     }
 

@@ -10,7 +10,7 @@ namespace Tornevio.Web
 
       foreach (var entry in paramtersString.Split('&'))
       {
-        var keyValuePair = entry.Split('=');
+        var keyValuePair = entry.Split(new[] { '=' }, 2);
         if (keyValuePair.Length != 2)
         {
           Debug.LogWarning(Logs.Fmt("Incorrect GET parameter entry '{0}'", entry));

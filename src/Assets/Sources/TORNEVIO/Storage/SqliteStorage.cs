@@ -203,8 +203,8 @@ CREATE TABLE 'default_storage' (
         public override string[] GetAllDataAtPath(string path)
         {
             var connection = GetConnection();
-            var resultSet = connection.Query<StorageRow>("select * from default_storage where path like ?",
-                Logs.Fmt("{0}%",path));
+            var resultSet = connection.Query<StorageRow>("select * from default_storage where path like ? escape '\\'",
+                Logs.Fmt("{0}%",path.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_")));
 
             var result = FUtils.Map(resultSet, (StorageRow r) => { return r.path; });
             return result.ToArray();

@@ -63,7 +63,7 @@ public class UIOtherGamesPanel : iTweenHelper
 		float maxPosition = m_initialPosition;
 		float minPosition = m_initialPosition - MaxIconIndex * m_hostPanel.IconOffset;
 		float x = Mathf.Clamp(transform.localPosition.x + delta.x, minPosition, maxPosition);
-		transform.localPosition = new Vector3(x, 0f);
+		transform.localPosition = new Vector3(x, transform.localPosition.y, transform.localPosition.z);
 		if (delta.x != 0f)
 			m_lastOffset = delta.x;
 	}
@@ -160,10 +160,10 @@ public class UIOtherGamesPanel : iTweenHelper
 		if (m_dragInProgress)
 			m_velocity.Update(transform.localPosition.x);
 
-		if (Scrollbar.alpha > 0f)
+		if (Scrollbar.alpha > 0f && MaxIconIndex > 0)
 		{
 			float start = -m_initialPosition;
-			float end = MaxIconIndex * m_hostPanel.IconOffset;
+			float end = MaxIconIndex * m_hostPanel.IconOffset - m_initialPosition;
 			float current = Mathf.Clamp(Mathf.Abs(transform.localPosition.x), start, end);
 			Scrollbar.value = 1f - Mathf.Abs(end - current) / Mathf.Abs(end - start);
 		}

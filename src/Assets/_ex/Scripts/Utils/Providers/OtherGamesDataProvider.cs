@@ -97,7 +97,7 @@ public class OtherGamesDataProvider: MonoBehaviour
             path = path.Replace('/', Path.DirectorySeparatorChar);
         }
 
-        return string.Format("file://{0}", path);
+        return path.Contains("://") ? path : string.Format("file://{0}", path);
     }
 
     private static string GetCachePath()
@@ -164,7 +164,7 @@ public class OtherGamesDataProvider: MonoBehaviour
 
     private IEnumerator GetRawDescData_Routine(string path, System.Action<RawDescData> callback)
     {
-        bool isHttp = path.StartsWith("http:");
+        bool isHttp = path.StartsWith("http:") || path.StartsWith("https:");
         string fileName = isHttp ? RemoteFilename : LocalFilename;
         string url = Path.Combine(path, fileName);
 
@@ -200,6 +200,7 @@ public class OtherGamesDataProvider: MonoBehaviour
                 DescData = www.bytes,
                 DescDataMD5 = hasher.ComputeHash(www.bytes)
             };
+            hasher.Dispose();
 
             callback(rawData);
         }
