@@ -648,12 +648,22 @@ public class MechanicsTests : MechanicsScene
         ice.SendMessage("StopGame");
         Restart(speed.gameObject);
         Assert.Equal(1f, area.Speed);
+        Assert.Equal(1.5f, speed.EngineAudio.pitch);
         Assert.Equal(1f, ice.transform.localScale.y);
         Engine.Run(0.45f);
         Assert.Equal(1f, speed.transform.localScale.y);
         Assert.True(ice.transform.localScale.y < 0.95f);
         Engine.Run(0.2f);
         Assert.True(speed.transform.localScale.y < 0.95f);
+
+        // a refill past full in green is not carried into a later refill in yellow
+        Events.Clear();
+        Tap(pedal);
+        Engine.Run(2.3f);
+        Assert.Contains("yellow", Events);
+        Tap(pedal);
+        Engine.Run(0.3f);
+        Assert.DoesNotContain("green", Events);
     }
 
     [Fact]

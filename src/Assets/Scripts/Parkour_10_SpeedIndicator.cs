@@ -177,6 +177,7 @@ public class SpeedIndicator : ComponentBase
 		iTween.Stop(gameObject);
 		StopAllCoroutines();
 
+		m_remainderAccelerate = 0f;
         float val = transform.localScale.y + AccelerateValue;
 		if (val > 1f)
         {
@@ -264,6 +265,7 @@ public class SpeedIndicator : ComponentBase
 		m_currentProgressTime = ProgressStepTimeMin;
 
         AreaObject.SendMessage("SetSpeed", m_currentAreaSpeed = AreaSpeedMax);
+        EngineAudio.pitch = PitchMax;
 
         var scale1 = transform.localScale;
         scale1.y = 1;
