@@ -346,6 +346,7 @@ public class MechanicsTests : MechanicsScene
         Assert.Null(ball.transform.parent);
         Engine.Run(0.5f);
         Assert.Equal("progress", Events[5]);
+        Assert.InRange(ball.transform.localScale.x, 1.25f, 1.3f); // carried over the water, no step gained
 
         Wire(ball.OnFence, obstacles.gameObject, "StopMoving");
         Tagged("Finish", 0, 0, 1);

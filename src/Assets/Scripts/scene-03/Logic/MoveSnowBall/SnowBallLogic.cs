@@ -261,6 +261,7 @@ public class SnowBallLogic : ComponentBase
 	{
 		if (colliderInfo.gameObject.tag == "Respawn")
 		{
+			if (m_inWaterIce)
 			{
 				iTween.Stop(gameObject);
 				m_targetSize += m_progressStep;
