@@ -117,5 +117,13 @@ public class LayoutTests : EngineTest
 
         element.gameObject.SetActive(false);
         Assert.False(eye.activeSelf);
+
+        // no wait and nothing to play: the cycle still gives the frame back
+        var idle = System.Threading.Tasks.Task.Run(() =>
+        {
+            Scene<AnimatedElement>("Idle", a => { a.RandomPeriodMin = a.RandomPeriodMax = 0f; });
+            Engine.Run(0.1f);
+        });
+        Assert.True(idle.Wait(5000));
     }
 }

@@ -76,6 +76,10 @@ public class AnimatedElement : MonoBehaviour
 			{
 				yield return new WaitForSeconds(waitPeriod);
 			}
+			else
+			{
+				yield return null;
+			}
 			if(targetObject != null && targetObject.active)
 			{
 				Show(targetObject);
