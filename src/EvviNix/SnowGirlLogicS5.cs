@@ -102,5 +102,6 @@ public class SnowGirlLogicS5 : ComponentBase
         transform.position = m_storePosition;
         m_collision = false;
         m_jumping = false;
+        m_autoJump = false;
     }
 }

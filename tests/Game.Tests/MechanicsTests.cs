@@ -481,6 +481,8 @@ public class MechanicsTests : MechanicsScene
         Engine.Run(1.1f);
         Assert.Equal("progress", Last);
         Assert.Single(GameObject.FindGameObjectsWithTag("Respawn"));
+        Engine.Run(0.6f);
+        Assert.Equal("collision", Last);
     }
 
     [Fact]
