@@ -252,4 +252,16 @@ public class InputTests : EngineTest
 
         Assert.Equal(new[] { "beside centre", "beside" }, found);
     }
+
+    [Fact]
+    public void TheFirstCapsuleCastFindsTheObjectsInItsCircle()
+    {
+        MainCamera();
+        Put<CTouchable>("centre", 0, 0, 10);
+        Put<CTouchable>("away", 300, 0);
+        var found = new List<string>();
+        CapsuleCastHelper.CastAt(Vector3.zero, 60, hits => found.AddRange(Array.ConvertAll(hits, c => c.name)));
+        Engine.Run(0.1f);
+        Assert.Equal(new[] { "centre" }, found);
+    }
 }

@@ -16,7 +16,7 @@ public class CapsuleCastHelper : MonoBehaviour
     }
 
     // Use this for initialization
-    void Start () 
+    void Awake () 
     {
         var camera = Camera.main;
         var rb = gameObject.GetOrAddComponent<Rigidbody>();
@@ -89,7 +89,7 @@ public class CapsuleCastHelper : MonoBehaviour
     {
         if (m_instance == null)
         {
-            var gameObj = new GameObject("_Capsule Cast Helper", new [] { typeof(CapsuleCastHelper), typeof(Rigidbody), typeof(CapsuleCollider) } );
+            var gameObj = new GameObject("_Capsule Cast Helper", new [] { typeof(Rigidbody), typeof(CapsuleCollider), typeof(CapsuleCastHelper) } );
             m_instance = gameObj.GetComponent<CapsuleCastHelper>();
         }
 
