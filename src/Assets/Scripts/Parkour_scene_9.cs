@@ -57,7 +57,7 @@ public class CRunnerIndicatorLogic : ComponentBase {
 
     private void IncreaseSpeed()
     {
-        iTween.Stop(gameObject);
+        iTween.Stop(Runner);
 
         TimeCicle = TimeCicle / TimeCicleIncrease;
         Runner.transform.position = LowerBoard.position;

@@ -24,6 +24,11 @@ public partial class TransformByPosition : MonoBehaviour
     {
         Func<Transform, float> calcDist = (t) =>
         {
+            if (t == null)
+            {
+                return float.MaxValue;
+            }
+
             Vector2 d = MathUtils.V2FromV3(t.position) - MathUtils.V2FromV3(transform.position);
 
             return d.sqrMagnitude;

@@ -80,7 +80,7 @@ public class CatchKinderController : BaseController, IKidnerController
     
     void KinderReadyCatchBall()
     {
-        m_currentKinder = m_kinders[Mathf.RoundToInt(UnityEngine.Random.Range(0f, m_kinders.Count - 1f))];
+        m_currentKinder = m_kinders[UnityEngine.Random.Range(0, m_kinders.Count)];
         m_currentKinder.SendMessage("ReadyToCatch");
         m_catching = true;
         

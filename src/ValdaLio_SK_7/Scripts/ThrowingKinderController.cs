@@ -33,7 +33,7 @@ public class ThrowingKinderController : BaseController, IKidnerController
     
         if(m_firstRun)
         {
-            m_currentKinder = m_kinders[Mathf.RoundToInt(UnityEngine.Random.Range(0f, m_kinders.Count - 1f))];
+            m_currentKinder = m_kinders[UnityEngine.Random.Range(0, m_kinders.Count)];
             m_currentKinder.SendMessage("TakeBall", Ball);
             m_firstRun = false;
         }

@@ -32,7 +32,7 @@ public class CObstacleLogicS5 : ComponentBase
 	private List<int>							m_indexesObstacle			= new List<int>();
 	private float 								m_timer;
 	private float 								m_progressStepTime;
-	private bool								m_endGame;
+	private bool								m_endGame					= true;
 
 	private void Start()
 	{
@@ -50,6 +50,7 @@ public class CObstacleLogicS5 : ComponentBase
 	private void OnMashaHided(Page.StartTellerIsDone ev)
 	{
 		GEvents.ActionEvent<ProgressTextHelper.ProgressReset>.Call(new ProgressTextHelper.ProgressReset(ProgressStepCount));
+		m_endGame = false;
 		StartCoroutine(WaitForObstacleBirth());
 	}
 

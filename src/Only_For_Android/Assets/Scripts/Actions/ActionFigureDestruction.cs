@@ -13,8 +13,9 @@ public class ActionFigureDestruction : ActionBase
 		foreach (Transform part in target.transform)
 		{
 			float angle = Mathf.Deg2Rad * UnityEngine.Random.Range(-180f, 180f);
-			direction.x = -direction.y * Mathf.Sin(angle) + direction.x * Mathf.Cos(angle);
+			float x = -direction.y * Mathf.Sin(angle) + direction.x * Mathf.Cos(angle);
 			direction.y = direction.y * Mathf.Cos(angle) + direction.x * Mathf.Sin(angle);
+			direction.x = x;
 			StartCoroutine(MovePart(part, direction.normalized));
 		}
 	}

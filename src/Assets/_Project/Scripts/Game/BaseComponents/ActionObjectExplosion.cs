@@ -25,8 +25,9 @@ public class ActionObjectExplosion : ActionBase
 
 
 				float angle = Mathf.Deg2Rad * Random.Range(-180f, 180f);
-				direction.x = -direction.y * Mathf.Sin(angle) + direction.x * Mathf.Cos(angle);
+				float x = -direction.y * Mathf.Sin(angle) + direction.x * Mathf.Cos(angle);
 				direction.y = direction.y * Mathf.Cos(angle) + direction.x * Mathf.Sin(angle);
+				direction.x = x;
 
 				StartCoroutine(MoveParticle(particle, direction.normalized));
 			}
@@ -43,6 +44,7 @@ public class ActionObjectExplosion : ActionBase
 			go.transform.RotateAround(Vector3.forward, ParticleRotation * Time.deltaTime);
 			m_screenOut = CheckPosition(go.transform.position);
 		} while (!m_screenOut);
+		Destroy(go.GetComponent<MeshFilter>().mesh);
 		Destroy(go);
 	}
 

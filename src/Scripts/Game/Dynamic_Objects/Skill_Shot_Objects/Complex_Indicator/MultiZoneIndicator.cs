@@ -99,14 +99,17 @@ public class MultiZoneIndicator: MonoBehaviour
                 {
                     MultiZoneIndicator.ZoneEntry oldZone = m_value < 0 ? null : GetZone(m_value);
                     MultiZoneIndicator.ZoneEntry newZone = GetZone(newValue);
-                    if (oldZone == null)
+                    if (oldZone == null && newZone != null)
                     {
                         RaiseEnterZone(newZone.Index);
                     }
-                    else if (oldZone.Index != newZone.Index)
+                    else if (oldZone != null && (newZone == null || oldZone.Index != newZone.Index))
                     {
                         RaiseLeaveZone(oldZone.Index);
-                        RaiseEnterZone(newZone.Index);
+                        if (newZone != null)
+                        {
+                            RaiseEnterZone(newZone.Index);
+                        }
                     }
                     m_value = newValue;
 

@@ -65,7 +65,10 @@ public class MultiZoneIndicatorController : MultiZoneIndicator.IndicatorControll
             MultiZoneIndicator.ZoneEntry zone = GetZone(Position);
 
             // Call stay in zone event
-            RaiseStayInZone(zone.Index);
+            if (zone != null)
+            {
+                RaiseStayInZone(zone.Index);
+            }
         }
     }
 }
