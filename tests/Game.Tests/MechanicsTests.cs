@@ -346,6 +346,7 @@ public class MechanicsTests : MechanicsScene
         Assert.Null(ball.transform.parent);
         Engine.Run(0.5f);
         Assert.Equal("progress", Events[5]);
+        Assert.InRange(ball.transform.localScale.x, 1.25f, 1.3f); // carried over the water, no step gained
 
         Wire(ball.OnFence, obstacles.gameObject, "StopMoving");
         Tagged("Finish", 0, 0, 1);
@@ -480,6 +481,8 @@ public class MechanicsTests : MechanicsScene
         Engine.Run(1.1f);
         Assert.Equal("progress", Last);
         Assert.Single(GameObject.FindGameObjectsWithTag("Respawn"));
+        Engine.Run(0.6f);
+        Assert.Equal("collision", Last);
     }
 
     [Fact]
@@ -648,12 +651,22 @@ public class MechanicsTests : MechanicsScene
         ice.SendMessage("StopGame");
         Restart(speed.gameObject);
         Assert.Equal(1f, area.Speed);
+        Assert.Equal(1.5f, speed.EngineAudio.pitch);
         Assert.Equal(1f, ice.transform.localScale.y);
         Engine.Run(0.45f);
         Assert.Equal(1f, speed.transform.localScale.y);
         Assert.True(ice.transform.localScale.y < 0.95f);
         Engine.Run(0.2f);
         Assert.True(speed.transform.localScale.y < 0.95f);
+
+        // a refill past full in green is not carried into a later refill in yellow
+        Events.Clear();
+        Tap(pedal);
+        Engine.Run(2.3f);
+        Assert.Contains("yellow", Events);
+        Tap(pedal);
+        Engine.Run(0.3f);
+        Assert.DoesNotContain("green", Events);
     }
 
     [Fact]
