@@ -119,7 +119,7 @@ public class TouchController : MonoBehaviour
 
     private void Start ()
     {
-        InputDevceMouse mouse = new InputDevceMouse();
+        InputDeviceMouse mouse = new InputDeviceMouse();
         m_devices.Add(mouse);
 
         m_devices.ForEach( (dev) => 
