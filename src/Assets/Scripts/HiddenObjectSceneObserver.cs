@@ -40,8 +40,8 @@ public class HiddenObjectSceneObserver : MonoBehaviour
         }
         else
         {
-            PageInterfaceData asteroids = (PageInterfaceData)FindObjectOfType(typeof(PageInterfaceData));
-            asteroids.TotalItems = asteroids.TotalItems - count;
+            PageInterfaceData pageData = (PageInterfaceData)FindObjectOfType(typeof(PageInterfaceData));
+            pageData.TotalItems = pageData.TotalItems - count;
         }
     }
 
