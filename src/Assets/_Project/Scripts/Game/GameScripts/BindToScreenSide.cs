@@ -41,12 +41,12 @@ public class BindToScreenSide : MonoBehaviour
 		
 		float halfWidth = gameResolution.x / 2.0f;
 		float halfHeigth = gameResolution.y / 2.0f;
-		float edgeLeft = cameraBounds.center.x + halfWidth;
-		float edgeRight = cameraBounds.center.x - halfWidth;
-		float edgeBottom = cameraBounds.center.y + halfHeigth;
-		float edgeTop = cameraBounds.center.y - halfHeigth;
+		float edgeRight = cameraBounds.center.x + halfWidth;
+		float edgeLeft = cameraBounds.center.x - halfWidth;
+		float edgeTop = cameraBounds.center.y + halfHeigth;
+		float edgeBottom = cameraBounds.center.y - halfHeigth;
 
-		m_targetSideOffset = new Vector4(pos.x - edgeLeft, pos.y - edgeBottom, pos.x - edgeRight, pos.y - edgeTop );
+		m_targetSideOffset = new Vector4(pos.x - edgeRight, pos.y - edgeTop, pos.x - edgeLeft, pos.y - edgeBottom );
 	}
 
 	private void Update()
