@@ -36,14 +36,14 @@ public class ActionObjectExplosion : ActionBase
 
 	private IEnumerator MoveParticle(GameObject go, Vector3 direction)
 	{
-		bool m_screenOut = false;
+		bool screenOut = false;
 		do
 		{
 			yield return null;
 			go.transform.Translate(direction * ParticleSpeed * Time.deltaTime);
 			go.transform.RotateAround(Vector3.forward, ParticleRotation * Time.deltaTime);
-			m_screenOut = CheckPosition(go.transform.position);
-		} while (!m_screenOut);
+			screenOut = CheckPosition(go.transform.position);
+		} while (!screenOut);
 		Destroy(go.GetComponent<MeshFilter>().mesh);
 		Destroy(go);
 	}
