@@ -45,14 +45,14 @@ public class RandomizedMotion : MonoBehaviour
 
         lastCellsList.RemoveAll((r) =>
         {
-            bool n = filter(r);
+            bool matches = filter(r);
 
-            if (n == true)
+            if (matches == true)
             {
                 filteredCells.Add(r);
             }
 
-            return n;
+            return matches;
         });
 
         if (filteredCells.Count > 0)
@@ -79,9 +79,9 @@ public class RandomizedMotion : MonoBehaviour
         }
 
         int randomIndex = Random.Range(0, availableCells.Count);
-        Rect rectRect = availableCells[randomIndex];
+        Rect cell = availableCells[randomIndex];
 
-        return ChooseRandomCellPoint(rectRect);
+        return ChooseRandomCellPoint(cell);
     }
 
     private void MoveToNextPoint()
