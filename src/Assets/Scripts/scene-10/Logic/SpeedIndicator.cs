@@ -267,9 +267,9 @@ public class SpeedIndicator : ComponentBase
         AreaObject.SendMessage("SetSpeed", m_currentAreaSpeed = AreaSpeedMax);
         EngineAudio.pitch = PitchMax;
 
-        var scale1 = transform.localScale;
-        scale1.y = 1;
-        transform.localScale = scale1;
+        var scale = transform.localScale;
+        scale.y = 1;
+        transform.localScale = scale;
 
         StartCoroutine(WaitForPauseBeforeDecrease());
 
