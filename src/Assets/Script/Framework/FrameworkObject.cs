@@ -7,7 +7,7 @@ public class FrameworkObject : MonoBehaviour
 {
 	public	List < ComponentBase >	GetFrameworkComponents()
 								{
-									return new List < ComponentBase >( GetComponents < ComponentBase >() )	as List < ComponentBase >;
+									return new List < ComponentBase >( GetComponents < ComponentBase >() );
 								}
 								
 	public	void					CloneFrameworkComponents( GameObject dst )
