@@ -64,10 +64,7 @@ public class SceneLoader : MonoBehaviour
     {
         get
         {
-            SimplePlatform result = SimplePlatform.Any;
-            result = Singleton<GameInfo>.Instance.SimulatedPlatform.ForScreenPlacement;
-
-            return result;
+            return Singleton<GameInfo>.Instance.SimulatedPlatform.ForScreenPlacement;
         }
     }
 }
