@@ -11,7 +11,7 @@ public class ChangePartController : ComponentBase
 	public EventPoint						OnCicleChange				= new EventPoint();
     public EventPoint                       OnChanged                   = new EventPoint();
 
-	private int								m_currentPosition			= new int();
+	private int								m_currentPosition			= 0;
 
 	[GEvents.EventHandler]
 	private void OnMashaHided(Page.StartTellerIsDone ev)
