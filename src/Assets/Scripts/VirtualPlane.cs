@@ -209,6 +209,6 @@ public class VirtualPlane : MonoBehaviour
         Gizmos.color = EditorSetup.Color;
         Gizmos.matrix = Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one);
 
-        DrawPlaneGrid(this, new System.Action<Vector3, Vector3>((Vector3 p1, Vector3 p2) => { Gizmos.DrawLine(p1, p2); }));
+        DrawPlaneGrid(this, (p1, p2) => { Gizmos.DrawLine(p1, p2); });
     }
 }
