@@ -113,14 +113,14 @@ public class InputAutoPlayHelper : MonoBehaviour
 	[GEvents.EventHandler]
 	private void HandleTouchBegan(InputEvents.TouchBegan ev)
 	{
-		if (ev.TouchUid != 1500 && m_isPlayed)
+		if (ev.TouchUid != InputDeviceAutoPlayer.DefaultTouchUid && m_isPlayed)
 		{
 			StopScript();
 		}
 	}
 
 	[GEvents.EventHandler]
-	private void HandleTouchUpdated(InputEvents.TouchEnded ev)
+	private void HandleTouchEnded(InputEvents.TouchEnded ev)
 	{
 	}
 
