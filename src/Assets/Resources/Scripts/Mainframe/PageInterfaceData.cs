@@ -58,9 +58,9 @@ public class PageInterfaceData : MonoBehaviour
 				for( int i = 0; i < MultipartTale.Count; ++i )
 				{
 					TellerControl.TalePart part = MultipartTale[ i ];
-					string taleParNamet = string.IsNullOrEmpty( part.Text ) ? string.Format( "{0}{1}", TaleText, i ) : part.Text;
+					string talePartName = string.IsNullOrEmpty( part.Text ) ? string.Format( "{0}{1}", TaleText, i ) : part.Text;
 					taleParts[ i ] = new TellerControl.TalePart() { Sound = part.Sound, Text = string.Empty };
-					setText( taleParNamet, ( text ) =>
+					setText( talePartName, ( text ) =>
 					{
 						taleParts[ i ].Text = text;
 					} );
@@ -143,9 +143,7 @@ public class PageInterfaceData : MonoBehaviour
 	[GEvents.EventHandler]
 	private void HandleGameIsDone( Page.GameIsDone ev )
 	{
-		PageInput.EnablePageInput page = new PageInput.EnablePageInput();
-		page.Enable = false;
-		GEvents.ActionEvent<PageInput.EnablePageInput>.Call( page );
+		GEvents.ActionEvent<PageInput.EnablePageInput>.Call( new PageInput.EnablePageInput() { Enable = false } );
 		StartCoroutine( FinalizePage() );
 	}
 }
