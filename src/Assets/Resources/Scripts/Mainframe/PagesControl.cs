@@ -37,13 +37,13 @@ public class PagesControl : Singleton<PagesControl>
 	public void InitializeButtons()
 	{
 		List< GameObject > buttonObjects = new List< GameObject >();
-		Func< GameObject, int, GameObject > createButton = ( prefab, sceneIdex ) =>
+		Func< GameObject, int, GameObject > createButton = ( prefab, sceneIndex ) =>
 		{
 			GameObject o = Instantiate( prefab ) as GameObject;
 			o.transform.parent = transform;
 			PageSwitcher switcher = ObjectUtils.GetOrAddComponent< PageSwitcher >( o );
 			ObjectUtils.GetOrAddComponent< DefaultMouseInteraction >( o );
-			switcher.SetSceneIndex( sceneIdex );
+			switcher.SetSceneIndex( sceneIndex );
 
 			buttonObjects.Add( o );
 			return o;
@@ -125,10 +125,10 @@ public class PagesControl : Singleton<PagesControl>
 		
 		for( int i = 0; i < buttonObjects.Count; ++i )
 		{
-			var valid_o = buttonObjects[ i ];
-			var width = valid_o.GetComponent< exSprite >().width * 0.5f;
+			var button = buttonObjects[ i ];
+			var width = button.GetComponent< exSprite >().width * 0.5f;
 			x += last_width + width;
-			valid_o.transform.localPosition = new Vector3( x, y, z );
+			button.transform.localPosition = new Vector3( x, y, z );
 			x += Space;
 			last_width = width;
 		}
