@@ -68,7 +68,7 @@ public class CSimplePath : ComponentBase
     {
         LocalOffset offset = step.GetComponentInChildren<LocalOffset>();
         Vector3 position = offset == null
-            ? new Vector3(step.transform.position.x, step.transform.position.y, step.transform.position.z)
+            ? step.transform.position
             : new Vector3(offset.WorldPosition.x, offset.WorldPosition.y, step.transform.position.z);
         return position + new Vector3(0, 0, -0.1f);
     }
@@ -97,8 +97,7 @@ public class CSimplePath : ComponentBase
                 GameObject prevStep = PathSteps[m_currentStepIndex-1];
                 Vector3 prevPos = GetStepPosition(prevStep);
 
-                GameObject currStep2 = PathSteps[m_currentStepIndex];
-                Vector3 currPos = GetStepPosition(currStep2);
+                Vector3 currPos = GetStepPosition(currStep);
 
                 if (LineSetup.FlatLine)
                 {
