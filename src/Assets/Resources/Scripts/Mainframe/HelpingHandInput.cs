@@ -28,7 +28,7 @@ public class HelpingHandInput : MonoBehaviour
 		if( !HelpingHand.Is || !IsEnabled )
 			return;
 		
-		HelpingHand.I.ScreenPosition = new Vector3( ev.Position.x, ev.Position.y, 0 );
+		HelpingHand.I.ScreenPosition = ev.Position;
 	}
 	
 	[GEvents.EventHandler]
