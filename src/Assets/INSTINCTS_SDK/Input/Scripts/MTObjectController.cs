@@ -30,7 +30,7 @@ public class MTObjectController : MonoBehaviour
 
 
 	[GEvents.EventHandler]
-	private void HandlePreviewMTTrasform(MTBehaviour.PreviewUpdatedTransform ev)
+	private void HandlePreviewMTTransform(MTBehaviour.PreviewUpdatedTransform ev)
 	{
 		TransformState tr = new TransformState(m_preTransform * ev.CurrentMatrix * m_preTransform.inverse);
 

@@ -79,7 +79,7 @@ public class HelpControl : MonoBehaviour {
     }
 
     [GEvents.EventHandler]
-    private void HandleHelpevent(HelpEvent ev)
+    private void HandleHelpEvent(HelpEvent ev)
     {
         switch (ev.Event)
         {

@@ -129,11 +129,11 @@ public class PageSwitcher : MonoBehaviour
 		}
 	}
 	
-	public void ReplaceSprite( exAtlas atals, int atlasIndex )
+	public void ReplaceSprite( exAtlas atlas, int atlasIndex )
 	{
 		ObjectUtils.SafeAccessComponent< exSprite >( gameObject, ( sprite ) =>
 		{
-			sprite.SetSprite( atals, atlasIndex, false );
+			sprite.SetSprite( atlas, atlasIndex, false );
 			sprite.customSize = false;
 		} );
 	}

@@ -136,7 +136,7 @@ public class CCollectedItem : ComponentBase, IDragSource
 
 	private void MoveToStartPosition()
 	{
-		StartCoroutine(RetrunToStartPosition_Routine());
+		StartCoroutine(ReturnToStartPosition_Routine());
 	}
 
 	private void TweenDone(Action callback)
@@ -155,7 +155,7 @@ public class CCollectedItem : ComponentBase, IDragSource
 	}
 	#endregion Private helpers
 
-	private IEnumerator RetrunToStartPosition_Routine()
+	private IEnumerator ReturnToStartPosition_Routine()
 	{
 		StartReturn();
 		JobMarker job = new JobMarker();
