@@ -56,7 +56,7 @@ public class GameDataStorage : Singleton<GameDataStorage>
             return false;
         }
 
-        data = DefaultSerializer.Instance.Deserilaize<T>(content);
+        data = DefaultSerializer.Instance.Deserialize<T>(content);
 
         return true;
     }

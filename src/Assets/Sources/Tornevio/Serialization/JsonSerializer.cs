@@ -25,14 +25,14 @@ namespace Tornevio.Serialization
             return JsonSerializer.Serialize(o, false);
         }
 
-        public object Deserilaize(string serializedState,System.Type type)
+        public object Deserialize(string serializedState,System.Type type)
         {
             return JsonSerializer.DeserializeFromString(serializedState, type);
         }
 
-        public T Deserilaize<T>(string serializedState)
+        public T Deserialize<T>(string serializedState)
         {
-            object deserialized = this.Deserilaize(serializedState, typeof(T));
+            object deserialized = this.Deserialize(serializedState, typeof(T));
             if (!(deserialized is T))
             {
                 throw new InvalidOperationException(Logs.Fmt("Fail to deserialize to type: {0}", typeof(T)));
