@@ -220,8 +220,7 @@ public class OtherGamesSceneMaker: Singleton<OtherGamesSceneMaker>
             return 1;
         }
 
-        IconElement stubIcon = allIcons[0];
-        Vector2 iconSize = stubIcon.Size;
+        Vector2 iconSize = allIcons[0].Size;
 
         int index = 0;
         float halfAreaWidth = Area.width / 2.0f;
@@ -285,7 +284,7 @@ public class OtherGamesSceneMaker: Singleton<OtherGamesSceneMaker>
         float startOffsetY = Area.yMax - (iconSize.y / 2.0f + VSpace);
         float iconOffsetY = startOffsetY;
 
-        int itemsCount = 0;
+        int rowsCount = 0;
         int pagesCount = 1;
 
         bool pageJustCalculated = false;
@@ -298,7 +297,7 @@ public class OtherGamesSceneMaker: Singleton<OtherGamesSceneMaker>
                 ++pagesCount;
             }
 
-            ++itemsCount;
+            ++rowsCount;
 
             row.ForEach(i => i.Position = i.Position + new Vector3(0, iconOffsetY, 0));
 
