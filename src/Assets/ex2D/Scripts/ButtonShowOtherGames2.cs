@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System;
-using Void = System.Collections.IEnumerator;
 
 public class ButtonShowOtherGames2 : MonoBehaviour {
 	private void Awake() {

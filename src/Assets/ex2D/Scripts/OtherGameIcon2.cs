@@ -4,8 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using Void = System.Collections.IEnumerator;
-
 public class OtherGameIcon2 : MonoBehaviour {
   [Serializable]
   public class StatusMarker {
