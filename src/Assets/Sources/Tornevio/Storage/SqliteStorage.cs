@@ -53,7 +53,7 @@ namespace Tornevio.Storage
         {
             try
             {
-                var s_createCmd = @"
+                var createCmd = @"
 CREATE TABLE 'default_storage' ( 
 		path  VARCHAR( 140 )  PRIMARY KEY NOT NULL,
 		cached_size BIGINT,
@@ -61,7 +61,7 @@ CREATE TABLE 'default_storage' (
 		data BLOB 
 );";
 
-                connection.Execute(s_createCmd);
+                connection.Execute(createCmd);
             }
             catch(Exception e)
             {
