@@ -68,7 +68,7 @@ public class ChartBoostAd : Singleton<ChartBoostAd>, IAdvertisement
         if (FindObjectOfType<Chartboost>() == null)
         {
             Debug.Log("Create new Chartboost object");
-            var go = new GameObject("Chartboost", typeof(Chartboost));
+            new GameObject("Chartboost", typeof(Chartboost));
         }
     }
 

@@ -273,7 +273,7 @@ public class InputDeviceAutoPlayer : TouchController.InputDevice
 
                 while(c.MoveNext())
                 {
-                    yield return (TouchData)(c.Current);
+                    yield return c.Current;
                 }
 
                 commands.RemoveAt(0);

@@ -336,7 +336,7 @@ public class OtherGamesDataProvider: MonoBehaviour
 
             GameEntry entry = new GameEntry {
                 Title = title,
-                AppUrl = EntryUrl(node),
+                AppUrl = appUrl,
                 Status = status
             };
             entries.Add(entry);

@@ -149,7 +149,7 @@ namespace Tornevio.Network
 
             try
             {
-                using(var webResponse = (WebResponse)request.EndGetResponse(asyncRes))
+                using(var webResponse = request.EndGetResponse(asyncRes))
                 {
                     resultResponse = CreateResponse(webResponse, (state == null ? new RequestAsyncState() : state));
                 }

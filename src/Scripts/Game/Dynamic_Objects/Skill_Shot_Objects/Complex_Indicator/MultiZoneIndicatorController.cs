@@ -50,11 +50,10 @@ public class MultiZoneIndicatorController : MultiZoneIndicator.IndicatorControll
 
     protected override Vector3 GetControlledPosition(float value)
     {
-        float pos01 = value;
         Bounds bounds = renderer.bounds;
         Vector3 center = bounds.center;
         float leftEdge = center.x - bounds.extents.x;
-        float xPos = leftEdge + pos01 * bounds.size.x;
+        float xPos = leftEdge + value * bounds.size.x;
         return new Vector3(xPos, center.y, transform.position.z - 0.05f);
     }
 
