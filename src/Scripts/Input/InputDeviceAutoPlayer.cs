@@ -119,7 +119,7 @@ public class InputDeviceAutoPlayer : TouchController.InputDevice
         public bool Parse( string text )
         {
             var lines = text.Split(new [] { '\n', '\r' } );
-            Func<string,float[]> F = (str) => 
+            Func<string,float[]> parseNumbers = (str) => 
             {
                 var p = str.Split(';');
                 float[] par = new float[p.Length];
@@ -150,12 +150,12 @@ public class InputDeviceAutoPlayer : TouchController.InputDevice
 
                     if (commandName == "move_to")
                     {
-                        var par = F(cmd[2]); //  pos:x;y , time:t
+                        var par = parseNumbers(cmd[2]); //  pos:x;y , time:t
                         commandList.Add( Command_MoveTo(new Vector2(par[0],par[1]), par[2] ) );
                     }
                     else if (commandName == "began")
                     {
-                        var par = F(cmd[2]); // pos:x;y
+                        var par = parseNumbers(cmd[2]); // pos:x;y
                         commandList.Add( Command_Began(new Vector2(par[0],par[1]) ));
                     }
                     else if (commandName == "ended")
@@ -164,7 +164,7 @@ public class InputDeviceAutoPlayer : TouchController.InputDevice
                     }
                     else if (commandName == "wait")
                     {
-                        var par = F(cmd[2]); // time:t
+                        var par = parseNumbers(cmd[2]); // time:t
                         commandList.Add( Command_Wait( par[0] ));
                     }
                 }

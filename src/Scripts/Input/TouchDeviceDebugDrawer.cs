@@ -18,13 +18,13 @@ public class TouchDeviceDebugDrawer : MonoBehaviour
         m_mtl = new Material(Shader.Find("Shaders/AlphaBlendedColor")); 
     }
 
-    class TTEntry 
+    class TouchTimeEntry 
     {
         public int TouchId;
         public float Time;
     } 
 
-    private List<TTEntry> m_touchTime = new List<TTEntry>();
+    private List<TouchTimeEntry> m_touchTime = new List<TouchTimeEntry>();
 
     private MTInputState m_multiTouchInput;
 
@@ -66,7 +66,7 @@ public class TouchDeviceDebugDrawer : MonoBehaviour
             return;
         }
 
-        System.Action<Vector2, TTEntry> drawTouchMarker = (pos, tt) =>
+        System.Action<Vector2, TouchTimeEntry> drawTouchMarker = (pos, tt) =>
             {
                 Color col = Color.red;
                 float size = 60;
@@ -106,7 +106,7 @@ public class TouchDeviceDebugDrawer : MonoBehaviour
                 {
                     if (t.Phase == MTInputState.TouchPhase.Began)
                     {
-                        m_touchTime.Add(new TTEntry() { TouchId = t.Uid, Time = TouchVisTime } );
+                        m_touchTime.Add(new TouchTimeEntry() { TouchId = t.Uid, Time = TouchVisTime } );
                     }
 
                     drawTouchMarker(t.Position, m_touchTime.Find( (tt) => tt.TouchId == t.Uid));

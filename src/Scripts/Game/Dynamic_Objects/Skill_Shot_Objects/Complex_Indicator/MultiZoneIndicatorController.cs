@@ -11,8 +11,8 @@ public class MultiZoneIndicatorController : MultiZoneIndicator.IndicatorControll
     {
         Func<int, Color> getIndexColor = (index) =>
         {
-            MultiZoneIndicatorLook.ZoneLook look1 = look.Zones.Find(z => { return index == z.Index; } );
-            Color resultColor = look1 == null ? Color.black : look1.Color;
+            MultiZoneIndicatorLook.ZoneLook zoneLook = look.Zones.Find(z => { return index == z.Index; } );
+            Color resultColor = zoneLook == null ? Color.black : zoneLook.Color;
             return resultColor;
         };
 
