@@ -42,7 +42,7 @@ public class ScreenFader : MonoBehaviour
         StartCoroutine(Fade_Routine(ev.HowFade, ev.FadeDone, ev.FadeInDone, ev.FadeOutDone));
     }
 
-    private void Intialize()
+    private void Initialize()
     {
         Camera cam = Camera.main;
 
@@ -60,7 +60,7 @@ public class ScreenFader : MonoBehaviour
 
     private IEnumerator Start() 
     {
-        Intialize();
+        Initialize();
 
         if(InitialFadeDelay > 0.0f)
         {

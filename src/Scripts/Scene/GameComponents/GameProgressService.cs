@@ -6,7 +6,7 @@ public class GameProgressService
 {
 
     [EventHandler]
-    public void HandleGameIdDone( Page.GameIsDone ev )
+    public void HandleGameIsDone( Page.GameIsDone ev )
     {
         int loadedLevel = Application.loadedLevel;
         int progressLevel = GameInfo.GetGameProgress();

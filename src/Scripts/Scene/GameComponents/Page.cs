@@ -49,7 +49,7 @@ public class Page : MonoBehaviour
 
     Dictionary<string, List<Action<string> > >  m_pageEventHandlers;
     List<PageEvent>  m_defaultPageEvents;
-    bool             m_defaulIsInited;
+    bool             m_defaultIsInited;
 
     public string   OverrideNextScene = string.Empty;
     public int      SceneIndex = -1;
@@ -96,9 +96,9 @@ public class Page : MonoBehaviour
 
     public List<PageEvent> GetAllEvents()
     {
-        if( !m_defaulIsInited )
+        if( !m_defaultIsInited )
         {
-            m_defaulIsInited = true;
+            m_defaultIsInited = true;
             m_defaultPageEvents = new List<PageEvent>();
             Type pageType = typeof(Page);
             foreach( PageDefaultEventAttribute attrib in pageType.GetCustomAttributes( typeof( PageDefaultEventAttribute ), true ) )

@@ -55,13 +55,13 @@ namespace Tornevio.Network
 
         private static RemoteCertificateValidationCallback   m_callback = null;
 
-        public event System.Action<WebRequest> OnPreareWebRequest
+        public event System.Action<WebRequest> OnPrepareWebRequest
         {
             add   {  m_prepareWebRequest += value; }
             remove{  m_prepareWebRequest -= value; }
         }
 
-        private static void CheckSertificateCallback()
+        private static void CheckCertificateCallback()
         {
             if(m_callback == null)
             {
@@ -168,7 +168,7 @@ namespace Tornevio.Network
 
             if(fullUrl.StartsWith("https:"))
             {
-                CheckSertificateCallback();
+                CheckCertificateCallback();
             }
 
             var request = WebRequest.Create(RequestUrl);
