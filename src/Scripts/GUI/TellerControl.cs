@@ -51,12 +51,12 @@ public class TellerControl : MonoBehaviour
 			Call(new TaleEvent { DoneCallback = callback });
 		}
 
-		public static new void Hide(Action callback = null)
+		public static void Hide(Action callback = null)
 		{
 			Call(new TaleEvent { Event = TaleEventType.Hide, DoneCallback = callback });
 		}
 
-		public static new void Switch(Action callback = null)
+		public static void Switch(Action callback = null)
 		{
 			Call(new TaleEvent { Event = TaleEventType.Switch, DoneCallback = callback });
 		}

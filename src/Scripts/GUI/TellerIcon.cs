@@ -21,12 +21,12 @@ public class TellerIcon : MonoBehaviour
 			Call(new IconAction { Action = iconAction });
 		}
 
-		public static new void Good()
+		public static void Good()
 		{
 			Call(IconActionType.Good);
 		}
 
-		public static new void Wrong()
+		public static void Wrong()
 		{
 			Call(IconActionType.Wrong);
 		}
