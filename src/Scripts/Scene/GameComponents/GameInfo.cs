@@ -365,7 +365,7 @@ public class GameInfo : Singleton<GameInfo>
 
     public static AppRateState RateState
     {
-        get{ return (AppRateState)PlayerPrefs.GetInt( "RateState", 0 ); }
+        get{ return (AppRateState)PlayerPrefs.GetInt( "RateState", (int)AppRateState.NotRated ); }
         set
         {
             PlayerPrefs.SetInt( "RateState", (int)value );                    
