@@ -37,7 +37,7 @@ public class ServiceText : MonoBehaviour
 	}
 
 	[GEvents.EventHandler]
-	private void HandleFadeOutDone([NotNull] Page.PageAppear ev)
+	private void HandlePageAppear([NotNull] Page.PageAppear ev)
 	{
 		if (TaskText != null)
 			iTween.PunchRotation(TaskText, Vector3.forward*15.0f, 3.0f);
