@@ -11,8 +11,8 @@ public class MultiZoneIndicatorController : MultiZoneIndicator.IndicatorControll
     {
         Func<int, Color> getIndexColor = (index) =>
         {
-            MultiZoneIndicatorLook.ZoneLook look1 = look.Zones.Find(z => { return index == z.Index; } );
-            Color resultColor = look1 == null ? Color.black : look1.Color;
+            MultiZoneIndicatorLook.ZoneLook zoneLook = look.Zones.Find(z => { return index == z.Index; } );
+            Color resultColor = zoneLook == null ? Color.black : zoneLook.Color;
             return resultColor;
         };
 
@@ -50,11 +50,10 @@ public class MultiZoneIndicatorController : MultiZoneIndicator.IndicatorControll
 
     protected override Vector3 GetControlledPosition(float value)
     {
-        float pos01 = value;
         Bounds bounds = renderer.bounds;
         Vector3 center = bounds.center;
         float leftEdge = center.x - bounds.extents.x;
-        float xPos = leftEdge + pos01 * bounds.size.x;
+        float xPos = leftEdge + value * bounds.size.x;
         return new Vector3(xPos, center.y, transform.position.z - 0.05f);
     }
 
