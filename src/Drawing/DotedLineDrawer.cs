@@ -23,10 +23,7 @@ public class DotedLineDrawer : MonoBehaviour
 	{
 		if (DotTexture == null)
 		{
-			float dotBorderWidth = DotBorderWidth;
-			Color dotBorderClr = DotBorderColor;
-			Color dotClr = DotColor;
-			DotTexture = Tools.TextureGenerator.CreateRadialTextureWithBorder(64, dotClr, dotBorderWidth, dotBorderClr, true, false);
+			DotTexture = Tools.TextureGenerator.CreateRadialTextureWithBorder(64, DotColor, DotBorderWidth, DotBorderColor, true, false);
 		}
 		m_mtl = new Material(DotMaterial);
 		m_mtl.mainTexture = DotTexture;

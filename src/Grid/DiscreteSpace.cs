@@ -8,9 +8,8 @@ public static class DiscreteSpaceUtils
 	{
 		float zMin = cam.transform.position.z + cam.nearClipPlane;
 		float zMax = cam.transform.position.z + cam.farClipPlane;
-		float a = cam.aspect;
 		float height = cam.orthographicSize * 2f;
-		float width = a * height;
+		float width = cam.aspect * height;
 		Vector3 zero2 = cam.transform.position + new Vector3(0f, 0f, (zMax - zMin) / 2f);
 		return new Bounds(zero2, new Vector3(width, height, Mathf.Abs(zMax - zMin)));
 	}

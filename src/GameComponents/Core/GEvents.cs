@@ -402,7 +402,7 @@ public class GEvents : IGEventsInternal
         }
         else
         {
-            handlers.ForEach(entry => entry.Handler.DynamicInvoke((object)param));
+            handlers.ForEach(entry => entry.Handler.DynamicInvoke(param));
         }
 
         return result;

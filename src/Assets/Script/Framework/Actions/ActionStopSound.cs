@@ -35,7 +35,7 @@ public class	ActionStopSound : ActionBase
 												if ( tt < 0 )
 													tt = 0;
 												
-												source.volume = (float)tt / (float)fadeTime * baseVolume;
+												source.volume = tt / fadeTime * baseVolume;
 												
 												if ( tt > 0 )
 													yield return null;
