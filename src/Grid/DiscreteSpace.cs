@@ -10,8 +10,8 @@ public static class DiscreteSpaceUtils
 		float zMax = cam.transform.position.z + cam.farClipPlane;
 		float height = cam.orthographicSize * 2f;
 		float width = cam.aspect * height;
-		Vector3 zero2 = cam.transform.position + new Vector3(0f, 0f, (zMax - zMin) / 2f);
-		return new Bounds(zero2, new Vector3(width, height, Mathf.Abs(zMax - zMin)));
+		Vector3 center = cam.transform.position + new Vector3(0f, 0f, (zMax - zMin) / 2f);
+		return new Bounds(center, new Vector3(width, height, Mathf.Abs(zMax - zMin)));
 	}
 
 	/// <summary>

@@ -227,9 +227,9 @@ public class GEvents : IGEventsInternal
         Type t = eventData.GetType();
         var handlers = new List<HandlerEntry>(GetHandlers(t, false) ?? new List<HandlerEntry>());
 
-        var eventFillers = GetEventFilters(t);
+        var eventFilters = GetEventFilters(t);
 
-        if ((eventFillers != null) && (eventFillers.Count > 0))
+        if ((eventFilters != null) && (eventFilters.Count > 0))
         {
             var eventsHandlers = new List<Object>();
             handlers.ForEach(handlerEntry => {
@@ -238,7 +238,7 @@ public class GEvents : IGEventsInternal
                 }
             });
 
-            eventFillers.ForEach(filterEntry => {
+            eventFilters.ForEach(filterEntry => {
                 filterEntry.Filter.DynamicInvoke(eventData, eventsHandlers);
             });
 
@@ -320,17 +320,17 @@ public class GEvents : IGEventsInternal
     private static Type Get_BaseEventType(Type t)
     {
         Type result = null;
-        var one = t;
+        var baseType = t;
         do
         {
-            one = one.BaseType;
-            if (one == null || one.BaseType == null)
+            baseType = baseType.BaseType;
+            if (baseType == null || baseType.BaseType == null)
             {
                 break;
             }
-            if (one.IsGenericType && one.GetGenericTypeDefinition() == typeof(BaseEvent<,>))
+            if (baseType.IsGenericType && baseType.GetGenericTypeDefinition() == typeof(BaseEvent<,>))
             {
-                result = one;
+                result = baseType;
             }
         } while (result == null);
 

@@ -133,9 +133,9 @@ public class	ActionCallMethod : ActionBase
 										{
 											UsedType.SetType( t );
 											
-											string[]	types = SuitableMethods;
+											string[]	methods = SuitableMethods;
 											
-											SetMethod( types.Length > 0 ? types[ 0 ] : string.Empty );
+											SetMethod( methods.Length > 0 ? methods[ 0 ] : string.Empty );
 										}
 	
 	public	string[]				SuitableMethods

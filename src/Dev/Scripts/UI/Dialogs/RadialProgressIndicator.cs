@@ -205,7 +205,7 @@ public class RadialProgressIndicator : MonoBehaviour
             }
             else
             {
-                Func<int, Texture2D> tester = (index) =>
+                Func<int, Texture2D> textureAt = (index) =>
                 {
                     Texture2D tex = null;
 
@@ -221,8 +221,8 @@ public class RadialProgressIndicator : MonoBehaviour
                     return tex;
                 };
 
-                firstLayer = tester(0);
-                secondLayer = tester(1);
+                firstLayer = textureAt(0);
+                secondLayer = textureAt(1);
             }
 
             GameObject firstLayerGo = CreateDiskObject(lookSettings.ElementsMaterial,
