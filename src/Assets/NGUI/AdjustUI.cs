@@ -21,7 +21,7 @@ public class AdjustUI : MonoBehaviour
         float ratio = defaultRatioWidth / defaultRatioHeight;
 
         var root = GetComponent<UIRoot>();
-        float currentRatio = (float)Screen.width / (float)Screen.height;
+        float currentRatio = (float)Screen.width / Screen.height;
         root.manualHeight = Mathf.RoundToInt(defaultRatioHeight * ratio / currentRatio);
     }
 }

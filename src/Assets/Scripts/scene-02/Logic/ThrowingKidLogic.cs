@@ -31,7 +31,7 @@ public class ThrowingKidLogic : ComponentBase, ITouchHelper
 
 	private List<GameObject> m_dotList = new List<GameObject>();
 	private List<Vector3> m_pathFlying = new List<Vector3>();
-	private Vector2 m_topVertex = (Vector2)Vector3.zero;
+	private Vector2 m_topVertex = Vector2.zero;
 
 	private void BuildFigure()
 	{
@@ -58,7 +58,7 @@ public class ThrowingKidLogic : ComponentBase, ITouchHelper
 		if (m_flyingMode || !m_shootMode)
 			return;
 
-		DrawParabollaWithCalculateTopVertex((Vector3)ev.Position);
+		DrawParabollaWithCalculateTopVertex(ev.Position);
 		OnShowFlyPath.Raise(gameObject);
 	}
 
@@ -66,13 +66,13 @@ public class ThrowingKidLogic : ComponentBase, ITouchHelper
 	public void OnTouchUpdate(InputEvents.TouchUpdated ev)
 	{
 		if (ev.IsMoved && !m_flyingMode && m_shootMode)
-			DrawParabollaWithCalculateTopVertex((Vector3)ev.Position);
+			DrawParabollaWithCalculateTopVertex(ev.Position);
 	}
 
 	private void DrawParabollaWithCalculateTopVertex(Vector3 position)
 	{
 		Vector3 worldPosition = Camera.mainCamera.ScreenToWorldPoint(position);
-		m_topVertex = (Vector2)worldPosition;
+		m_topVertex = worldPosition;
 		if (worldPosition.y < BottomBoard.position.y)
 			m_topVertex.y = BottomBoard.position.y;
 		else if (worldPosition.y > UpperBoard.position.y)
@@ -169,7 +169,7 @@ public class ThrowingKidLogic : ComponentBase, ITouchHelper
 	private Vector3 GetKoefParabolla()
 	{
 		Vector2 top = m_topVertex;
-		Vector2 start = (Vector2)ParabollaStartPoint.position;
+		Vector2 start = ParabollaStartPoint.position;
 		float a = (start.y - top.y) / Mathf.Pow(top.x - start.x, 2f);
 		float b = -2f * a * top.x;
 		float c = start.y - a * Mathf.Pow(start.x, 2f) + 2f * a * top.x * start.x;
@@ -182,7 +182,7 @@ public class ThrowingKidLogic : ComponentBase, ITouchHelper
 		{
 			GameObject dot = (GameObject)Instantiate(DotObj, position, Quaternion.identity);
 			Color color = dot.GetComponent<exSprite>().color;
-			color.a = Mathf.Abs(((float)number - (float)DotCount) / DotCount) * 1.3f;
+			color.a = Mathf.Abs(((float)number - DotCount) / DotCount) * 1.3f;
 			dot.GetComponent<exSprite>().color = color;
 			m_dotList.Add(dot);
 		}

@@ -15,7 +15,7 @@ public class ThrowingKinderController : BaseController, IKidnerController
     public float RotationTime;
     
     private GameObject m_currentKinder = null;
-    private ActionThrowBall.ThrowBall tbd;
+    private ActionThrowBall.ThrowBall m_throwBall;
 
     public EventPoint OnTargetBall = new EventPoint();
     public EventPoint OnMissBall = new EventPoint();
@@ -42,7 +42,7 @@ public class ThrowingKinderController : BaseController, IKidnerController
     [EventHandler]
     void OnPrepareThrowBall(ActionThrowBall.ThrowBall ev)
     {
-        tbd = ev;
+        m_throwBall = ev;
         m_currentKinder.SendMessage("ThrowBall");
     }
     
@@ -54,23 +54,23 @@ public class ThrowingKinderController : BaseController, IKidnerController
         Vector3 ballPosition = Ball.transform.position;
         ballPosition.z = upperPoint.z;
     
-        if(tbd.State)
+        if(m_throwBall.State)
         {
-            Vector3 targetBallPosition = tbd.Target.GetComponent<KinderLogic>().GetTrueTargetBallPoint();
+            Vector3 targetBallPosition = m_throwBall.Target.GetComponent<KinderLogic>().GetTrueTargetBallPoint();
             upperPoint.x = Ball.transform.position.x + (targetBallPosition.x - Ball.transform.position.x) / 2;
             
             Vector3[] path = { Ball.transform.position, upperPoint, targetBallPosition };
             iTween.MoveTo(Ball, Utils.Hash("path", path, "movetopath", false, "speed", BallMoveSpeed * 1050f, "easetype", iTween.EaseType.linear, 
-                                "oncomplete", "OnTrueBallMoveComplete", "force_ignore_physics", true, "oncompletetarget", gameObject, "oncompleteparams", tbd.Target));
+                                "oncomplete", "OnTrueBallMoveComplete", "force_ignore_physics", true, "oncompletetarget", gameObject, "oncompleteparams", m_throwBall.Target));
             iTween.RotateBy(Ball, Utils.Hash("amount", Vector3.forward * (ballPosition.x > targetBallPosition.x ? 1 : -1), 
                                 "time", RotationTime, "looptype", iTween.LoopType.loop, "easetype", iTween.EaseType.linear));
         } else {
-            Vector3 falseBallPosition = tbd.Target.GetComponent<KinderLogic>().GetFalseTargetBallPoint();
+            Vector3 falseBallPosition = m_throwBall.Target.GetComponent<KinderLogic>().GetFalseTargetBallPoint();
             upperPoint.x = Ball.transform.position.x + (falseBallPosition.x - Ball.transform.position.x) / 2;
             
             Vector3[] path = { Ball.transform.position, upperPoint, falseBallPosition };
             iTween.MoveTo(Ball, Utils.Hash("path", path, "movetopath", false, "speed", BallMoveSpeed * 1050f, "easetype", iTween.EaseType.linear, 
-                                "oncomplete", "OnFalseBallMoveComplete", "force_ignore_physics", true, "oncompletetarget", gameObject, "oncompleteparams", tbd.Target));
+                                "oncomplete", "OnFalseBallMoveComplete", "force_ignore_physics", true, "oncompletetarget", gameObject, "oncompleteparams", m_throwBall.Target));
             iTween.RotateBy(Ball, Utils.Hash("amount", Vector3.forward * (ballPosition.x > falseBallPosition.x ? 1 : -1), 
                                 "time", RotationTime, "looptype", iTween.LoopType.loop, "easetype", iTween.EaseType.linear));
         }

@@ -38,7 +38,7 @@ public class COldMansLogic : ComponentBase
     
     public bool CheckCurrentAnswer()
     {
-        return m_currentTrueAction == m_currentState ? true : false;
+        return m_currentTrueAction == m_currentState;
     }
     
     void SetCurrentTrueAction(CActionButton.ActionTouch.ActionType at)
