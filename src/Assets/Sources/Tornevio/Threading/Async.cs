@@ -258,7 +258,6 @@ namespace Tornevio.Threading
     private class WaitOperation
     {
       private InternalExecutionState   m_state;
-      private object m_param;
 
       public WaitOperation( InternalExecutionState state)
       {
@@ -545,7 +544,7 @@ namespace Tornevio.Threading
     /// <returns></returns>
     public static void VoidResult(this IAsyncOpBase<VoidType> asyncOp)
     {
-      VoidType ignore = (VoidType)asyncOp.Result;
+      VoidType ignore = asyncOp.Result;
     }
   }
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 public static partial class BoundsEvaluator
 {
-	private static bool ExculdeFromBox(GameObject gameObject) {
+	private static bool IsExcludedFromBox(GameObject gameObject) {
 		return gameObject.GetComponent<ExcludeFromBBox>()!=null;
 	}
 	
@@ -16,7 +16,7 @@ public static partial class BoundsEvaluator
         bool boundsIsNew = true;
 		
 		foreach(var renderer in go.GetComponentsInChildren<Renderer>()) {
-            if((filter==null || filter(renderer.gameObject)) && !ExculdeFromBox(renderer.gameObject)) {
+            if((filter==null || filter(renderer.gameObject)) && !IsExcludedFromBox(renderer.gameObject)) {
 				if(boundsIsNew) {
 					boundsIsNew = false;
 					bounds = renderer.bounds;
@@ -94,7 +94,7 @@ public static partial class BoundsEvaluator
 		GetBoundsScreenRect(p_camera, objects, border, null, out minPos, out maxPos);
 	}
 
-    public static Bounds GetOrthoCameraBonds(Camera cam)
+    public static Bounds GetOrthoCameraBounds(Camera cam)
     {
          
         Vector3 bl = cam.ViewportToWorldPoint(new Vector3(0.0f, 0.0f, cam.nearClipPlane));

@@ -6,12 +6,12 @@ public static class MotionHelper
 {
 	public static bool LinearStep(ref Vector3 pos, Vector3 targetPos, float step) {
 		Vector3 dir  = (targetPos - pos).normalized;
-		var self = pos + dir * step;
-		var skip = Vector3.Dot((targetPos - self).normalized, dir) <= 0;
+		var next = pos + dir * step;
+		var skip = Vector3.Dot((targetPos - next).normalized, dir) <= 0;
 		if(skip)
 			pos = targetPos;
 		else
-			pos = self;
+			pos = next;
 		return !skip;
 	}
 	

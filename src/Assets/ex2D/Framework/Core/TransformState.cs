@@ -36,18 +36,18 @@ public class TransformState {
 		}
 		set {
             
-            Vector3 column0 = value.GetColumn(2);
-            scale[2] = column0.magnitude;
-            column0.Normalize();
+            Vector3 column2 = value.GetColumn(2);
+            scale[2] = column2.magnitude;
+            column2.Normalize();
             
             Vector3 column1 = value.GetColumn(1);
             scale[1] = column1.magnitude;
             column1.Normalize();
             
-            Vector3 column2 = value.GetColumn(0);
-            scale[0] = column2.magnitude;
+            Vector3 column0 = value.GetColumn(0);
+            scale[0] = column0.magnitude;
             
-            rotation.SetLookRotation(column0, column1);
+            rotation.SetLookRotation(column2, column1);
 
             position = value.GetColumn(3);
 		}

@@ -18,8 +18,7 @@ namespace Tornevio.Web.EditTime
 
     public static string Authenticate(string requestUrl, string callbackUrl)
     {
-      var session = m_interface.Authenticate(requestUrl, callbackUrl);
-      return session;
+      return m_interface.Authenticate(requestUrl, callbackUrl);
     }
   }
 }

@@ -15,7 +15,7 @@ public class BindToScreenSide : MonoBehaviour
 	private void Awake()
 	{
 		Camera camera = Camera.main;
-		Bounds cameraBounds = BoundsEvaluator.GetOrthoCameraBonds(camera);
+		Bounds cameraBounds = BoundsEvaluator.GetOrthoCameraBounds(camera);
 		Bounds objBounds = BoundsEvaluator.GetBounds(gameObject);
 		
 		m_preferredBindX = objBounds.center.x > cameraBounds.center.x ? BindXType.Right : BindXType.Left;
@@ -36,7 +36,7 @@ public class BindToScreenSide : MonoBehaviour
 	private void PrepareForPosition(Vector3 pos)
 	{
 		Camera camera = Camera.main;
-		Bounds cameraBounds = BoundsEvaluator.GetOrthoCameraBonds(camera);
+		Bounds cameraBounds = BoundsEvaluator.GetOrthoCameraBounds(camera);
 		Vector2 gameResolution = new Vector2(GameInfo.DefaultScreenWidth, GameInfo.DefaultScreenHeight);
 		
 		float halfWidth = gameResolution.x / 2.0f;
@@ -60,7 +60,7 @@ public class BindToScreenSide : MonoBehaviour
 			return;
 		
 		Camera camera = Camera.main;
-		Bounds cameraBounds = BoundsEvaluator.GetOrthoCameraBonds(camera);
+		Bounds cameraBounds = BoundsEvaluator.GetOrthoCameraBounds(camera);
 		Vector3 targetPos = transform.position;
 		
 		
