@@ -37,7 +37,7 @@ public class OtherGamesPanel2 : Singleton<OtherGamesPanel2>
 
 	public int IconsPerLine
 	{
-		get { return Mathf.CeilToInt((float)TotalIcons / (float)TotalIconLines); }
+		get { return Mathf.CeilToInt((float)TotalIcons / TotalIconLines); }
 	}
 
 	private void Start()
@@ -119,11 +119,11 @@ public class OtherGamesPanel2 : Singleton<OtherGamesPanel2>
 
 		games.ForEach((OtherGamesDataProvider2.GameEntry gameData) =>
 		{
-			OtherGameIcon2 icon = icons.Find((OtherGameIcon2 ee) => ee.Title == gameData.Title);
+			OtherGameIcon2 icon = icons.Find((OtherGameIcon2 existing) => existing.Title == gameData.Title);
 			if (icon == null)
 			{
 				GameObject iconObject = (GameObject)Instantiate(OtherGameIconPrefab);
-				iconObject.name = Logs.Fmt("Icon {0:00} ({1})", new object[] { ++index, gameData.Uid });
+				iconObject.name = Logs.Fmt("Icon {0:00} ({1})", ++index, gameData.Uid);
 				iconObject.transform.parent = GameIconsRoot;
 				iconObject.transform.localScale = Vector3.one;
 				iconObject.transform.localPosition = Vector3.zero;
@@ -185,14 +185,14 @@ public class OtherGamesPanel2 : Singleton<OtherGamesPanel2>
 	private void HandleGamesIconLoaded(OtherGamesEvents2.GameIconLoaded ev)
 	{
 		List<OtherGameIcon2> icons = new List<OtherGameIcon2>(GameIconsRoot.gameObject.GetComponentsInChildren<OtherGameIcon2>());
-		OtherGameIcon2 icon = icons.Find((OtherGameIcon2 ee) => ee.Uid == ev.Uid);
+		OtherGameIcon2 icon = icons.Find((OtherGameIcon2 existing) => existing.Uid == ev.Uid);
 		if (icon != null)
 		{
 			icon.SetIconTexture(ev.TextureIcon);
 		}
 		else
 		{
-			Debug.LogWarning(Logs.Fmt("Notified that game icon loaded, but game entry isn't exist: '{0}'", new object[] { ev.Uid }));
+			Debug.LogWarning(Logs.Fmt("Notified that game icon loaded, but game entry isn't exist: '{0}'", ev.Uid));
 		}
 	}
 
@@ -224,7 +224,7 @@ public class OtherGamesPanel2 : Singleton<OtherGamesPanel2>
 		}
 
 		Camera guiCamera = uiCamera.camera;
-		Ray ray = guiCamera.ScreenPointToRay((Vector3)ev.Position);
+		Ray ray = guiCamera.ScreenPointToRay(ev.Position);
 		RaycastHit[] hits = Physics.RaycastAll(ray);
 
 		bool outside = true;

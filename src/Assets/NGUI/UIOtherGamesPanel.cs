@@ -9,7 +9,6 @@ public class UIOtherGamesPanel : iTweenHelper
 	private bool m_dragInProgress;
 	private VelocityCalculator m_velocity;
 	private float m_lastOffset;
-	private bool tweenIsProcessed;
 
 	private int IconsPerPage
 	{
@@ -88,10 +87,10 @@ public class UIOtherGamesPanel : iTweenHelper
 
 		Vector3 position = transform.localPosition;
 		position.x = GetIconPosition(iconIndex);
-		iTween.MoveTo(gameObject, Utils.Hash(new object[] { "position", position, "time", 0.5f, "isLocal", true, "easetype", iTween.EaseType.easeOutCubic, "movetopath", false }));
+		iTween.MoveTo(gameObject, Utils.Hash("position", position, "time", 0.5f, "isLocal", true, "easetype", iTween.EaseType.easeOutCubic, "movetopath", false));
 	}
 
-	private void ScrollToIconIndex(int iconIndex, iTween.EaseType easyType = iTween.EaseType.easeInOutCubic)
+	private void ScrollToIconIndex(int iconIndex, iTween.EaseType easeType = iTween.EaseType.easeInOutCubic)
 	{
 		StopMotionIfExists();
 		Vector3 position = transform.localPosition;
@@ -105,7 +104,7 @@ public class UIOtherGamesPanel : iTweenHelper
 		float minSpeed = 20f;
 		float maxSpeed = 500f;
 		float speed = Mathf.Lerp(minSpeed, maxSpeed, distance / maxDistance);
-		iTween.MoveTo(gameObject, Utils.Hash(new object[] { "position", position, "speed", speed, "isLocal", true, "easetype", easyType, "movetopath", false, "oncomplete", "OnTweenComplete", "oncompletetarget", gameObject }));
+		iTween.MoveTo(gameObject, Utils.Hash("position", position, "speed", speed, "isLocal", true, "easetype", easeType, "movetopath", false, "oncomplete", "OnTweenComplete", "oncompletetarget", gameObject));
 	}
 
 	private void OnTweenComplete()

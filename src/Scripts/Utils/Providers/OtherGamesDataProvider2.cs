@@ -178,8 +178,7 @@ public class OtherGamesDataProvider2 : Singleton<OtherGamesDataProvider2>
         {
             WWWForm form = new WWWForm();
             RequestParameters.ForEach((CustomParameter param) => { form.AddField(param.Name, param.Value); } );            
-            string platformStr = GetPlatformString();
-            form.AddField("platform", platformStr);                      
+            form.AddField("platform", GetPlatformString());                      
 
             www = new WWW(EncodeURL(url), form);
         }
@@ -206,12 +205,11 @@ public class OtherGamesDataProvider2 : Singleton<OtherGamesDataProvider2>
 
     private static string GetImageDownloadPath(RawDescData desc, string imagePath)
     {
-        string path2 = imagePath;
-        string imgUrl = Path.Combine(desc.BasePath, path2);
-        const string fileFirex = "file://";
-        if (imgUrl.StartsWith(fileFirex))
+        string imgUrl = Path.Combine(desc.BasePath, imagePath);
+        const string filePrefix = "file://";
+        if (imgUrl.StartsWith(filePrefix))
         {
-            imgUrl = (imgUrl.Substring(fileFirex.Length));            
+            imgUrl = imgUrl.Substring(filePrefix.Length);            
             imgUrl = Logs.Fmt("file://{0}", imgUrl.Replace('/', Path.DirectorySeparatorChar).Replace('\\', Path.DirectorySeparatorChar));
         }
         return imgUrl; 
@@ -263,7 +261,7 @@ public class OtherGamesDataProvider2 : Singleton<OtherGamesDataProvider2>
             }
         }
 
-        System.Action<string, byte[]> saveFile_Rotuine = (fileName, data) => 
+        System.Action<string, byte[]> saveFile = (fileName, data) => 
         {            
             if (!IsInsideFolder(cachePath, fileName))
             {
@@ -283,12 +281,11 @@ public class OtherGamesDataProvider2 : Singleton<OtherGamesDataProvider2>
         Debug.Log(Logs.Fmt("Write files to cache'{0}'", cachePath));
         foreach (var entry in fileList)
         {
-            saveFile_Rotuine(entry.Key, entry.Value);
+            saveFile(entry.Key, entry.Value);
         }
 
         // В кэш записываем оригинальный файл xml (а не подменённый)
-        byte[] xmlData = source.DescData;
-        saveFile_Rotuine(LocalFilename, xmlData);        
+        saveFile(LocalFilename, source.DescData);        
         yield return null;
     }
         
@@ -367,7 +364,7 @@ public class OtherGamesDataProvider2 : Singleton<OtherGamesDataProvider2>
                 continue;
 
             XmlNode statusNode = node.Attributes.GetNamedItem("status");
-            GameStatus status = (GameStatus) (statusNode == null ? 0 : ParseGameStatus(statusNode.Value));
+            GameStatus status = statusNode == null ? GameStatus.None : ParseGameStatus(statusNode.Value);
             XmlNode storeIdNode = node.Attributes.GetNamedItem("storeid");
             string storeId = storeIdNode == null ? string.Empty : storeIdNode.Value; 
             XmlNode versionNode = node.Attributes.GetNamedItem("version");
@@ -433,7 +430,7 @@ public class OtherGamesDataProvider2 : Singleton<OtherGamesDataProvider2>
                     entry.Texture = www.texture;
                     GEvents.ActionEvent<OtherGamesEvents2.GameIconLoaded>.Call(new OtherGamesEvents2.GameIconLoaded() { Uid = uid, TextureIcon = entry.Texture });
                     XmlNode statusNode = node.Attributes.GetNamedItem("status");
-                    entry.Status = (GameStatus)(statusNode == null ? 0 : ParseGameStatus(statusNode.Value));                                        
+                    entry.Status = statusNode == null ? GameStatus.None : ParseGameStatus(statusNode.Value);                                        
                     entries.Add(entry);
                 }
             }

@@ -104,7 +104,7 @@ public class ThrowingKidLogic : ComponentBase, ITouchHelper
 	private void SnezhokThrow()
 	{
 		m_throwingObj = (GameObject)Instantiate(Snezhok, transform.position, Quaternion.identity);
-		iTween.ValueTo(m_throwingObj, Utils.Hash(new object[] { "from", 0f, "to", 100f, "speed", FlySpeed, "easetype", iTween.EaseType.linear, "onupdate", "OnFlySnezhokUpdate", "onupdatetarget", gameObject, "oncomplete", "OnFlySnezhokEnd", "force_ignore_physics", true, "oncompletetarget", gameObject }));
+		iTween.ValueTo(m_throwingObj, Utils.Hash("from", 0f, "to", 100f, "speed", FlySpeed, "easetype", iTween.EaseType.linear, "onupdate", "OnFlySnezhokUpdate", "onupdatetarget", gameObject, "oncomplete", "OnFlySnezhokEnd", "force_ignore_physics", true, "oncompletetarget", gameObject));
 		OnFlySnow.Raise(gameObject);
 	}
 
