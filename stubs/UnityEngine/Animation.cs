@@ -254,8 +254,4 @@ namespace UnityEngine
     {
         public Animation animation { get { return GetComponent<Animation>(); } }
     }
-
-    public sealed partial class GameObject
-    {
-    }
 }

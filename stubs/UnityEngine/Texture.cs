@@ -140,8 +140,6 @@ namespace UnityEngine
     {
         public static RenderTexture active;
 
-        private bool m_created;
-
         public int depth;
         public RenderTextureFormat format;
 
@@ -156,7 +154,6 @@ namespace UnityEngine
 
         public void Release()
         {
-            m_created = false;
         }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
