@@ -20,19 +20,19 @@ public class ActionFigureDestruction : ActionBase
 		}
 	}
 
-	private IEnumerator MovePart(Transform go, Vector3 direction)
+	private IEnumerator MovePart(Transform part, Vector3 direction)
 	{
 		bool screenOut = false;
 		do
 		{
 			yield return null;
-			go.Translate(direction * PartSpeed * Time.deltaTime, Space.World);
-			go.RotateAround(Vector3.forward, PartRotation * Time.deltaTime);
-			screenOut = CheckPosition(go.position);
+			part.Translate(direction * PartSpeed * Time.deltaTime, Space.World);
+			part.RotateAround(Vector3.forward, PartRotation * Time.deltaTime);
+			screenOut = CheckPosition(part.position);
 		}
 		while (!screenOut);
 
-		Destroy(go.gameObject);
+		Destroy(part.gameObject);
 	}
 
 	private bool CheckPosition(Vector3 position)

@@ -9,9 +9,9 @@ public class CollectItemAutoConstructor : MonoBehaviour {
 
     void Awake()
     {
-        foreach(Transform childs in transform )
+        foreach(Transform child in transform )
         {
-            CCollectedItem ci = childs.gameObject.AddComponent<CCollectedItem>();
+            CCollectedItem ci = child.gameObject.AddComponent<CCollectedItem>();
             ci.AllowDrag = true;
             ci.IsBadItem = BadItems;
             ci.ReturnToStartPosition = true;
@@ -20,15 +20,15 @@ public class CollectItemAutoConstructor : MonoBehaviour {
             if( !BadItems )
                 ci.ItemUid = ItemsClass.GetItemUid( ItemUID );
             
-            ActionPlaySound aps = childs.gameObject.AddComponent<ActionPlaySound>();
+            ActionPlaySound aps = child.gameObject.AddComponent<ActionPlaySound>();
             aps.Clip = ReturnClip;
             aps.SoundChannel = "Default";
             
             ci.OnReturnStart.AttachedActions.Add(aps);
             
-            CTouchable ct = childs.gameObject.AddComponent<CTouchable>();
+            CTouchable ct = child.gameObject.AddComponent<CTouchable>();
             
-            aps = childs.gameObject.AddComponent<ActionPlaySound>();
+            aps = child.gameObject.AddComponent<ActionPlaySound>();
             aps.Clip = TouchClip;
             aps.SoundChannel = "Default";
             
