@@ -4,11 +4,11 @@ namespace Tornevio.Web
 {
   public static class WebUtils
   {
-    public static Dictionary<string, string> ParseGetParameters(string paramtersString)
+    public static Dictionary<string, string> ParseGetParameters(string parametersString)
     {
       var result = new Dictionary<string, string>();
 
-      foreach (var entry in paramtersString.Split('&'))
+      foreach (var entry in parametersString.Split('&'))
       {
         var keyValuePair = entry.Split(new[] { '=' }, 2);
         if (keyValuePair.Length != 2)

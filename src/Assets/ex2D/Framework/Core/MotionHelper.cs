@@ -17,8 +17,7 @@ public static class MotionHelper
 	
 	public static bool LinearStep(ref Vector2 pos, Vector2 targetPos, float step) {
 		var v = (Vector3)pos;
-		var tp = (Vector3)targetPos;
-		var res = LinearStep(ref v, tp, step);
+		var res = LinearStep(ref v, targetPos, step);
 		pos = MathUtils.V2FromV3(v);
 		return res;
 	}
