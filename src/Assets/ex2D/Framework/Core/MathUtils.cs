@@ -81,7 +81,7 @@ public static class MathUtils
 		dot = dot > 1 ? 1 : (dot < -1 ?  -1 : dot);
 		var angle = Mathf.Acos(dot) * delta;
 
-		return (180/Mathf.PI) * angle;
+		return Mathf.Rad2Deg * angle;
 	}
 
 	public static Rect TransformRect(Rect r, Matrix4x4 m) {
