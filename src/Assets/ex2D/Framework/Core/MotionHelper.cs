@@ -6,19 +6,18 @@ public static class MotionHelper
 {
 	public static bool LinearStep(ref Vector3 pos, Vector3 targetPos, float step) {
 		Vector3 dir  = (targetPos - pos).normalized;
-		var self = pos + dir * step;
-		var skip = Vector3.Dot((targetPos - self).normalized, dir) <= 0;
+		var next = pos + dir * step;
+		var skip = Vector3.Dot((targetPos - next).normalized, dir) <= 0;
 		if(skip)
 			pos = targetPos;
 		else
-			pos = self;
+			pos = next;
 		return !skip;
 	}
 	
 	public static bool LinearStep(ref Vector2 pos, Vector2 targetPos, float step) {
 		var v = (Vector3)pos;
-		var tp = (Vector3)targetPos;
-		var res = LinearStep(ref v, tp, step);
+		var res = LinearStep(ref v, targetPos, step);
 		pos = MathUtils.V2FromV3(v);
 		return res;
 	}
