@@ -52,7 +52,7 @@ public class InputTests : EngineTest
         ActionEvent<TouchController.UnregisterDevice>.Call(new TouchController.UnregisterDevice { DeviceType = typeof(InputDeviceInjector) });
 
         Assert.Equal(2, devices);
-        Assert.Null(TouchController.GetDeivceInstance.Call<InputDeviceInjector>());
+        Assert.Null(TouchController.GetDeviceInstance.Call<InputDeviceInjector>());
         Assert.Equal(new[] { "B 10000#0 100,100", "U 10000#0 130,110 d30,10", "U 10000#0 130,110 d0,0", "B 1600#1 -50,0", "E 10000#0 130,110", "E 1600#1 -50,0" }, log);
     }
 

@@ -56,7 +56,7 @@ public class TouchController : MonoBehaviour
     }
 
     [EventDescription(HandlerRequirement=HandlerRequirementType.Required)]
-    public class GetDeivceInstance : FuncEvent<GetDeivceInstance, InputDevice>
+    public class GetDeviceInstance : FuncEvent<GetDeviceInstance, InputDevice>
     {
         public Type DeviceType;
 
@@ -66,7 +66,7 @@ public class TouchController : MonoBehaviour
         /// <returns>found input device</returns>
         public static T Call<T>() where T : TouchController.InputDevice
         {
-            return (T)FuncEvent<GetDeivceInstance, InputDevice>.Call(new TouchController.GetDeivceInstance() { DeviceType = typeof(T) } );
+            return (T)FuncEvent<GetDeviceInstance, InputDevice>.Call(new TouchController.GetDeviceInstance() { DeviceType = typeof(T) } );
         }
     }
 
@@ -105,13 +105,13 @@ public class TouchController : MonoBehaviour
     /// </summary>
     public static T GetDevice<T>() where T : TouchController.InputDevice
     {
-        T dev = TouchController.GetDeivceInstance.Call<T>();
+        T dev = TouchController.GetDeviceInstance.Call<T>();
 
         if (dev == null)
         {
             GEvents.ActionEvent<RegisterDevice>.Call(new RegisterDevice() { DeviceType = typeof(T), });
             
-            dev = TouchController.GetDeivceInstance.Call<T>();
+            dev = TouchController.GetDeviceInstance.Call<T>();
         }
 
         return dev;
@@ -237,7 +237,7 @@ public class TouchController : MonoBehaviour
         m_devices.ForEach( (dev) => { if (dev.IsEnabled) dev.UpdateState(); } );
     }
 
-    [EventHandler] InputDevice HandleGetDeivceInstance( TouchController.GetDeivceInstance ev )
+    [EventHandler] InputDevice HandleGetDeviceInstance( TouchController.GetDeviceInstance ev )
     {
         return m_devices.Find( (d) => d.GetType() == ev.DeviceType );
     }

@@ -45,8 +45,8 @@ public class InputAutoPlayHelper : MonoBehaviour
 
 	public void StopScript()
 	{
-		InputDeviceAutoPlayer device = (InputDeviceAutoPlayer)GEvents.FuncEvent<TouchController.GetDeivceInstance, TouchController.InputDevice>.Call(
-			new TouchController.GetDeivceInstance()
+		InputDeviceAutoPlayer device = (InputDeviceAutoPlayer)GEvents.FuncEvent<TouchController.GetDeviceInstance, TouchController.InputDevice>.Call(
+			new TouchController.GetDeviceInstance()
 			{
 				DeviceType = typeof(InputDeviceAutoPlayer),
 			});
@@ -79,8 +79,8 @@ public class InputAutoPlayHelper : MonoBehaviour
 
 			string scriptText = InputScript.text;
 
-			InputDeviceAutoPlayer device = (InputDeviceAutoPlayer)GEvents.FuncEvent<TouchController.GetDeivceInstance, TouchController.InputDevice>.Call(
-				new TouchController.GetDeivceInstance()
+			InputDeviceAutoPlayer device = (InputDeviceAutoPlayer)GEvents.FuncEvent<TouchController.GetDeviceInstance, TouchController.InputDevice>.Call(
+				new TouchController.GetDeviceInstance()
 				{
 					DeviceType = typeof(InputDeviceAutoPlayer),
 				});

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 [ComponentDescription(Name = "Catch Kinder Controller", WorkingScene = "scene-07")]
 [UserComponent("ПАРАМЕТРЫ УПРАВЛЕНИЯ ДЕТЬМИ ДЛЯ ЛОВЛИ")]
-public class CatchKinderController : BaseController, IKidnerController 
+public class CatchKinderController : BaseController, IKinderController 
 {
     [UserProperty("Время ожидания поимки")]
     public float CatchBallTime;
@@ -22,7 +22,7 @@ public class CatchKinderController : BaseController, IKidnerController
     public EventPoint OnShowHelp = new EventPoint();
     private bool m_showHelp = true;
 
-    public void SetYorKinder( List<GameObject> kinders )
+    public void SetKinders( List<GameObject> kinders )
     {
         m_kinders = kinders;
         foreach(GameObject go in m_kinders)

@@ -23,12 +23,12 @@ public class KinderChanger : ComponentBase
         switch(m_currentSetup)
         {
             case (0):
-                TKC.SetYorKinder( KinderLeft );
-                CKC.SetYorKinder( KinderRight );
+                TKC.SetKinders( KinderLeft );
+                CKC.SetKinders( KinderRight );
                 break;
             case (1):
-                CKC.SetYorKinder( KinderLeft );
-                TKC.SetYorKinder( KinderRight );
+                CKC.SetKinders( KinderLeft );
+                TKC.SetKinders( KinderRight );
                 break;
         }
 	}
@@ -39,13 +39,13 @@ public class KinderChanger : ComponentBase
         {
             case (0):
                 m_currentSetup = 1;
-                CKC.SetYorKinder( KinderLeft );
-                TKC.SetYorKinder( KinderRight );
+                CKC.SetKinders( KinderLeft );
+                TKC.SetKinders( KinderRight );
                 break;
             case (1):
                 m_currentSetup = 0;
-                TKC.SetYorKinder( KinderLeft );
-                CKC.SetYorKinder( KinderRight );
+                TKC.SetKinders( KinderLeft );
+                CKC.SetKinders( KinderRight );
                 break;
         }
         OnExchangeKinder.Raise(gameObject);

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 [ComponentDescription(Name = "Throwing Kinder Controller", WorkingScene = "scene-07")]
 [UserComponent("ПАРАМЕТРЫ УПРАВЛЕНИЯ ДЕТЬМИ ДЛЯ БРОСАНИЯ")]
-public class ThrowingKinderController : BaseController, IKidnerController 
+public class ThrowingKinderController : BaseController, IKinderController 
 {
     public GameObject Ball = null;
     public Transform UpperPointBall = null;
@@ -23,7 +23,7 @@ public class ThrowingKinderController : BaseController, IKidnerController
 
     private bool m_firstRun = true;
 
-    public void SetYorKinder( List<GameObject> kinders )
+    public void SetKinders( List<GameObject> kinders )
     {
         m_kinders = kinders;
         foreach(GameObject go in m_kinders)

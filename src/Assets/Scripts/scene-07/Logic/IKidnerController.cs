@@ -1,7 +1,0 @@
-using System.Collections.Generic;
-using UnityEngine;
-
-public interface IKidnerController
-{
-    void SetYorKinder( List<GameObject> kinders );
-}
